@@ -1,0 +1,92 @@
+internal class AxisAngleElement : KeyBindingBase
+{
+    /// <summary>
+    /// Key code of the Y axis. The base key code is the X axis.
+    /// </summary>
+    public readonly int SecondaryKeyCode;
+    private int yValue;
+    private AxisCalibration2 calibrationX;
+    private AxisCalibration2 calibrationY;
+    private double ignoreUntilTime;
+    private bool isIgnoringInitialValues;
+    public int XValue
+    {
+        get
+        {
+            return ModifierState;
+        }
+    }
+    public int YValue
+    {
+        get
+        {
+            return yValue;
+        }
+    }
+    public void GetValueStrings(out string c, out string d)
+    {
+        c = " Value: " + ModifierState + " " + calibrationX;
+        d = " Value: " + yValue + " " + calibrationY;
+    }
+    /// <summary>
+    /// Returns -1 when both axes are centred. Otherwise 0 means up (negative Y), and the angle
+    /// grows clockwise.
+    /// </summary>
+    public int AngleCentidegrees
+    {
+        get
+        {
+            int num;
+            if (ModifierState == 0 && yValue == 0)
+            {
+                return -1;
+            }
+            // Truncates to whole degrees before scaling. For example, x=1 and y=0 gives 90, which
+            // becomes 9000.
+            num = (int)(System.Math.Atan2((double)ModifierState, (double)(yValue * -1f)) * 180.0 / 3.1415926535897931);
+            if (num < 0)
+            {
+                num += 360;
+            }
+            return num * 100;
+        }
+    }
+    public AxisAngleElement(int keyCodeX, int keyCodeY, AbsoluteAxisInfo absInfoX, AbsoluteAxisInfo absInfoY) : base(keyCodeX)
+    {
+        SecondaryKeyCode = keyCodeY;
+        calibrationX = (AxisCalibration2)absInfoX;
+        calibrationY = (AxisCalibration2)absInfoY;
+        double time = Rewired.ReInput.realTime;
+        // These run before the ignore flag is set, so both axes start at 0.
+        SetAxisValue(0, 0, time);
+        SetAxisValue(0, 1, time);
+        // Values are ignored for one second of unscaled time after creation.
+        ignoreUntilTime = Rewired.ReInput.time.unscaledTime + 1.0;
+        isIgnoringInitialValues = true;
+    }
+    public void SetAxisValue(int c, int d, double e)
+    {
+        if (isIgnoringInitialValues)
+        {
+            if (Rewired.ReInput.time.unscaledTime > ignoreUntilTime)
+            {
+                isIgnoringInitialValues = false;
+            }
+            else
+            {
+                return;
+            }
+        }
+        if (!HeldState && c != 0)
+        {
+            HeldState = true;
+        }
+        // d selects the axis: 0 is X, and any other value is Y.
+        if (d == 0)
+        {
+            ModifierState = c;
+            return;
+        }
+        yValue = c;
+    }
+}

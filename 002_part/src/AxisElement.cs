@@ -1,0 +1,106 @@
+internal class AxisElement : KeyBindingBase
+{
+    /// <summary>
+    /// Holds the original Min and Max even when the constructor fell back to a default range for
+    /// Zero.
+    /// </summary>
+    public readonly AxisCalibration2 Calibration;
+    private readonly AxisCalibration relativeCalibration;
+    private bool isRelative;
+    private double lastValueTime;
+    public bool IsRelative
+    {
+        get
+        {
+            return isRelative;
+        }
+        set
+        {
+            isRelative = value;
+        }
+    }
+    /// <summary>
+    /// Ranged axes map Min..Max onto -1..1. Relative axes use their own calibration, and
+    /// uncalibrated axes return the raw value.
+    /// </summary>
+    public float NormalizedValue
+    {
+        get
+        {
+            if (Calibration.HasRange)
+            {
+                // A value exactly at Zero returns a true 0 rather than the small remainder the
+                // range mapping can leave.
+                if (ModifierState == Calibration.Zero)
+                {
+                    return 0f;
+                }
+                // For example, Min 0, Max 255 and value 255 gives 1.
+                return Rewired.Utils.MathTools.ValueInNewRange((float)ModifierState, (float)Calibration.Min, (float)Calibration.Max, -1f, 1f);
+            }
+            if (isRelative)
+            {
+                // A relative axis with no new value within Timeout seconds of real time falls back
+                // to its rest value.
+                if (relativeCalibration != null && relativeCalibration.Timeout > 0f && Rewired.ReInput.realTime > lastValueTime + (double)relativeCalibration.Timeout)
+                {
+                    ModifierState = (relativeCalibration == null) ? 0 : relativeCalibration.Zero;
+                }
+                if (relativeCalibration != null)
+                {
+                    return Rewired.Utils.MathTools.ValueInNewRange((float)ModifierState, (float)relativeCalibration.Minimum, (float)relativeCalibration.Maximum, -1f, 1f);
+                }
+                return ModifierState;
+            }
+            else
+            {
+                return ModifierState;
+            }
+        }
+    }
+    /// <summary>
+    /// Uncalibrated and relative axes get an empty calibration, so NormalizedValue never takes the
+    /// ranged path for them.
+    /// </summary>
+    private AxisElement(int keyCode, AxisCalibration relInfo = null) : base(keyCode)
+    {
+        Calibration = AxisCalibration2.CreateEmpty();
+        relativeCalibration = relInfo;
+        SetRawValue(0, Rewired.ReInput.realTime);
+    }
+    private AxisElement(int keyCode, AbsoluteAxisInfo absInfo) : base(keyCode)
+    {
+        // Uses the implicit conversion, which copies min, max, fuzz, flat and resolution.
+        Calibration = (AxisCalibration2)absInfo;
+        SetRawValue(absInfo.Value, Rewired.ReInput.realTime);
+    }
+    public void SetRawValue(int c, double d)
+    {
+        ModifierState = c;
+        lastValueTime = d;
+        // HeldState latches once any non-zero value arrives and is never cleared here.
+        if (!HeldState && c != 0)
+        {
+            HeldState = true;
+        }
+    }
+    public void AddValue(int c, double d)
+    {
+        // Relative deltas add up until the timeout in NormalizedValue resets them.
+        SetRawValue(ModifierState + c, d);
+    }
+    public static AxisElement CreateUncalibrated(int c)
+    {
+        return new AxisElement(c, (AxisCalibration)null);
+    }
+    public static AxisElement CreateRelative(int c, AxisCalibration d)
+    {
+        AxisElement element = new AxisElement(c, d);
+        element.isRelative = true;
+        return element;
+    }
+    public static AxisElement CreateAbsolute(int c, AbsoluteAxisInfo d)
+    {
+        return new AxisElement(c, d);
+    }
+}

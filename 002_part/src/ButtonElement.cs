@@ -1,0 +1,36 @@
+internal class ButtonElement : KeyBindingBase
+{
+    private Rewired.ButtonLoopSet buttonLoopSet;
+    public bool IsPressed
+    {
+        get
+        {
+            // The loop set holds a single button at index 0.
+            return buttonLoopSet.Current.effectiveValue[0];
+        }
+    }
+    public ButtonElement(int keyCode, int initialValue) : base(keyCode)
+    {
+        buttonLoopSet = new Rewired.ButtonLoopSet(Rewired.ReInput.configVars.updateLoop, 1);
+        SetButtonValue(initialValue, Rewired.ReInput.realTime);
+    }
+    public void SetUpdateLoop2(Rewired.UpdateLoopType c)
+    {
+        buttonLoopSet.SetUpdateLoop(c);
+    }
+    public void ClearPressedThisFrame()
+    {
+        buttonLoopSet.Current.ClearWasTrueThisFrame();
+    }
+    public void SetButtonValue(int c, double d)
+    {
+        // Any positive value counts as pressed. Zero and negative values count as released.
+        ModifierState = c;
+        // Like the axes, HeldState stays true after the first press.
+        if (!HeldState && c > 0)
+        {
+            HeldState = true;
+        }
+        buttonLoopSet.SetValue(0, c > 0, d);
+    }
+}

@@ -1,0 +1,1310 @@
+#pragma warning disable 1591
+using System;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Picks one of three bindings to the device-management library once, in the static constructor,
+/// and forwards every call to it. When none loads, each call returns a neutral value instead:
+/// IntPtr.Zero for handles, -1 for ints, default(NativeUtf8String) for strings. Void calls become
+/// no-ops. Callers must treat those values as "nothing found" rather than as real results.
+/// </summary>
+internal static class LibudevLoader {
+    public const CharSet NativeCharSet = CharSet.Unicode;
+    /// <summary>
+    /// Assigned only in the static constructor, so the chosen backend stays fixed for the life of
+    /// the process. A library installed after startup is not picked up.
+    /// </summary>
+    static readonly Backend _libraryToUse;
+
+    static LibudevLoader() {
+        // Starts as Unresolved so that, if all three probes throw, every dispatch below falls
+        // through to its default branch.
+        _libraryToUse = Backend.Unresolved;
+
+        // The probe order is Primary, then Tertiary, then Secondary. This is not the enum order.
+        // The first binding whose open call does not throw wins, so reordering these blocks
+        // changes which variant is used on systems that have more than one installed.
+        try {
+            // The probe only has to get through the native call without throwing. A missing native
+            // library surfaces here as an exception from the binding, and that exception moves the
+            // probe on to the next variant.
+            var tempContext = PrimaryBinding.OpenLibrary();
+            // A zero context means the call ran but created nothing. There is nothing to close,
+            // and closing a zero handle is avoided.
+            if (tempContext != IntPtr.Zero) {
+                // The probe context is released right away. It exists only to prove the library
+                // loads, and callers open their own context through OpenLibrary.
+                PrimaryBinding.CloseLibrary(tempContext);
+            }
+            // This is reached even when the open call returned zero. A binding that loads but
+            // yields no context is still selected, and later calls then get whatever that binding
+            // returns.
+            _libraryToUse = Backend.Primary;
+        } catch {
+            // Reached only when the Primary probe threw. A zero return from Primary does not lead
+            // here.
+            try {
+                var tempContext = TertiaryBinding.OpenLibrary();
+                if (tempContext != IntPtr.Zero) {
+                    TertiaryBinding.CloseLibrary(tempContext);
+                }
+                _libraryToUse = Backend.Tertiary;
+            } catch {
+                // Secondary is the last variant tried, so it is used only when both Primary and
+                // Tertiary throw.
+                try {
+                    var tempContext = SecondaryBinding.OpenLibrary();
+                    if (tempContext != IntPtr.Zero) {
+                        SecondaryBinding.CloseLibrary(tempContext);
+                    }
+                    _libraryToUse = Backend.Secondary;
+                } catch {
+                    // Reached only when all three probes threw. The backend stays Unresolved and
+                    // nothing else reports the failure, so this log line is the only sign that
+                    // every later call is returning neutral values.
+                    Rewired.Logger.Log("Libudev was not found! This is a required dependency.");
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Like every forwarder below, this switches on the backend chosen at startup. The default case
+    /// covers Unresolved and returns the neutral value.
+    /// </summary>
+    public static IntPtr ResolveSymbol(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.ResolveSymbol(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.ResolveSymbol(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.ResolveSymbol(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    /// <summary>
+    /// With no backend loaded, this does nothing, so the handle passed in is simply dropped.
+    /// </summary>
+    public static void CloseLibrary(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                PrimaryBinding.CloseLibrary(handle);
+                break;
+            case Backend.Secondary:
+                SecondaryBinding.CloseLibrary(handle);
+                break;
+            case Backend.Tertiary:
+                TertiaryBinding.CloseLibrary(handle);
+                break;
+        }
+    }
+
+    /// <summary>
+    /// Returns a fresh context from the chosen binding, or IntPtr.Zero when none loaded. Callers
+    /// should check for zero before passing the result on.
+    /// </summary>
+    public static IntPtr OpenLibrary() {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.OpenLibrary();
+            case Backend.Secondary:
+                return SecondaryBinding.OpenLibrary();
+            case Backend.Tertiary:
+                return TertiaryBinding.OpenLibrary();
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    /// <summary>
+    /// -1 is the neutral result when no backend loaded. It cannot be told apart from a -1 that the
+    /// native call itself returned.
+    /// </summary>
+    public static int GetStatusCode(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetStatusCode(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetStatusCode(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetStatusCode(handle);
+            default:
+                return -1;
+        }
+    }
+
+    public static void SetStatusCode(IntPtr handle, int value) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                PrimaryBinding.SetStatusCode(handle, value);
+                break;
+            case Backend.Secondary:
+                SecondaryBinding.SetStatusCode(handle, value);
+                break;
+            case Backend.Tertiary:
+                TertiaryBinding.SetStatusCode(handle, value);
+                break;
+        }
+    }
+
+    /// <summary>
+    /// default(NativeUtf8String) is the neutral string result. FindListEntryInternal casts such
+    /// values to string and treats a null or empty result as "skip this entry".
+    /// </summary>
+    public static NativeUtf8String GetListEntry(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetListEntry(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetListEntry(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetListEntry(handle);
+            default:
+                return default(NativeUtf8String);
+        }
+    }
+
+    public static NativeUtf8String GetDeviceEntry(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetDeviceEntry(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetDeviceEntry(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetDeviceEntry(handle);
+            default:
+                return default(NativeUtf8String);
+        }
+    }
+
+    public static NativeUtf8String GetDeviceSummary(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetDeviceSummary(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetDeviceSummary(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetDeviceSummary(handle);
+            default:
+                return default(NativeUtf8String);
+        }
+    }
+
+    public static IntPtr GetRawHandle(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetRawHandle(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetRawHandle(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetRawHandle(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    /// <summary>
+    /// With no backend loaded, this is a no-op.
+    /// </summary>
+    public static void SetHandleTarget(IntPtr handle, IntPtr target) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                PrimaryBinding.SetHandleTarget(handle, target);
+                break;
+            case Backend.Secondary:
+                SecondaryBinding.SetHandleTarget(handle, target);
+                break;
+            case Backend.Tertiary:
+                TertiaryBinding.SetHandleTarget(handle, target);
+                break;
+        }
+    }
+
+    public static IntPtr GetNextDevice(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetNextDevice(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetNextDevice(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetNextDevice(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    /// <summary>
+    /// With no backend loaded, nothing is released.
+    /// </summary>
+    public static void ReleaseDevice(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                PrimaryBinding.ReleaseDevice(handle);
+                break;
+            case Backend.Secondary:
+                SecondaryBinding.ReleaseDevice(handle);
+                break;
+            case Backend.Tertiary:
+                TertiaryBinding.ReleaseDevice(handle);
+                break;
+        }
+    }
+
+    public static IntPtr GetParentDevice(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetParentDevice(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetParentDevice(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetParentDevice(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    public static IntPtr GetDeviceNode(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetDeviceNode(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetDeviceNode(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetDeviceNode(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    /// <summary>
+    /// Like the other int-returning forwarders, this returns -1 when no backend loaded, the same as
+    /// a failed native call would.
+    /// </summary>
+    public static int ApplyDeviceProperty(IntPtr handle, string name) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.ApplyDeviceProperty(handle, name);
+            case Backend.Secondary:
+                return SecondaryBinding.ApplyDeviceProperty(handle, name);
+            case Backend.Tertiary:
+                return TertiaryBinding.ApplyDeviceProperty(handle, name);
+            default:
+                return -1;
+        }
+    }
+
+    public static int GetDeviceProperty(IntPtr handle, string name) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetDeviceProperty(handle, name);
+            case Backend.Secondary:
+                return SecondaryBinding.GetDeviceProperty(handle, name);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetDeviceProperty(handle, name);
+            default:
+                return -1;
+        }
+    }
+
+    public static int SetDeviceAttribute(IntPtr handle, string name, string value) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.SetDeviceAttribute(handle, name, value);
+            case Backend.Secondary:
+                return SecondaryBinding.SetDeviceAttribute(handle, name, value);
+            case Backend.Tertiary:
+                return TertiaryBinding.SetDeviceAttribute(handle, name, value);
+            default:
+                return -1;
+        }
+    }
+
+    public static int MatchDeviceAttribute(IntPtr handle, string name, string value) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.MatchDeviceAttribute(handle, name, value);
+            case Backend.Secondary:
+                return SecondaryBinding.MatchDeviceAttribute(handle, name, value);
+            case Backend.Tertiary:
+                return TertiaryBinding.MatchDeviceAttribute(handle, name, value);
+            default:
+                return -1;
+        }
+    }
+
+    public static int AddDeviceFilter(IntPtr handle, string name, string value) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.AddDeviceFilter(handle, name, value);
+            case Backend.Secondary:
+                return SecondaryBinding.AddDeviceFilter(handle, name, value);
+            case Backend.Tertiary:
+                return TertiaryBinding.AddDeviceFilter(handle, name, value);
+            default:
+                return -1;
+        }
+    }
+
+    public static int RemoveDeviceFilter(IntPtr handle, string name) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.RemoveDeviceFilter(handle, name);
+            case Backend.Secondary:
+                return SecondaryBinding.RemoveDeviceFilter(handle, name);
+            case Backend.Tertiary:
+                return TertiaryBinding.RemoveDeviceFilter(handle, name);
+            default:
+                return -1;
+        }
+    }
+
+    /// <summary>
+    /// -1 is also a plain "less than" result for a comparison. With no backend it is returned
+    /// whatever the two handles are, so the result cannot be read as an ordering.
+    /// </summary>
+    public static int CompareDeviceHandles(IntPtr handle, IntPtr other) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.CompareDeviceHandles(handle, other);
+            case Backend.Secondary:
+                return SecondaryBinding.CompareDeviceHandles(handle, other);
+            case Backend.Tertiary:
+                return TertiaryBinding.CompareDeviceHandles(handle, other);
+            default:
+                return -1;
+        }
+    }
+
+    public static int GetDeviceFlags(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetDeviceFlags(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetDeviceFlags(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetDeviceFlags(handle);
+            default:
+                return -1;
+        }
+    }
+
+    public static int EnableDeviceFilter(IntPtr handle, string name) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.EnableDeviceFilter(handle, name);
+            case Backend.Secondary:
+                return SecondaryBinding.EnableDeviceFilter(handle, name);
+            case Backend.Tertiary:
+                return TertiaryBinding.EnableDeviceFilter(handle, name);
+            default:
+                return -1;
+        }
+    }
+
+    public static int ApplyDeviceFilter(IntPtr handle, string name) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.ApplyDeviceFilter(handle, name);
+            case Backend.Secondary:
+                return SecondaryBinding.ApplyDeviceFilter(handle, name);
+            case Backend.Tertiary:
+                return TertiaryBinding.ApplyDeviceFilter(handle, name);
+            default:
+                return -1;
+        }
+    }
+
+    public static int GetDeviceNumber(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetDeviceNumber(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetDeviceNumber(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetDeviceNumber(handle);
+            default:
+                return -1;
+        }
+    }
+
+    public static int GetDeviceMinor(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetDeviceMinor(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetDeviceMinor(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetDeviceMinor(handle);
+            default:
+                return -1;
+        }
+    }
+
+    public static IntPtr GetDeviceDriver(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetDeviceDriver(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetDeviceDriver(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetDeviceDriver(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    public static IntPtr GetDeviceSubsystem(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetDeviceSubsystem(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetDeviceSubsystem(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetDeviceSubsystem(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    /// <summary>
+    /// With no backend loaded, the handle is not freed.
+    /// </summary>
+    public static void FreeDeviceHandle(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                PrimaryBinding.FreeDeviceHandle(handle);
+                break;
+            case Backend.Secondary:
+                SecondaryBinding.FreeDeviceHandle(handle);
+                break;
+            case Backend.Tertiary:
+                TertiaryBinding.FreeDeviceHandle(handle);
+                break;
+        }
+    }
+
+    public static IntPtr GetDeviceList(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetDeviceList(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetDeviceList(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetDeviceList(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    public static IntPtr OpenDeviceByName(IntPtr handle, string name) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.OpenDeviceByName(handle, name);
+            case Backend.Secondary:
+                return SecondaryBinding.OpenDeviceByName(handle, name);
+            case Backend.Tertiary:
+                return TertiaryBinding.OpenDeviceByName(handle, name);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    /// <summary>
+    /// The type and number arguments are passed through unchanged. Which type characters are valid
+    /// is up to the chosen binding.
+    /// </summary>
+    public static IntPtr LookupDeviceChar(IntPtr handle, char type, IntPtr number) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.LookupDeviceChar(handle, type, number);
+            case Backend.Secondary:
+                return SecondaryBinding.LookupDeviceChar(handle, type, number);
+            case Backend.Tertiary:
+                return TertiaryBinding.LookupDeviceChar(handle, type, number);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    /// <summary>
+    /// Returns IntPtr.Zero with no backend. Zero is also what a failed open from the binding would
+    /// look like.
+    /// </summary>
+    public static IntPtr OpenMonitorFilter(IntPtr handle, string name, string value) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.OpenMonitorFilter(handle, name, value);
+            case Backend.Secondary:
+                return SecondaryBinding.OpenMonitorFilter(handle, name, value);
+            case Backend.Tertiary:
+                return TertiaryBinding.OpenMonitorFilter(handle, name, value);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    public static IntPtr GetMonitorHandle(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetMonitorHandle(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetMonitorHandle(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetMonitorHandle(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    public static IntPtr GetNextListEntry(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetNextListEntry(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetNextListEntry(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetNextListEntry(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    /// <summary>
+    /// Public entry point. It forwards straight to the internal search and adds no checks of its
+    /// own.
+    /// </summary>
+    public static IntPtr FindListEntry(IntPtr handle, string name, string value) {
+        return FindListEntryInternal(handle, name, value);
+    }
+
+    /// <summary>
+    /// Walks forward from handle and returns the first entry whose name equals name, ignoring case.
+    /// If value is non-empty, the entry's value must also equal it, ignoring case. Returns
+    /// IntPtr.Zero if nothing matches, if handle is zero, or if the walk fails.
+    /// </summary>
+    private static IntPtr FindListEntryInternal(IntPtr handle, string name, string value) {
+        // A zero start handle returns zero without calling the backend. Because of this, the
+        // Unresolved case never reaches the walk through this path.
+        if (handle == IntPtr.Zero) {
+            return IntPtr.Zero;
+        }
+        // A null or empty name throws instead of matching everything. The exception's text goes in
+        // as the parameter name, because this single-string constructor treats its argument that
+        // way.
+        if (string.IsNullOrEmpty(name)) {
+            throw new ArgumentNullException("subsystem cannot be blank.");
+        }
+        try {
+            // The search starts at handle but never tests handle itself. The first entry examined
+            // is the one after it.
+            IntPtr entry = handle;
+            // The loop ends when the backend returns zero. With no backend loaded,
+            // GetNextListEntry always returns zero, so the loop body never runs.
+            while ((entry = GetNextListEntry(entry)) != IntPtr.Zero) {
+                // Any failure while reading one entry is swallowed, and the walk moves on to the
+                // next entry. One unreadable entry therefore does not abort the search.
+                try {
+                    // The cast relies on NativeUtf8String converting to string. Null or empty
+                    // names are skipped rather than compared.
+                    string entryName = (string)GetEntryName(entry);
+                    if (string.IsNullOrEmpty(entryName)) {
+                        continue;
+                    }
+                    // The comparison is ordinal and ignores case. For example, a name of "INPUT"
+                    // matches an entry named "input".
+                    if (!name.Equals(entryName, StringComparison.OrdinalIgnoreCase)) {
+                        continue;
+                    }
+                    // With no value given, the first entry whose name matches is returned,
+                    // whatever its value.
+                    if (string.IsNullOrEmpty(value)) {
+                        return entry;
+                    }
+                    // The entry's value is read only after the name has matched, so a non-matching
+                    // entry costs one native read, not two.
+                    string entryValue = (string)GetEntryValue(entry);
+                    // A null entryValue simply fails the Equals test. The walk then goes on to the
+                    // next entry.
+                    if (value.Equals(entryValue, StringComparison.OrdinalIgnoreCase)) {
+                        return entry;
+                    }
+                } catch {
+                }
+            }
+        } catch {
+        }
+        return IntPtr.Zero;
+    }
+
+    /// <summary>
+    /// This and the accessors below all follow the same pattern: forward to the chosen binding, and
+    /// return the neutral value for Unresolved.
+    /// </summary>
+    public static NativeUtf8String GetEntryTarget(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryTarget(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryTarget(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryTarget(handle);
+            default:
+                return default(NativeUtf8String);
+        }
+    }
+
+    public static NativeUtf8String GetEntryName(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryName(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryName(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryName(handle);
+            default:
+                return default(NativeUtf8String);
+        }
+    }
+
+    public static NativeUtf8String GetEntryValue(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryValue(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryValue(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryValue(handle);
+            default:
+                return default(NativeUtf8String);
+        }
+    }
+
+    public static NativeUtf8String GetEntryLink(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryLink(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryLink(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryLink(handle);
+            default:
+                return default(NativeUtf8String);
+        }
+    }
+
+    public static NativeUtf8String GetParentEntry(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetParentEntry(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetParentEntry(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetParentEntry(handle);
+            default:
+                return default(NativeUtf8String);
+        }
+    }
+
+    public static NativeUtf8String GetChildEntry(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetChildEntry(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetChildEntry(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetChildEntry(handle);
+            default:
+                return default(NativeUtf8String);
+        }
+    }
+
+    public static NativeUtf8String GetSiblingEntry(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetSiblingEntry(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetSiblingEntry(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetSiblingEntry(handle);
+            default:
+                return default(NativeUtf8String);
+        }
+    }
+
+    public static int GetEntryFlags(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryFlags(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryFlags(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryFlags(handle);
+            default:
+                return -1;
+        }
+    }
+
+    public static IntPtr GetEntryHandle(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryHandle(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryHandle(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryHandle(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    /// <summary>
+    /// The walk in FindListEntryInternal skips the handle it starts from, so a search meant to
+    /// include the first entry must start from an element before it.
+    /// </summary>
+    public static IntPtr GetFirstEntry(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetFirstEntry(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetFirstEntry(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetFirstEntry(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    public static IntPtr GetLastEntry(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetLastEntry(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetLastEntry(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetLastEntry(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    public static NativeUtf8String FindEntryByKey(IntPtr handle, string name) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.FindEntryByKey(handle, name);
+            case Backend.Secondary:
+                return SecondaryBinding.FindEntryByKey(handle, name);
+            case Backend.Tertiary:
+                return TertiaryBinding.FindEntryByKey(handle, name);
+            default:
+                return default(NativeUtf8String);
+        }
+    }
+
+    public static NativeUtf8String GetEntryDetail(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryDetail(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryDetail(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryDetail(handle);
+            default:
+                return default(NativeUtf8String);
+        }
+    }
+
+    public static IntPtr GetEntryPointer(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryPointer(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryPointer(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryPointer(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    public static NativeUtf8String GetEntryData(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryData(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryData(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryData(handle);
+            default:
+                return default(NativeUtf8String);
+        }
+    }
+
+    public static NativeUtf8String FindEntryData(IntPtr handle, string name) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.FindEntryData(handle, name);
+            case Backend.Secondary:
+                return SecondaryBinding.FindEntryData(handle, name);
+            case Backend.Tertiary:
+                return TertiaryBinding.FindEntryData(handle, name);
+            default:
+                return default(NativeUtf8String);
+        }
+    }
+
+    public static IntPtr GetEntryNext(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryNext(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryNext(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryNext(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    public static IntPtr GetEntryPrevious(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryPrevious(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryPrevious(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryPrevious(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    public static IntPtr GetEntryParent(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryParent(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryParent(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryParent(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    public static int GetEntryIndex(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryIndex(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryIndex(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryIndex(handle);
+            default:
+                return -1;
+        }
+    }
+
+    public static IntPtr GetEntryOwner(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryOwner(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryOwner(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryOwner(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    public static IntPtr FindEntryHandle(IntPtr handle, string name) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.FindEntryHandle(handle, name);
+            case Backend.Secondary:
+                return SecondaryBinding.FindEntryHandle(handle, name);
+            case Backend.Tertiary:
+                return TertiaryBinding.FindEntryHandle(handle, name);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    public static NativeUtf8String GetEntryAttribute(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryAttribute(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryAttribute(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryAttribute(handle);
+            default:
+                return default(NativeUtf8String);
+        }
+    }
+
+    public static NativeUtf8String GetEntryProperty(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryProperty(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryProperty(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryProperty(handle);
+            default:
+                return default(NativeUtf8String);
+        }
+    }
+
+    public static IntPtr GetEntryLinkHandle(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryLinkHandle(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryLinkHandle(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryLinkHandle(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    /// <summary>
+    /// With no backend loaded, this is a no-op.
+    /// </summary>
+    public static void ReleaseEntry(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                PrimaryBinding.ReleaseEntry(handle);
+                break;
+            case Backend.Secondary:
+                SecondaryBinding.ReleaseEntry(handle);
+                break;
+            case Backend.Tertiary:
+                TertiaryBinding.ReleaseEntry(handle);
+                break;
+        }
+    }
+
+    public static IntPtr GetEntryTag(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryTag(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryTag(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryTag(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    public static IntPtr OpenEntryByName(IntPtr handle, string name) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.OpenEntryByName(handle, name);
+            case Backend.Secondary:
+                return SecondaryBinding.OpenEntryByName(handle, name);
+            case Backend.Tertiary:
+                return TertiaryBinding.OpenEntryByName(handle, name);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    public static IntPtr LookupEntryByName(IntPtr handle, string name) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.LookupEntryByName(handle, name);
+            case Backend.Secondary:
+                return SecondaryBinding.LookupEntryByName(handle, name);
+            case Backend.Tertiary:
+                return TertiaryBinding.LookupEntryByName(handle, name);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    public static int GetEntryState(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryState(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryState(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryState(handle);
+            default:
+                return -1;
+        }
+    }
+
+    public static int SetEntryState(IntPtr handle, int value) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.SetEntryState(handle, value);
+            case Backend.Secondary:
+                return SecondaryBinding.SetEntryState(handle, value);
+            case Backend.Tertiary:
+                return TertiaryBinding.SetEntryState(handle, value);
+            default:
+                return -1;
+        }
+    }
+
+    public static int GetEntryCount(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryCount(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryCount(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryCount(handle);
+            default:
+                return -1;
+        }
+    }
+
+    public static IntPtr GetEntryBuffer(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryBuffer(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryBuffer(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryBuffer(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    public static int MatchEntry(IntPtr handle, string name, string value) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.MatchEntry(handle, name, value);
+            case Backend.Secondary:
+                return SecondaryBinding.MatchEntry(handle, name, value);
+            case Backend.Tertiary:
+                return TertiaryBinding.MatchEntry(handle, name, value);
+            default:
+                return -1;
+        }
+    }
+
+    public static int TestEntry(IntPtr handle, string name) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.TestEntry(handle, name);
+            case Backend.Secondary:
+                return SecondaryBinding.TestEntry(handle, name);
+            case Backend.Tertiary:
+                return TertiaryBinding.TestEntry(handle, name);
+            default:
+                return -1;
+        }
+    }
+
+    public static int GetEntryLength(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryLength(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryLength(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryLength(handle);
+            default:
+                return -1;
+        }
+    }
+
+    public static int GetEntryError(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryError(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryError(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryError(handle);
+            default:
+                return -1;
+        }
+    }
+
+    public static IntPtr GetEntryContext(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryContext(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryContext(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryContext(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    /// <summary>
+    /// With no backend loaded, this is a no-op.
+    /// </summary>
+    public static void ResetEntry(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                PrimaryBinding.ResetEntry(handle);
+                break;
+            case Backend.Secondary:
+                SecondaryBinding.ResetEntry(handle);
+                break;
+            case Backend.Tertiary:
+                TertiaryBinding.ResetEntry(handle);
+                break;
+        }
+    }
+
+    public static IntPtr GetEntryRoot(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryRoot(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryRoot(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryRoot(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    public static IntPtr GetEntryBase(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryBase(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryBase(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryBase(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    public static int GetEntryPriority(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryPriority(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryPriority(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryPriority(handle);
+            default:
+                return -1;
+        }
+    }
+
+    public static int GetEntryRank(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryRank(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryRank(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryRank(handle);
+            default:
+                return -1;
+        }
+    }
+
+    public static int CompareEntries(IntPtr handle, IntPtr other) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.CompareEntries(handle, other);
+            case Backend.Secondary:
+                return SecondaryBinding.CompareEntries(handle, other);
+            case Backend.Tertiary:
+                return TertiaryBinding.CompareEntries(handle, other);
+            default:
+                return -1;
+        }
+    }
+
+    public static int CopyEntry(IntPtr handle, IntPtr source, IntPtr target) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.CopyEntry(handle, source, target);
+            case Backend.Secondary:
+                return SecondaryBinding.CopyEntry(handle, source, target);
+            case Backend.Tertiary:
+                return TertiaryBinding.CopyEntry(handle, source, target);
+            default:
+                return -1;
+        }
+    }
+
+    public static IntPtr GetEntryTargetHandle(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryTargetHandle(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryTargetHandle(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryTargetHandle(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    public static IntPtr GetEntryFilter(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryFilter(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryFilter(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryFilter(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    public static IntPtr GetEntryMonitor(IntPtr handle) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.GetEntryMonitor(handle);
+            case Backend.Secondary:
+                return SecondaryBinding.GetEntryMonitor(handle);
+            case Backend.Tertiary:
+                return TertiaryBinding.GetEntryMonitor(handle);
+            default:
+                return IntPtr.Zero;
+        }
+    }
+
+    /// <summary>
+    /// The argument order differs from the other forwarders: the message string comes first, then
+    /// handle, then data. Every binding is called in this same order.
+    /// </summary>
+    public static int SendEntryMessage(string message, IntPtr handle, IntPtr data) {
+        switch (_libraryToUse) {
+            case Backend.Primary:
+                return PrimaryBinding.SendEntryMessage(message, handle, data);
+            case Backend.Secondary:
+                return SecondaryBinding.SendEntryMessage(message, handle, data);
+            case Backend.Tertiary:
+                return TertiaryBinding.SendEntryMessage(message, handle, data);
+            default:
+                return -1;
+        }
+    }
+
+    /// <summary>
+    /// Unresolved is 0, so the default value of a Backend field means "no library". Each
+    /// forwarder's default branch handles it. The numbering does not match the probe order in the
+    /// static constructor.
+    /// </summary>
+    private enum Backend : int {
+        Unresolved = 0,
+        Primary = 1,
+        Secondary = 2,
+        Tertiary = 3
+    }
+}

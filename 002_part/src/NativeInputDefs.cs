@@ -1,0 +1,378 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Text;
+using Rewired.Utils.Classes.Data;
+
+#region Native plug-in
+
+// Native plug-in structs and definitions
+
+internal class AxisCalibration {
+    public int Zero;
+    public float Timeout;
+    /// <summary>
+    /// Minimum and Maximum both start at Int32.MinValue, so an unset calibration has a zero-width
+    /// range that users of it must handle.
+    /// </summary>
+    public int Minimum = Int32.MinValue;
+    public int Maximum = Int32.MinValue;
+
+    public AxisCalibration() { }
+
+    public AxisCalibration(int minimum, int maximum, int zero, float timeout) {
+        Minimum = minimum;
+        Maximum = maximum;
+        Zero = zero;
+        Timeout = timeout;
+    }
+}
+
+internal class AbsoluteAxisInfo {
+
+    /// <summary>
+    /// Six 4-byte ints; the offsets in ReadFromNative must stay in this field order and add up to
+    /// this size.
+    /// </summary>
+    public const int Size = 24;
+
+    public int Value;
+    public int Minimum;
+    public int Maximum;
+    public int Fuzz;
+    public int Flat;
+    public int Resolution;
+
+    public AbsoluteAxisInfo() { }
+
+    public AbsoluteAxisInfo(int value, int minimum, int maximum, int fuzz, int flat, int resolution) {
+        this.Value = value;
+        this.Minimum = minimum;
+        this.Maximum = maximum;
+        this.Fuzz = fuzz;
+        this.Flat = flat;
+        this.Resolution = resolution;
+    }
+
+    public AbsoluteAxisInfo(IntPtr ptr) {
+        ReadFromNative(ptr);
+    }
+
+    public void ReadFromNative(IntPtr ptr) {
+        this.Value = Marshal.ReadInt32(ptr);
+        this.Minimum = Marshal.ReadInt32(ptr, 4);
+        this.Maximum = Marshal.ReadInt32(ptr, 8);
+        this.Fuzz = Marshal.ReadInt32(ptr, 12);
+        this.Flat = Marshal.ReadInt32(ptr, 16);
+        this.Resolution = Marshal.ReadInt32(ptr, 20);
+    }
+
+    public static AbsoluteAxisInfo FromNative(IntPtr ptr) {
+        return new AbsoluteAxisInfo(ptr);
+    }
+
+    /// <summary>
+    /// Copies the six fields into a new managed object, so it keeps no link to the source struct.
+    /// </summary>
+    public static implicit operator AbsoluteAxisInfo(NativeInputDefs.AbsInfoData absInfo) {
+        return new AbsoluteAxisInfo(
+            absInfo.Value,
+            absInfo.Minimum,
+            absInfo.Maximum,
+            absInfo.Fuzz,
+            absInfo.Flat,
+            absInfo.Resolution
+        );
+    }
+}
+
+internal class AbsInfoBuffer {
+    private AbsoluteAxisInfo _absInfo;
+    private IntPtr _pointer;
+
+    public AbsoluteAxisInfo AbsInfo {
+        get { return _absInfo; }
+    }
+
+    public IntPtr Pointer {
+        get { return _pointer; }
+    }
+
+    public int Value {
+        get { return _absInfo.Value; }
+    }
+
+    public int Minimum {
+        get { return _absInfo.Minimum; }
+    }
+
+    public int Maximum {
+        get { return _absInfo.Maximum; }
+    }
+
+    public int Flat {
+        get { return _absInfo.Flat; }
+    }
+
+    public int Fuzz {
+        get { return _absInfo.Fuzz; }
+    }
+
+    public int Resolution {
+        get { return _absInfo.Resolution; }
+    }
+
+    public AbsInfoBuffer() {
+        // AllocHGlobal does not zero memory, so reading through Refresh before native code has
+        // filled the block returns arbitrary values.
+        _pointer = Marshal.AllocHGlobal(AbsoluteAxisInfo.Size);
+        _absInfo = new AbsoluteAxisInfo();
+    }
+
+    /// <summary>
+    /// The block is released only by the finalizer, so native code must not keep this pointer
+    /// beyond the lifetime of the managed object.
+    /// </summary>
+    ~AbsInfoBuffer() {
+        if (_pointer != IntPtr.Zero) {
+            Marshal.FreeHGlobal(_pointer);
+        }
+    }
+
+    /// <summary>
+    /// Copies the native block into the managed fields; the properties go stale until this is
+    /// called again after each native write.
+    /// </summary>
+    public void Refresh() {
+        _absInfo.ReadFromNative(_pointer);
+    }
+
+    public static implicit operator IntPtr(AbsInfoBuffer obj) {
+        // A null buffer converts to a null pointer rather than throwing.
+        if (obj == null) return IntPtr.Zero;
+        return obj.Pointer;
+    }
+
+    public static implicit operator AbsoluteAxisInfo(AbsInfoBuffer obj) {
+        if (obj == null) return null;
+        // This returns the shared instance, not a copy, so any later Refresh changes values the
+        // caller already holds.
+        return obj._absInfo;
+    }
+}
+
+internal struct DeviceMatchRule {
+
+    public string Node;
+
+    public string SubSystem;
+
+    public string DevType;
+
+    public string Action;
+
+    public DeviceMatchRule(string node, string subSystem, string devType, string action) {
+        this.Node = node;
+        this.SubSystem = subSystem;
+        this.DevType = devType;
+        this.Action = action;
+    }
+}
+
+internal class InputEventBuffer : NativeBuffer {
+
+    /// <summary>
+    /// Each field is 2 bytes wide, so the offsets run 0, 2, 4 and so on up to 14; Word7Offset has
+    /// no property here and serves as the base for the extended fields.
+    /// </summary>
+    public const int Word0Offset = 0; // ushort
+    public const int Word1Offset = Word0Offset + 2; // short
+    public const int Word2Offset = Word1Offset + 2; // ushort
+    public const int Word3Offset = Word2Offset + 2; // ushort
+    public const int Word4Offset = Word3Offset + 2; // ushort
+    public const int Word5Offset = Word4Offset + 2; // ushort
+    public const int Word6Offset = Word5Offset + 2; // ushort
+    public const int Word7Offset = Word6Offset + 2;
+
+    public ushort Word0 {
+        get { return ReadUShort(Word0Offset); }
+        set { this.Write(value, Word0Offset); }
+    }
+
+    public short Word1 {
+        get { return ReadShort(Word1Offset); }
+        set { this.Write(value, Word1Offset); }
+    }
+
+    public ushort Word2 {
+        get { return ReadUShort(Word2Offset); }
+        set { this.Write(value, Word2Offset); }
+    }
+
+    public ushort Word3 {
+        get { return ReadUShort(Word3Offset); }
+        set { this.Write(value, Word3Offset); }
+    }
+
+    public ushort Word4 {
+        get { return ReadUShort(Word4Offset); }
+        set { this.Write(value, Word4Offset); }
+    }
+
+    public ushort Word5 {
+        get { return ReadUShort(Word5Offset); }
+        set { this.Write(value, Word5Offset); }
+    }
+
+    public ushort Word6 {
+        get { return ReadUShort(Word6Offset); }
+        set { this.Write(value, Word6Offset); }
+    }
+
+    public InputEventBuffer() : base(NativeInputDefs.StructSizes.Size) {
+
+    }
+}
+
+internal class InputEventExtendedBuffer : InputEventBuffer {
+    /// <summary>
+    /// These continue the layout at 16 and 18, so the buffer size passed to the base must be large
+    /// enough to hold them.
+    /// </summary>
+    public const int Word8Offset = Word7Offset + 2; // ushort
+    public const int Word9Offset = Word8Offset + 2; // ushort
+
+    public ushort Word9 {
+        get { return ReadUShort(Word9Offset); }
+        set { this.Write(value, Word9Offset); }
+    }
+
+    public ushort Word8 {
+        get { return ReadUShort(Word8Offset); }
+        set { this.Write(value, Word8Offset); }
+    }
+
+    public InputEventExtendedBuffer() : base() {
+        // The header words are set on construction, so every extended buffer starts with these
+        // values before SetWords runs.
+        Word0 = 80;
+        Word1 = -1;
+    }
+
+    /// <summary>
+    /// Word9 is written before Word8; the two arguments are also taken in that order, not in offset
+    /// order.
+    /// </summary>
+    public void SetWords(ushort word9, ushort word8) {
+        this.Word9 = word9;
+        this.Word8 = word8;
+    }
+}
+
+internal class ControllerState {
+    public int DeviceIndex;
+    public bool Flag1;
+    public bool Flag2;
+    public bool Flag3;
+    public bool Flag4;
+    public bool Flag5;
+    public bool Flag6;
+    public bool Flag7;
+    public bool Flag8;
+    public bool Flag9;
+    public bool Flag10;
+    public bool Flag11;
+    public bool Flag12;
+    public bool Flag13;
+    public bool Flag14;
+    public bool Flag15;
+}
+
+// Reads a null-terminated UTF-8 string from native memory on demand.
+internal struct NativeUtf8String {
+
+    // initial buffer size used for parsing strings into managed context
+    private const int InitialBufferSize = 255;
+    // buffer grow rate if buffer size has been exceeded
+    private const int BufferGrowStep = 100;
+
+    // buffer used for bulk copies from native memory
+    private static byte[] s_buffer;
+
+    // lock object for buffer
+    private static object s_lock;
+
+    // pointer to memory region we read from
+    private unsafe void* _pointer;
+
+    static NativeUtf8String() {
+        s_lock = new object();
+        s_buffer = new byte[InitialBufferSize];
+    }
+
+    // pointer constructor
+    public unsafe NativeUtf8String(void* ptr) {
+        this._pointer = ptr;
+    }
+
+    // implicit pointer constructor
+    public static unsafe implicit operator NativeUtf8String(void* ptr) {
+        return new NativeUtf8String(ptr);
+    }
+
+    // implicit string cast operator
+    public static implicit operator string(NativeUtf8String value) {
+        return value.ToString();
+    }
+
+    // lazy convert when accessing this struct as a string
+    public override unsafe string ToString() {
+        // A default-constructed struct has a null pointer and converts to an empty string rather
+        // than throwing.
+        if (_pointer == null) return string.Empty;
+        return PtrToString(_pointer);
+    }
+
+    private static unsafe string PtrToString(void* c) {
+        if (c == null) return string.Empty;
+        // read until end-of-string char
+        byte* cPtr = (byte*)c;
+        int length = 0;
+        // The scan has no upper bound, so the pointer must reference a zero-terminated byte
+        // sequence or the loop reads past the allocation.
+        while (true) {
+            if (cPtr[length] == 0)
+                break;
+            length++;
+        }
+        // check if there is a string to convert at all
+        if (length == 0)
+            return string.Empty;
+        // The static buffer is shared by every instance, so both the copy and the decode stay
+        // inside the lock; decoding after release could read bytes another thread has already
+        // overwritten.
+        lock (s_lock) {
+            // create more buffer size if needed
+            if (s_buffer.Length < (length)) GrowBuffer(length);
+            // bulk-copy these bytes
+            Marshal.Copy((IntPtr)c, s_buffer, 0, length);
+            // convert and return
+            return Encoding.UTF8.GetString(s_buffer, 0, length);
+        }
+    }
+
+    // grow buffer to fit size
+    private static void GrowBuffer(int length) {
+        int newSize = s_buffer.Length;
+        // The buffer grows in fixed steps from its current size, e.g. a 300-byte string with a
+        // 255-byte buffer gives 355. It never shrinks, so one long string keeps the larger array
+        // for the process lifetime.
+        while (newSize < length) {
+            newSize += BufferGrowStep;
+        }
+        // The old contents are dropped; this is harmless only because the copy that follows
+        // rewrites the whole range in use.
+        s_buffer = new byte[newSize];
+    }
+}
+
+#endregion

@@ -1,0 +1,285 @@
+using System;
+using System.Collections.Generic;
+
+/// <summary>
+/// Wraps one element's property dictionary and builds child elements recursively from its
+/// "Elements" list.
+/// </summary>
+internal sealed class HidElement
+{
+	public const string ElementRefKey = "ElementRefPtr";
+
+	private Dictionary<string, object> elementProperties;
+
+	private HidUsage usage;
+
+	private List<HidElement> children;
+
+	private IntPtr elementRef;
+
+	private readonly bool hasExplicitRange;
+
+	private readonly bool isSpecialRange;
+
+	private long rangeMin;
+
+	private long rangeMax;
+
+	private bool useUnsignedConversion;
+
+	private int unsignedMax;
+
+	private uint reportSize;
+
+	public string Description
+	{
+		get { return usage.DisplayText; }
+	}
+
+	public uint Cookie
+	{
+		get
+		{
+			if (!elementProperties.ContainsKey("ElementCookie")) { return 0U; }
+			return (uint)elementProperties["ElementCookie"];
+		}
+	}
+
+	public HidUsage Usage { get { return usage; } }
+
+	public List<HidElement> Children { get { return children; } }
+
+	public string Name { get { return (string)elementProperties["Name"]; } }
+
+	public bool HasNullState
+	{
+		get { return (bool)elementProperties["HasNullState"]; }
+	}
+
+	public bool HasPreferredState
+	{
+		get { return (bool)elementProperties["HasNullState"]; }
+	}
+
+	public bool IsArray
+	{
+		get { return (bool)elementProperties["IsArray"]; }
+	}
+
+	public bool IsRelative
+	{
+		get { return (bool)elementProperties["IsRelative"]; }
+	}
+
+	public bool IsWrapping
+	{
+		get { return (bool)elementProperties["IsWrapping"]; }
+	}
+
+	public long MaxValue
+	{
+		get { return (!hasExplicitRange && !isSpecialRange) ? ((long)elementProperties["Max"]) : rangeMax; }
+	}
+
+	public long MinValue
+	{
+		get { return (!hasExplicitRange && !isSpecialRange) ? ((long)elementProperties["Min"]) : rangeMin; }
+	}
+
+	public uint ReportSize
+	{
+		get { return (uint)elementProperties["ReportSize"]; }
+	}
+
+	public IntPtr ElementRef
+	{
+		get { return elementRef; }
+	}
+
+	public bool HasExplicitRange { get { return hasExplicitRange; } }
+
+	public bool IsSpecialRange { get { return isSpecialRange; } }
+
+	public HidElement(Dictionary<string, object> properties)
+	{
+		elementProperties = properties;
+		uint num = Rewired.Utils.CollectionTools.GetDictionaryValueSafe<uint>(elementProperties, "UsagePage");
+		uint num2 = Rewired.Utils.CollectionTools.GetDictionaryValueSafe<uint>(elementProperties, "Usage");
+		usage = new HidUsage((ushort)num, (ushort)num2);
+		if (properties.ContainsKey(ElementRefKey))
+		{
+			elementRef = (IntPtr)properties[ElementRefKey];
+		}
+		if (elementProperties.ContainsKey("Elements"))
+		{
+			List<object> list = (List<object>)elementProperties["Elements"];
+			children = FromDictionaries(list);
+		}
+		else
+		{
+			children = new List<HidElement>();
+		}
+		// reportSize must be set before the range checks below, which read it; unsignedMax stays 0
+		// for sizes of 0 or 32 and above.
+		reportSize = ReportSize;
+		if (reportSize > 0 && reportSize < 32)
+		{
+			// Example: a 10-bit report gives unsignedMax 1024, so ToUnsigned(-1) returns 1023.
+			unsignedMax = 1 << (int)reportSize;
+		}
+		// Elements whose usage needs no override keep the dictionary Min and Max, which MinValue
+		// and MaxValue then read directly.
+		if (!ShouldOverrideRange((ushort)num, (ushort)num2, out isSpecialRange))
+		{
+			return;
+		}
+		// ComputeRange runs while both range flags are still false, so MinValue and MaxValue read
+		// the raw dictionary values here.
+		ComputeRange();
+		if (!isSpecialRange)
+		{
+			hasExplicitRange = true;
+		}
+	}
+
+	public static List<HidElement> FromDictionaries(List<object> a)
+	{
+		List<HidElement> list = new List<HidElement>();
+		for (int i = 0; i < a.Count; i++)
+		{
+			Dictionary<string, object> properties = (Dictionary<string, object>)a[i];
+			HidElement item = new HidElement(properties);
+			list.Add(item);
+		}
+		return list;
+	}
+
+	public Dictionary<string, object> Properties
+	{
+		get { return elementProperties; }
+	}
+
+	public string PassThrough(string a) { return a; }
+
+	/// <summary>
+	/// Only adds unsignedMax to negatives when ComputeRange replaced a degenerate range; otherwise
+	/// the value passes through unchanged.
+	/// </summary>
+	public int ToUnsigned(int a)
+	{
+		if (useUnsignedConversion)
+		{
+			if (a < 0)
+			{
+				a += unsignedMax;
+			}
+		}
+		return a;
+	}
+
+	/// <summary>
+	/// The first argument labels this element and the second is the indent, which grows by four
+	/// spaces per nesting level.
+	/// </summary>
+	public string DescribeTree(string a, string b)
+	{
+		string text = a + ":\n" + b + "DDHidElement:\n" + b + "usagePage = " + Usage.UsagePage + "\n" + b + "usage = " + Usage.UsageName + "\n" + b + "cookie = " + Cookie + "\n" + b + "name = " + Name + "\n" + b + "hasNullState = " + HasNullState + "\n" + b + "hasPreferredState = " + HasPreferredState + "\n" + b + "isArray = " + IsArray + "\n" + b + "isRelative = " + IsRelative + "\n" + b + "isWrapping = " + IsWrapping + "\n" + b + "maxValue = " + MaxValue + "\n" + b + "minValue = " + MinValue + "\n" + b + "elementRef = " + ElementRef + "\n" + b + "bitSize = " + ReportSize + "\n" + b + "unsignedMax = " + unsignedMax + "\n";
+		int num = 0;
+		foreach (HidElement child in children)
+		{
+			text = text + child.DescribeTree(b + "Child element [" + num + "]", b + "    ");
+			num++;
+		}
+		return text;
+	}
+
+	public override string ToString()
+	{
+		string text = "";
+		text = text + "DDHidElement:\nusagePage = " + Usage.UsagePage + "\nusage = " + Usage.UsageName + "\ncookie = " + Cookie + "\nname = " + Name + "\nhasNullState = " + HasNullState + "\nhasPreferredState = " + HasPreferredState + "\nisArray = " + IsArray + "\nisRelative = " + IsRelative + "\nisWrapping = " + IsWrapping + "\nmaxValue = " + MaxValue + "\nminValue = " + MinValue + "\nelementRef = " + ElementRef + "\nbitSize = " + ReportSize + "\nunsignedMax = " + unsignedMax + "\n";
+		foreach (HidElement child in children)
+		{
+			text += "\n";
+			text += child.ToString();
+		}
+		return text;
+	}
+
+	private bool ShouldOverrideRange(ushort a, ushort b, out bool f)
+	{
+		f = false;
+		if (!HidUsageFilter.IsExplicitRangeUsage(a, b))
+		{
+			return CheckSpecialRange(a, b, out f);
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// One-bit elements never get a special range.
+	/// </summary>
+	private bool CheckSpecialRange(ushort a, ushort b, out bool f)
+	{
+		f = false;
+		if (reportSize <= 1)
+		{
+			return false;
+		}
+		f = HidUsageFilter.IsSpecialRangeUsage(Usage.UsagePage, Usage.UsageId);
+		return f;
+	}
+
+	private void ComputeRange()
+	{
+		// A reversed range, or one spanning fewer than three values, is treated as unusable and
+		// replaced by the full unsigned span of the report size.
+		if (MinValue > MaxValue || MaxValue - MinValue < 2)
+		{
+			if (ReportSize > 1 && ReportSize < 32)
+			{
+				// Example: ReportSize 8 gives rangeMin 0 and rangeMax 255.
+				int num = 1 << (int)ReportSize;
+				rangeMin = 0L;
+				rangeMax = num - 1;
+			}
+			else
+			{
+				rangeMin = 0L;
+				// Sizes of 32 bits and above, or of one bit or less, fall back to a 16-bit span.
+				rangeMax = 65535L;
+			}
+			useUnsignedConversion = true;
+			return;
+		}
+		rangeMin = MinValue;
+		rangeMax = MaxValue;
+	}
+
+	/// <summary>
+	/// Orders by usage page first, then by usage id, for use as a sort comparison.
+	/// </summary>
+	public static int CompareUsage(HidElement a, HidElement b)
+	{
+		uint usagePage = a.Usage.UsagePage;
+		uint usageId = a.Usage.UsageId;
+		uint usagePage2 = b.Usage.UsagePage;
+		uint usageId2 = b.Usage.UsageId;
+		if (usagePage < usagePage2)
+		{
+			return -1;
+		}
+		if (usagePage > usagePage2)
+		{
+			return 1;
+		}
+		if (usageId < usageId2)
+		{
+			return -1;
+		}
+		if (usageId > usageId2)
+		{
+			return 1;
+		}
+		return 0;
+	}
+}

@@ -168,8 +168,8 @@ public class AIZone : MonoBehaviour
         SpriteRenderer spriteRenderer = PT2.director.name_transform_map["song_statue"].GetComponent<SpriteRenderer>();
         // The second lerp starts after a delay of one second, so the statue tints cyan for one
         // second and then fades back to white over the next.
-        PT2.juicer.J_ColorLerp(spriteRenderer, false, new Color?(spriteRenderer.color), GL.C_HexToColor("00FBFF", 191), 1f, 0f, LeanTweenType.linear, null, false, 1f);
-        PT2.juicer.J_ColorLerp(spriteRenderer, false, new Color?(GL.C_HexToColor("00FBFF", 191)), Color.white, 1f, 1f, LeanTweenType.linear, null, false, 1f);
+        PT2.juicer.J_ColorLerp(spriteRenderer, false, spriteRenderer.color, GL.C_HexToColor("00FBFF", 191), 1f, 0f, LeanTweenType.linear, null, false, 1f);
+        PT2.juicer.J_ColorLerp(spriteRenderer, false, GL.C_HexToColor("00FBFF", 191), Color.white, 1f, 1f, LeanTweenType.linear, null, false, 1f);
         PT2.juicer.J_ShakeAdvanced(spriteRenderer.transform, spriteRenderer.transform.position, 1f, 0.03125f, 0, true, LeanTweenType.linear, null, 0f, true);
         if (PT2.director.name_transform_map.ContainsKey("statue_white"))
         {

@@ -440,7 +440,7 @@ public class AONCLogic : MonoBehaviour, IOwnHurtbox
         // Create looping audio file
         LoopingAudioLogic campfire_audio = PT2.sound_g.RequestLoopingAudioObj();
         campfire_audio.Follow(campfireGraphictransform);
-        campfire_audio.SetUp(true, 214, play_theme: true, delay_for_reattempt: 0, fixed_minimum_pitch: 0.95f, fixed_maximum_pitch: 1.0f, fixed_distance: 30, do_not_affect_metromode: true);
+        campfire_audio.SetUp(true, 214, null, loop_audio: true, max_distance: 30f);
         campfire_audio.AdjustVolumeGradually(1, 0.01f);
 
         // Only this piece is looked up safely; the light keeps its own z.

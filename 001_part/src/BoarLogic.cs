@@ -1087,7 +1087,7 @@ public class BoarLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInterfa
         float GRAV = -20f;
         
         ProjectileLogic debris_ = PT2.item_gen.SummonProjectile(new Vector3(_transform.position.x - 1.25f, _transform.position.y - 0.25f, 0f));  
-        debris_.SetProjectileType(_type == BOAR_TYPE.PLANT ? ProjectileLogic.PROJECTILE_TYPE.P1_ARBOAR_DEBRIS : ProjectileLogic.PROJECTILE_TYPE.P1_BOAR_DEBRIS);
+        debris_.SetProjectileType(_type == BOAR_TYPE.PLANT ? ProjectileLogic.PROJECTILE_TYPE.P1_ARBOAR_ROCK : ProjectileLogic.PROJECTILE_TYPE.P1_BOAR_ROCK);
         Vector2 vel = _fling_debris_high ? new Vector2(-4f, 12f) : new Vector2(-7f, 6f);
         debris_.SetMovement( ProjectileLogic.PROJECTILE_MOVE.GRAVITY_THROWN,
                                 vel,
@@ -1095,7 +1095,7 @@ public class BoarLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInterfa
                                 0f, GRAV, true, 15f, 0f);
         
         debris_ = PT2.item_gen.SummonProjectile(new Vector3(_transform.position.x + 1.25f, _transform.position.y - 0.25f, 0f)); 
-        debris_.SetProjectileType(_type == BOAR_TYPE.PLANT ? ProjectileLogic.PROJECTILE_TYPE.P1_ARBOAR_DEBRIS : ProjectileLogic.PROJECTILE_TYPE.P1_BOAR_DEBRIS);
+        debris_.SetProjectileType(_type == BOAR_TYPE.PLANT ? ProjectileLogic.PROJECTILE_TYPE.P1_ARBOAR_ROCK : ProjectileLogic.PROJECTILE_TYPE.P1_BOAR_ROCK);
         vel = _fling_debris_high ? new Vector2(4f, 12f) : new Vector2(7f, 6f);
         debris_.SetMovement( ProjectileLogic.PROJECTILE_MOVE.GRAVITY_THROWN,
                                 vel,

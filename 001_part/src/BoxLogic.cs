@@ -1441,7 +1441,7 @@ public class BoxLogic : MonoBehaviour {
 	};
 
 	//The main shit
-	public void MasterSetWhat(WHAT lift_type, string object_code, string destroyed_GIS, bool override_sprite_material = false, bool use_all_bright = false, int custom_hp = 0) {
+	public void MasterSetWhat(WHAT lift_type, string object_code = null, string destroyed_GIS = null, bool override_sprite_material = false, bool use_all_bright = false, int custom_hp = 0) {
 		this._what = lift_type;
 		// Every kind starts at sorting order 55. Only the gale bomb changes it below.
 		this._sprite.sortingOrder = 55;

@@ -95,7 +95,7 @@ public class CustomParticleLogic : MonoBehaviour
 
     public void SetRenderProperties(int sort_layer,
                                     int sort_number,
-                                    bool use_adaptive_light)
+                                    bool use_adaptive_light = false)
     {
         //an additional step into prepping rendering properties (typically for animations)
         sprite.sortingLayerID = sort_layer;
@@ -227,7 +227,7 @@ public class CustomParticleLogic : MonoBehaviour
                                        Vector3 max_scale,
                                        float start_time_in_simulation,
                                        Vector3 gravity_displacement,
-                                       int tween_type)
+                                       int tween_type = 0)
     {
         //Sets up tweening motion for this particle. The motion is updated myself in a switch statement.
         _using_custom_motion = true;                        //we're overriding mechanic motion

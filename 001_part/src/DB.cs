@@ -109,7 +109,7 @@ public static class DB
     <>                LOAD DIALOGS                                                                       <>
     <><><><><><><><><><><><><><><><><><><><><><><><><><><> */
 
-    public static void LoadGameData(bool load_pho2_data)
+    public static void LoadGameData(bool load_pho2_data = false)
     {
         PT2.save_file.UnpackSettings();
         PT2.director.SwapAllFonts();

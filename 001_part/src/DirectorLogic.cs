@@ -621,7 +621,7 @@ public class DirectorLogic : MonoBehaviour
   /// Entry point for a scene line. Field 0 of a DB line holds the commands and field 1 the text,
   /// split on CSV_SEPERATOR.
   /// </summary>
-  public void StartCommand(int speech_id, Transform npc_transform, bool take_control_away=true)
+  public void StartCommand(int speech_id, Transform npc_transform = null, bool take_control_away=true)
   {
     HACK_ME_OUT = false;
     is_directing = take_control_away;

@@ -61,7 +61,7 @@ public class FruitLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IGaleJumpable
     /// duri, 1/4 cacti bomb V1/V2, 2 wrecker, 3 tumble weed, 5 moon fruit, 6 kobold, 7 dekea. Any
     /// other value throws.
     /// </summary>
-    public void Initialize(int fruit_profile, string instruction, string object_code, string destroyed_GIS, DIRECTION dir = DIRECTION.NONE)
+    public void Initialize(int fruit_profile, string instruction = null, string object_code = null, string destroyed_GIS = null, DIRECTION dir = DIRECTION.NONE)
     {
         _instruction = instruction;
         _object_code = object_code;
@@ -805,7 +805,7 @@ public class FruitLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IGaleJumpable
                     }
 
                     ProjectileLogic proj = PT2.item_gen.SummonProjectile(GL.M_GetPointOnCircle(_transform.position, 0.5f, angle));
-                    proj.SetProjectileType(_fruit_type == FRUIT_TYPE.CACTI_BOMB_V2 ? ProjectileLogic.PROJECTILE_TYPE.SPINE_FAST : ProjectileLogic.PROJECTILE_TYPE.SPINE);
+                    proj.SetProjectileType(_fruit_type == FRUIT_TYPE.CACTI_BOMB_V2 ? ProjectileLogic.PROJECTILE_TYPE.P1_MUTANT_DART : ProjectileLogic.PROJECTILE_TYPE.P1_CACTI_DART);
                     proj.SetMovement(ProjectileLogic.PROJECTILE_MOVE.STRAIGHT, 20f * GL.M_AngleToVector2(angle, 1f), angle, angle, 0f, true);
                 }
 

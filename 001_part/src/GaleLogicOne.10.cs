@@ -339,7 +339,7 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
 
             case "CROSSBOW_SPLIT":
                 _spread_bolts = !_spread_bolts;
-                PT2.gale_interacter.DisplaySymbolAboveHead(_spread_bolts ? DamageNumberLogic.SYMBOL.DOUBLE_ARROW : DamageNumberLogic.SYMBOL.HALF_ARROW, DamageNumberLogic.DISPLAY_STYLE.HOVER, true).MOD_SetNewVelocity(Vector3.up).MOD_AddDuration(-0.25f).MOD_SetGoalScaleSize(1);
+                PT2.gale_interacter.DisplaySymbolAboveHead(_spread_bolts ? DamageNumberLogic.SYMBOL.SHOT_MODE_SPREAD : DamageNumberLogic.SYMBOL.SHOT_MODE_STRAIGHT, DamageNumberLogic.DISPLAY_STYLE.HOVER, true).MOD_SetNewVelocity(Vector3.up).MOD_AddDuration(-0.25f).MOD_SetGoalScaleSize(1);
                 PT2.sound_g.PlayGlobalCommonSfx(CSFX.XS_TITLE_HARP_A, 1, _spread_bolts ? .8f : 1.2f, 1);
                 break;
 
@@ -497,7 +497,7 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
                 _shooting_kobold_missile = !_shooting_kobold_missile;
 
                 // Above head juicy change
-                PT2.gale_interacter.DisplaySymbolAboveHead(_shooting_kobold_missile ? DamageNumberLogic.SYMBOL.UP_ARROW : DamageNumberLogic.SYMBOL.DOWN_ARROW, DamageNumberLogic.DISPLAY_STYLE.HOVER, true).MOD_SetNewVelocity(Vector3.up).MOD_AddDuration(-0.25f).MOD_SetGoalScaleSize(1);
+                PT2.gale_interacter.DisplaySymbolAboveHead(_shooting_kobold_missile ? DamageNumberLogic.SYMBOL.ARROW_UP : DamageNumberLogic.SYMBOL.ARROW_DOWN, DamageNumberLogic.DISPLAY_STYLE.HOVER, true).MOD_SetNewVelocity(Vector3.up).MOD_AddDuration(-0.25f).MOD_SetGoalScaleSize(1);
                 PT2.sound_g.PlayGlobalCommonSfx(CSFX.XS_TITLE_HARP_A, 1, _shooting_kobold_missile ? 1.2f : .8f, 1);
                 break;
 

@@ -204,7 +204,7 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
 
       case GALE_STATE.GRAB:
         PT2.sound_g.PlayGlobalCommonSfx(246, 1, GL.M_RandomPitch(1f, 0.1f), 0);
-        PT2.juicer.J_ScaleSineWobbleAdvanced(_sprite_transform, Vector3.one, 0.25f, 0.15f, 1, start_direction: 0);
+        PT2.juicer.J_ScaleSineWobbleAdvanced(_sprite_transform, Vector3.one, 0.25f, 0.15f, 1, xy_x_y: 0);
         _anim.SetInteger(anim_state, 46);
         time_to_lift = 0;
         StateFn = _STATE_Grab;
@@ -218,7 +218,7 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
         {
           if (_liftable_mover._logic.weight >= 4)
           {
-            PT2.juicer.J_ScaleSineWobbleAdvanced(_sprite_transform, Vector3.one, 0.35f, 0.15f, 1, start_direction: 0); _anim.SetInteger(anim_state, 107);
+            PT2.juicer.J_ScaleSineWobbleAdvanced(_sprite_transform, Vector3.one, 0.35f, 0.15f, 1, xy_x_y: 0); _anim.SetInteger(anim_state, 107);
           }
           else { _anim.SetInteger(anim_state, 40); }
 
@@ -237,7 +237,7 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
           _anim.SetInteger(anim_state, 115);
           // Short lock before the carry state accepts input.
           _wait_time = -0.25f;
-          PT2.juicer.J_ScaleSineWobbleAdvanced(_sprite_transform, Vector3.one, 0.25f, 0.15f, 1, start_direction: 0);
+          PT2.juicer.J_ScaleSineWobbleAdvanced(_sprite_transform, Vector3.one, 0.25f, 0.15f, 1, xy_x_y: 0);
           PT2.sound_g.PlayGlobalCommonSfx(227, 1, GL.M_RandomPitch(1.0f, 0.1f), 0);
           StateFn = _STATE_Carrying;
         }
@@ -274,7 +274,7 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
         PT2.juicer.J_DisplaceTween(_liftable_mover._logic._sprite.transform, new Vector3(old_position.x - _liftable_mover._liftable_transform.position.x, old_position.y - _liftable_mover._liftable_transform.position.y, 0), 0.2f, LeanTweenType.easeOutQuad, 0, true);
 
         _anim.SetInteger(anim_state, 128);
-        PT2.juicer.J_ScaleSineWobbleAdvanced(_sprite_transform, Vector3.one, 0.25f, 0.15f, 1, start_direction: 0);
+        PT2.juicer.J_ScaleSineWobbleAdvanced(_sprite_transform, Vector3.one, 0.25f, 0.15f, 1, xy_x_y: 0);
         PT2.sound_g.PlayGlobalCommonSfx(227, 1, GL.M_RandomPitch(0.7f, 0.1f), 0);
         StateFn = _STATE_MovingLiftable;
         break;

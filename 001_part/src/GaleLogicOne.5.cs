@@ -538,7 +538,7 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
 			} else {
 				PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, _transform.position, 1, Vector2.one, DIRECTION.UP);
 
-				PT2.camera_control.ActionShake(boom:0.125f, wiggle:0.0625f, override_priority:true);
+				PT2.camera_control.ActionShake(0.125f, 0.0625f, player_shake:true);
 				PT2.sound_g.PlayGlobalCommonSfx(139, 1f, GL.M_RandomPitch(1f, 0.1f), 0);
 				// Stored landing damage is dealt once as an enemy-facing hitbox angled the way the
 				// character moves, then cleared.

@@ -16,7 +16,7 @@ IGaleScript, IOwnHurtbox, IOwnHitbox, IScriptActionMoveable, IMessageInterface
 
     ProjectileLogic plog = PT2.item_gen.SummonProjectile(_transform.position);
     PT2.sound_g.PlayGlobalCommonSfx(6, 1f, GL.M_RandomPitch(1.1f, 0.1f));
-    plog.SetProjectileType(shooting_slingshot_ex ? ProjectileLogic.PROJECTILE_TYPE.SLINGSHOT_EX : ProjectileLogic.PROJECTILE_TYPE.SLINGSHOT);
+    plog.SetProjectileType(shooting_slingshot_ex ? ProjectileLogic.PROJECTILE_TYPE.P1_SLING_ROCK_2 : ProjectileLogic.PROJECTILE_TYPE.P1_SLING_ROCK);
     // The speed vector is scaled so its components sum to 1 before being multiplied, giving 21 for
     // EX and 18 for the normal shot.
     plog.SetMovement(ProjectileLogic.PROJECTILE_MOVE.GRAVITY_THROWN, 
@@ -76,8 +76,8 @@ IGaleScript, IOwnHurtbox, IOwnHitbox, IScriptActionMoveable, IMessageInterface
     ProjectileLogic plog = PT2.item_gen.SummonProjectile(spawn_pos);
     plog.SetProjectileType(
       shooting_crossbow_ex ? 
-      ProjectileLogic.PROJECTILE_TYPE.CROSSBOW_EX : 
-      ProjectileLogic.PROJECTILE_TYPE.CROSSBOW); 
+      ProjectileLogic.PROJECTILE_TYPE.P1_GALE_ARROW_2 : 
+      ProjectileLogic.PROJECTILE_TYPE.P1_GALE_ARROW); 
     
     Vector2 speed = GL.M_AngleToVector2(angle, STAMINA_ACTION_LIMIT);
 

@@ -401,7 +401,7 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
     {
         return _transform;
     }
-    public GameObject GetGaleObject(GALE_OBJ_REQ gale_obj_request) //responds to the Give system to let it know what item to pass
+    public GameObject GetGaleObject(GALE_OBJ_REQ gale_obj_request = GALE_OBJ_REQ.GAME_OBJ) //responds to the Give system to let it know what item to pass
     {
         switch(gale_obj_request)
         {

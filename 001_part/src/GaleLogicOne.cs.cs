@@ -187,7 +187,7 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
                 // SET_GALE_MODE must be able to bring it back.
                 if (!enabled) enabled = true;
                 _aim_reticule_trans.gameObject.SetActive(false);
-                if (_gale_state_on_level_load == GALE_MODE.ACTIVE)
+                if (_gale_state_on_level_load == GALE_MODE.DEFAULT)
                 {
                     _hurtbox.Activate(true);
                     _GoToState(GALE_STATE.DEFAULT);

@@ -106,6 +106,67 @@ public enum GALE_OBJ_REQ
 };
 
 /// <summary>
+/// Yes/no questions other scripts ask the player through QueryStatus. The ACCESS_* ones report
+/// abilities granted by equipment.
+/// </summary>
+public enum GALE_QUERY_STATUS
+{
+    ON_GROUND,
+    IN_PAIN,
+    IS_ALIVE,
+    IS_TIED_UP,
+    IS_COOKING,
+    IS_EATING,
+    IS_SLEEPING,
+    IS_FISHING,
+    IS_FISHING_FIGHTING,
+    IS_PLAYING_OCARINA,
+    IS_CARRYING_LIFTABLE,
+    LURE_IS_FREE,
+    OUT_OF_STAMINA,
+    NEARLY_OUT_OF_STAMINA,
+    IS_COMBO_DEVOURED,
+    IN_WATER,
+    STANDING_ON_OWP,
+    CAN_SHOW_INTERACT_SIGNS,
+    IN_MAP_MODE,
+    IS_GOD_MODE,
+    ACCESS_INSTANT_EAT,
+    ACCESS_ATTACK_STAMINA,
+    ACCESS_COMBO_GUARD,
+    ACCESS_COOKING_HALF,
+    ACCESS_FISHING_NORM,
+    ACCESS_BUBBLE_TILT,
+    ACCESS_SCREEN_SHAKE,
+    ACCESS_MESSAGE,
+    ACCESS_ENERGY,
+    ACCESS_TYPE_B_CHARGE,
+    ACCESS_NO_DMG_DEGRADE
+}
+
+/// <summary>
+/// Numbers other scripts read from the player through QueryFloat.
+/// </summary>
+public enum GALE_QUERY_FLOAT
+{
+    STANDING_HEIGHT,
+    VX,
+    VY
+}
+
+/// <summary>
+/// How the player reacts after landing on an IGaleJumpable (InformGaleOfJumpRxn).
+/// </summary>
+public enum GALE_JUMP_RXN
+{
+    NOTHING,
+    BOUNCE_FREE,
+    BOUNCE_FREE_LIMITED,
+    BOUNCE_REPELLED,
+    RECEIVE_INJURY
+}
+
+/// <summary>
 /// Numbered 0 to 9 in declaration order.
 /// </summary>
 public enum GALE_PALETTE_GROUP

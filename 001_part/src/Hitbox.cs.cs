@@ -668,7 +668,7 @@ public class Hitbox : MonoBehaviour
         Activate(hitbox_duration);
     }
 
-    public void SetColliderSize(bool is_box, float width, float height, Vector2 offset)
+    public void SetColliderSize(bool is_box, float width, float height, Vector2 offset = default(Vector2))
     {
         if (is_box)
         {

@@ -37,6 +37,8 @@ public class Hurtbox : MonoBehaviour
         LIFT_METAL_W,
         LIFT_CERAMIC_S,
         LIFT_CERAMIC_L,
+        FORCE_FIELD_ORANGE_SMALL,
+        IRON,
     }
     /// <summary>
     /// Outcome of a hit. The same type is used for the report to the damaged side and for the
@@ -109,7 +111,7 @@ public class Hurtbox : MonoBehaviour
         }
     }
 
-    public void SetColliderSize(Vector2 size, Vector2 offset)
+    public void SetColliderSize(Vector2 size, Vector2 offset = default(Vector2))
     {
         // Resizing or activating always turns the effects-only mode back off.
         ipeas_only = false;
@@ -130,7 +132,7 @@ public class Hurtbox : MonoBehaviour
     /// Hurting is turned on or off by switching the object's layer. The delayed calls set the layer
     /// later, so a deactivate call with the shorter delay can run before the activate call.
     /// </summary>
-    public void Activate(bool allow_hurting, float activate_in_N_secs = 0f, float deactivate_in_N_secs = 0f)
+    public void Activate(bool allow_hurting = true, float activate_in_N_secs = 0f, float deactivate_in_N_secs = 0f)
     {
         ipeas_only = false;
 
@@ -356,15 +358,15 @@ public class Hurtbox : MonoBehaviour
     /// If either material is NONE, no effect plays at all. Any other pair has to be present in the
     /// loaded map, or the lookup throws an exception.
     /// </summary>
-    public static void IPEAS(Vector3 collision_point, bool target_defeated, HURTBOX_MATERIAL hurtbox_material, Hitbox.HITBOX_MATERIAL hitbox_material, string color = null)
+    public static void IPEAS(Vector3 world_point, bool is_destroyed, HURTBOX_MATERIAL h_mat, Hitbox.HITBOX_MATERIAL b_mat, string field = null)
     {
         // important for player-based ipeas!!!
-        if (hurtbox_material == HURTBOX_MATERIAL.NONE || hitbox_material == Hitbox.HITBOX_MATERIAL.NONE)
+        if (h_mat == HURTBOX_MATERIAL.NONE || b_mat == Hitbox.HITBOX_MATERIAL.NONE)
         {
             return;
         }
 
-        string material_key = hitbox_material.ToString() + hurtbox_material.ToString();
+        string material_key = b_mat.ToString() + h_mat.ToString();
         string material_cmds = _ipeas_map[material_key];
 
         // A cell is either a single command list, or exactly three parts split by '#': always, on
@@ -388,7 +390,7 @@ public class Hurtbox : MonoBehaviour
                 material_cmds = string.Empty;
             }
 
-            int indx_to_use = target_defeated ? 2 : 1;
+            int indx_to_use = is_destroyed ? 2 : 1;
             if (!string.IsNullOrEmpty(sanity_check[indx_to_use]))
             {
                 if (is_first_used)
@@ -416,17 +418,17 @@ public class Hurtbox : MonoBehaviour
             {
                 case "cpart":
                     {
-                        PT2._GIS_HandleCustomParticles(parse_atoms, collision_point, color);
+                        PT2._GIS_HandleCustomParticles(parse_atoms, world_point, field);
                         break;
                     }
                 case "common_sfx":
                     {
-                        PT2._GIS_HandleSfx(parse_atoms, true, collision_point, false);
+                        PT2._GIS_HandleSfx(parse_atoms, true, world_point, false);
                         break;
                     }
                 case "uncommon_sfx":
                     {
-                        PT2._GIS_HandleSfx(parse_atoms, false, collision_point, false);
+                        PT2._GIS_HandleSfx(parse_atoms, false, world_point, false);
                         break;
                     }
                 case "action_shake":

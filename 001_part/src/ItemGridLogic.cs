@@ -234,7 +234,7 @@ public class ItemGridLogic : MonoBehaviour
 
     _cursor_in_left_pane = true;
     _cursor_index = 0;
-    if (summon_style == MenuLogic.SUMMON_STYLE.MENU_ENTRY)
+    if (summon_style == MenuLogic.SUMMON_STYLE.FROM_NOTHING)
     {
       _ideal_left_pane_pos = _left_pane_anchor = new Vector3(-6.9f, 2.6f, 0f);
       _ideal_right_pane_pos = _right_pane_anchor = new Vector3(-0.4f, 2.6f, 0f);

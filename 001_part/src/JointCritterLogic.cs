@@ -403,7 +403,7 @@ public class JointCritterLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface
 
     private bool _P1_SpeedBagAttackResult(Hurtbox.AttackResult attack_result)
     {
-        if (attack_result.atk_class == Hurtbox.ATTACK_CLASS.LIGHT)
+        if (attack_result.HasAttackEffect(Hitbox.ATK_EFFECT.LIGHT))
         {
             PT2.GIS_ProcessInstructions(PT2.level_builder._GIS_PAK_instruction_map[1], Vector3.zero);
             hp = 1;

@@ -114,18 +114,18 @@ public class JuiceEngine: MonoBehaviour {
         var jSL = GetNewJSL();
         // Two sine phase units are used per iteration, so num_iterations 2 gives an end value of
         // 4; the start offset is 0 and the end scale is Vector3.one.
-        jSL.SetScaleSineTween(graphic_transform, duration, 0, 0f, 2f*num_iterations, stretch_add, converge_to_zero: true, base_scale: Vector3.one, tween_type: tween_type, complete_callback: complete_callback, use_anchor_sin_mode: true, add_initial_delay: add_initial_delay);
+        jSL.SetScaleSineTween(graphic_transform, duration, 0, 0f, 2f*num_iterations, stretch_add, converge_to_zero: true, base_scale: Vector3.one, tween_type: tween_type, complete_callback: complete_callback, time_dependent: true, add_initial_delay: add_initial_delay);
     }
 
     public void J_TimeFree_ScaleSineWobble(Transform graphic_transform, Vector3 base_scale, float duration = 0.25f, float stretch_add = 0.15f, int num_iterations = 2, int xy_x_y = 0, bool converge_to_zero = true, LeanTweenType tween_type = LeanTweenType.linear, System.Action complete_callback = null, float tween_offset = 0f, float add_initial_delay = 0f) {
         var jSL = GetNewJSL();
         // The end phase is counted from tween_offset, so an offset of 0.5 with 3 iterations runs
         // from 0.5 to 6.5.
-        jSL.SetScaleSineTween(graphic_transform, duration, xy_x_y, tween_offset, tween_offset + 2f*num_iterations, stretch_add, converge_to_zero, base_scale, tween_type: tween_type, use_anchor_sin_mode: false, complete_callback: complete_callback, add_initial_delay: add_initial_delay);
+        jSL.SetScaleSineTween(graphic_transform, duration, xy_x_y, tween_offset, tween_offset + 2f*num_iterations, stretch_add, converge_to_zero, base_scale, tween_type: tween_type, time_dependent: false, complete_callback: complete_callback, add_initial_delay: add_initial_delay);
     }
     public void J_ScaleSineWobbleAdvanced(Transform graphic_transform, Vector3 base_scale, float duration = 0.25f, float stretch_add = 0.15f, int num_iterations = 2, int xy_x_y = 0, bool converge_to_zero = true, LeanTweenType tween_type = LeanTweenType.linear, System.Action complete_callback = null, float tween_offset = 0f, float add_initial_delay = 0f) {
         var jSL = GetNewJSL();
-        jSL.SetScaleSineTween(graphic_transform, duration, xy_x_y, tween_offset, tween_offset + 2f*num_iterations, stretch_add, converge_to_zero, base_scale, tween_type: tween_type, complete_callback: complete_callback, use_anchor_sin_mode: true, add_initial_delay: add_initial_delay);
+        jSL.SetScaleSineTween(graphic_transform, duration, xy_x_y, tween_offset, tween_offset + 2f*num_iterations, stretch_add, converge_to_zero, base_scale, tween_type: tween_type, complete_callback: complete_callback, time_dependent: true, add_initial_delay: add_initial_delay);
     }
 
     public void J_ShakeZero(Transform target_transform, float duration = 0.25f, float shake_intensity = 0.0625f, LeanTweenType tween_type = LeanTweenType.linear, System.Action complete_callback = null) {
@@ -135,7 +135,7 @@ public class JuiceEngine: MonoBehaviour {
         jSL.SetShakeTween(target_transform , duration, shake_intensity, 0, Vector3.zero, false, LeanTweenType.linear, 0f, true, complete_callback);
     }
 
-    public void J_ShakeAdvanced(Transform target_transform, Vector3 anchor_point, float duration = 0.25f, float shake_intensity = 0.0625f,int xy_x_y = 0, bool slow_shake = false, LeanTweenType tween_type = LeanTweenType.linear, System.Action complete_callback = null, float add_initial_delay = 0, bool time_dependent = true) {
+    public void J_ShakeAdvanced(Transform target_transform, Vector3 anchor_point = default(Vector3), float duration = 0.25f, float shake_intensity = 0.0625f,int xy_x_y = 0, bool slow_shake = false, LeanTweenType tween_type = LeanTweenType.linear, System.Action complete_callback = null, float add_initial_delay = 0, bool time_dependent = true) {
         var jSL = GetNewJSL();
         // The shake here also ignores tween_type and passes linear.
         jSL.SetShakeTween(target_transform, duration, shake_intensity, xy_x_y, anchor_point, slow_shake, LeanTweenType.linear, add_initial_delay, time_dependent, complete_callback);
@@ -208,21 +208,21 @@ public class JuiceEngine: MonoBehaviour {
         var jSL = GetNewJSL();
         // This rotation uses a zero anchor and always converges to zero, as with
         // J_RotateSineWobble.
-        jSL.SetRotateBackForthTween(target_transform, duration, 0f, 0f+2f*num_iterations, rotate_amt, rotate_clockwise, true, Vector3.zero, tween_type: tween_type, use_anchor_sin_mode: true, complete_callback: complete_callback, add_initial_delay: add_initial_delay);
+        jSL.SetRotateBackForthTween(target_transform, duration, 0f, 0f+2f*num_iterations, rotate_amt, rotate_clockwise, true, Vector3.zero, tween_type: tween_type, time_dependent: true, complete_callback: complete_callback, add_initial_delay: add_initial_delay);
     }
 
     public void J_TimeFree_RotateSineWobble(Transform target_transform, Vector3 anchor_rotation, float duration = 1f, float rotate_amt = 20f, int num_iterations = 2, bool rotate_clockwise = false, bool converge_to_zero = true,LeanTweenType tween_type = LeanTweenType.linear, System.Action complete_callback = null, float add_initial_delay = 0f) {
 
         var jSL = GetNewJSL();
-        jSL.SetRotateBackForthTween(target_transform, duration, 0f, 0f+2f*num_iterations, rotate_amt, rotate_clockwise, converge_to_zero, anchor_rotation, tween_type: tween_type, use_anchor_sin_mode: false, complete_callback: complete_callback, add_initial_delay: add_initial_delay);    }
+        jSL.SetRotateBackForthTween(target_transform, duration, 0f, 0f+2f*num_iterations, rotate_amt, rotate_clockwise, converge_to_zero, anchor_rotation, tween_type: tween_type, time_dependent: false, complete_callback: complete_callback, add_initial_delay: add_initial_delay);    }
     public void J_RotateSineWobbleAdvanced(Transform target_transform, Vector3 anchor_rotation, float duration = 1f, float rotate_amt = 20f, int num_iterations = 2, bool rotate_clockwise = false, bool converge_to_zero = true,LeanTweenType tween_type = LeanTweenType.linear, System.Action complete_callback = null, float add_initial_delay = 0f) {
 
         var jSL = GetNewJSL();
-        jSL.SetRotateBackForthTween(target_transform, duration, 0f, 0f+2f*num_iterations, rotate_amt, rotate_clockwise, converge_to_zero, anchor_rotation, tween_type: tween_type, use_anchor_sin_mode: true, complete_callback: complete_callback, add_initial_delay: add_initial_delay);
+        jSL.SetRotateBackForthTween(target_transform, duration, 0f, 0f+2f*num_iterations, rotate_amt, rotate_clockwise, converge_to_zero, anchor_rotation, tween_type: tween_type, time_dependent: true, complete_callback: complete_callback, add_initial_delay: add_initial_delay);
     }
-    public void J_RotateTween(Transform graphic_transform, float degrees_to_rotate, Vector3 anchor_rotation, float duration = 1f, LeanTweenType tween_type = LeanTweenType.easeOutCirc, System.Action complete_callback = null, bool time_dependent = true) {
+    public void J_RotateTween(Transform graphic_transform, float degrees_to_rotate, Vector3 anchor_rotation = default(Vector3), float duration = 1f, LeanTweenType tween_type = LeanTweenType.easeOutCirc, System.Action complete_callback = null, bool time_dependent = true) {
         var jSL = GetNewJSL();
-        jSL.SetRotateTween(graphic_transform, degrees_to_rotate, anchor_rotation, duration, add_initial_delay:0f, speed:1f,tween_type: tween_type, complete_callback: complete_callback, time_dependent: time_dependent);
+        jSL.SetRotateTween(graphic_transform, degrees_to_rotate, anchor_rotation, duration, tween_start_time:0f, tween_end_time:1f,tween_type: tween_type, complete_callback: complete_callback, time_dependent: time_dependent);
     }
 
 
@@ -271,17 +271,17 @@ public class JuiceEngine: MonoBehaviour {
         var jSL = GetNewJSL();
         // The oper_type values are 0 to play in order, 1 to resume and 2 to stop; resume and stop
         // pass animation id 0.
-        jSL.Set_GIS_AnimateTileInOrderOperation(gis_int_list_string, anim_id_to_play, time_for_animation, oper_type: 0);
+        jSL.Set_GIS_AnimateTileInOrderOperation(gis_int_list_string, anim_id_to_play, time_for_animation, type_of_operation: 0);
     }
 
     public void J_AnimatedTileResume(string gis_int_list_string, float time_for_animation) {
         var jSL = GetNewJSL();
-        jSL.Set_GIS_AnimateTileInOrderOperation(gis_int_list_string, 0, time_for_animation, oper_type: 1);
+        jSL.Set_GIS_AnimateTileInOrderOperation(gis_int_list_string, 0, time_for_animation, type_of_operation: 1);
     }
 
     public void J_AnimatedTileStop(string gis_int_list_string, float time_for_animation) {
         var jSL = GetNewJSL();
-        jSL.Set_GIS_AnimateTileInOrderOperation(gis_int_list_string, 0, time_for_animation, oper_type: 2);
+        jSL.Set_GIS_AnimateTileInOrderOperation(gis_int_list_string, 0, time_for_animation, type_of_operation: 2);
     }
 
     public void J_QueueUp_GIS_Commands(float time_until_execute, string GIS_instruction) {

@@ -92,7 +92,7 @@ public class LightUnitLogic : MonoBehaviour
 	/// The meaning of float_1 to float_4 depends on the behaviour. Setting a behaviour also clears
 	/// any follow target, so call SetFollowTarget after it.
 	/// </summary>
-	public void SetLightBehavior(LightUnitLogic.LIGHT_OBJ_BEHAVIOR behavior, float float_1, float float_2, float float_3, float float_4)
+	public void SetLightBehavior(LightUnitLogic.LIGHT_OBJ_BEHAVIOR behavior, float float_1, float float_2, float float_3, float float_4 = 0f)
 	{
 		this._follow_target_name = null;
 		this._follow_target = null;

@@ -63,7 +63,7 @@ public class MakeShiftOWPLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface
 		_object_code = object_code;
 		_sprite.transform.eulerAngles = Vector3.zero;
 		_sprite.color = Color.white;
-		_hurtbox.Activate(mode: false);
+		_hurtbox.Activate(allow_hurting: false);
 		float num = 0f;
 		float num2 = 0f;
 		switch (profile)
@@ -139,7 +139,7 @@ public class MakeShiftOWPLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface
 		// leaving during the shake still counts the platform as broken.
 		PT2.save_file.OC_Write(_object_code);
 		// _FallingPlatformBreak runs when the shake finishes, after start_break_time.
-		PT2.juicer.J_ShakeAdvanced(_sprite.transform, Vector3.zero, 1f, 0.03125f, 0, mode_chaos: false, LeanTweenType.linear, _FallingPlatformBreak, start_break_time);
+		PT2.juicer.J_ShakeAdvanced(_sprite.transform, Vector3.zero, 1f, 0.03125f, 0, slow_shake: false, LeanTweenType.linear, _FallingPlatformBreak, start_break_time);
 		StateFn = null;
 		// StateFn was cleared above, so only the bridge keeps running a state, emitting dust
 		// during the shake over a span 3 units wide around its centre.
@@ -245,7 +245,7 @@ public class MakeShiftOWPLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface
 		// Shakes at tick 100 as a warning, then shatters at 150.
 		if (_misc_count == 100)
 		{
-			PT2.juicer.J_ShakeAdvanced(_sprite.transform, Vector3.zero, 1f, 0.03125f, 0, mode_chaos: true, LeanTweenType.linear);
+			PT2.juicer.J_ShakeAdvanced(_sprite.transform, Vector3.zero, 1f, 0.03125f, 0, slow_shake: true, LeanTweenType.linear);
 		}
 		if (_misc_count >= 150)
 		{
@@ -258,7 +258,7 @@ public class MakeShiftOWPLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface
 	public void InitializeJavelinOWP()
 	{
 		_platform_type = PLATFORM_TYPE.P1_JAVELIN;
-		_hurtbox.Activate(mode: false);
+		_hurtbox.Activate(allow_hurting: false);
 		_sprite.sprite = PT2.sprite_lib.projectile_sprites[3];
 		_sprite.transform.eulerAngles = Vector3.zero;
 		_SetOwpSize(2f, new Vector2(0f, 0.0625f));

@@ -460,7 +460,7 @@ public class MegalithLogic : MonoBehaviour
                 Hitbox.AttackStat attack_stats = collider.GetComponent<Hitbox>().attack_stats;
                 // One physical hitbox anywhere in range cancels the whole scan, even if other
                 // targets are present.
-                if (attack_stats.atk_class == Hitbox.BATTLE_CLASS.PHYSICAL)
+                if (attack_stats.HasAttackEffect(Hitbox.ATK_EFFECT.PHYSICAL))
                 {
                     return;
                 }
@@ -490,7 +490,7 @@ public class MegalithLogic : MonoBehaviour
                 target_found = true;
                 // Allies are passed over once any target is held, so they are chosen only when
                 // nothing else came first.
-                if (_target_transform != null && collider.GetComponent<Hurtbox>().team_orientation == Hitbox.TEAM_ORIENTATION.ALLY)
+                if (_target_transform != null && collider.GetComponent<Hurtbox>().team_orientation == Hitbox.TEAM_ORIENTATION.FRIENDLY)
                 {
                     continue;
                 }

@@ -344,7 +344,7 @@ public class NinjaLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInterf
         // _misc_counter is reset on every state change, so this wobble fires once, 160 steps into
         // each look direction.
         if (_misc_counter == 160)
-            PT2.juicer.J_ScaleSineWobble(transform: _sprite.transform, scale_delta: 0.4f, time: 0.1f, wobble_count: 2);
+            PT2.juicer.J_ScaleSineWobble(graphic_transform: _sprite.transform, stretch_add: 0.4f, duration: 0.1f, num_iterations: 2);
 
         // _wait_time is reset by _GoToState, so re-entering SENTRY_ALT restarts the 4 second
         // timer. The facing flip must come first because _GoToState keeps the current scale for
@@ -558,12 +558,12 @@ public class NinjaLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInterf
         // angle is mirrored, 70 to the right and 110 to the left.
         var proj_velocity = new Vector2(_transform.localScale.x > 0f ? 9f : -9f, 0f);
         projectile.SetMovement(
-            move_type: ProjectileLogic.PROJECTILE_MOVE.STRAIGHT,
+            movement_type: ProjectileLogic.PROJECTILE_MOVE.STRAIGHT,
             velocity: proj_velocity,
-            rotate_angle: proj_velocity.x > 0f ? 70f : 110f,
-            rotate_velocity: 0f,
-            drag_x: 0f,
-            go_right: proj_velocity.x > 0f,
+            knock_angle: proj_velocity.x > 0f ? 70f : 110f,
+            rotate_each_frame: 0f,
+            proj_euler_angle: 0f,
+            face_right: proj_velocity.x > 0f,
             gravity: -15f
         );
     }
@@ -572,33 +572,33 @@ public class NinjaLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInterf
     {
         PT2.sound_g.PlayUncommonSfx("ninja_slash", _transform.position, 1f, 0.4f, GL.M_RandomPitch(1f, 0.05f), 0f);
         PT2.p_g.GenerateCustomParticles(
-            type: ParticleGenerator.C_PART.P1_CLOUD,
+            particle_type: ParticleGenerator.C_PART.P1_CLOUD,
             position: new Vector3(_transform.position.x + 0.5f, _transform.position.y - 0.625f, 0f),
-            amount: -1,
-            size: 0.7f * Vector2.one,
+            intensity: -1,
+            deviation: 0.7f * Vector2.one,
             dir: DIRECTION.RIGHT,
             color: "ffffff",
-            has_random_size: false
+            low_priority: false
         );
         PT2.p_g.GenerateCustomParticles(
-            type: ParticleGenerator.C_PART.P1_CLOUD,
+            particle_type: ParticleGenerator.C_PART.P1_CLOUD,
             position: new Vector3(_transform.position.x - 0.5f, _transform.position.y - 0.625f, 0f),
-            amount: -1,
-            size: 0.7f * Vector2.one,
+            intensity: -1,
+            deviation: 0.7f * Vector2.one,
             dir: DIRECTION.LEFT,
             color: "ffffff",
-            has_random_size: false
+            low_priority: false
         );
         if (_transform.localScale.x > 0f)
         {
             PT2.p_g.GenerateCustomParticles(
-                type: ParticleGenerator.C_PART.P1_CLOUD,
+                particle_type: ParticleGenerator.C_PART.P1_CLOUD,
                 position: new Vector3(_transform.position.x + 1.5f, _transform.position.y - 0.625f, 0f),
-                amount: -1,
-                size: 0.7f * Vector2.one,
+                intensity: -1,
+                deviation: 0.7f * Vector2.one,
                 dir: DIRECTION.RIGHT,
                 color: "ffffff",
-                has_random_size: false
+                low_priority: false
             );
             // Attack stats come from the shared DB entry, so the angle written here is a change to
             // that shared object. It is set on every slash to match the current facing.
@@ -608,13 +608,13 @@ public class NinjaLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInterf
         {
             _hitbox.attack_stats.knock_back_angle = 150f;
             PT2.p_g.GenerateCustomParticles(
-                type: ParticleGenerator.C_PART.P1_CLOUD,
+                particle_type: ParticleGenerator.C_PART.P1_CLOUD,
                 position: new Vector3(_transform.position.x - 1.5f, _transform.position.y - 0.625f, 0f),
-                amount: -1,
-                size: 0.7f * Vector2.one,
+                intensity: -1,
+                deviation: 0.7f * Vector2.one,
                 dir: DIRECTION.LEFT,
                 color: "ffffff",
-                has_random_size: false
+                low_priority: false
             );
         }
         // The hitbox is live for only 0.1 s, starting with the "slash" animation event.
@@ -811,19 +811,19 @@ public class NinjaLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInterf
             // requests a new one on reuse.
             _my_looping_audio.Release(); _my_looping_audio = null;
             PT2.save_file.OC_WriteAndDoGisCmd(
-                obj_hash_code: _object_code,
-                gis_cmd: _defeated_GIS,
-                my_position: _transform.position
+                object_code: _object_code,
+                GIS_cmd: _defeated_GIS,
+                optional_pos: _transform.position
             );
             PT2.camera_control.ActionShake(0.1f, 0.0625f, 2, 0, false);
             PT2.p_g.GenerateCustomParticles(
-                type: ParticleGenerator.C_PART.COLOR_BITS_XSMALL,
+                particle_type: ParticleGenerator.C_PART.COLOR_BITS_XSMALL,
                 position: _transform.position,
-                amount: 5,
-                size: Vector2.one,
+                intensity: 5,
+                deviation: Vector2.one,
                 dir: DIRECTION.UP,
                 color: "6dcff6",
-                has_random_size: false
+                low_priority: false
             );
             PT2.sound_g.PlayUncommonSfx("ninja_defeat", _transform.position, 1f, 0.5f, 1f, 0f);
             PT2.item_gen.CreateCarcass(-18, _transform.position, 2.4f * attack_result.knock_back, true, attack_result.knock_back.x > 0f);
@@ -838,15 +838,15 @@ public class NinjaLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInterf
         {
             _SendOutAlerts();
             PT2.sound_g.PlayUncommonSfx("ninja_hurt", _transform.position, 1f, 0.5f, GL.M_RandomPitch(1f, 0.05f), 0f);
-            PT2.juicer.J_ScaleSineWobble(transform: _sprite.transform, scale_delta: 0.175f, time: 0.3f, wobble_count: 2);
+            PT2.juicer.J_ScaleSineWobble(graphic_transform: _sprite.transform, stretch_add: 0.175f, duration: 0.3f, num_iterations: 2);
             PT2.p_g.GenerateCustomParticles(
-                type: ParticleGenerator.C_PART.COLOR_BITS_XSMALL,
+                particle_type: ParticleGenerator.C_PART.COLOR_BITS_XSMALL,
                 position: _transform.position,
-                amount: 2,
-                size: Vector2.one,
+                intensity: 2,
+                deviation: Vector2.one,
                 dir: DIRECTION.UP,
                 color: "6dcff6",
-                has_random_size: false
+                low_priority: false
             );
             _velocity = new Vector3(attack_result.knock_back.x, 2f * attack_result.knock_back.y, 0f);
             // The -0.5 start means the hurt state lasts at least 1 second and ends only on
@@ -863,19 +863,19 @@ public class NinjaLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInterf
             case "hold_star":
                 _transform.localScale = PT2.gale_script.GetTransform().position.x > _transform.position.x ? Vector3.one : GL.flipped_x;
                 _holding_ninja_star = true; break;
-            case "prepare_throw": PT2.juicer.J_ShakeZero(transform: _sprite.transform, time: 0.3f, shake_delta: 0.25f / 8f, loop_type: LeanTweenType.linear); break;
+            case "prepare_throw": PT2.juicer.J_ShakeZero(target_transform: _sprite.transform, duration: 0.3f, shake_intensity: 0.25f / 8f, tween_type: LeanTweenType.linear); break;
             case "prepare_slash":
                 PT2.juicer.J_ShakeAdvanced(
-                    transform: _sprite.transform,
-                    og_local_position: Vector3.zero,
-                    time: 0.3f,
-                    shake_delta: 0.0625f / 2f,
-                    shake_count: 1,
-                    hinge_on_last_state: false,
-                    loop_type: LeanTweenType.linear,
-                    timeline: null,
-                    y_shake_amplify: 0f,
-                    go_local: true
+                    target_transform: _sprite.transform,
+                    anchor_point: Vector3.zero,
+                    duration: 0.3f,
+                    shake_intensity: 0.0625f / 2f,
+                    xy_x_y: 1,
+                    slow_shake: false,
+                    tween_type: LeanTweenType.linear,
+                    complete_callback: null,
+                    add_initial_delay: 0f,
+                    time_dependent: true
                 );
                 break;
             case "throw":
@@ -945,10 +945,10 @@ public class NinjaLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInterf
             {
                 _shiny_count = 0;
                 PT2.p_g.GenerateCustomParticles(
-                    type: ParticleGenerator.C_PART.LINGERING_PARTICLE,
+                    particle_type: ParticleGenerator.C_PART.LINGERING_PARTICLE,
                     position: GL.M_GetLocationWithDevi(position: transform.position, deviation: 0.5f * Vector2.one),
-                    amount: 0,
-                    size: Vector2.zero,
+                    intensity: 0,
+                    deviation: Vector2.zero,
                     dir: DIRECTION.RIGHT
                 );
             }

@@ -235,7 +235,7 @@ public class P1BossDrakeLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface {
                 }
             case BOSS_DRAKE_STATE.ENTRANCE_B3: {
                     _anim.SetInteger(GL.anim, 2);
-                    PT2.camera_control.ActionShake(shake_amount: 0.75f, speed: 0.0625f, freq_type: 2, dir_type: 0, additive_to_last: false);
+                    PT2.camera_control.ActionShake(0.75f, 0.0625f, 2, 0, false);
                     PT2.sound_g.PlayUncommonSfx("p1_boss_drake_burrow", _transform.position, 1f, 0.3f, 0.6f);
                     _AdjustDrakeFollowLight(true);
                     StateFn = _STATE_EntranceB3;
@@ -278,7 +278,7 @@ public class P1BossDrakeLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface {
                         _transform.localScale = _scalar * Vector3.one;
                     }
                     _anim.SetInteger(GL.anim, 2);
-                    PT2.camera_control.ActionShake(shake_amount: 0.75f, speed: 0.0625f, freq_type: 2, dir_type: 0, additive_to_last: false);
+                    PT2.camera_control.ActionShake(0.75f, 0.0625f, 2, 0, false);
                     PT2.sound_g.PlayUncommonSfx("p1_boss_drake_burrow", _transform.position, 1f, 0.3f, 0.6f);
                     _my_looping_audio.AdjustVolumeGradually(0f, 0.05f);
                     _AdjustDrakeFollowLight(true);
@@ -361,7 +361,7 @@ public class P1BossDrakeLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface {
                 }
             case BOSS_DRAKE_STATE.ROLL_BOUNCE_1: {
                     _velocity.x = 0f;
-                    PT2.juicer.J_ScaleSineWobble(_sprite_transform, .3f, .15f, repetitions: 2);
+                    PT2.juicer.J_ScaleSineWobble(_sprite_transform, .3f, .15f, num_iterations: 2);
                     _ImpactDustFX(DIRECTION.DOWN);
                     PT2.sound_g.PlayUncommonSfx("p1_boss_drake_burrow", _transform.position, 1f, 0.4f, 1.4f);
                     _hitbox_circ.Activate();
@@ -397,11 +397,11 @@ public class P1BossDrakeLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface {
                     else { PT2.sound_g.AdjustMusicVolume("p1_boss_battle", 0f, 0.5f, false, false); }
                     _my_looping_audio.Stop();
                     _AdjustDrakeFollowLight(false);
-                    PT2.juicer.J_BCFlashAdvanced(_sprite, false, Color.red, Color.white, _wait_time: 1f, repetitions: 4);
+                    PT2.juicer.J_BCFlashAdvanced(_sprite, false, Color.red, Color.white, duration: 1f, interval_frames: 4);
                     // Defeat A waits one extra second: _wait_time starts at 1, so the 5s exit
                     // comes sooner, after about 4s rather than 5s for B.
                     PT2.sound_g.PlayGlobalUncommonSfx("p1_boss_defeat", 1f, 1f, 2);
-                    PT2.juicer.J_ShakeAdvanced(_sprite.transform, Vector3.zero, sustain_time: 0.5f, shake_amount: 0.03125f);
+                    PT2.juicer.J_ShakeAdvanced(_sprite.transform, Vector3.zero, duration: 0.5f, shake_intensity: 0.03125f);
                     // DEFEAT_A adds 1s to the just-reset timer.
                     if (new_state == BOSS_DRAKE_STATE.DEFEAT_A) {
                         _anim.SetInteger(GL.anim, 12);
@@ -516,12 +516,12 @@ public class P1BossDrakeLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface {
         if (_transform.localScale.x > 0f) { PT2.item_gen.BorrowHitbox(1.1f, true, _transform.position + new Vector3(0.5f, -0.5f, 0f), new Vector2(6f, 2f), DB.AT_map["p1_boss_drake_fire_scale"], _transform, Hitbox.TEAM_ORIENTATION.ENEMY); }
         else { PT2.item_gen.BorrowHitbox(1.1f, true, _transform.position + new Vector3(-0.5f, -0.5f, 0f), new Vector2(6f, 2f), DB.AT_map["p1_boss_drake_fire_scale"], _transform, Hitbox.TEAM_ORIENTATION.ENEMY); }
         if (_transform.localScale.x < 0f) {
-            for (int i = 0; i < 4; i++) { PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, _transform.position + new Vector3((-2f + i * 1f) * _scalar, 0.5f * i * _scalar, 0f), repetitions: -1, scale_size: 0.7f * Vector2.one, direction: DIRECTION.UP, tint: GL.red_color); }
+            for (int i = 0; i < 4; i++) { PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, _transform.position + new Vector3((-2f + i * 1f) * _scalar, 0.5f * i * _scalar, 0f), intensity: -1, deviation: 0.7f * Vector2.one, dir: DIRECTION.UP, color: GL.red_color); }
         }
-        else { for (int i = 0; i < 4; i++) { PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, _transform.position + new Vector3((2f - i * 1f) * _scalar, 0.5f * i * _scalar, 0f), repetitions: -1, scale_size: 0.7f * Vector2.one, DIRECTION.UP, GL.red_color); } }
-        PT2.juicer.J_LingeringSmoke(new Vector3(_transform.position.x + 1.5f, _transform.position.y, 0f), scalar: 0.75f, s_intensity: 2.5f, wait_time: 7f, GL.white_color);
-        PT2.juicer.J_LingeringSmoke(new Vector3(_transform.position.x - 1.5f, _transform.position.y, 0f), scalar: 0.75f, s_intensity: 2.5f, wait_time: 7f, GL.white_color);
-        PT2.juicer.J_BCFlashAdvanced(_sprite, false, Color.red, Color.white, _wait_time: 0.1f, repetitions: 2);
+        else { for (int i = 0; i < 4; i++) { PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, _transform.position + new Vector3((2f - i * 1f) * _scalar, 0.5f * i * _scalar, 0f), intensity: -1, deviation: 0.7f * Vector2.one, DIRECTION.UP, GL.red_color); } }
+        PT2.juicer.J_LingeringSmoke(new Vector3(_transform.position.x + 1.5f, _transform.position.y, 0f), duration: 0.75f, emission_diameter: 2.5f, particles_per_second: 7f, GL.white_color);
+        PT2.juicer.J_LingeringSmoke(new Vector3(_transform.position.x - 1.5f, _transform.position.y, 0f), duration: 0.75f, emission_diameter: 2.5f, particles_per_second: 7f, GL.white_color);
+        PT2.juicer.J_BCFlashAdvanced(_sprite, false, Color.red, Color.white, duration: 0.1f, interval_frames: 2);
         PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.COLOR_BITS, mouth_pos, 4, Vector2.zero, DIRECTION.NONE, GL.orange_color);
         PT2.sound_g.PlayUncommonSfx("p1_boss_drake_lava_launch", mouth_pos, 1f, 0.5f, GL.M_RandomPitch(1f, 0.1f), 0f);
         ProjectileLogic proj = PT2.item_gen.SummonProjectile(mouth_pos);
@@ -555,24 +555,24 @@ public class P1BossDrakeLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface {
     /// and sound.
     /// </summary>
     void _ImpactDustFX(DIRECTION dir) {
-        PT2.camera_control.ActionShake(0.35f, 0.125f, repetitions: 2);
+        PT2.camera_control.ActionShake(0.35f, 0.125f, 2);
         if (dir == DIRECTION.DOWN) {
             PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, _transform.position + new Vector3(0.85f * _scalar, -0.5f * _scalar, 0f), 1, Vector2.one, DIRECTION.UP, _dust_color);
             PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, _transform.position + new Vector3(0f, -0.5f * _scalar, 0f), 1, Vector2.one, DIRECTION.UP, _dust_color);
             PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, _transform.position + new Vector3(-0.85f * _scalar, -0.5f * _scalar, 0f), 1, Vector2.one, DIRECTION.UP, _dust_color);
         }
         else {
-            PT2.juicer.J_ScaleSineWobble(_sprite_transform, 0.3f, 0.15f, repetitions: 2);
+            PT2.juicer.J_ScaleSineWobble(_sprite_transform, 0.3f, 0.15f, num_iterations: 2);
             PT2.sound_g.PlayUncommonSfx("p1_boss_drake_crash", _transform.position, 1f, 0.5f, GL.M_RandomPitch(1f, 0.1f));
             if (dir == DIRECTION.LEFT) {
-                PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, _transform.position + new Vector3(-1.4f * _scalar, 0.2f * _scalar, 0f), repetitions: 1, scale_size: Vector2.one, direction: DIRECTION.UP, tint: _dust_color);
-                PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, _transform.position + new Vector3(-1.4f * _scalar, -0.45f * _scalar, 0f), repetitions: 1, scale_size: Vector2.one, direction: DIRECTION.UP, tint: _dust_color);
-                PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, _transform.position + new Vector3(-1.4f * _scalar, 0.85f * _scalar, 0f), repetitions: 1, scale_size: Vector2.one, direction: DIRECTION.UP, tint: _dust_color);
+                PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, _transform.position + new Vector3(-1.4f * _scalar, 0.2f * _scalar, 0f), intensity: 1, deviation: Vector2.one, dir: DIRECTION.UP, color: _dust_color);
+                PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, _transform.position + new Vector3(-1.4f * _scalar, -0.45f * _scalar, 0f), intensity: 1, deviation: Vector2.one, dir: DIRECTION.UP, color: _dust_color);
+                PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, _transform.position + new Vector3(-1.4f * _scalar, 0.85f * _scalar, 0f), intensity: 1, deviation: Vector2.one, dir: DIRECTION.UP, color: _dust_color);
             }
             else if (dir == DIRECTION.RIGHT) {
-                PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, _transform.position + new Vector3(1.4f * _scalar, 0.2f * _scalar, 0f), repetitions: 1, scale_size: Vector2.one, direction: DIRECTION.UP, tint: _dust_color);
-                PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, _transform.position + new Vector3(1.4f * _scalar, -0.65f * _scalar, 0f), repetitions: 1, scale_size: Vector2.one, DIRECTION.UP, _dust_color);
-                PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, _transform.position + new Vector3(1.4f * _scalar, 0.85f * _scalar, 0f), repetitions: 1, scale_size: Vector2.one, DIRECTION.UP, _dust_color);
+                PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, _transform.position + new Vector3(1.4f * _scalar, 0.2f * _scalar, 0f), intensity: 1, deviation: Vector2.one, dir: DIRECTION.UP, color: _dust_color);
+                PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, _transform.position + new Vector3(1.4f * _scalar, -0.65f * _scalar, 0f), intensity: 1, deviation: Vector2.one, DIRECTION.UP, _dust_color);
+                PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, _transform.position + new Vector3(1.4f * _scalar, 0.85f * _scalar, 0f), intensity: 1, deviation: Vector2.one, DIRECTION.UP, _dust_color);
             }
         }
     }
@@ -737,7 +737,7 @@ public class P1BossDrakeLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface {
             if (_misc_counter2 > 4) {
                 _misc_counter2 = 0;
                 Vector3 mouth_pos = new Vector3(_transform.position.x + ((_transform.localScale.x > 0f) ? (-1.9f * _scalar) : (1.9f * _scalar)), _transform.position.y + 0.6f * _scalar, 0f);
-                PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, mouth_pos + GL.M_GetRandomVec3(0.35f), repetitions: -2, ((float)0.7f + 0.6f * Random.value) * Vector2.one, (_transform.localScale.x > 0f) ? DIRECTION.LEFT : DIRECTION.RIGHT, (Random.value > 0.7f) ? GL.red_color : GL.orange_color);
+                PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, mouth_pos + GL.M_GetRandomVec3(0.35f), intensity: -2, ((float)0.7f + 0.6f * Random.value) * Vector2.one, (_transform.localScale.x > 0f) ? DIRECTION.LEFT : DIRECTION.RIGHT, (Random.value > 0.7f) ? GL.red_color : GL.orange_color);
             }
         }
 
@@ -1009,7 +1009,7 @@ public class P1BossDrakeLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface {
                 }
             case 3: { PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.COLOR_BITS_XSMALL, _transform.position, 12, new Vector2(3f, 1f), DIRECTION.UP, _dust_color); break; }
             case 4: { PT2.camera_control.ActionShake(1f, 0.03125f); break; }
-            case 11: { PT2.juicer.J_ShakeAdvanced(_sprite_transform, Vector3.zero, sustain_time: 0.4f, shake_amount: 0.03125f); break; }
+            case 11: { PT2.juicer.J_ShakeAdvanced(_sprite_transform, Vector3.zero, duration: 0.4f, shake_intensity: 0.03125f); break; }
             case 12: {
                     // The whip turns the drake around first, so the knockback angle follows the
                     // new facing: 20 degrees when facing left and 160 degrees when facing right.
@@ -1205,7 +1205,7 @@ public class P1BossDrakeLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface {
         // reaction.
         if (val > 3) {
             PT2.juicer.J_ScaleSineWobbleAdvanced(_sprite.transform, Vector3.one, 0.125f, 0.1f, 2, 1, true);
-            if (hp > 0) { PT2.juicer.J_BCFlashAdvanced(_sprite, false, GL.C_HexToColor("bb00f4"), Color.white, _wait_time: 0.1f, repetitions: 2); }
+            if (hp > 0) { PT2.juicer.J_BCFlashAdvanced(_sprite, false, GL.C_HexToColor("bb00f4"), Color.white, duration: 0.1f, interval_frames: 2); }
         }
 
         if (_my_health_bar != null) { _my_health_bar.UpdateHealth(hp, max_hp); }

@@ -977,7 +977,7 @@ public class P1BossKobold2Logic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessa
         Vector2 direction = GL.M_AngleToVector2(gun_angle, 1);
         PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.SINGLE_SPARK_RAY, beam_point, 0, direction, DIRECTION.NONE, GL.red_color, false);
         ProjectileLogic p = PT2.item_gen.SummonProjectile(beam_point);
-        p.SetProjectileType(_MACH_2 ? ProjectileLogic.PROJECTILE_TYPE.P1_KOBOLD_BEAM2 : ProjectileLogic.PROJECTILE_TYPE.P1_KOBOLD_BEAM);
+        p.SetProjectileType(_MACH_2 ? ProjectileLogic.PROJECTILE_TYPE.RED_LASER_BEAM : ProjectileLogic.PROJECTILE_TYPE.P1_WRECKER_LASER);
         p.SetMovement(ProjectileLogic.PROJECTILE_MOVE.STRAIGHT, 20 * direction, gun_angle, 0, 0, true, 0, 0);
     }
     /// <summary>

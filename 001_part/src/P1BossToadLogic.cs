@@ -687,7 +687,7 @@ public class P1BossToadLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IG
                 new_proj.SetProjectileType(ProjectileLogic.PROJECTILE_TYPE.P1_BOSS_TOAD_ROCK);
                 
                 Vector2 fall_dir = new Vector2(-0,-2);
-                new_proj.SetMovement(ProjectileLogic.PROJECTILE_MOVE.GRAVITY_THROWN,fall_dir,270,-20,-23, consume: true, glide_boost: 5)
+                new_proj.SetMovement(ProjectileLogic.PROJECTILE_MOVE.GRAVITY_THROWN,fall_dir,270,-20,-23, face_right: true, rotate_each_frame: 5)
                     .OuterMod_SpriteAngle(Random.value * 360);
             }
         }
@@ -1091,7 +1091,7 @@ public class P1BossToadLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IG
         new_proj.SetProjectileType(ProjectileLogic.PROJECTILE_TYPE.P1_BOSS_TOAD_BOULDER);
         
         Vector2 fall_dir = new Vector2(0,-1);
-        new_proj.SetMovement(ProjectileLogic.PROJECTILE_MOVE.GRAVITY_THROWN,fall_dir,270,-20,-15, consume: true, glide_boost: 5)
+        new_proj.SetMovement(ProjectileLogic.PROJECTILE_MOVE.GRAVITY_THROWN,fall_dir,270,-20,-15, face_right: true, rotate_each_frame: 5)
             .OuterMod_SpriteAngle(Random.value * 360);
     }
 

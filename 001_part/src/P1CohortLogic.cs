@@ -166,7 +166,7 @@ public class P1CohortLogic : MonoBehaviour,
             {
                 // Turning off the hurtbox first means hits received during the escape cannot send
                 // the bird back into DROP_MONEY.
-                _hurtbox.Activate(activate:false);
+                _hurtbox.Activate(allow_hurting:false);
                 _anim.SetInteger(GL.anim, 0);
                 StateFn = _STATE_Escape1;
             }
@@ -300,7 +300,7 @@ public class P1CohortLogic : MonoBehaviour,
                     0f);
         proj.OuterMod_TeamOrientation(Hitbox.TEAM_ORIENTATION.NEUTRAL)
             .OuterMod_ImmuneTag("baine_axe")
-            .OuterMod_AttackEffect(Hitbox.ATK_EFFECT.BOSS_MOVE, for_interrupt1:true);
+            .OuterMod_AttackEffect(Hitbox.ATK_EFFECT.BOSS_MOVE, mod_slot_1:true);
     }
 
     private void _STATE_Escape1()

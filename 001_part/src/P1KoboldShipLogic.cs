@@ -568,7 +568,7 @@ public class P1KoboldShipLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessag
                 PT2.camera_control.ActionShake(0.25f, 0.03125f, 2);
                 if (hit)
                 {
-                    PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, hit.centroid, option_idx: -1, size_mult: Vector2.one, dir: DIRECTION.UP, c: GL.black_color);
+                    PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, hit.centroid, intensity: -1, deviation: Vector2.one, dir: DIRECTION.UP, color: GL.black_color);
                     PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.SPARK_RAYS, hit.centroid, color: GL.red_color);
                 }
             }
@@ -606,7 +606,7 @@ public class P1KoboldShipLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessag
                     // i/10 for i below 5 places puffs only over the half of the beam nearest the
                     // hit point.
                     var p = Vector3.Lerp(hit.centroid, _gun_transform.position, i/10f);
-                    PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, p, option_idx: -1, size_mult: 0.5f*Vector2.one, dir: DIRECTION.UP, c: GL.red_color);
+                    PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, p, intensity: -1, deviation: 0.5f*Vector2.one, dir: DIRECTION.UP, color: GL.red_color);
                 }
             }
         }
@@ -670,7 +670,7 @@ public class P1KoboldShipLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessag
             
             if (hit)
             {
-                PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, hit.centroid, option_idx: -1, size_mult: Vector2.one, dir: DIRECTION.UP, c: GL.black_color);
+                PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, hit.centroid, intensity: -1, deviation: Vector2.one, dir: DIRECTION.UP, color: GL.black_color);
                 PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.SPARK_RAYS, hit.centroid, color: GL.red_color);
             }
 
@@ -682,7 +682,7 @@ public class P1KoboldShipLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessag
                 for (int i = 0; i < 10; i++)
                 {
                     var p = Vector3.Lerp(hit.centroid, _gun_transform.position, i/10f);
-                    PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, p, option_idx: -1, size_mult: 0.5f * Vector2.one, dir: DIRECTION.UP, c: GL.red_color);
+                    PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, p, intensity: -1, deviation: 0.5f * Vector2.one, dir: DIRECTION.UP, color: GL.red_color);
                 }
                 _GoToState(STATE.LASER_BEAM_X);
             }
@@ -772,7 +772,7 @@ public class P1KoboldShipLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessag
     {
         if (attack_result.collided_layer_mask == GL.mask_HURTBOX)
         {
-            PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.SPARK_RAYS, attack_result.damaged_party.transform.position, option_idx: 2, color: "ee1c24");
+            PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.SPARK_RAYS, attack_result.damaged_party.transform.position, intensity: 2, color: "ee1c24");
             PT2.sound_g.PlayGlobalUncommonSfx("p1_kobold_boss_sword_hit", 1, 1.4f, 1);
             PT2.director.ActionPause(0.25f);
         }

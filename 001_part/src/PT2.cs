@@ -152,7 +152,7 @@ public static class PT2 {
     /// the fade callback clears the flag. The target room, door and pan are kept in statics because
     /// the callback takes no arguments.
     /// </summary>
-    public static void LoadLevel(string room_name, int end_door_id, Vector3 pan_camera_amount, bool zoom_in = false, float transition_time = 1.0f, bool half_pan_only = false, bool skip_fade_to_black = false) {
+    public static void LoadLevel(string room_name, int end_door_id, Vector3 pan_camera_amount = default(Vector3), bool zoom_in = false, float transition_time = 1.0f, bool half_pan_only = false, bool skip_fade_to_black = false) {
         //actual LoadLevel command
         if(level_load_in_progress) { return; }
         // Set before the fade starts, so door triggers that fire during the fade-out cannot queue
@@ -1219,7 +1219,7 @@ public static class PT2 {
 
 
         //finally
-        GameObject obj = level_builder.CreateObjectAtRuntime((is_spearknight) ? LevelBuildLogic.RUNTIME_OBJ.P1_SPEAR_KNIGHT : LevelBuildLogic.RUNTIME_OBJ.P1_BOW_KNIGHT, pos, DIRECTION.NONE);
+        GameObject obj = level_builder.CreateObjectAtRuntime((is_spearknight) ? LevelBuildLogic.RUNTIME_OBJ.P1_SPEARKNIGHT : LevelBuildLogic.RUNTIME_OBJ.P1_BOWKNIGHT, pos, DIRECTION.NONE);
         bool mob_type = false;
         // Only "is_mob_type" is accepted in args[3]. Any other value throws after the object has
         // already been created.
@@ -2539,7 +2539,7 @@ public static class PT2 {
 
 
     //GIS takes the barebones enums, calls lookup commands corresponding to extracted enums, and sends Instructions
-    public static void GIS_ProcessInstructions(string instructions, Vector3 spawn_position) {
+    public static void GIS_ProcessInstructions(string instructions, Vector3 spawn_position = default(Vector3)) {
         //empty strings no run
         if (string.IsNullOrEmpty(instructions)) { return; }
         // All spaces are removed first, so no argument, key or name can contain a space.

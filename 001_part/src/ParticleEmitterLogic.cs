@@ -323,7 +323,7 @@ public class ParticleEmitterLogic : MonoBehaviour
 		float scale = 0.7f + UnityEngine.Random.value*0.6f;
 		
 		PT2.p_g.NEWTYPE_GraphicBurst(false, 9,target, new Color(1f,1f,1f,0.3f+0.2f*UnityEngine.Random.value), scale, 360*UnityEngine.Random.value, duration, 0.3f).
-		  SetMotion_CustomTweens(move_dir, duration, 0.3f, 30f, scale*Vector3.one, scale*Vector3.one, 0, Vector3.up, LeanTweenType.notUsed);
+		  SetMotion_CustomTweens(move_dir, duration, 0.3f, 30f, scale*Vector3.one, scale*Vector3.one, 0, Vector3.up, 0);
 	}
 
 	private void _STATE_OP_Particles()
@@ -347,7 +347,7 @@ public class ParticleEmitterLogic : MonoBehaviour
 										360f*UnityEngine.Random.value, 
 										duration, 
 										0.3f).
-		  SetMotion_CustomTweens(move_dir, duration, 0.3f, 30f, scale*Vector3.one, scale*Vector3.one, 0, Vector3.up, LeanTweenType.notUsed);
+		  SetMotion_CustomTweens(move_dir, duration, 0.3f, 30f, scale*Vector3.one, scale*Vector3.one, 0, Vector3.up, 0);
 	}
 
 		public void Clear()

@@ -68,7 +68,7 @@ public class ParticleGenerator : MonoBehaviour
         custom_particle_prefab.RecycleAll();
     }
 
-    public void GenerateCustomParticles(C_PART particle_type, Vector3 position, int intensity, Vector2 deviation, DIRECTION dir = DIRECTION.RIGHT, string color = null, bool low_priority = false)
+    public void GenerateCustomParticles(C_PART particle_type, Vector3 position, int intensity = 0, Vector2 deviation = default(Vector2), DIRECTION dir = DIRECTION.RIGHT, string color = null, bool low_priority = false)
     {
 
         if (low_priority) {
@@ -1456,7 +1456,7 @@ public class ParticleGenerator : MonoBehaviour
 
     }
 
-    public void NEWTYPE_BitsConicalBlast(int graphic_id, float direction_angle, float funnel_width, int num_particles, Vector3 from_location, string color_string, float ejection_magnitude, float ejection_variance, bool x_small = true) {
+    public void NEWTYPE_BitsConicalBlast(int graphic_id, float direction_angle, float funnel_width, int num_particles, Vector3 from_location, string color_string, float ejection_magnitude, float ejection_variance = 0f, bool x_small = true) {
 
         Color color = GL.C_HexToColor(color_string);
 

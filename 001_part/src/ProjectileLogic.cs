@@ -1409,7 +1409,7 @@ public class ProjectileLogic : MonoBehaviour, IOwnHitbox {
         _life_duration -= Time.deltaTime;
         // Only kinds whose stat reacts to ground run the clip check. The rest may pass through
         // terrain.
-        if (_hitbox.attack_stats.proj_rxn_to_ground != Hitbox.PROJ_RXN_TO_GROUND.NONE) {
+        if (_hitbox.attack_stats.proj_rxn_to_ground != Hitbox.PROJ_RXN_TO_GROUND.NO_RXN_PASS_THRU) {
             // Tests only the centre point, so a large collider can overlap ground without
             // counting.
             if (Physics2D.OverlapPoint(_transform.position, GL.mask_GROUND)) {
@@ -2085,7 +2085,7 @@ public class ProjectileLogic : MonoBehaviour, IOwnHitbox {
                 PT2.sound_g.PlayCommonSfx(39, _transform.position, 1f, 0f, GL.M_RandomPitch(1.45f, 0.05f));
                 var factory_creep = PT2.level_builder.CreateObjectAtRuntime(LevelBuildLogic.RUNTIME_OBJ.P1_CREEP, _transform.position, DIRECTION.NONE);
                 factory_creep.GetComponent<CreepLogic>().SetCreep(
-                    projectile_type == PROJECTILE_TYPE.P1_QUEEN_WEB ? CreepLogic.CREEP_TYPE.P1_STICKY_WEB : CreepLogic.CREEP_TYPE.P1_POISON_WEB, 
+                    projectile_type == PROJECTILE_TYPE.P1_QUEEN_WEB ? CreepLogic.CREEP_TYPE.P1_QUEEN_WEB : CreepLogic.CREEP_TYPE.P1_QUEEN_WEB_2, 
                     Vector2.zero);
                 _CleanUp();
             }

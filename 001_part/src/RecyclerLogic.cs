@@ -195,7 +195,7 @@ public class RecyclerLogic : MonoBehaviour, IMessageInterface
             int tool_id = PT2.save_file.tool_hud_ID;
 
             // Filter out defaults and locked items.
-            if (tool_id < 5 || DB.ITEM_DEFS[tool_id].classification != ITEM_CLASS.TOOL 
+            if (tool_id < 5 || DB.ITEM_DEFS[tool_id].classification != ItemGridLogic.ITEM_CLASS.TOOL 
                 || DB.ITEM_DEFS[tool_id].commands.IndexOf("NO_DISCARD") != -1)
             {
                 SetPriceDisplay(0);

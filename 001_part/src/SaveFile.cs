@@ -230,7 +230,7 @@ public class SaveFile {
 		_general_ints[(int)index] = value;
 	}
 
-	public void IncreaseGeneralInts(SAVE_ENUMS index, int amount, int limit) {
+	public void IncreaseGeneralInts(SAVE_ENUMS index, int amount, int limit = 9999) {
 		int new_val = _general_ints[(int)index] + amount;
 		if (new_val > limit) {
 			new_val = limit;
@@ -1508,7 +1508,7 @@ public class SaveFile {
 	/// <summary>
 	/// Returns the live arrays, not copies, so writes by menu code change the save data directly.
 	/// </summary>
-	public int[] FetchData(MenuLogic.MENU_TYPE menu_type, bool is_left_pane, string unused_data_range) {
+	public int[] FetchData(MenuLogic.MENU_TYPE menu_type, bool is_left_pane = false, string unused_data_range = null) {
 		switch (menu_type) {
 		case MenuLogic.MENU_TYPE.P12_WHEEL_IDS:
 			return this._wheel_IDs;
@@ -1983,7 +1983,7 @@ public class SaveFile {
 	/// Normal object codes are cleared on every call. Persistent codes are cleared only on a deep
 	/// clear, such as on death. Xtreme codes are cleared only by XOC_Clear.
 	/// </summary>
-	public void ClearObjectCodes(bool deep_clear) {
+	public void ClearObjectCodes(bool deep_clear = false) {
 		_object_codes.Clear();
 
 		if (deep_clear) {
@@ -2027,7 +2027,7 @@ public class SaveFile {
 	/// The code is recorded only when there is no GIS command. Objects with a command rely on that
 	/// command to record any state.
 	/// </summary>
-	public void OC_WriteAndDoGisCmd(string object_code, string GIS_cmd, Vector3 optional_pos) {
+	public void OC_WriteAndDoGisCmd(string object_code, string GIS_cmd = null, Vector3 optional_pos = default(Vector3)) {
 		if (string.IsNullOrEmpty(GIS_cmd)) {
 			this._object_codes.Add(object_code);
 		}

@@ -79,7 +79,7 @@ public class ShockPanelLogic : MonoBehaviour
 				PT2.sound_g.PlayUncommonSfx("shock_panel_jolt", transform.position, 1.0f, 0.3f, GL.M_RandomPitch(1.0f, 0.1f), 0f);
 
 				PT2.juicer.J_ShakeZero(_sprite.transform, 1.0f, 0.0625f, LeanTweenType.linear);
-				PT2.juicer.J_ScaleSineWobbleAdvanced(_sprite.transform, Vector3.one, 0.25f, 0.05f, 2, lt_ttype: LeanTweenType.linear);
+				PT2.juicer.J_ScaleSineWobbleAdvanced(_sprite.transform, Vector3.one, 0.25f, 0.05f, 2, tween_type: LeanTweenType.linear);
 				StateFn = _STATE_Shocking;
 				break;
 			case STATE.BUILD_TO_FLOOR_DENIAL:
@@ -92,7 +92,7 @@ public class ShockPanelLogic : MonoBehaviour
 				_anim.SetInteger(GL.anim, 3);
 
 				PT2.juicer.J_ShakeZero(_sprite.transform, 1.0f, 0.03125f, LeanTweenType.linear);
-				PT2.juicer.J_ScaleSineWobbleAdvanced(_sprite.transform, Vector3.one, 0.25f, 0.05f, 2, lt_ttype: LeanTweenType.linear);
+				PT2.juicer.J_ScaleSineWobbleAdvanced(_sprite.transform, Vector3.one, 0.25f, 0.05f, 2, tween_type: LeanTweenType.linear);
 				StateFn = _STATE_FloorDenial;
 				break;
 		}
@@ -203,7 +203,7 @@ public class ShockPanelLogic : MonoBehaviour
 				if(Random.value < 0.3f)
 				{
 					Vector3 loc = new Vector3(transform.position.x-1.0f+2*Random.value, transform.position.y-5.0f+1.25f*Random.value+i*1.25f, 0.0f);
-					PT2.p_g.NEWTYPE_GraphicBurst(true, 15, GL.M_GetLocationWithDevi(loc, 0.5f*Vector2.one), Color.white, 1.0f, Random.value*360.0f, sco_min: 0.2f, sco_wind: 0.1f);
+					PT2.p_g.NEWTYPE_GraphicBurst(true, 15, GL.M_GetLocationWithDevi(loc, 0.5f*Vector2.one), Color.white, 1.0f, Random.value*360.0f, duration: 0.2f, alpha_disappear_thres: 0.1f);
 				}
 			}
 		}
@@ -265,7 +265,7 @@ public class ShockPanelLogic : MonoBehaviour
 			for(int i=0; i < 3; i++)
 			{
 				Vector3 loc = new Vector3(transform.position.x-1f+2*Random.value, transform.position.y-5.0f+1.25f*Random.value, 0.0f);
-				PT2.p_g.NEWTYPE_GraphicBurst(true, 15, GL.M_GetLocationWithDevi(loc, 0.5f*Vector2.one), Color.white, 1.0f, Random.value*360.0f, sco_min: 0.2f, sco_wind: 0.1f);
+				PT2.p_g.NEWTYPE_GraphicBurst(true, 15, GL.M_GetLocationWithDevi(loc, 0.5f*Vector2.one), Color.white, 1.0f, Random.value*360.0f, duration: 0.2f, alpha_disappear_thres: 0.1f);
 			}
 		}
 	}

@@ -65,7 +65,7 @@ public class SlimeBossLogic : MonoBehaviour , IOwnHurtbox, IOwnHitbox, IMessageI
         move_pool = new List<SLIME_STATE>();
 	}
 	
-	public void InitializeP1SlimeBoss(string object_code, string defeated_GIS, string instruction, int variant)
+	public void InitializeP1SlimeBoss(string object_code, string defeated_GIS, string instruction, int variant = 0)
 	{
 		_object_code = object_code;
 		_defeated_GIS = defeated_GIS;
@@ -809,9 +809,9 @@ public class SlimeBossLogic : MonoBehaviour , IOwnHurtbox, IOwnHitbox, IMessageI
 			for (int k = 0; k < 3; k++)
 			{
 				ProjectileLogic PL_ScriptF = PT2.item_gen.SummonProjectile(pos);
-				PL_ScriptF.SetProjectileType(this._is_poison_type ? ProjectileLogic.PROJECTILE_TYPE.P1_SLIME_OOZE_SLUG_POISON_BIG :
-				                            this._is_mini_type ? ProjectileLogic.PROJECTILE_TYPE.P1_SLIME_OOZE_SLUG_POISON_SMALL :
-				                            ProjectileLogic.PROJECTILE_TYPE.P1_SLIME_OOZE_SLUG_BIG);
+				PL_ScriptF.SetProjectileType(this._is_poison_type ? ProjectileLogic.PROJECTILE_TYPE.P1_SLIME_BOSS_SPIT_2 :
+				                            this._is_mini_type ? ProjectileLogic.PROJECTILE_TYPE.P1_SLIME_BOSS_SPIT_2 :
+				                            ProjectileLogic.PROJECTILE_TYPE.P1_SLIME_BOSS_SPIT_1);
                 delta_vel_x = orientation_right ? 6f * (k + 1) : -6f * (k + 1);
 				Vector2 vel = new Vector2(delta_vel_x, 5f + k*1);
 				PL_ScriptF.SetMovement(

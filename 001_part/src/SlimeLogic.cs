@@ -58,7 +58,7 @@ public class SlimeLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInterf
         _hitbox = this.GetComponentInChildren<Hitbox>();
     }
 
-    public void InitializeP1Slime(string object_code, string defeated_GIS, string instruction, int variant) {
+    public void InitializeP1Slime(string object_code, string defeated_GIS, string instruction, int variant = 0) {
         _object_code = object_code;
         _defeated_GIS = defeated_GIS;
 
@@ -460,7 +460,7 @@ public class SlimeLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInterf
     public static void _CreatePoisonOozes(Vector3 emit_location, bool create_three = true, float proj_spd_x = 5f, float vy = 5f, bool smoky_acid = false) {
         for(int i = 0; i < (create_three ? 3 : 2); i++) {
             ProjectileLogic splash = PT2.item_gen.SummonProjectile(emit_location);
-            splash.SetProjectileType(smoky_acid ? ProjectileLogic.PROJECTILE_TYPE.S_ACID_OOZE : ProjectileLogic.PROJECTILE_TYPE.ACID_OOZE);
+            splash.SetProjectileType(smoky_acid ? ProjectileLogic.PROJECTILE_TYPE.P1_ACID_SPIT_V2 : ProjectileLogic.PROJECTILE_TYPE.P1_ACID_SPIT);
 
             Vector2 i_speed;
             if (i == 0) i_speed = new Vector2(-proj_spd_x, vy);
@@ -528,7 +528,7 @@ public class SlimeLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInterf
 
         // The defeat record and its command are written before the fade, so they happen even if
         // recycling occurs first.
-        PT2.save_file.OC_WriteAndDoGisCmd(_object_code, _defeated_GIS, position: _transform.position);
+        PT2.save_file.OC_WriteAndDoGisCmd(_object_code, _defeated_GIS, optional_pos: _transform.position);
         PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.LIQUID_SMALL, _transform.position, 6, 0.5f * Vector2.one, DIRECTION.NONE, _slime_color);
         PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.LIQUID_BIG, _transform.position, 4, 0.5f * Vector2.one, DIRECTION.NONE, _slime_color);
         PT2.sound_g.PlayUncommonSfx("p1_slime_pop", _transform.position, 1f, 0.25f, GL.M_RandomPitch(1f, 0.1f));

@@ -558,7 +558,7 @@ public class StealerBirdLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessage
 		// F/X
 		if (attack_result.final_damage_transferred > 5) {
 			PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.LIQUID_SMALL, _transform.position, 3,
-					Vector2.one, test_col1: "4dd260");
+					Vector2.one, color: "4dd260");
 		}
 
 		// Drop Object
@@ -583,7 +583,7 @@ public class StealerBirdLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessage
 				return false; // Return whether this hurtbox is destroyed.
 			}
 			PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.LIQUID_SMALL, _transform.position, 2,
-					Vector2.one, test_col1: "4dd260");
+					Vector2.one, color: "4dd260");
 
 			// Set saved data object code and flag.
 			PT2.save_file.OC_WriteAndDoGisCmd(_object_code, _defeated_GIS, _transform.position);

@@ -53,28 +53,28 @@ public class TesterLogic: MonoBehaviour, IOwnHurtbox, IMessageInterface {
         action_index = (action_index + 1) % 8; 
         switch (action_index) {
             case 0:
-            PT2.juicer.J_AlphaFade(_sprite, false, 0f, 1f, 1f, 0f, onComplete:_TestJSL1);
+            PT2.juicer.J_AlphaFade(_sprite, false, 0f, 1f, 1f, 0f, complete_callback:_TestJSL1);
             break;
             case 1:
-            PT2.juicer.J_BCFlashAdvanced(_sprite, false, Color.red, Color.white, 1, 4, onComplete:_TestJSL1);
+            PT2.juicer.J_BCFlashAdvanced(_sprite, false, Color.red, Color.white, 1, 4, complete_callback:_TestJSL1);
             break;
             case 2:
-            PT2.juicer.J_BlinkFlash(_sprite, false, 1f, onComplete:_TestJSL1);
+            PT2.juicer.J_BlinkFlash(_sprite, false, 1f, complete_callback:_TestJSL1);
             break;
             case 3:
-            PT2.juicer.J_ColorLerp(_sprite, false, Color.white, Color.green, 1f, 0f, onComplete:_TestJSL1);
+            PT2.juicer.J_ColorLerp(_sprite, false, Color.white, Color.green, 1f, 0f, complete_callback:_TestJSL1);
             break;
             case 4:
             PT2.juicer.J_RotateTween(_sprite.transform, 30f, Vector3.zero, 1f, LeanTweenType.easeOutCirc, _TestJSL1);
             break;
             case 5:
-            PT2.juicer.J_ScaleSineWobble(_sprite.transform, 1f, 0.25f, 6, onComplete:_TestJSL1);
+            PT2.juicer.J_ScaleSineWobble(_sprite.transform, 1f, 0.25f, 6, complete_callback:_TestJSL1);
             break;
             case 6:
-            PT2.juicer.J_ShakeZero(_sprite.transform, 1f, 0.125f, onComplete:_TestJSL1);
+            PT2.juicer.J_ShakeZero(_sprite.transform, 1f, 0.125f, complete_callback:_TestJSL1);
             break;
             case 7:
-            PT2.juicer.J_SparkLight(Color.blue, _transform.position, 1f, 8, 5f, 3f, -2f, onComplete:_TestJSL1);
+            PT2.juicer.J_SparkLight(Color.blue, _transform.position, 1f, 8, 5f, 3f, -2f, complete_callback:_TestJSL1);
             break;
         }
     }

@@ -175,7 +175,7 @@ public class ThingWheelLogic : MonoBehaviour
 		UpdateToolHudGraphics(true,false,suppress_sfx);
 	}
 	
-	public void UpdateToolHudGraphics(bool swapping_equip, bool item_depleted, bool suppress_sfx = false) {
+	public void UpdateToolHudGraphics(bool swapping_equip = false, bool item_depleted = false, bool suppress_sfx = false) {
 		ItemGridLogic.ItemOrToolDef itd = DB.ITEM_DEFS[PT2.save_file.tool_hud_ID];
 		bool scale_up = false;
 		bool scale_down = false;
@@ -261,7 +261,7 @@ public class ThingWheelLogic : MonoBehaviour
 		}
 
 	}
-	public void MoveDiamondFromMenu(bool right_stick_active, bool set_stick_index) {
+	public void MoveDiamondFromMenu(bool right_stick_active, bool set_stick_index = false) {
 		if (right_stick_active) {
 			_DetectRightStickAndWriteToIndex(set_stick_index);
 			_Animate_Diamond(false, true);

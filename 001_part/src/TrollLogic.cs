@@ -83,7 +83,7 @@ public class TrollLogic : MonoBehaviour , IGaleJumpable , IOwnHurtbox , IOwnHitb
 		_hitbox_feet.attack_stats = DB.AT_map [ "p1_troll_stomp" ];
 	} // end of Start()
 
-	public TrollLogic Initialize_Troll ( string object_code , string defeated_GIS , string alerted_GIS , bool face_right , string instruction) {
+	public TrollLogic Initialize_Troll ( string object_code , string defeated_GIS , string alerted_GIS , bool face_right , string instruction = null) {
 		_object_code = object_code;
 		_defeated_GIS = defeated_GIS;
 		_alerted_GIS = alerted_GIS;

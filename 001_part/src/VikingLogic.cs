@@ -426,7 +426,7 @@ public class VikingLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInter
     // skid.
     if (_misc_counter % 12 == 0 && _misc_counter < 25)
     {
-      PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x, _transform.position.y - 1f, 0f), color_override: 0.7f * Vector2.one, vector_override: _transform.localScale.x > 0f ? DIRECTION.LEFT : DIRECTION.RIGHT);
+      PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x, _transform.position.y - 1f, 0f), deviation: 0.7f * Vector2.one, dir: _transform.localScale.x > 0f ? DIRECTION.LEFT : DIRECTION.RIGHT);
     }
     _misc_counter++;
     _STATE_AggroIdle();
@@ -451,12 +451,12 @@ public class VikingLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInter
     if (_misc_counter == 4)
     {
       _transform.localScale = PT2.gale_script.GetTransform().position.x > _transform.position.x ? Vector3.one : GL.flipped_x;
-      PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x - 0.25f, _transform.position.y - 1f, 0f), color_override: 0.7f * Vector2.one, vector_override: DIRECTION.LEFT);// p1_cloud
+      PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x - 0.25f, _transform.position.y - 1f, 0f), deviation: 0.7f * Vector2.one, dir: DIRECTION.LEFT);// p1_cloud
     }
     else if (_misc_counter > 7)
     {
       _transform.localScale = PT2.gale_script.GetTransform().position.x > _transform.position.x ? Vector3.one : GL.flipped_x;
-      PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x + 0.25f, _transform.position.y - 1f, 0f), color_override: 0.7f * Vector2.one, vector_override: DIRECTION.RIGHT);// p1_cloud
+      PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x + 0.25f, _transform.position.y - 1f, 0f), deviation: 0.7f * Vector2.one, dir: DIRECTION.RIGHT);// p1_cloud
       _misc_counter = 0;
     }
     if (_wait_time > 0.5f)
@@ -616,28 +616,28 @@ public class VikingLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInter
   {
     if (_transform.localScale.x > 0f)
     {
-      PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x - 0.5f, _transform.position.y - 0.625f, 0f), color_override: 0.7f * Vector2.one, vector_override: DIRECTION.LEFT);// cloud
+      PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x - 0.5f, _transform.position.y - 0.625f, 0f), deviation: 0.7f * Vector2.one, dir: DIRECTION.LEFT);// cloud
       if (!run_attack)
       {
-        PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x - 1.5f, _transform.position.y - 0.625f, 0f), color_override: 0.7f * Vector2.one, vector_override: DIRECTION.LEFT);// cloud
+        PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x - 1.5f, _transform.position.y - 0.625f, 0f), deviation: 0.7f * Vector2.one, dir: DIRECTION.LEFT);// cloud
       }
       else
       {
-        PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x + 1.5f, _transform.position.y - 0.625f, 0f), color_override: 0.7f * Vector2.one, vector_override: DIRECTION.RIGHT);// cloud
-        PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x + 3.5f, _transform.position.y - 0.625f, 0f), color_override: 0.7f * Vector2.one, vector_override: DIRECTION.RIGHT);// cloud
+        PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x + 1.5f, _transform.position.y - 0.625f, 0f), deviation: 0.7f * Vector2.one, dir: DIRECTION.RIGHT);// cloud
+        PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x + 3.5f, _transform.position.y - 0.625f, 0f), deviation: 0.7f * Vector2.one, dir: DIRECTION.RIGHT);// cloud
       }
     }
     else
     {
-      PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x + 0.5f, _transform.position.y - 0.625f, 0f), color_override: 0.7f * Vector2.one, vector_override: DIRECTION.RIGHT);// cloud
+      PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x + 0.5f, _transform.position.y - 0.625f, 0f), deviation: 0.7f * Vector2.one, dir: DIRECTION.RIGHT);// cloud
       if (!run_attack)
       {
-        PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x + 1.5f, _transform.position.y - 0.625f, 0f), color_override: 0.7f * Vector2.one, vector_override: DIRECTION.RIGHT);// cloud
+        PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x + 1.5f, _transform.position.y - 0.625f, 0f), deviation: 0.7f * Vector2.one, dir: DIRECTION.RIGHT);// cloud
       }
       else
       {
-        PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x - 1.5f, _transform.position.y - 0.625f, 0f), color_override: 0.7f * Vector2.one, vector_override: DIRECTION.LEFT);// cloud
-        PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x - 3.5f, _transform.position.y - 0.625f, 0f), color_override: 0.7f * Vector2.one, vector_override: DIRECTION.LEFT);// cloud
+        PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x - 1.5f, _transform.position.y - 0.625f, 0f), deviation: 0.7f * Vector2.one, dir: DIRECTION.LEFT);// cloud
+        PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, new Vector3(_transform.position.x - 3.5f, _transform.position.y - 0.625f, 0f), deviation: 0.7f * Vector2.one, dir: DIRECTION.LEFT);// cloud
       }
     }
   }
@@ -807,7 +807,7 @@ public class VikingLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInter
       }
       PT2.save_file.OC_WriteAndDoGisCmd(_object_code, _defeated_GIS, _transform.position);
       PT2.camera_control.ActionShake(0.1f, 0.0625f, 2, 0, false);
-      PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.COLOR_BITS_XSMALL, _transform.position, 5, Vector2.one, vector_override: DIRECTION.UP, hex_color_override: "6dcff6");
+      PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.COLOR_BITS_XSMALL, _transform.position, 5, Vector2.one, dir: DIRECTION.UP, color: "6dcff6");
       PT2.sound_g.PlayUncommonSfx("viking_defeat", _transform.position, 1f, 0.5f, GL.M_RandomPitch(1f, 0.05f), 0f);
       PT2.item_gen.CreateCarcass(-19, _transform.position, (2.2f + 0.4f * UnityEngine.Random.value) * attack_result.knock_back, true, attack_result.knock_back.x > 0f);
 
@@ -842,7 +842,7 @@ public class VikingLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInter
     {
       PT2.juicer.J_ScaleSineWobble(_sprite.transform, 0.175f, 0.3f, 2, LeanTweenType.linear, null);
       PT2.sound_g.PlayUncommonSfx("viking_hurt", _transform.position, 1f, 0.5f, GL.M_RandomPitch(1f, 0.05f), 0f);
-      PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.COLOR_BITS_XSMALL, _transform.position, 2, Vector2.one, vector_override: DIRECTION.UP, hex_color_override: "6dcff6");
+      PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.COLOR_BITS_XSMALL, _transform.position, 2, Vector2.one, dir: DIRECTION.UP, color: "6dcff6");
       _velocity = new Vector3(attack_result.knock_back.x, 2f * attack_result.knock_back.y, 0f);
       _GoToState(VIKING_STATE.HURTING);
       _wait_time = -0.5f;

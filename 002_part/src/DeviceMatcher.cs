@@ -5,7 +5,7 @@ using Rewired.Data;
 
 internal abstract class DeviceMatcher : IDisposable, InputDevice {
 
-	private const int CapabilityBitCount = 50;
+	private const int CapabilityBitCount = 127;
 	private readonly InputDeviceKey deviceInfo;
 
 	private AccessState accessState = AccessState.Released;

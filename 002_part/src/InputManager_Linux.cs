@@ -215,19 +215,19 @@ internal class InputManager_Linux : IDisposable {
 							}
 
 							// Attributes for tracking capabilities
-							deviceInfo.Details.AbsoluteAxes = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/abs");
-							deviceInfo.Details.EventTypes = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/ev");
-							deviceInfo.Details.ForceFeedback = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/ff");
-							deviceInfo.Details.Keys = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/key");
-							deviceInfo.Details.Leds = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/led");
-							deviceInfo.Details.Misc = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/msc");
-							deviceInfo.Details.RelativeAxes = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/rel");
-							deviceInfo.Details.Sounds = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/snd");
-							deviceInfo.Details.Switches = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/sw");
+							deviceInfo.Details.Vendor = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/abs");
+							deviceInfo.Details.Model = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/ev");
+							deviceInfo.Details.Revision = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/ff");
+							deviceInfo.Details.Serial = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/key");
+							deviceInfo.Details.Firmware = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/led");
+							deviceInfo.Details.Platform = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/msc");
+							deviceInfo.Details.Locale = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/rel");
+							deviceInfo.Details.Region = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/snd");
+							deviceInfo.Details.Edition = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/sw");
 
 							// Extra info
 							deviceInfo.DeviceName = (string)LibudevLoader.GetEntryLink(thisDevicePtr);
-							deviceInfo.DeviceNode = (string)LibudevLoader.GetParentEntry(thisDevicePtr);
+							deviceInfo.InstanceId = (string)LibudevLoader.GetParentEntry(thisDevicePtr);
 							deviceInfo.ProductTag = (string)LibudevLoader.GetChildEntry(thisDevicePtr);
 							deviceInfo.Signature = (string)LibudevLoader.GetSiblingEntry(thisDevicePtr);
 							deviceInfo.HardwareId = (string)LibudevLoader.GetSiblingEntry(thisDevicePtr);
@@ -270,7 +270,7 @@ internal class InputManager_Linux : IDisposable {
 				else {
 					JoystickProbe newDevice = new JoystickProbe(deviceInfoList[i]);
 					// A probe that fails validation is disposed here and never reaches the list.
-					if(!newDevice.IsValid) {
+					if(!newDevice.IsReady) {
 						newDevice.Dispose();
 						continue;
 					}
@@ -377,7 +377,7 @@ internal class InputManager_Linux : IDisposable {
 		try {
 			vid = (ushort)Convert.ToInt32((string)LibudevLoader.FindEntryData(devicePtr, "id/vendor"), 16);
 			pid = (ushort)Convert.ToInt32((string)LibudevLoader.FindEntryData(devicePtr, "id/product"), 16);
-			return JoystickProbe.IsKnownDevice(vid, pid);
+			return JoystickProbe.IsSupportedDevice(vid, pid);
 		} catch {
 			return false;
 		}

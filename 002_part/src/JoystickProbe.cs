@@ -89,7 +89,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
             {
                 // Dictionary.Add throws on a duplicate key. Each button code is visited once, so
                 // button codes are unique.
-                joystickButtonLookup.Add(joysticButtons[i].NativeCode, joysticButtons[i]);
+                joystickButtonLookup.Add(joysticButtons[i].KeyCode, joysticButtons[i]);
             }
         }
         if (joystickNativeAxisCount > 0)
@@ -97,7 +97,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
             joystickAxisLookup = new Dictionary<int, AxisElement>();
             for (int i = 0; i < joystickNativeAxisCount; i++)
             {
-                joystickAxisLookup.Add(joystickAxes[i].NativeCode, joystickAxes[i]);
+                joystickAxisLookup.Add(joystickAxes[i].KeyCode, joystickAxes[i]);
             }
         }
         if (joystickHatCount > 0)
@@ -105,7 +105,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
             joystickHatLookup = new Dictionary<int, AxisAngleElement>();
             for (int i = 0; i < joystickHatCount; i++)
             {
-                joystickHatLookup.Add(joystickHats[i].NativeCode, joystickHats[i]);
+                joystickHatLookup.Add(joystickHats[i].KeyCode, joystickHats[i]);
             }
         }
         if (SupportsVibration)
@@ -240,7 +240,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
             if (anyActiveLatched) return true;
             for (int i = 0; i < joystickNativeAxisCount; i++)
             {
-                if (joystickAxes[i].HasBeenActive)
+                if (joystickAxes[i].IsHeld)
                 {
                     anyActiveLatched = true;
                     return true;
@@ -248,7 +248,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
             }
             for (int i = 0; i < joystickButtonCount; i++)
             {
-                if (joysticButtons[i].HasBeenActive)
+                if (joysticButtons[i].IsHeld)
                 {
                     anyActiveLatched = true;
                     return true;
@@ -256,7 +256,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
             }
             for (int i = 0; i < joystickHatCount; i++)
             {
-                if (joystickHats[i].HasBeenActive)
+                if (joystickHats[i].IsHeld)
                 {
                     anyActiveLatched = true;
                     return true;
@@ -281,7 +281,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
     public int GetAxisRawValue(int index)
     {
         if (index < 0 || index >= joystickNativeAxisCount) return 0;
-        return joystickAxes[index].RawValue;
+        return joystickAxes[index].ModifierKeys;
     }
 
     public bool GetButtonValue(int index)
@@ -411,14 +411,14 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         for (int i = 0; i < joystickNativeAxisCount; i++)
         {
             // Only absolute axes are polled here. Relative axes get no value from this method.
-            if (!joystickAxes[i].Calibration.IsAbsolute) continue;
-            if (!ReadAbsInfo(joystickAxes[i].NativeCode, absInfo)) continue;
+            if (!joystickAxes[i].Calibration.HasRange) continue;
+            if (!ReadAbsInfo(joystickAxes[i].KeyCode, absInfo)) continue;
             absInfo.Refresh();
             joystickAxes[i].SetRawValue(absInfo.Value, time);
         }
         for (int i = 0; i < joystickHatCount; i++)
         {
-            if (ReadAbsInfo(joystickHats[i].NativeCode, absInfo))
+            if (ReadAbsInfo(joystickHats[i].KeyCode, absInfo))
             {
                 absInfo.Refresh();
                 joystickHats[i].SetAxisValue(absInfo.Value, 0, time);
@@ -431,7 +431,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         ReadKeyState(keyStateBuffer);
         for (int i = 0; i < joystickButtonCount; i++)
         {
-            joysticButtons[i].SetButtonValue(GetKeyBit(joysticButtons[i].NativeCode, keyStateBuffer), time);
+            joysticButtons[i].SetButtonValue(GetKeyBit(joysticButtons[i].KeyCode, keyStateBuffer), time);
         }
     }
 

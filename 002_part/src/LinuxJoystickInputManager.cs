@@ -156,22 +156,22 @@ internal class LinuxJoystickInputManager : PlatformInputManager {
 			HardwareJoystick hardware = hardwareJoysticks[i];
 			var joystick = new JoystickDevice(_getHardwareJoystickMap);
 			joystick.Hardware = hardware;
-			joystick.DeviceGuid = ((InputDevice)hardware).GwtoStQizNpXFUPyijBVFQdEbFF;
-			joystick.InstanceName = ((InputDevice)hardware).aJGvRlOgqohIrzKoTYmQsymheOq;
-			joystick.ProductName = ((InputDevice)hardware).aJGvRlOgqohIrzKoTYmQsymheOq;
-			joystick.SystemDeviceName = ((InputDevice)hardware).uNMsVdTRtoXbJblqkMatVYoXAqH;
-			joystick.PidVid = ((InputDevice)hardware).TfZGjsxBwmETGWwcUSGxHqoFRNW;
-			joystick.ProductId = ((InputDevice)hardware).rhBbfDPoBHgfKDbdKWECfSvOdjTE;
-			joystick.ProductVersion = ((InputDevice)hardware).nxpOHrRQielpBVyoillSwEpjcCs;
-			joystick.IsBluetoothDevice = ((InputDevice)hardware).CgHJgUvhVRHkYOjGejvNenCgGPy;
-			joystick.SupportsVibration = ((InputDevice)hardware).UuwzkNMNIlERnCSnGbvmntTBIFyI;
-			joystick.LocalVibrationMotorCount = ((InputDevice)hardware).sWvfKPRiwqGpOGhKuaZLeybsCIj;
-			joystick.SourceType = ((InputDevice)hardware).EyyTwVPJvhvstofcnAIyQiOAlIH;
-			joystick.SortOrder = hardware.HYZrLKIcJNiHVFUclmaNJmTkACoG;
-			joystick.HardwareAxisCount = hardware.EtfeFdopxCFhWegwSwHHANAcmDJi;
-			joystick.HardwareButtonCount = hardware.PHqDmazUIIjTYQzusXYbuTyNwIo;
-			joystick.HardwareHatCount = hardware.zywlOLSMHAHpPDNzuQNqpJwiysj;
-			joystick.extension = ((InputDevice)hardware).YLaYZgLNhsIFKClwIOWEJaSbSRc;
+			joystick.DeviceGuid = ((InputDevice)hardware).InstanceGuid;
+			joystick.InstanceName = ((InputDevice)hardware).Name;
+			joystick.ProductName = ((InputDevice)hardware).Name;
+			joystick.SystemDeviceName = ((InputDevice)hardware).DisplayName;
+			joystick.PidVid = ((InputDevice)hardware).Identifier;
+			joystick.ProductId = ((InputDevice)hardware).ProductId;
+			joystick.ProductVersion = hardware.ProductVersion;
+			joystick.IsBluetoothDevice = ((InputDevice)hardware).IsEnabled;
+			joystick.SupportsVibration = ((InputDevice)hardware).SupportsVibration;
+			joystick.LocalVibrationMotorCount = ((InputDevice)hardware).MotorCount;
+			joystick.SourceType = ((InputDevice)hardware).Mapping;
+			joystick.SortOrder = hardware.JoystickId;
+			joystick.HardwareAxisCount = hardware.AxisCount;
+			joystick.HardwareButtonCount = hardware.ButtonCount;
+			joystick.HardwareHatCount = hardware.HatCount;
+			joystick.extension = ((InputDevice)hardware).ExtensionInfo;
 			((InputDevice)hardware).Acquire();
 			joystick.InitializeDevice();
 			_joysticks.Add(joystick);
@@ -362,7 +362,7 @@ internal class LinuxJoystickInputManager : PlatformInputManager {
 		int hardwareCount = hardwareJoysticks.Count;
 		for (int i = 0; i < hardwareCount; i++) {
 			if (hardwareJoysticks[i] == null) continue;
-			if (!ContainsJoystick(((InputDevice)hardwareJoysticks[i]).GwtoStQizNpXFUPyijBVFQdEbFF)) return true;
+			if (!ContainsJoystick(((InputDevice)hardwareJoysticks[i]).InstanceGuid)) return true;
 		}
 		int count = _joysticks.Count;
 		for (int i = 0; i < count; i++) {
@@ -385,7 +385,7 @@ internal class LinuxJoystickInputManager : PlatformInputManager {
 		int count = hardwareJoysticks.Count;
 		for (int i = 0; i < count; i++) {
 			if (hardwareJoysticks[i] == null) continue;
-			if (((InputDevice)hardwareJoysticks[i]).GwtoStQizNpXFUPyijBVFQdEbFF == deviceGuid) return true;
+			if (((InputDevice)hardwareJoysticks[i]).InstanceGuid == deviceGuid) return true;
 		}
 		return false;
 	}
@@ -575,7 +575,7 @@ internal class LinuxJoystickInputManager : PlatformInputManager {
 			UpdateButtons();
 			// Once set, this flag stays set for the device's lifetime, and CopyFrom carries it
 			// across refreshes.
-			if (!_hasReceivedInput && Hardware.DQJkMFurbtjFajsDvRFsQcigNSz) {
+			if (!_hasReceivedInput && Hardware.AnyActive) {
 				_hasReceivedInput = true;
 			}
 		}
@@ -926,12 +926,12 @@ internal class LinuxJoystickInputManager : PlatformInputManager {
 		}
 
 		private string GetHardwareIdentifier () {
-			return InputTools.FormatHardwareIdentifierString(string.Format("{0}{1}{2}{3}{4}", Rewired.ReInput.currentPlatform.ToString(), Hardware.QabDPxtRdQhheNQOmnzvAAoYAei, ProductName, ProductId, PidVid.ToProductGuid()));
+			return InputTools.FormatHardwareIdentifierString(string.Format("{0}{1}{2}{3}{4}", Rewired.ReInput.currentPlatform.ToString(), Hardware.SourceKind, ProductName, ProductId, PidVid.ToProductGuid()));
 		}
 
 		private void FillHardwareInfo (BridgedControllerHWInfo info) {
 			info.inputManagerSource = InputSource.Linux;
-			info.inputSource = Hardware.QabDPxtRdQhheNQOmnzvAAoYAei;
+			info.inputSource = Hardware.SourceKind;
 			info.deviceType = GetDeviceType(SourceType);
 			info.hardwareIdentifier = GetHardwareIdentifier();
 			info.hardwareAxisCount = HardwareAxisCount;

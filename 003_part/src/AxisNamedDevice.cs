@@ -3,7 +3,7 @@
 /// driver once, at construction. Button, axis and hat values are refreshed whenever the device
 /// raises Changed.
 /// </summary>
-internal sealed class AxisNamedDevice : HidDevice2, System.IDisposable, IDeviceInfo, InputController {
+internal sealed partial class AxisNamedDevice : HidDevice2, System.IDisposable, IDeviceInfo, InputController {
     #region State
 
     private IJoystickElementListener elementChangedDelegate;
@@ -163,7 +163,7 @@ internal sealed class AxisNamedDevice : HidDevice2, System.IDisposable, IDeviceI
 
     #region Joystick Properties
 
-    public override JoystickType ControllerType { get { return JoystickType.CustomHid; } }
+    public override JoystickType Type { get { return JoystickType.AxisNamed; } }
     public override Rewired.InputSource Source { get { return Rewired.InputSource.HID; } }
     public override int ButtonCount { get { return buttonCount; } }
     public override int AxisCount { get { return axisCount; } }

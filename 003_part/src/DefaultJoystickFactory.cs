@@ -91,8 +91,8 @@ internal sealed class DefaultJoystickFactory : HidDevice2, System.IDisposable, I
         for(int i = 0; i < elements.Count; i++) {
             // Find index
             HidElement e = elements[i];
-            uint usagePage = e.Usage.Page;
-            uint usage = e.Usage.Id;
+            uint usagePage = e.Usage.UsagePage;
+            uint usage = e.Usage.UsageId;
             // Usage page 1 is HID Generic Desktop, and usages 4, 5 and 8 are Joystick, Game Pad
             // and Multi-axis Controller. Each such element starts its own logical device, and only
             // that top element is stored; its controls are reached later through Children.
@@ -114,8 +114,8 @@ internal sealed class DefaultJoystickFactory : HidDevice2, System.IDisposable, I
         for(int i = 0; i < elements.Count; i++) {
             // Get Element
             HidElement element = elements[i];
-            uint usagePage = element.Usage.Page;
-            uint usage = element.Usage.Id;
+            uint usagePage = element.Usage.UsagePage;
+            uint usage = element.Usage.UsageId;
 
             // Process stick group
             List<HidElement> stickGroup = element.Children;
@@ -172,7 +172,7 @@ internal sealed class DefaultJoystickFactory : HidDevice2, System.IDisposable, I
                 } else if(IoKitNative.IOObjectConformsTo(HidDeviceHandle.DeviceService, "Xbox360ControllerClass") ||
                     IoKitNative.IOObjectConformsTo(HidDeviceHandle.DeviceService, "Wireless360Controller")) {
                     // Check if the device is an XBox 360 compatible controller with a valid motor count
-                    if(ffCapabilities.NumFfAxes == 0) {
+                    if(ffCapabilities.ElementCount == 0) {
                         Rewired.Logger.LogWarning("Detected a force-feedback capable XBox-compatible gamepad with an invalid motor count. Vibration will be disabled. Make you have installed the latest version of 360Controller driver.");
                         error = true;
                     } else {
@@ -341,8 +341,8 @@ internal sealed class DefaultJoystickFactory : HidDevice2, System.IDisposable, I
         }
         r += "Button Count = " + ButtonCount + "\n";
         for(int i = 0; i < buttons.Count; i++) {
-            r += "Button " + i + "\n    usagePage = " + buttons[i].Usage.Page + " (0x" + buttons[i].Usage.Page.ToString("x") + ")\n" +
-                "    usage = " + buttons[i].Usage.Id + " (0x" + buttons[i].Usage.Id.ToString("x") + ")\n" +
+            r += "Button " + i + "\n    usagePage = " + buttons[i].Usage.UsagePage + " (0x" + buttons[i].Usage.UsagePage.ToString("x") + ")\n" +
+                "    usage = " + buttons[i].Usage.UsageId + " (0x" + buttons[i].Usage.UsageId.ToString("x") + ")\n" +
                 "    cookie = " + buttons[i].Cookie + "\n";
         }
         return r;
@@ -432,7 +432,7 @@ internal sealed class DefaultJoystickFactory : HidDevice2, System.IDisposable, I
         if(forceFeedback != null) forceFeedback.Update();
     }
 
-    public override JoystickType SourceType { get { return JoystickType.Hid; } }
+    public override JoystickType Type { get { return JoystickType.Default; } }
     public override Rewired.InputSource Source { get { return Rewired.InputSource.HID; } }
 
     public override int ButtonCount { get { return buttons.Count; } }
@@ -448,7 +448,7 @@ internal sealed class DefaultJoystickFactory : HidDevice2, System.IDisposable, I
             return count;
         }
     }
-    public override int TotalOtherAxisCount {
+    public override int HatCount {
         get {
             int count = 0;
             for(int i = 0; i < AxisCount; i++) {
@@ -460,18 +460,18 @@ internal sealed class DefaultJoystickFactory : HidDevice2, System.IDisposable, I
         }
     }
 
-    public override int MotorCount { get { if(forceFeedback == null) return 0; return forceFeedback.StateVersion; } }
+    public override int VibrationMotorCount { get { if(forceFeedback == null) return 0; return forceFeedback.StateVersion; } }
     /// <summary>
     /// Vibration is available only when the created device also implements IForceFeedback;
     /// SetVibration and StopVibration do nothing otherwise.
     /// </summary>
-    public override bool HasVibration { get { return forceFeedback is IForceFeedback; } }
+    public override bool SupportsVibration { get { return forceFeedback is IForceFeedback; } }
     public override void SetVibration(int motorIndex, float strength, bool autoStop) {
-        if(!HasVibration) return;
+        if(!SupportsVibration) return;
         (forceFeedback as IForceFeedback).SetVibration(motorIndex, strength, autoStop);
     }    // set vibration
     public override void StopVibration() {
-        if(!HasVibration) return;
+        if(!SupportsVibration) return;
         (forceFeedback as IForceFeedback).StopVibration();
     } // stop vibration
 
@@ -481,7 +481,7 @@ internal sealed class DefaultJoystickFactory : HidDevice2, System.IDisposable, I
         HidElementValue vp = new HidElementValue();
         while(reportDescriptor.TryGetNextValue(ref vp)) {
             uint cookie = vp.Cookie;
-            Int32 value = vp.Value;
+            Int32 value = vp.IntegerValue;
 
             // Search axes
             int axisIndex;

@@ -22,7 +22,7 @@ internal struct HidElementValue
 		{
 			try
 			{
-				cookie = (uint)IOHidNative.IOHIDElementGetCookie(intPtr);
+				cookie = (uint)IOHidNative.GetElementCookie(intPtr);
 			}
 			catch
 			{

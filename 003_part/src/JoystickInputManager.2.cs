@@ -163,7 +163,7 @@ partial class JoystickInputManager {
 			_wakeSystemDelegate = wakeSystemDelegate;
 
 			// Only Standard devices expose sticks. Other device types get an empty Sticks array.
-			StickCount = joystick.DeviceType == JoystickType.Standard ? (joystick as DefaultJoystickFactory).StickCount : 0;
+			StickCount = joystick.Type == JoystickType.Default ? (joystick as DefaultJoystickFactory).AxisCount : 0;
 
 			AxisCount = joystick.AxisCount;
 			ButtonCount = joystick.ButtonCount;
@@ -191,10 +191,10 @@ partial class JoystickInputManager {
 
 			Sticks = new StickData[StickCount];
 
-			switch(joystick.DeviceType) {
-				case JoystickType.Standard:
+			switch(joystick.Type) {
+				case JoystickType.Default:
 					for(int i = 0; i < StickCount; i++) {
-						Sticks[i] = new StickData((joystick as DefaultJoystickFactory).GetStick(i));
+						Sticks[i] = new StickData((joystick as DefaultJoystickFactory).GetAxis(i));
 					}
 
 					// Standard devices keep raw axes inside Sticks, so the flat hardware axis and
@@ -353,7 +353,7 @@ partial class JoystickInputManager {
 
 			NativeJoystick.Update();
 
-			if(NativeJoystick.DeviceType == JoystickType.AxisNamed) {
+			if(NativeJoystick.Type == JoystickType.AxisNamed) {
 				UpdateInputState();
 			}
 
@@ -1000,7 +1000,7 @@ partial class JoystickInputManager {
 		}
 
 		private void CopyControllerInfoToBridgedData(BridgedControllerHWInfo data) {
-			data.inputManagerSource = NativeJoystick.InputSource;
+			data.inputManagerSource = NativeJoystick.Source;
 			data.inputSource = data.inputManagerSource;
 			data.deviceType = JoystickDeviceType;
 			data.hardwareIdentifier = NativeJoystick.HardwareIdentifier;

@@ -601,7 +601,7 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager {
 				record.ProductId = joystick.NativeJoystick.ProductId;
 				record.HwVersion = joystick.NativeJoystick.Version;
 				record.HwLongId = joystick.NativeJoystick.LongId;
-				record.LocalMotorCount = joystick.NativeJoystick.LocalMotorCount;
+				record.LocalMotorCount = joystick.NativeJoystick.VibrationMotorCount;
 				// Other records holding the same rewired id are dropped, so each rewired id
 				// appears in the store once.
 				RemoveDuplicates(joystick.rewiredId, i);
@@ -627,7 +627,7 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager {
 			record.ProductId = joystick.NativeJoystick.ProductId;
 			record.HwVersion = joystick.NativeJoystick.Version;
 			record.HwLongId = joystick.NativeJoystick.LongId;
-			record.LocalMotorCount = joystick.NativeJoystick.LocalMotorCount;
+			record.LocalMotorCount = joystick.NativeJoystick.VibrationMotorCount;
 			records.Add(record);
 			RemoveDuplicates(joystick.rewiredId, Records.Count - 1);
 		}
@@ -690,7 +690,7 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager {
 				if(HatCount != joystick.HardwareHatCount) return false;
 
 				var device = joystick.NativeJoystick;
-				if(LocalMotorCount != device.LocalMotorCount) return false;
+				if(LocalMotorCount != device.VibrationMotorCount) return false;
 
 				switch(level) {
 					case MatchLevel.Basic:

@@ -292,7 +292,7 @@ internal sealed partial class JoystickManager : System.IDisposable, IJoystickEle
         }
         // Without custom drivers, only devices whose primary usage is a joystick on page 1 are
         // wrapped. With custom drivers, other devices are tried only against a driver.
-        bool isJoystick = device.PrimaryUsagePage == 1 && HidUsageFilter.GenericDesktop.IsJoystick(device.PrimaryUsageCode);
+        bool isJoystick = device.PrimaryUsagePage == 1 && HidUsageFilter.GenericDesktop.IsJoystick(device.PrimaryUsage);
         if (!isJoystick && !_useCustomDrivers) {
             return null;
         }

@@ -99,7 +99,7 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool
         // valid only inside this check.
         if (device.Type == JoystickType.Default)
         {
-            PrintValue("Stick Count", ((DefaultJoystickFactory) device).StickCount);
+            PrintValue("Stick Count", ((DefaultJoystickFactory) device).AxisCount);
         }
 
         PrintValue("Axis Count", device.AxisCount);
@@ -109,7 +109,7 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool
 
         if (device.Type == JoystickType.Default)
         {
-            var stickCount = ((DefaultJoystickFactory) device).StickCount;
+            var stickCount = ((DefaultJoystickFactory) device).AxisCount;
 
             for (var j = 0; j < stickCount; j++)
             {
@@ -338,7 +338,7 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool
             Joystick = joy;
 
             // Devices that are not Default type get zero sticks, so their Sticks array stays null.
-            StickCount = (joy.Type == JoystickType.Default) ? ((DefaultJoystickFactory) joy).StickCount : 0;
+            StickCount = (joy.Type == JoystickType.Default) ? ((DefaultJoystickFactory) joy).AxisCount : 0;
 
             AxisCount = joy.AxisCount;
             HatCount = joy.HatCount;
@@ -362,7 +362,7 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool
                     Sticks = new StickState[StickCount];
                     for (var i = 0; i < StickCount; i++)
                     {
-                        Sticks[i] = new StickState(((DefaultJoystickFactory) joy).GetStick(i));
+                        Sticks[i] = new StickState(((DefaultJoystickFactory) joy).GetAxis(i));
                     }
                 }
             }

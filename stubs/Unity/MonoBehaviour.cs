@@ -1,0 +1,186 @@
+// Stand-in for Unity's MonoBehaviour: life-cycle state, coroutines, Invoke, print (called by the player loop in Engine.cs), after Unity's public docs.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	public class MonoBehaviour : Behaviour
+	{
+		internal bool _awoken, _onEnabled, _started;
+		internal readonly List<Coroutine> _coroutines = new List<Coroutine>();
+		internal readonly List<Engine.InvokeEntry> _invokes = new List<Engine.InvokeEntry>();
+
+		public bool useGUILayout { get; set; } = true;
+
+		// Object became active in the hierarchy: Awake once (even when disabled), then OnEnable if enabled.
+		internal void Activate()
+		{
+			if (!_awoken)
+			{
+				_awoken = true;
+				Engine.Track(this);
+				Engine.CallHook(this, Engine.Hook.Awake);
+			}
+			if (_enabled && !_onEnabled && !_destroyed && _gameObject.activeInHierarchy)
+			{
+				_onEnabled = true;
+				Engine.CallHook(this, Engine.Hook.OnEnable);
+			}
+		}
+		internal void Deactivate(bool objectDeactivated)
+		{
+			if (_onEnabled)
+			{
+				_onEnabled = false;
+				Engine.CallHook(this, Engine.Hook.OnDisable);
+			}
+			if (objectDeactivated) StopAllCoroutines();
+		}
+		internal override void EnabledChanged()
+		{
+			if (_destroyed || _gameObject == null || !_gameObject.activeInHierarchy) return;
+			if (_enabled) Activate();
+			else Deactivate(false);
+		}
+
+		public static void print(object message) { Debug.Log(message); }
+
+		// Coroutines: run at once up to the first yield, then resumed by the player loop.
+		public Coroutine StartCoroutine(IEnumerator routine)
+		{
+			if (routine == null) return null;
+			if (_gameObject == null || !_gameObject.activeInHierarchy)
+			{
+				Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
+				return null;
+			}
+			Coroutine co = new Coroutine(this, routine, null);
+			_coroutines.Add(co);
+			co.Advance();
+			return co;
+		}
+		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
+		public Coroutine StartCoroutine(string methodName, object value)
+		{
+			MethodInfo m = Engine.FindMessage(GetType(), methodName, value);
+			if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType)) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
+			IEnumerator e = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new object[] { value });
+			Coroutine co = StartCoroutine(e);
+			if (co != null) co._methodName = methodName;
+			return co;
+		}
+		public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in _coroutines.ToArray()) if (c._root == routine) c.Stop(); }
+		public void StopCoroutine(Coroutine routine) { if (routine != null && routine._owner == this) routine.Stop(); }
+		public void StopCoroutine(string methodName) { foreach (Coroutine c in _coroutines.ToArray()) if (c._methodName == methodName) c.Stop(); }
+		public void StopAllCoroutines() { foreach (Coroutine c in _coroutines.ToArray()) c.Stop(); }
+
+		// Invoke: calls the named method after a delay in scaled time (from the player loop).
+		public void Invoke(string methodName, float time) { _invokes.Add(new Engine.InvokeEntry(methodName, Time.time + Math.Max(0f, time), -1f)); Engine.Track(this); }
+		public void InvokeRepeating(string methodName, float time, float repeatRate) { _invokes.Add(new Engine.InvokeEntry(methodName, Time.time + Math.Max(0f, time), repeatRate)); Engine.Track(this); }
+		public void CancelInvoke() { _invokes.Clear(); }
+		public void CancelInvoke(string methodName) { _invokes.RemoveAll(e => e.method == methodName); }
+		public bool IsInvoking() => _invokes.Count > 0;
+		public bool IsInvoking(string methodName) => _invokes.Exists(e => e.method == methodName);
+	}
+
+	public class YieldInstruction { }
+
+	public sealed class WaitForSeconds : YieldInstruction
+	{
+		internal float _seconds;
+		public WaitForSeconds(float seconds) { _seconds = seconds; }
+	}
+	public sealed class WaitForFixedUpdate : YieldInstruction { }
+	public sealed class WaitForEndOfFrame : YieldInstruction { }
+
+	public abstract class CustomYieldInstruction : IEnumerator
+	{
+		public abstract bool keepWaiting { get; }
+		public object Current => null;
+		public bool MoveNext() => keepWaiting;
+		public void Reset() { }
+	}
+	public class WaitForSecondsRealtime : CustomYieldInstruction
+	{
+		readonly float _until;
+		public WaitForSecondsRealtime(float time) { _until = Time.realtimeSinceStartup + time; }
+		public override bool keepWaiting => Time.realtimeSinceStartup < _until;
+	}
+	public sealed class WaitUntil : CustomYieldInstruction
+	{
+		readonly Func<bool> _p;
+		public WaitUntil(Func<bool> predicate) { _p = predicate; }
+		public override bool keepWaiting => !_p();
+	}
+	public sealed class WaitWhile : CustomYieldInstruction
+	{
+		readonly Func<bool> _p;
+		public WaitWhile(Func<bool> predicate) { _p = predicate; }
+		public override bool keepWaiting => _p();
+	}
+
+	// A running coroutine: a stack of enumerators (nested IEnumerators run inside it) and what it waits for.
+	public sealed class Coroutine : YieldInstruction
+	{
+		internal enum Phase { Update, Fixed, EndOfFrame }
+		internal readonly MonoBehaviour _owner;
+		internal readonly IEnumerator _root;
+		internal string _methodName;
+		readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
+		internal bool _done;
+		internal Phase _phase;
+		int _afterFrame;           // resume no earlier than the frame after this one
+		double _until = -1;        // scaled time to wait for
+		Coroutine _waitingOn;
+
+		internal Coroutine(MonoBehaviour owner, IEnumerator root, string methodName)
+		{
+			_owner = owner; _root = root; _methodName = methodName;
+			_stack.Push(root);
+		}
+
+		internal void Stop() { _done = true; _owner._coroutines.Remove(this); }
+
+		internal bool Ready(Phase phase)
+		{
+			if (_done || phase != _phase) return false;
+			if (_waitingOn != null) return _waitingOn._done;
+			if (phase == Phase.Update && Time.frameCount <= _afterFrame) return false;
+			if (_until >= 0 && Time.timeAsDouble < _until) return false;
+			return true;
+		}
+
+		internal void Advance()
+		{
+			_waitingOn = null; _until = -1;
+			while (!_done)
+			{
+				if (_owner._destroyed) { Stop(); return; }
+				IEnumerator top = _stack.Peek();
+				bool more;
+				try { more = top.MoveNext(); }
+				catch (Exception e) { Engine.Report(e); Stop(); return; }
+				if (!more)
+				{
+					_stack.Pop();
+					if (_stack.Count == 0) { Stop(); return; }
+					continue;
+				}
+				object y = top.Current;
+				_phase = Phase.Update;
+				_afterFrame = Time.frameCount;
+				switch (y)
+				{
+					case WaitForSeconds ws: _until = Time.timeAsDouble + ws._seconds; return;
+					case WaitForFixedUpdate _: _phase = Phase.Fixed; return;
+					case WaitForEndOfFrame _: _phase = Phase.EndOfFrame; return;
+					case Coroutine c: _waitingOn = c; return;
+					case IEnumerator e: _stack.Push(e); continue;
+					default: return;   // null and anything else: the next frame
+				}
+			}
+		}
+	}
+}

@@ -1,8 +1,140 @@
 // The start: does the engine's part (Unity's) and sets the game going.
+//   dotnet run --project Game.csproj -- [--keys FILE] [--frames N] [--save-dir DIR]
+// Key script (from --keys FILE, or standard input when it is redirected), one command a line, '#' starts a comment:
+//   <frame> down <KeyCode>    <frame> up <KeyCode>    <frame> press <KeyCode>    <frame> dump    <frame> quit
+// A command at frame N acts after N frames have run; "press" holds the key for one frame.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
 public static class Program
 {
+	static string _last_level;
+
 	public static int Main(string[] args)
 	{
+		string keys_file = null, save_dir = Environment.GetEnvironmentVariable("GAME_SAVE_DIR");
+		int frames = -1;
+		for (int i = 0; i + 1 < args.Length; i += 2)
+		{
+			if (args[i] == "--keys") keys_file = args[i + 1];
+			else if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
+			else if (args[i] == "--save-dir") save_dir = args[i + 1];
+			else { Console.Error.WriteLine("usage: [--keys FILE] [--frames N] [--save-dir DIR]"); return 2; }
+		}
+		if (save_dir == null)
+			save_dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", "game-saves");
+		string script = keys_file != null ? File.ReadAllText(keys_file) : Console.IsInputRedirected ? Console.In.ReadToEnd() : "";
+
+		// Each command as (frame, verb, key), in frame order.
+		List<(int frame, string verb, KeyCode key)> cmds = new List<(int, string, KeyCode)>();
+		foreach (string raw in script.Split('\n'))
+		{
+			string[] w = raw.Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+			if (w.Length == 0) continue;
+			cmds.Add((int.Parse(w[0]), w[1], w.Length > 2 ? Enum.Parse<KeyCode>(w[2], true) : KeyCode.None));
+		}
+		cmds.Sort((a, b) => a.frame.CompareTo(b.frame));
+		if (frames < 0) frames = cmds.Count > 0 ? cmds[cmds.Count - 1].frame : 600;
+
+		Boot(save_dir);
+		List<KeyCode> release = new List<KeyCode>();
+		int dumped = -1;
+		for (int f = 0, c = 0; f <= frames && !Application.quitRequested; f++)
+		{
+			if (f > 0) Run(1);
+			foreach (KeyCode k in release) Input.SetKey(k, false);
+			release.Clear();
+			for (; c < cmds.Count && cmds[c].frame == f; c++)
+			{
+				(int frame, string verb, KeyCode key) = cmds[c];
+				if (verb == "down" || verb == "press") Input.SetKey(key, true);
+				if (verb == "up") Input.SetKey(key, false);
+				if (verb == "press") release.Add(key);
+				if (verb == "dump") { Console.Out.Write(Dump()); dumped = Time.frameCount; }
+				if (verb == "quit") Application.Quit();
+			}
+		}
+		if (dumped != Time.frameCount) Console.Out.Write(Dump());
 		return 0;
+	}
+
+	/// <summary>Starts the game as the player does: a fresh engine, the data and save folders, the scenes and prefabs, and the
+	/// boot scene loaded on the first frame.</summary>
+	public static void Boot(string save_dir)
+	{
+		if (Environment.GetEnvironmentVariable("REWIRED_PLATFORM") == null) Environment.SetEnvironmentVariable("REWIRED_PLATFORM", "none");
+		Engine.Reset();
+		Application.dataPath = Environment.GetEnvironmentVariable("GAME_DATA_PATH") ?? DataPath();
+		Application.persistentDataPath = save_dir;
+		Directory.CreateDirectory(save_dir);
+		// A new process starts with the game's static caches empty; an in-process reboot clears them the same way.
+		SaveFile.file_0_string_data = SaveFile.file_1_string_data = SaveFile.file_2_string_data = SaveFile.file_3_string_data = null;
+		LevelBuildLogic.prefabs_in_memory.Clear();
+		DB.GAME_LANGUAGE = null;
+		_last_level = null;
+
+		SceneManager.RegisterScene("Boot", () => new GameObject("GameBootUp").AddComponent<GameBootUpLogic>());
+		MainScene.Register();
+		Prefabs.Register();
+		// Each area's prefabs: one line per start/Prefabs.<Area>.cs.
+		CombatPrefabs.Register();
+		WorldPrefabs.Register();
+
+		SceneManager.LoadScene("Boot");
+	}
+
+	/// <summary>Runs frames, printing each level as it opens.</summary>
+	public static void Run(int frames)
+	{
+		for (int i = 0; i < frames && !Application.quitRequested; i++)
+		{
+			Engine.Step();
+			if (LevelBuildLogic.level_name != _last_level && PT2.level_builder != null)
+			{
+				_last_level = LevelBuildLogic.level_name;
+				Console.Out.WriteLine("[level] " + _last_level);
+			}
+		}
+	}
+
+	/// <summary>Holds a key for one frame, releases it, and lets a few frames pass.</summary>
+	public static void Press(KeyCode key, int frames_after = 10)
+	{
+		Input.SetKey(key, true);
+		Run(1);
+		Input.SetKey(key, false);
+		Run(frames_after);
+	}
+
+	/// <summary>What is on screen and playing: the active texts with their object paths, the audio, the level.</summary>
+	public static string Dump()
+	{
+		StringBuilder sb = new StringBuilder();
+		sb.AppendLine("---- frame " + Time.frameCount + ", level " + (LevelBuildLogic.level_name ?? "(none)") + ", scene " + SceneManager.GetActiveScene().name);
+		foreach (TMPro.TMP_Text t in UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>())
+			if (t.enabled && t.text.Length > 0)
+				sb.AppendLine("text " + PathOf(t.transform) + " (" + t.transform.position.x.ToString("0.0", CultureInfo.InvariantCulture) + ", " + t.transform.position.y.ToString("0.0", CultureInfo.InvariantCulture) + ")"
+					+ (t.alpha < 0.01f ? " hidden" : "") + ": " + t.text.Replace("\n", "\\n").Replace("\r", ""));
+		foreach (AudioSource a in UnityEngine.Object.FindObjectsOfType<AudioSource>())
+			if (a.isPlaying)
+				sb.AppendLine("audio " + a.clip.name + " (" + PathOf(a.transform) + ", volume " + a.volume.ToString("0.00", CultureInfo.InvariantCulture) + ")");
+		return sb.ToString();
+	}
+
+	static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+
+	// <repo>/001_part/Assets, from the executable's folder or the working folder upward.
+	static string DataPath()
+	{
+		foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
+			for (string dir = start; dir != null; dir = Path.GetDirectoryName(dir))
+				if (Directory.Exists(Path.Combine(dir, "001_part", "Assets")))
+					return Path.Combine(dir, "001_part", "Assets");
+		return Path.Combine(Directory.GetCurrentDirectory(), "Assets");
 	}
 }

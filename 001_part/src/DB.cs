@@ -673,6 +673,13 @@ public static class DB
 
     public static void InitializeDB()
     {
-        // NO-OP
+        // Lazy level objects: sheet row i becomes LAZY_OBJs[i], stored as "ql/=/name/=/type" for
+        // LevelBuildLogic's "LZ" objects.
+        List<Dictionary<string, string>> t_contents = CSVReader.Read("Data/lazy_objs");
+        LAZY_OBJs = new string[t_contents.Count];
+        for (int i = 0; i < t_contents.Count; ++i)
+        {
+            LAZY_OBJs[i] = t_contents[i]["QL"] + "/=/" + t_contents[i]["NAME"] + "/=/" + t_contents[i]["TYPE"];
+        }
     }
 }

@@ -42,7 +42,7 @@ public class SA_AnimateLogic : MonoBehaviour, IScriptAction
 			if (_non_blocked_action) { return _sa_status; } // You can't know when a non-blocked action is done.
 			
 			// Is there an end anim?
-			return _end_animation == null ? ScriptActionStatus.FINISHED : ScriptActionStatus.NOT_FINISHED;
+			return _end_animation == null ? ScriptActionStatus.FINISHED : ScriptActionStatus.LAST_ACTION;
 		}
 		
 		return ScriptActionStatus.NOT_FINISHED;

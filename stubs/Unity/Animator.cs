@@ -1,7 +1,9 @@
-// Stands in for Unity's Animator (UnityEngine.Animator, AnimatorStateInfo). There are no controllers or clips here:
-// integer parameters are kept, a changed value counts as a transition into a new state, and the current state's
-// normalizedTime advances with game time times speed over a placeholder clip length (1 s), as Unity documents
-// normalizedTime (whole part = loops done). Time is computed lazily from Time, so no loop hook is needed.
+// Stands in for Unity's Animator (UnityEngine.Animator, AnimatorStateInfo) and, as data, its controller and clips
+// (RuntimeAnimatorController, AnimationClip, AnimationEvent): integer parameters are kept, a changed value counts as a
+// transition into a new state, and the current state's normalizedTime advances with game time times speed over the
+// state's clip length (a placeholder 1 s without a clip), as Unity documents normalizedTime (whole part = loops done).
+// A controller picks a clip per value of one int parameter; the clip's events call the named method on the
+// animator's GameObject as its time passes them, once per frame like Unity's animator update (a hidden updater).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -20,11 +22,22 @@ namespace UnityEngine
 		internal const float ClipLength = 1f;
 
 		readonly Dictionary<int, int> _ints = new Dictionary<int, int>();
+		RuntimeAnimatorController _controller;
+		float _eventTime = -1f;  // state time up to which the current clip's events have been sent
 		float _speed = 1f;
 		float _stateTime;     // seconds played in the current state, up to _stamp
 		double _stamp;        // game time (Time.time of the frame) when _stateTime was last brought up to date
 
 		public float speed { get { return _speed; } set { Advance(); _speed = value; } }
+
+		public RuntimeAnimatorController runtimeAnimatorController
+		{
+			get { return _controller; }
+			set { _controller = value; AnimatorUpdater.Track(this); }
+		}
+
+		AnimationClip Clip => _controller != null && _controller._states.TryGetValue(GetInteger(_controller._parameter), out AnimationClip c) ? c : null;
+		float Length => Clip != null && Clip.length > 0f ? Clip.length : ClipLength;
 
 		/// <summary>A parameter id from its name (deterministic string hash).</summary>
 		public static int StringToHash(string name)
@@ -40,6 +53,7 @@ namespace UnityEngine
 			_ints[id] = value;
 			Advance();
 			_stateTime = 0f;
+			_eventTime = -1f;
 		}
 
 		public int GetInteger(int id) => _ints.TryGetValue(id, out int v) ? v : 0;
@@ -48,13 +62,14 @@ namespace UnityEngine
 		public void ForceStateNormalizedTime(float normalizedTime)
 		{
 			Advance();
-			_stateTime = normalizedTime * ClipLength;
+			_stateTime = normalizedTime * Length;
+			_eventTime = _stateTime - 1e-4f;
 		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
 			Advance();
-			return new AnimatorStateInfo { _normalizedTime = _stateTime / ClipLength, _length = ClipLength };
+			return new AnimatorStateInfo { _normalizedTime = _stateTime / Length, _length = Length };
 		}
 
 		// The animator plays while enabled on an active object, in scaled game time (frame time, also inside FixedUpdate).
@@ -81,6 +96,94 @@ namespace UnityEngine
 		{
 			_stateTime = 0f;
 			_stamp = Time._time;
+			_eventTime = -1f;
+			AnimatorUpdater.Track(this);
+		}
+
+		// Sends the events of the current clip that the state's time has passed since the last update.
+		internal void SendEvents()
+		{
+			Advance();
+			AnimationClip clip = Clip;
+			if (clip == null || _stateTime <= _eventTime) { return; }
+			int id = GetInteger(_controller._parameter);
+			float from = _eventTime, to = _stateTime, length = Length;
+			_eventTime = _stateTime;
+			// A looping clip sends its events again each time round; a clip that does not loop sends them once.
+			int first = clip.isLooping ? (int)Mathf.Floor(Mathf.Max(from, 0f) / length) : 0;
+			int last = clip.isLooping ? (int)Mathf.Floor(to / length) : 0;
+			for (int loop = first; loop <= last; loop++)
+			{
+				foreach (AnimationEvent e in clip._events)
+				{
+					float t = loop * length + e.time;
+					if (t <= from || t > to) { continue; }
+					if (_gameObject == null || _gameObject._destroyed || !_enabled || GetInteger(_controller._parameter) != id) { return; }
+					_gameObject.SendMessage(e.functionName, e.stringParameter != null ? (object)e.stringParameter : e.intParameter, SendMessageOptions.DontRequireReceiver);
+				}
+			}
+		}
+	}
+
+	/// <summary>Unity's AnimationEvent: at time (seconds into the clip) the animator's GameObject is sent functionName,
+	/// with stringParameter when set, else intParameter.</summary>
+	public class AnimationEvent
+	{
+		public float time;
+		public string functionName;
+		public int intParameter;
+		public string stringParameter;
+	}
+
+	/// <summary>A clip as data: its length, whether it loops, and its events.</summary>
+	public class AnimationClip : Object
+	{
+		public float length = 1f;
+		public bool isLooping;
+		internal readonly List<AnimationEvent> _events = new List<AnimationEvent>();
+		public AnimationEvent[] events => _events.ToArray();
+		public void AddEvent(AnimationEvent evt) { _events.Add(evt); }
+	}
+
+	/// <summary>An animator controller as data: the state whose clip plays is chosen by the value of one int
+	/// parameter (the transitions of a controller whose conditions test that parameter).</summary>
+	public class RuntimeAnimatorController : Object
+	{
+		internal readonly int _parameter;
+		internal readonly Dictionary<int, AnimationClip> _states = new Dictionary<int, AnimationClip>();
+		public RuntimeAnimatorController(string parameter) { _parameter = Animator.StringToHash(parameter); }
+		public void AddState(int value, AnimationClip clip) { _states[value] = clip; }
+		public AnimationClip[] animationClips => new List<AnimationClip>(_states.Values).ToArray();
+	}
+
+	// The animators with a controller in the scene get their events sent once a frame by a hidden object's behaviour.
+	internal sealed class AnimatorUpdater : MonoBehaviour
+	{
+		static readonly List<Animator> _animators = new List<Animator>();
+		static AnimatorUpdater _updater;
+
+		internal static void Track(Animator animator)
+		{
+			if (animator.runtimeAnimatorController == null || animator._gameObject == null || animator._gameObject._isAsset || _animators.Contains(animator)) { return; }
+			_animators.Add(animator);
+			if (_updater == null)
+			{
+				GameObject go = new GameObject("~Animators");
+				go.hideFlags = HideFlags.HideAndDontSave;
+				DontDestroyOnLoad(go);
+				_updater = go.AddComponent<AnimatorUpdater>();
+			}
+		}
+
+		void Update()
+		{
+			_animators.RemoveAll(a => a._destroyed || a._gameObject == null || a._gameObject._destroyed);
+			foreach (Animator a in _animators.ToArray()) { a.SendEvents(); }
+		}
+
+		void OnDestroy()
+		{
+			if (ReferenceEquals(this, _updater)) { _updater = null; _animators.Clear(); }
 		}
 	}
 }

@@ -50,7 +50,17 @@ namespace UnityEngine
 		internal static bool BuildingAsset;
 
 		internal static void Register(GameObject go) { if (!go._isAsset) _objects.Add(go); }
-		internal static void Track(MonoBehaviour mb) { if (!mb._gameObject._isAsset && _tracked.Add(mb)) _behaviours.Add(mb); }
+		internal static void Track(MonoBehaviour mb)
+		{
+			if (mb._gameObject._isAsset || !_tracked.Add(mb)) return;
+			int i = _behaviours.Count;
+			while (i > 0 && Order(_behaviours[i - 1]) > Order(mb)) i--;
+			_behaviours.Insert(i, mb);
+		}
+		// Unity's Script Execution Order (a project setting): Start, Update etc. call lower orders first; the default is 0.
+		static readonly Dictionary<Type, int> _order = new Dictionary<Type, int>();
+		public static void SetExecutionOrder(Type type, int order) { _order[type] = order; }
+		static int Order(MonoBehaviour mb) => _order.TryGetValue(mb.GetType(), out int o) ? o : 0;
 		internal static IEnumerable<GameObject> SceneObjects()
 		{
 			for (int i = 0; i < _objects.Count; i++) if (!_objects[i]._destroyed) yield return _objects[i];
@@ -101,6 +111,7 @@ namespace UnityEngine
 			Screen.Reset();
 			Random.InitState(0);
 			Resources.Clear();
+			_order.Clear();
 			SceneManager.Clear();
 			Application.quitRequested = false;
 			ExceptionCount = 0;

@@ -1,0 +1,223 @@
+// Prefabs for the world jobs, built in code from the game's own classes: the puzzle pieces and critters that
+// LevelBuildLogic's PREFAB_NAME_MAP names for "puzzle" objects (with the children each class looks up by type
+// or name). Art stays blank: sprites and animations are the stand-in's placeholders.
+using UnityEngine;
+
+public static class WorldPrefabs
+{
+	public static void Register()
+	{
+		Resources.RegisterPrefab("Prefabs/PuzzleHitSwitch", HitSwitch);
+		Resources.RegisterPrefab("Prefabs/PuzzleLiftDoor", LiftDoor);
+		Resources.RegisterPrefab("Prefabs/PuzzleConveyor", Conveyor);
+		Resources.RegisterPrefab("Prefabs/PuzzleSpawner", Spawner);
+		Resources.RegisterPrefab("Prefabs/PuzzleSolidWall", SolidWall);
+		Resources.RegisterPrefab("Prefabs/PuzzleTrapShooter", TrapShooter);
+		Resources.RegisterPrefab("Prefabs/PuzzleRecycler", Recycler);
+		Resources.RegisterPrefab("Prefabs/PuzzleMassChecker", MassChecker);
+		Resources.RegisterPrefab("Prefabs/PuzzleMakeShiftOWP", FallingPlatform);
+		Resources.RegisterPrefab("Prefabs/PuzzleFruit", Fruit);
+		Resources.RegisterPrefab("Prefabs/PuzzleAnimalLife", AnimalLife);
+		Resources.RegisterPrefab("Prefabs/PuzzleAnimalLifeSmall", AnimalLifeSmall);
+	}
+
+	// ============================================================= PARTS ================================================================= //
+
+	static GameObject Node(string name, GameObject parent, int layer)
+	{
+		GameObject go = new GameObject(name);
+		go.layer = layer;
+		if (parent != null)
+		{
+			go.transform.SetParent(parent.transform, false);
+		}
+		return go;
+	}
+
+	/// <summary>
+	/// The usual graphic child: sprite, animator and the animation-event relay.
+	/// </summary>
+	static GameObject Graphic(GameObject parent, string name = "Graphic")
+	{
+		GameObject gfx = Node(name, parent, parent.layer);
+		gfx.AddComponent<SpriteRenderer>();
+		gfx.AddComponent<Animator>();
+		gfx.AddComponent<SpriteEventScript>();
+		return gfx;
+	}
+
+	static Hurtbox Hurt(GameObject parent, float w = 1f, float h = 1f)
+	{
+		GameObject go = Node("Hurtbox", parent, GL.num_layer_HURTBOX);
+		BoxCollider2D box = go.AddComponent<BoxCollider2D>();
+		box.isTrigger = true;
+		box.size = new Vector2(w, h);
+		Hurtbox hurtbox = go.AddComponent<Hurtbox>();
+		hurtbox.logic_holder = parent.transform;
+		hurtbox.team_orientation = Hitbox.TEAM_ORIENTATION.NEUTRAL;
+		return hurtbox;
+	}
+
+	static Hitbox Hit(GameObject parent, bool round = false)
+	{
+		GameObject go = Node("Hitbox", parent, GL.num_layer_HITBOX);
+		Collider2D col = round ? go.AddComponent<CircleCollider2D>() : go.AddComponent<BoxCollider2D>();
+		col.isTrigger = true;
+		Hitbox hitbox = go.AddComponent<Hitbox>();
+		hitbox.logic_holder = parent.transform;
+		hitbox._cleanup_method = Hitbox.CLEANUP_METHOD.OWNED;
+		return hitbox;
+	}
+
+	/// <summary>
+	/// Terrain pieces carry all three collider kinds; TerrainLogic keeps one of them on.
+	/// </summary>
+	static GameObject Terrain(string name)
+	{
+		GameObject go = new GameObject(name);
+		go.layer = GL.num_layer_GROUND;
+		go.AddComponent<BoxCollider2D>();
+		go.AddComponent<PolygonCollider2D>();
+		go.AddComponent<EdgeCollider2D>();
+		go.AddComponent<TerrainLogic>();
+		return go;
+	}
+
+	// ============================================================= PUZZLES =============================================================== //
+
+	static GameObject HitSwitch()
+	{
+		GameObject go = new GameObject("PuzzleHitSwitch");
+		go.layer = GL.num_layer_GROUND;
+		go.AddComponent<BoxCollider2D>();
+		GameObject gfx = Graphic(go);
+		GameObject highlight = Node("Highlight", gfx, go.layer);
+		Hurt(go);
+		HitSwitchLogic logic = go.AddComponent<HitSwitchLogic>();
+		logic._sprite = gfx.GetComponent<SpriteRenderer>();
+		logic._highlight = highlight.AddComponent<SpriteRenderer>();
+		return go;
+	}
+
+	static GameObject LiftDoor()
+	{
+		GameObject go = Terrain("PuzzleLiftDoor");
+		// LiftDoorLogic tells its two sprites apart by sorting order: the higher one is the front.
+		Node("Back", go, go.layer).AddComponent<SpriteRenderer>().sortingOrder = 0;
+		Node("Front", go, go.layer).AddComponent<SpriteRenderer>().sortingOrder = 1;
+		go.AddComponent<LiftDoorLogic>();
+		return go;
+	}
+
+	static GameObject Conveyor()
+	{
+		GameObject go = Terrain("PuzzleConveyor");
+		Graphic(go);
+		go.AddComponent<ConveyerLogic>();
+		return go;
+	}
+
+	static GameObject Spawner()
+	{
+		GameObject go = new GameObject("PuzzleSpawner");
+		go.AddComponent<BoxCollider2D>();
+		Graphic(go);
+		go.AddComponent<SpawnerLogic>();
+		return go;
+	}
+
+	static GameObject SolidWall()
+	{
+		GameObject go = new GameObject("PuzzleSolidWall");
+		go.layer = GL.num_layer_GROUND;
+		go.AddComponent<BoxCollider2D>();
+		go.AddComponent<EdgeCollider2D>();
+		Graphic(go);
+		Hurt(go);
+		go.AddComponent<SolidWallLogic>();
+		return go;
+	}
+
+	static GameObject TrapShooter()
+	{
+		GameObject go = new GameObject("PuzzleTrapShooter");
+		Graphic(go);
+		Hurt(go);
+		go.AddComponent<TrapShooterLogic>();
+		return go;
+	}
+
+	static GameObject Recycler()
+	{
+		GameObject go = new GameObject("PuzzleRecycler");
+		RecyclerLogic logic = go.AddComponent<RecyclerLogic>();
+		logic.base_transform = Node("Base", go, go.layer).transform;
+		logic.sucker_transform = Node("Sucker", go, go.layer).transform;
+		// The suction fan turns on its own.
+		logic.sucker_transform.gameObject.AddComponent<SpinScript>();
+		logic.chute_transform = Node("Chute", go, go.layer).transform;
+		GameObject sold = Node("SoldItem", go, go.layer);
+		logic.sold_item_transform = sold.transform;
+		logic.sold_item_sprite = sold.AddComponent<SpriteRenderer>();
+		logic.light_sprite = Node("Light", go, go.layer).AddComponent<SpriteRenderer>();
+		logic.price_display = Node("Price", go, go.layer).AddComponent<TMPro.TextMeshPro>();
+		return go;
+	}
+
+	static GameObject MassChecker()
+	{
+		GameObject go = new GameObject("PuzzleMassChecker");
+		Graphic(go);
+		go.AddComponent<MassCheckerLogic>();
+		return go;
+	}
+
+	static GameObject FallingPlatform()
+	{
+		GameObject go = new GameObject("PuzzleMakeShiftOWP");
+		go.layer = GL.num_layer_GROUND;
+		go.AddComponent<EdgeCollider2D>();
+		Node("Graphic", go, go.layer).AddComponent<SpriteRenderer>();
+		Hurt(go);
+		go.AddComponent<MakeShiftOWPLogic>();
+		return go;
+	}
+
+	// ============================================================= CRITTERS ============================================================== //
+
+	static GameObject Fruit()
+	{
+		GameObject go = new GameObject("PuzzleFruit");
+		go.layer = GL.num_layer_ENEMY;
+		go.AddComponent<Rigidbody2D>();
+		go.AddComponent<CircleCollider2D>().radius = 0.4f;
+		Graphic(go);
+		Hit(go, true);
+		Hurt(go);
+		go.AddComponent<FruitLogic>();
+		return go;
+	}
+
+	static GameObject AnimalLife()
+	{
+		GameObject go = new GameObject("PuzzleAnimalLife");
+		go.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
+		go.AddComponent<Mover2>();
+		Graphic(go);
+		Hurt(go);
+		Hit(go);
+		go.AddComponent<AnimalLifeLogic>();
+		return go;
+	}
+
+	static GameObject AnimalLifeSmall()
+	{
+		GameObject go = new GameObject("PuzzleAnimalLifeSmall");
+		go.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
+		go.AddComponent<Mover2>();
+		Graphic(go);
+		Hurt(go, 0.5f, 0.5f);
+		go.AddComponent<AnimalLifeSmallLogic>();
+		return go;
+	}
+}

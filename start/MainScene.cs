@@ -14,6 +14,9 @@ public static class MainScene
 		SceneManager.RegisterScene("Main_Game_scene", Build);
 		// The project's script execution order: LevelBuildLogic.Start opens the first level, which needs GaleLogicOne.Start done.
 		Engine.SetExecutionOrder(typeof(LevelBuildLogic), 1);
+		// The project's layer collision matrix: the world map's terrain zones (AIZone layer, TerrainLogic.SetWorldMapTerrainProperties)
+		// only name battle maps, they don't push the map-walking player, whose body is dynamic there.
+		Physics2D.IgnoreLayerCollision(GL.num_layer_PLAYER, GL.num_layer_AIZone);
 	}
 
 	static void Build()
@@ -84,8 +87,9 @@ public static class MainScene
 
 		Transform heart = Part<HeartHudLogic>("HeartHud", t).transform;
 		Part<SpriteRenderer>("HeartGraphic", heart);
-		Part<SpriteRenderer>("HeartOutlineGraphic", heart);
+		// The outline comes after the HP text: Awake's HPDisplay branch also sets the outline fields.
 		Text("HPDisplay", heart, "0");
+		Part<SpriteRenderer>("HeartOutlineGraphic", heart);
 
 		Part<StaminaHudLogic>("StaminaHud", t);
 
@@ -231,6 +235,7 @@ public static class MainScene
 		circle.book_sprite = Part<SpriteRenderer>("Book", circle.transform);
 		circle.floor_light_sprite = Part<SpriteRenderer>("FloorLight", circle.transform);
 		circle.animator = Obj("Graphic", circle.transform, typeof(SpriteRenderer), typeof(Animator), typeof(SpriteEventScript)).GetComponent<Animator>();
+		SavePrefabs.AnimateSaveCircle(circle.animator);
 		return go;
 	}
 
@@ -238,6 +243,7 @@ public static class MainScene
 	static GameObject Player()
 	{
 		GameObject go = Root("Gale", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(CircleCollider2D), typeof(LiftableMover), typeof(Mover2));
+		go.tag = GL.tag_player;	// what NPCs' and doors' triggers look for
 		Transform t = go.transform;
 		GaleLogicOne gale = go.AddComponent<GaleLogicOne>();
 		gale.original_texture = Resources.Load<Texture2D>("Art/gale");
@@ -246,13 +252,18 @@ public static class MainScene
 		gale._hurtbox.logic_holder = t;
 
 		GameObject interacter = Obj("Interacter", t, typeof(BoxCollider2D), typeof(GaleInteracter));
+		interacter.layer = GL.num_layer_INTERACTER;	// a trigger: loot, pickups and water report to it
+		interacter.GetComponent<BoxCollider2D>().isTrigger = true;
+		interacter.tag = GL.tag_player;	// touch doors take only the player's interacter
 		Part<SpriteRenderer>("InteractSign", interacter.transform);
 		GameObject graphic = Obj("Graphic", t, typeof(SpriteRenderer), typeof(Animator), typeof(DPSpritePalette), typeof(SpriteEventScript));
 		Part<SpriteRenderer>("ItemSprite", graphic.transform);
 		Part<SpriteRenderer>("AimReticule", t);
 		foreach (string name in new[] { "Hitbox_front", "Hitbox_air", "Hitbox_charged", "Hitbox_whirl1", "Hitbox_whirl2", "Hitbox_head", "Hitbox_rocket" })
 			Obj(name, t, typeof(BoxCollider2D)).AddComponent<Hitbox>().logic_holder = t;
-		Part<SpriteRenderer>("Hand", Obj("GaleTimer", t, typeof(SpriteRenderer), typeof(GaleTimerLogic)).transform);
+		GameObject timer = Obj("GaleTimer", t, typeof(SpriteRenderer), typeof(GaleTimerLogic));
+		timer.GetComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>("Art/gale_timer");
+		Part<SpriteRenderer>("Hand", timer.transform).sprite = Resources.Load<Sprite>("Art/gale_timer_hand");
 		CookingInterfaceLogic cooking = Obj("CookingInterface", t).AddComponent<CookingInterfaceLogic>();
 		cooking._bar_sprite = Part<SpriteRenderer>("Bar", cooking.transform);
 		cooking._button_sprite = Part<SpriteRenderer>("Button", cooking.transform);
@@ -261,9 +272,13 @@ public static class MainScene
 		gale._lamp_parent_transform = Obj("Lamp", t).transform;
 		gale._lamp_sprite_transform = Part<SpriteRenderer>("LampSprite", gale._lamp_parent_transform).transform;
 		gale._lamp_bulblight = Part<Light>("LampLight", gale._lamp_parent_transform);
-		// The lure sleeps (inactive) until a fishing spot wakes it.
+		// The lure: its graphic, then the fishing line (the inspector's _string_transform), both read by its Awake; it
+		// stays disabled (INACTIVE) until cast.
 		gale._fish_lure_logic = Root("FishLure", typeof(CircleCollider2D), typeof(Rigidbody2D), typeof(FishLureLogic)).GetComponent<FishLureLogic>();
 		gale._fish_lure_transform = gale._fish_lure_logic.transform;
+		Part<SpriteRenderer>("Graphic", gale._fish_lure_transform);
+		gale._fish_lure_logic._string_transform = Part<SpriteRenderer>("String", gale._fish_lure_transform).transform;
+		gale._fish_lure_logic.gameObject.SetActive(true);
 		CombatPrefabs.ArmPlayer(go);
 		return go;
 	}

@@ -231,6 +231,13 @@ public static class CombatPrefabs
 	/// </summary>
 	static void Wire(MonoBehaviour logic, GameObject go)
 	{
+		if (logic is VarmintLogic || logic is JointCritterLogic)
+		{
+			// their hitbox is a circle (SetColliderSize(false, ...))
+			GameObject hitbox = go.transform.Find("Hitbox").gameObject;
+			UnityEngine.Object.DestroyImmediate(hitbox.GetComponent<BoxCollider2D>());
+			hitbox.AddComponent<CircleCollider2D>().isTrigger = true;
+		}
 		if (logic is AquaFoeLogic aqua)
 		{
 			aqua._hitbox = go.transform.Find("Hitbox").GetComponent<Hitbox>();
@@ -379,6 +386,7 @@ public static class CombatPrefabs
 		gun.transform.localPosition = new Vector3(0f, -1f, 0f);
 		Graphic(gun, "GunGraphic");
 		GameObject laser = Node("LaserBeam", gun, go.layer);
+		laser.AddComponent<Animator>();
 		Hit(gun, go.transform, "HitboxLaser");
 		P1KoboldShipLogic logic = go.AddComponent<P1KoboldShipLogic>();
 		logic._gun_transform = gun.transform;
@@ -521,6 +529,8 @@ public static class CombatPrefabs
 		GameObject go = new GameObject("WorldMapFoe");
 		go.layer = GL.num_layer_ENEMY;
 		go.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
+		// the map-walking player's body is a dynamic circle: the foe must not wall it off, it closes in to 0.5 to start a battle
+		go.GetComponent<BoxCollider2D>().isTrigger = true;
 		go.AddComponent<Mover2>();
 		Graphic(go, "Graphic");
 		go.AddComponent<WorldMapFoeLogic>();

@@ -83,6 +83,21 @@ public static class WorldPrefabs
 		return go;
 	}
 
+	/// <summary>
+	/// A clip that sends one SpriteEventScript string event at the given time.
+	/// </summary>
+	static AnimationClip StringEventClip(float length, float time, string message)
+	{
+		AnimationClip clip = new AnimationClip();
+		clip.length = length;
+		AnimationEvent evt = new AnimationEvent();
+		evt.time = time;
+		evt.functionName = "SendAnimEventString";
+		evt.stringParameter = message;
+		clip.AddEvent(evt);
+		return clip;
+	}
+
 	// ============================================================= PUZZLES =============================================================== //
 
 	static GameObject HitSwitch()
@@ -121,7 +136,11 @@ public static class WorldPrefabs
 	{
 		GameObject go = new GameObject("PuzzleSpawner");
 		go.AddComponent<BoxCollider2D>();
-		Graphic(go);
+		// The spawn animations (front loader 2, back loader 12) send "spawn" halfway through.
+		RuntimeAnimatorController controller = new RuntimeAnimatorController("anim");
+		controller.AddState(2, StringEventClip(1f, 0.5f, "spawn"));
+		controller.AddState(12, StringEventClip(1f, 0.5f, "spawn"));
+		Graphic(go).GetComponent<Animator>().runtimeAnimatorController = controller;
 		go.AddComponent<SpawnerLogic>();
 		return go;
 	}
@@ -175,7 +194,7 @@ public static class WorldPrefabs
 	static GameObject FallingPlatform()
 	{
 		GameObject go = new GameObject("PuzzleMakeShiftOWP");
-		go.layer = GL.num_layer_GROUND;
+		go.layer = GL.num_layer_ONEWAYPLATFORM;
 		go.AddComponent<EdgeCollider2D>();
 		Node("Graphic", go, go.layer).AddComponent<SpriteRenderer>();
 		Hurt(go);

@@ -18,10 +18,10 @@ public static class Prefabs
 		Resources.RegisterPrefab("Prefabs/Trigger", () => Obj("Trigger", null, typeof(BoxCollider2D), typeof(PolygonCollider2D), typeof(TriggerLogic)));
 		Resources.RegisterPrefab("Prefabs/AIZone", () => Obj("AIZone", null, typeof(BoxCollider2D), typeof(AIZone)));
 		Resources.RegisterPrefab("Prefabs/Ladder", () => { GameObject l = Obj("Ladder", null, typeof(PolygonCollider2D)); l.layer = GL.num_layer_LADDER; l.GetComponent<PolygonCollider2D>().isTrigger = true; return l; });
-		Resources.RegisterPrefab("Prefabs/Water", () => Obj("Water", null, typeof(BoxCollider2D), typeof(WaterLogic)));
+		Resources.RegisterPrefab("Prefabs/Water", () => { GameObject water = Obj("Water", null, typeof(BoxCollider2D), typeof(WaterLogic)); water.GetComponent<BoxCollider2D>().isTrigger = true; return water; });	// a volume things enter
 		Resources.RegisterPrefab("Prefabs/WaterCircle", () => Obj("WaterCircle", null, typeof(SpriteRenderer), typeof(Animator), typeof(WaterCircleLogic)));
 		Resources.RegisterPrefab("Prefabs/Liftable", () => { GameObject l = Sprited("Liftable", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(CircleCollider2D), typeof(SpecialLiftableLogic), typeof(BoxLogic)); l.layer = GL.num_layer_LIFTABLE; return l; });
-		Resources.RegisterPrefab("Prefabs/Npc", () => Sprited("Npc", typeof(BoxCollider2D), typeof(Mover2), typeof(NpcLogic)));
+		Resources.RegisterPrefab("Prefabs/Npc", () => { GameObject npc = Sprited("Npc", typeof(BoxCollider2D), typeof(Mover2), typeof(NpcLogic)); npc.GetComponent<BoxCollider2D>().isTrigger = true; return npc; });	// its box offers it for talk
 		Resources.RegisterPrefab("Prefabs/Door", () => Sprited("Door", typeof(BoxCollider2D), typeof(FunnelStart)));
 		Resources.RegisterPrefab("Prefabs/PipeNode", () => Obj("PipeNode", null, typeof(PipeNodeLogic)));
 		// Engines' pools (LightEngine, ParticleGenerator, JuiceEngine)

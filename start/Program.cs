@@ -84,6 +84,8 @@ public static class Program
 		// Each area's prefabs: one line per start/Prefabs.<Area>.cs.
 		CombatPrefabs.Register();
 		WorldPrefabs.Register();
+		HudPrefabs.Register();
+		ItemPrefabs.Register();
 
 		SceneManager.LoadScene("Boot");
 	}
@@ -111,7 +113,8 @@ public static class Program
 		Run(frames_after);
 	}
 
-	/// <summary>What is on screen and playing: the active texts with their object paths, the audio, the level.</summary>
+	/// <summary>What is on screen and playing: the active texts with their object paths, the audio, the sprites, lights,
+	/// parallax art and camera, the level.</summary>
 	public static string Dump()
 	{
 		StringBuilder sb = new StringBuilder();
@@ -123,8 +126,27 @@ public static class Program
 		foreach (AudioSource a in UnityEngine.Object.FindObjectsOfType<AudioSource>())
 			if (a.isPlaying)
 				sb.AppendLine("audio " + a.clip.name + " (" + PathOf(a.transform) + ", volume " + a.volume.ToString("0.00", CultureInfo.InvariantCulture) + ")");
+		// What is drawn besides text: the sprites showing an image (with a tint, scale or turn they carry), the lights,
+		// the parallax art and the camera.
+		foreach (SpriteRenderer s in UnityEngine.Object.FindObjectsOfType<SpriteRenderer>())
+			if (s.enabled && s.sprite != null && s.color.a > 0.01f && s.transform.lossyScale.x != 0f)
+				sb.AppendLine("sprite " + PathOf(s.transform) + " " + Xy(s.transform.position) + ": " + s.sprite.name
+					+ (s.color != Color.white ? " color " + Hex(s.color) : "") + (s.transform.lossyScale != Vector3.one ? " scale " + Xy(s.transform.lossyScale) : "")
+					+ (s.transform.eulerAngles.z != 0f ? " angle " + N(s.transform.eulerAngles.z) : ""));
+		foreach (Light l in UnityEngine.Object.FindObjectsOfType<Light>())
+			if (l.enabled)
+				sb.AppendLine("light " + PathOf(l.transform) + " " + Xy(l.transform.position) + ": " + l.type + " intensity " + N(l.intensity) + " range " + N(l.range) + " color " + Hex(l.color));
+		foreach (MeshRenderer m in UnityEngine.Object.FindObjectsOfType<MeshRenderer>())
+			if (m.enabled && m.sharedMaterial != null && m.sharedMaterial.mainTexture != null)
+				sb.AppendLine("art " + PathOf(m.transform) + ": " + m.sharedMaterial.mainTexture.name + " offset " + Xy(m.sharedMaterial.GetTextureOffset("_MainTex")));
+		foreach (tk2dCamera c in UnityEngine.Object.FindObjectsOfType<tk2dCamera>())
+			sb.AppendLine("camera " + PathOf(c.transform) + " " + Xy(c.transform.position) + " zoom " + N(c.ZoomFactor) + (c.transform.eulerAngles.z != 0f ? " angle " + N(c.transform.eulerAngles.z) : ""));
 		return sb.ToString();
 	}
+
+	static string N(float f) => f.ToString("0.00", CultureInfo.InvariantCulture);
+	static string Xy(Vector3 v) => "(" + N(v.x) + ", " + N(v.y) + ")";
+	static string Hex(Color c) => ((int)Mathf.Round(c.r * 255)).ToString("x2") + ((int)Mathf.Round(c.g * 255)).ToString("x2") + ((int)Mathf.Round(c.b * 255)).ToString("x2") + (c.a < 1f ? ((int)Mathf.Round(c.a * 255)).ToString("x2") : "");
 
 	static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 

@@ -400,8 +400,8 @@ public class CookingInterfaceLogic : MonoBehaviour
         int old_id = PT2.save_file.tool_hud_ID;
 
         // Save the item ID as now being an entirely different item.
-        int[] save_ids = PT2.save_file.FetchData(MenuLogic.MENU_TYPE.P1_TOOLS_ITEMS);
-        // Overwrites the item in the equipped slot of the tools list; the slot is tool_hud_DI, not
+        int[] save_ids = PT2.save_file.FetchData(MenuLogic.MENU_TYPE.P1_TOOLS_ITEMS, true);
+        // Overwrites the item in the equipped slot of the items list; the slot is tool_hud_DI, not
         // the ID.
         save_ids[PT2.save_file.tool_hud_DI] = new_item_id;
 

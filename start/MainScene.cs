@@ -234,7 +234,7 @@ public static class MainScene
 		SaveCircleLogic circle = Part<SaveCircleLogic>("SaveCircle", go.transform);
 		circle.book_sprite = Part<SpriteRenderer>("Book", circle.transform);
 		circle.floor_light_sprite = Part<SpriteRenderer>("FloorLight", circle.transform);
-		circle.animator = Obj("Graphic", circle.transform, typeof(SpriteRenderer), typeof(Animator), typeof(SpriteEventScript)).GetComponent<Animator>();
+		circle.animator = Graphic(circle.gameObject).GetComponent<Animator>();
 		SavePrefabs.AnimateSaveCircle(circle.animator);
 		return go;
 	}

@@ -2,8 +2,8 @@
 // LevelBuildLogic's PREFAB_NAME_MAP names (with the children each class looks up by type or name), and the
 // pooled pieces of ItemGenerator that take part in fights (projectile, borrowed hitbox, carcass, loot, coin,
 // world map foe). Art stays blank: sprites and animations are the stand-in's placeholders.
-using System;
 using UnityEngine;
+using static Prefabs;
 
 public static class CombatPrefabs
 {
@@ -53,8 +53,8 @@ public static class CombatPrefabs
 		Resources.RegisterPrefab("Prefabs/EnemyQueen", QueenBug);
 		Resources.RegisterPrefab("Prefabs/EnemySuperComputer", SuperComp);
 		Resources.RegisterPrefab("Prefabs/EnemyGreatMother", GreatMother);
-		// ItemGenerator's pieces that take part in fights: these replace the start's plain ones (Prefabs.cs) with the
-		// layers, triggers and owners the physics and the hit code go by.
+		// ItemGenerator's pieces that take part in fights, with the layers, triggers and owners the physics and the hit
+		// code go by.
 		Resources.RegisterPrefab("Prefabs/Projectile", Projectile);
 		Resources.RegisterPrefab("Prefabs/Hitbox", BorrowedHitbox);
 		Resources.RegisterPrefab("Prefabs/Carcass", Carcass);
@@ -116,66 +116,9 @@ public static class CombatPrefabs
 
 	enum Body { Box, Mover, Circle, CircleRigid, BoxRigid, Joint }
 
-	static GameObject Node(string name, GameObject parent, int layer)
-	{
-		GameObject go = new GameObject(name);
-		go.layer = layer;
-		if (parent != null)
-		{
-			go.transform.SetParent(parent.transform, false);
-		}
-		return go;
-	}
-
-	/// <summary>
-	/// The usual graphic child: sprite, animator and the animation-event relay.
-	/// </summary>
-	static GameObject Graphic(GameObject parent, string name = "AnimObject")
-	{
-		GameObject gfx = Node(name, parent, parent.layer);
-		gfx.AddComponent<SpriteRenderer>();
-		gfx.AddComponent<Animator>();
-		gfx.AddComponent<SpriteEventScript>();
-		return gfx;
-	}
-
-	static SpriteRenderer Sprite(GameObject parent, string name)
-	{
-		return Node(name, parent, parent.layer).AddComponent<SpriteRenderer>();
-	}
-
-	static Hurtbox Hurt(GameObject parent, Transform holder, string name = "Hurtbox", float w = 1f, float h = 1f)
-	{
-		GameObject go = Node(name, parent, GL.num_layer_HURTBOX);
-		BoxCollider2D box = go.AddComponent<BoxCollider2D>();
-		box.isTrigger = true;
-		box.size = new Vector2(w, h);
-		Hurtbox hurtbox = go.AddComponent<Hurtbox>();
-		hurtbox.logic_holder = holder;
-		hurtbox.team_orientation = Hitbox.TEAM_ORIENTATION.ENEMY;
-		hurtbox.hurtbox_material = Hurtbox.HURTBOX_MATERIAL.HIDE;
-		// knockback is divided by it
-		hurtbox.poise = 1f;
-		return hurtbox;
-	}
-
-	static Hitbox Hit(GameObject parent, Transform holder, string name = "Hitbox", float w = 1f, float h = 1f, Hitbox.TEAM_ORIENTATION team = Hitbox.TEAM_ORIENTATION.ENEMY)
-	{
-		GameObject go = Node(name, parent, GL.num_layer_HITBOX);
-		BoxCollider2D box = go.AddComponent<BoxCollider2D>();
-		box.isTrigger = true;
-		box.size = new Vector2(w, h);
-		Hitbox hitbox = go.AddComponent<Hitbox>();
-		hitbox.logic_holder = holder;
-		hitbox.team_orientation = team;
-		hitbox._cleanup_method = Hitbox.CLEANUP_METHOD.OWNED;
-		return hitbox;
-	}
-
 	static GameObject Root(string name, Body body)
 	{
-		GameObject go = new GameObject(name);
-		go.layer = GL.num_layer_ENEMY;
+		GameObject go = Node(name, null, GL.num_layer_ENEMY);
 		switch (body)
 		{
 			case Body.Mover:
@@ -214,7 +157,7 @@ public static class CombatPrefabs
 		Resources.RegisterPrefab("Prefabs/" + prefab, () =>
 		{
 			GameObject go = Root(prefab, body);
-			Graphic(go);
+			Graphic(go, "AnimObject");
 			Hurt(go, go.transform);
 			foreach (string hitbox in hitboxes)
 			{
@@ -302,9 +245,7 @@ public static class CombatPrefabs
 		Hurt(go, go.transform);
 		RobotFlyerLogic logic = go.AddComponent<RobotFlyerLogic>();
 		GameObject propeller = Graphic(gfx, "Propeller");
-		GameObject gun = Node("Gun", gfx, go.layer);
-		gun.AddComponent<SpriteRenderer>();
-		gun.AddComponent<Animator>();
+		GameObject gun = Node("Gun", gfx, go.layer, typeof(SpriteRenderer), typeof(Animator));
 		Hit(gfx, go.transform);
 		logic.propeller_anim = propeller.GetComponent<Animator>();
 		logic.gun_anim = gun.GetComponent<Animator>();
@@ -337,13 +278,12 @@ public static class CombatPrefabs
 
 	static GameObject BossToad()
 	{
-		GameObject go = new GameObject("EnemyP1BossToad");
-		go.layer = GL.num_layer_ENEMY;
+		GameObject go = Node("EnemyP1BossToad", null, GL.num_layer_ENEMY);
 		go.AddComponent<BoxCollider2D>().size = new Vector2(4f, 3f);
 		go.AddComponent<BoxCollider2D>().size = new Vector2(3f, 1f);
 		go.AddComponent<CircleCollider2D>().radius = 1.5f;
 		go.AddComponent<Mover2>();
-		Graphic(go);
+		Graphic(go, "AnimObject");
 		Hit(go, go.transform, "HitboxFront");
 		Hit(go, go.transform, "HitboxBack");
 		Hit(go, go.transform, "HitboxWindAll");
@@ -356,7 +296,7 @@ public static class CombatPrefabs
 	static GameObject BossDrake()
 	{
 		GameObject go = Root("EnemyP1BossDrake", Body.Mover);
-		Graphic(go);
+		Graphic(go, "AnimObject");
 		Hit(go, go.transform, "HitboxCirc");
 		Hit(go, go.transform, "HitboxTail");
 		Hurt(go, go.transform, "HurtboxFront");
@@ -369,7 +309,7 @@ public static class CombatPrefabs
 	static GameObject BossKobold2()
 	{
 		GameObject go = Root("EnemyP1BossKobold2", Body.Mover);
-		Graphic(go);
+		Graphic(go, "AnimObject");
 		Hurt(go, go.transform);
 		P1BossKobold2Logic logic = go.AddComponent<P1BossKobold2Logic>();
 		logic._swipe_hitbox = Hit(go, go.transform, "HitboxSwipe");
@@ -381,7 +321,7 @@ public static class CombatPrefabs
 	static GameObject KoboldShip()
 	{
 		GameObject go = Root("EnemyP1KoboldShip", Body.Box);
-		Graphic(go);
+		Graphic(go, "AnimObject");
 		GameObject gun = Node("Gun", go, go.layer);
 		gun.transform.localPosition = new Vector3(0f, -1f, 0f);
 		Graphic(gun, "GunGraphic");
@@ -399,7 +339,7 @@ public static class CombatPrefabs
 	static GameObject QueenBug()
 	{
 		GameObject go = Root("EnemyQueen", Body.Box);
-		Graphic(go);
+		Graphic(go, "AnimObject");
 		QueenBugLogic logic = go.AddComponent<QueenBugLogic>();
 		logic.body_hitbox = Hit(go, go.transform, "HitboxBody", 3f, 2f);
 		logic.fang_hitbox = Hit(go, go.transform, "HitboxFang");
@@ -448,7 +388,7 @@ public static class CombatPrefabs
 		for (int i = 0; i < count; i++)
 		{
 			GameObject panel = Node("ShockPanel" + i, parent, parent.layer);
-			Graphic(panel);
+			Graphic(panel, "AnimObject");
 			Hit(panel, panel.transform);
 			panels[i] = panel.AddComponent<ShockPanelLogic>();
 		}
@@ -459,8 +399,7 @@ public static class CombatPrefabs
 
 	static GameObject Projectile()
 	{
-		GameObject go = new GameObject("Projectile");
-		go.layer = GL.num_layer_HITBOX;
+		GameObject go = Node("Projectile", null, GL.num_layer_HITBOX);
 		Rigidbody2D rb = go.AddComponent<Rigidbody2D>();
 		rb.isKinematic = true;
 		BoxCollider2D box = go.AddComponent<BoxCollider2D>();
@@ -477,8 +416,7 @@ public static class CombatPrefabs
 
 	static GameObject BorrowedHitbox()
 	{
-		GameObject go = new GameObject("Hitbox");
-		go.layer = GL.num_layer_HITBOX;
+		GameObject go = Node("Hitbox", null, GL.num_layer_HITBOX);
 		go.AddComponent<Rigidbody2D>().isKinematic = true;
 		go.AddComponent<BoxCollider2D>().isTrigger = true;
 		go.AddComponent<CircleCollider2D>().isTrigger = true;
@@ -489,8 +427,7 @@ public static class CombatPrefabs
 
 	static GameObject Carcass()
 	{
-		GameObject go = new GameObject("Carcass");
-		go.layer = GL.num_layer_DEAD;
+		GameObject go = Node("Carcass", null, GL.num_layer_DEAD);
 		go.AddComponent<Rigidbody2D>();
 		go.AddComponent<CircleCollider2D>().radius = 0.4f;
 		go.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.5f);
@@ -501,8 +438,7 @@ public static class CombatPrefabs
 
 	static GameObject Loot()
 	{
-		GameObject go = new GameObject("Loot");
-		go.layer = GL.num_layer_LOOT;
+		GameObject go = Node("Loot", null, GL.num_layer_LOOT);
 		go.AddComponent<Rigidbody2D>();
 		go.AddComponent<CircleCollider2D>().radius = 0.4f;
 		Hurtbox hurtbox = Hurt(go, go.transform);
@@ -515,8 +451,7 @@ public static class CombatPrefabs
 
 	static GameObject Pickup()
 	{
-		GameObject go = new GameObject("Pickup");
-		go.layer = GL.num_layer_PICKUP;
+		GameObject go = Node("Pickup", null, GL.num_layer_PICKUP);
 		go.AddComponent<Rigidbody2D>();
 		go.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
 		Sprite(go, "Graphic");
@@ -526,8 +461,7 @@ public static class CombatPrefabs
 
 	static GameObject WorldMapFoe()
 	{
-		GameObject go = new GameObject("WorldMapFoe");
-		go.layer = GL.num_layer_ENEMY;
+		GameObject go = Node("WorldMapFoe", null, GL.num_layer_ENEMY);
 		go.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
 		// the map-walking player's body is a dynamic circle: the foe must not wall it off, it closes in to 0.5 to start a battle
 		go.GetComponent<BoxCollider2D>().isTrigger = true;

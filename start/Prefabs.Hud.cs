@@ -39,13 +39,7 @@ public static class HudPrefabs
 	{
 		GameObject go = Obj("Tester", null);
 		Obj("Graphic", go.transform, typeof(SpriteRenderer), typeof(SpriteEventScript)).GetComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>("Art/tester");
-		GameObject hurt = Obj("Hurtbox", go.transform, typeof(BoxCollider2D));
-		hurt.layer = GL.num_layer_HURTBOX;
-		hurt.GetComponent<BoxCollider2D>().isTrigger = true;
-		Hurtbox hurtbox = hurt.AddComponent<Hurtbox>();
-		hurtbox.logic_holder = go.transform;
-		hurtbox.team_orientation = Hitbox.TEAM_ORIENTATION.ENEMY;
-		hurtbox.poise = 1f;
+		Hurt(go, go.transform, material: Hurtbox.HURTBOX_MATERIAL.NONE);
 		go.AddComponent<TesterLogic>();
 		return go;
 	}

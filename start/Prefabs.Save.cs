@@ -1,6 +1,7 @@
 // The save jobs' part of the scene: the save circle's animations as the controller asset would hold them, so that its
 // save clip sends the events SaveCircleLogic waits for (the sound, then the haze and the "saved" line, then back to the spin).
 using UnityEngine;
+using static Prefabs;
 
 public static class SavePrefabs
 {
@@ -13,19 +14,10 @@ public static class SavePrefabs
 		controller.AddState(50, spin);
 		AnimationClip save = new AnimationClip();
 		save.length = 2f;
-		save.AddEvent(Event(0.5f, "fx1"));
-		save.AddEvent(Event(1f, "fx2"));
-		save.AddEvent(Event(2f, "spin_loop"));
+		save.AddEvent(StringEvent(0.5f, "fx1"));
+		save.AddEvent(StringEvent(1f, "fx2"));
+		save.AddEvent(StringEvent(2f, "spin_loop"));
 		controller.AddState(51, save);
 		animator.runtimeAnimatorController = controller;
-	}
-
-	static AnimationEvent Event(float time, string message)
-	{
-		AnimationEvent e = new AnimationEvent();
-		e.time = time;
-		e.functionName = "SendAnimEventString";
-		e.stringParameter = message;
-		return e;
 	}
 }

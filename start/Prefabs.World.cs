@@ -2,6 +2,7 @@
 // LevelBuildLogic's PREFAB_NAME_MAP names for "puzzle" objects (with the children each class looks up by type
 // or name). Art stays blank: sprites and animations are the stand-in's placeholders.
 using UnityEngine;
+using static Prefabs;
 
 public static class WorldPrefabs
 {
@@ -23,50 +24,12 @@ public static class WorldPrefabs
 
 	// ============================================================= PARTS ================================================================= //
 
-	static GameObject Node(string name, GameObject parent, int layer)
-	{
-		GameObject go = new GameObject(name);
-		go.layer = layer;
-		if (parent != null)
-		{
-			go.transform.SetParent(parent.transform, false);
-		}
-		return go;
-	}
-
 	/// <summary>
-	/// The usual graphic child: sprite, animator and the animation-event relay.
+	/// The world's hurtboxes: neutral, of no material, poise 0.
 	/// </summary>
-	static GameObject Graphic(GameObject parent, string name = "Graphic")
-	{
-		GameObject gfx = Node(name, parent, parent.layer);
-		gfx.AddComponent<SpriteRenderer>();
-		gfx.AddComponent<Animator>();
-		gfx.AddComponent<SpriteEventScript>();
-		return gfx;
-	}
-
 	static Hurtbox Hurt(GameObject parent, float w = 1f, float h = 1f)
 	{
-		GameObject go = Node("Hurtbox", parent, GL.num_layer_HURTBOX);
-		BoxCollider2D box = go.AddComponent<BoxCollider2D>();
-		box.isTrigger = true;
-		box.size = new Vector2(w, h);
-		Hurtbox hurtbox = go.AddComponent<Hurtbox>();
-		hurtbox.logic_holder = parent.transform;
-		hurtbox.team_orientation = Hitbox.TEAM_ORIENTATION.NEUTRAL;
-		return hurtbox;
-	}
-
-	static Hitbox Hit(GameObject parent, bool round = false)
-	{
-		GameObject go = Node("Hitbox", parent, GL.num_layer_HITBOX);
-		Collider2D col = round ? go.AddComponent<CircleCollider2D>() : go.AddComponent<BoxCollider2D>();
-		col.isTrigger = true;
-		Hitbox hitbox = go.AddComponent<Hitbox>();
-		hitbox.logic_holder = parent.transform;
-		hitbox._cleanup_method = Hitbox.CLEANUP_METHOD.OWNED;
-		return hitbox;
+		return Prefabs.Hurt(parent, parent.transform, "Hurtbox", w, h, Hitbox.TEAM_ORIENTATION.NEUTRAL, Hurtbox.HURTBOX_MATERIAL.NONE, 0f);
 	}
 
 	/// <summary>
@@ -74,13 +37,7 @@ public static class WorldPrefabs
 	/// </summary>
 	static GameObject Terrain(string name)
 	{
-		GameObject go = new GameObject(name);
-		go.layer = GL.num_layer_GROUND;
-		go.AddComponent<BoxCollider2D>();
-		go.AddComponent<PolygonCollider2D>();
-		go.AddComponent<EdgeCollider2D>();
-		go.AddComponent<TerrainLogic>();
-		return go;
+		return Node(name, null, GL.num_layer_GROUND, typeof(BoxCollider2D), typeof(PolygonCollider2D), typeof(EdgeCollider2D), typeof(TerrainLogic));
 	}
 
 	/// <summary>
@@ -90,11 +47,7 @@ public static class WorldPrefabs
 	{
 		AnimationClip clip = new AnimationClip();
 		clip.length = length;
-		AnimationEvent evt = new AnimationEvent();
-		evt.time = time;
-		evt.functionName = "SendAnimEventString";
-		evt.stringParameter = message;
-		clip.AddEvent(evt);
+		clip.AddEvent(StringEvent(time, message));
 		return clip;
 	}
 
@@ -102,8 +55,7 @@ public static class WorldPrefabs
 
 	static GameObject HitSwitch()
 	{
-		GameObject go = new GameObject("PuzzleHitSwitch");
-		go.layer = GL.num_layer_GROUND;
+		GameObject go = Node("PuzzleHitSwitch", null, GL.num_layer_GROUND);
 		go.AddComponent<BoxCollider2D>();
 		GameObject gfx = Graphic(go);
 		GameObject highlight = Node("Highlight", gfx, go.layer);
@@ -118,8 +70,8 @@ public static class WorldPrefabs
 	{
 		GameObject go = Terrain("PuzzleLiftDoor");
 		// LiftDoorLogic tells its two sprites apart by sorting order: the higher one is the front.
-		Node("Back", go, go.layer).AddComponent<SpriteRenderer>().sortingOrder = 0;
-		Node("Front", go, go.layer).AddComponent<SpriteRenderer>().sortingOrder = 1;
+		Sprite(go, "Back").sortingOrder = 0;
+		Sprite(go, "Front").sortingOrder = 1;
 		go.AddComponent<LiftDoorLogic>();
 		return go;
 	}
@@ -127,6 +79,8 @@ public static class WorldPrefabs
 	static GameObject Conveyor()
 	{
 		GameObject go = Terrain("PuzzleConveyor");
+		// The belt is its box: nothing sets up the polygon and edge, which would stand in the way of what it carries.
+		go.GetComponent<PolygonCollider2D>().enabled = go.GetComponent<EdgeCollider2D>().enabled = false;
 		Graphic(go);
 		go.AddComponent<ConveyerLogic>();
 		return go;
@@ -147,8 +101,7 @@ public static class WorldPrefabs
 
 	static GameObject SolidWall()
 	{
-		GameObject go = new GameObject("PuzzleSolidWall");
-		go.layer = GL.num_layer_GROUND;
+		GameObject go = Node("PuzzleSolidWall", null, GL.num_layer_GROUND);
 		go.AddComponent<BoxCollider2D>();
 		go.AddComponent<EdgeCollider2D>();
 		Graphic(go);
@@ -178,7 +131,7 @@ public static class WorldPrefabs
 		GameObject sold = Node("SoldItem", go, go.layer);
 		logic.sold_item_transform = sold.transform;
 		logic.sold_item_sprite = sold.AddComponent<SpriteRenderer>();
-		logic.light_sprite = Node("Light", go, go.layer).AddComponent<SpriteRenderer>();
+		logic.light_sprite = Sprite(go, "Light");
 		logic.price_display = Node("Price", go, go.layer).AddComponent<TMPro.TextMeshPro>();
 		return go;
 	}
@@ -193,10 +146,9 @@ public static class WorldPrefabs
 
 	static GameObject FallingPlatform()
 	{
-		GameObject go = new GameObject("PuzzleMakeShiftOWP");
-		go.layer = GL.num_layer_ONEWAYPLATFORM;
+		GameObject go = Node("PuzzleMakeShiftOWP", null, GL.num_layer_ONEWAYPLATFORM);
 		go.AddComponent<EdgeCollider2D>();
-		Node("Graphic", go, go.layer).AddComponent<SpriteRenderer>();
+		Sprite(go, "Graphic");
 		Hurt(go);
 		go.AddComponent<MakeShiftOWPLogic>();
 		return go;
@@ -206,12 +158,11 @@ public static class WorldPrefabs
 
 	static GameObject Fruit()
 	{
-		GameObject go = new GameObject("PuzzleFruit");
-		go.layer = GL.num_layer_ENEMY;
+		GameObject go = Node("PuzzleFruit", null, GL.num_layer_ENEMY);
 		go.AddComponent<Rigidbody2D>();
 		go.AddComponent<CircleCollider2D>().radius = 0.4f;
 		Graphic(go);
-		Hit(go, true);
+		Hit(go, go.transform, team: Hitbox.TEAM_ORIENTATION.FRIENDLY, round: true);
 		Hurt(go);
 		go.AddComponent<FruitLogic>();
 		return go;
@@ -224,7 +175,7 @@ public static class WorldPrefabs
 		go.AddComponent<Mover2>();
 		Graphic(go);
 		Hurt(go);
-		Hit(go);
+		Hit(go, go.transform, team: Hitbox.TEAM_ORIENTATION.FRIENDLY);
 		go.AddComponent<AnimalLifeLogic>();
 		return go;
 	}

@@ -28,15 +28,9 @@ public static class Prefabs
 		Resources.RegisterPrefab("Prefabs/LightUnit", () => Obj("LightUnit", null, typeof(Light), typeof(LightUnitLogic)));
 		Resources.RegisterPrefab("Prefabs/CustomParticle", () => Sprited("CustomParticle", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(CustomParticleLogic)));
 		Resources.RegisterPrefab("Prefabs/JuiceSlave", () => Obj("JuiceSlave", null, typeof(JuiceSlaveLogic)));
-		// Item generator's pools
+		// Item generator's pools (its fighting pieces are CombatPrefabs')
 		Resources.RegisterPrefab("Prefabs/DamageNumber", DamageNumber);
-		Resources.RegisterPrefab("Prefabs/Carcass", () => Sprited("Carcass", typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(BoxCollider2D), typeof(CarcassLogic)));
-		Resources.RegisterPrefab("Prefabs/Projectile", () => Sprited("Projectile", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(CircleCollider2D), typeof(Hitbox), typeof(ProjectileLogic)));
-		Resources.RegisterPrefab("Prefabs/Loot", () => Hurtable(Sprited("Loot", typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(LootLogic))));
-		Resources.RegisterPrefab("Prefabs/Pickup", () => Sprited("Pickup", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(PickupLogic)));
-		Resources.RegisterPrefab("Prefabs/Hitbox", () => Obj("Hitbox", null, typeof(BoxCollider2D), typeof(Hitbox)));
 		Resources.RegisterPrefab("Prefabs/EnemyHealthBar", EnemyHealthBar);
-		Resources.RegisterPrefab("Prefabs/WorldMapFoe", () => Sprited("WorldMapFoe", typeof(BoxCollider2D), typeof(Mover2), typeof(WorldMapFoeLogic)));
 		// Director's script actions
 		Resources.RegisterPrefab("Prefabs/SA_MoveNpc", () => Obj("SA_MoveNpc", null, typeof(SA_MoveNpcLogic)));
 		Resources.RegisterPrefab("Prefabs/SA_System", () => Obj("SA_System", null, typeof(SA_SystemLogic)));
@@ -50,23 +44,75 @@ public static class Prefabs
 	// ---- helpers for scene and prefab building ----
 
 	/// <summary>A GameObject under parent (null: a root) with the given components.</summary>
-	public static GameObject Obj(string name, Transform parent, params Type[] components)
-	{
-		GameObject go = new GameObject(name);
-		if (parent != null) go.transform.SetParent(parent, false);
-		foreach (Type t in components) go.AddComponent(t);
-		return go;
-	}
+	public static GameObject Obj(string name, Transform parent, params Type[] components) => Node(name, parent == null ? null : parent.gameObject, 0, components);
 	public static T Part<T>(string name, Transform parent) where T : Component => Obj(name, parent).AddComponent<T>();
 	public static TextMeshPro Text(string name, Transform parent, string text = "") { TextMeshPro t = Part<TextMeshPro>(name, parent); t.text = text; return t; }
 	/// <summary>The registered prefab's component T (the asset, as an inspector field holds it).</summary>
 	public static T Asset<T>(string name) where T : Component => Resources.Load<GameObject>("Prefabs/" + name).GetComponent<T>();
 
+	/// <summary>A GameObject on the layer, under parent (null: a root), with the given components.</summary>
+	internal static GameObject Node(string name, GameObject parent, int layer, params Type[] components)
+	{
+		GameObject go = new GameObject(name);
+		go.layer = layer;
+		if (parent != null) go.transform.SetParent(parent.transform, false);
+		foreach (Type t in components) go.AddComponent(t);
+		return go;
+	}
+	/// <summary>The usual graphic child, on its parent's layer: sprite, animator and the animation-event relay.</summary>
+	internal static GameObject Graphic(GameObject parent, string name = "Graphic") => Node(name, parent, parent.layer, typeof(SpriteRenderer), typeof(Animator), typeof(SpriteEventScript));
+	internal static SpriteRenderer Sprite(GameObject parent, string name) => Node(name, parent, parent.layer).AddComponent<SpriteRenderer>();
+	/// <summary>A trigger box child on the hurtbox layer whose hits go to holder's logic.</summary>
+	internal static Hurtbox Hurt(GameObject parent, Transform holder, string name = "Hurtbox", float w = 1f, float h = 1f, Hitbox.TEAM_ORIENTATION team = Hitbox.TEAM_ORIENTATION.ENEMY,
+		Hurtbox.HURTBOX_MATERIAL material = Hurtbox.HURTBOX_MATERIAL.HIDE, float poise = 1f)
+	{
+		GameObject go = Node(name, parent, GL.num_layer_HURTBOX);
+		BoxCollider2D box = go.AddComponent<BoxCollider2D>();
+		box.isTrigger = true;
+		box.size = new Vector2(w, h);
+		Hurtbox hurtbox = go.AddComponent<Hurtbox>();
+		hurtbox.logic_holder = holder;
+		hurtbox.team_orientation = team;
+		hurtbox.hurtbox_material = material;
+		// knockback is divided by it
+		hurtbox.poise = poise;
+		return hurtbox;
+	}
+	/// <summary>A trigger child on the hitbox layer (a box, or a circle when round) owned by holder's logic.</summary>
+	internal static Hitbox Hit(GameObject parent, Transform holder, string name = "Hitbox", float w = 1f, float h = 1f, Hitbox.TEAM_ORIENTATION team = Hitbox.TEAM_ORIENTATION.ENEMY, bool round = false)
+	{
+		GameObject go = Node(name, parent, GL.num_layer_HITBOX);
+		if (round)
+		{
+			go.AddComponent<CircleCollider2D>().isTrigger = true;
+		}
+		else
+		{
+			BoxCollider2D box = go.AddComponent<BoxCollider2D>();
+			box.isTrigger = true;
+			box.size = new Vector2(w, h);
+		}
+		Hitbox hitbox = go.AddComponent<Hitbox>();
+		hitbox.logic_holder = holder;
+		hitbox.team_orientation = team;
+		hitbox._cleanup_method = Hitbox.CLEANUP_METHOD.OWNED;
+		return hitbox;
+	}
+	/// <summary>An animation event that calls SpriteEventScript.SendAnimEventString with the message.</summary>
+	internal static AnimationEvent StringEvent(float time, string message)
+	{
+		AnimationEvent e = new AnimationEvent();
+		e.time = time;
+		e.functionName = "SendAnimEventString";
+		e.stringParameter = message;
+		return e;
+	}
+
 	/// <summary>A root with the components and a "Graphic" child holding the sprite, its Animator and SpriteEventScript.</summary>
 	static GameObject Sprited(string name, params Type[] components)
 	{
 		GameObject go = Obj(name, null, components);
-		Obj("Graphic", go.transform, typeof(SpriteRenderer), typeof(Animator), typeof(SpriteEventScript));
+		Graphic(go);
 		return go;
 	}
 	/// <summary>Adds a "Hurtbox" child whose logic holder is the root; returns the root.</summary>

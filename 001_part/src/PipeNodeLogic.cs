@@ -81,6 +81,23 @@ public class PipeNodeLogic : MonoBehaviour
 		}
 	}
 
+	// Like a door, an entrance offers itself to the player's interacter while they stand in it.
+	void OnTriggerEnter2D( Collider2D other )
+	{
+		if (other.gameObject.layer == GL.num_layer_INTERACTER)
+		{
+			PT2.gale_interacter.ScanForInteractSigns( GetComponent<BoxCollider2D>() );
+		}
+	}
+
+	void OnTriggerExit2D( Collider2D other )
+	{
+		if (other.gameObject.layer == GL.num_layer_INTERACTER)
+		{
+			PT2.gale_interacter.ScanForInteractSigns( null );
+		}
+	}
+
 	/// <summary>
 	/// The player goes in: they are taken out of their own control and carried toward the
 	/// forward neighbour (or the first linked one).

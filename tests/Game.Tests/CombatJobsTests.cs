@@ -1,63 +1,26 @@
 // The combat jobs (issue 13, jobs 1-2), each from the program's start with scripted keys: a save slot whose level field
 // names a test level is loaded from the title menu, then the keys play: the player's control, and a fight.
-using System;
-using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class CombatJobsTests : IDisposable
+public class CombatJobsTests : StartRun
 {
-	readonly string _save_dir = Path.Combine(Path.GetTempPath(), "combatjobs-" + Guid.NewGuid().ToString("N"));
-
-	public void Dispose()
-	{
-		Engine.Reset();
-		try { Directory.Delete(_save_dir, true); } catch (IOException) { }
-	}
-
-	// Boots with slot 0 holding a new game whose level field names the level (and with the given tools), and
-	// loads it from the title menu as the player does.
+	// Opens the level from slot 0 holding a new game (the bat equipped, swimming, and the given tools held and on the
+	// wheel), as the player does from the title menu.
 	void StartIn(string level, params int[] tools)
 	{
-		Directory.CreateDirectory(_save_dir);
-		Application.dataPath = Environment.GetEnvironmentVariable("GAME_DATA_PATH") ?? Path.Combine(RepoRoot(), "001_part", "Assets");
-		Application.persistentDataPath = _save_dir;
-		string[] fields = new SaveFile()._NS_CreateEmptySaveString().Split(',');
-		fields[0] = level;
-		fields[1 + (int)SaveFile.SAVE_ENUMS.EQUIPPED_BAT] = "1";
-		fields[229 + 31] = "14";	// the swimming ability (status slot 31)
+		List<(int, string)> set = new List<(int, string)> { (1 + (int)SaveFile.SAVE_ENUMS.EQUIPPED_BAT, "1"), (229 + 31, "14") };	// the swimming ability (status slot 31)
 		for (int i = 0; i < tools.Length; i++)
 		{
-			fields[65 + i] = tools[i].ToString();	// the tools held,
-			fields[213 + i] = tools[i].ToString();	// on the wheel
-			fields[221 + i] = i.ToString();
+			set.Add((65 + i, tools[i].ToString()));	// the tools held,
+			set.Add((213 + i, tools[i].ToString()));	// on the wheel
+			set.Add((221 + i, i.ToString()));
 		}
-		new SaveDataHandler().save(string.Join(",", fields), "file_0");
-
-		Program.Boot(_save_dir);
-		Program.Run(30);
-		for (int i = 0; i < 40 && LevelBuildLogic.level_name != level; i++) Program.Press(KeyCode.Z, 30);
-		Assert.Equal(level, LevelBuildLogic.level_name);
-		Program.Run(60);
+		OpenSlot(NewGame(level, set.ToArray()), 60);
 	}
-
-	static string RepoRoot()
-	{
-		for (string dir = AppContext.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir))
-			if (File.Exists(Path.Combine(dir, "Game.csproj"))) return dir;
-		throw new DirectoryNotFoundException("repo root");
-	}
-
-	static void Hold(KeyCode key, int frames)
-	{
-		Input.SetKey(key, true);
-		Program.Run(frames);
-		Input.SetKey(key, false);
-	}
-
-	static Transform Player => PT2.gale_script.GetTransform();
 
 	static void WalkTo(float x)
 	{
@@ -79,9 +42,7 @@ public class CombatJobsTests : IDisposable
 				Hold(toward, Mathf.Abs(dx) > 1.2f ? 6 : 1);
 				continue;
 			}
-			Input.SetKey(KeyCode.Z, true);
-			Program.Run(1);
-			Input.SetKey(KeyCode.Z, false);
+			Hold(KeyCode.Z, 1);
 			// past the swing, long enough for the sword's damage dropoff to clear (1.5 s), or until the swing lands when
 			// asked to stop there (its IPEAS sound starts)
 			for (int f = 0; f < 95 && !(until_hit && Program.Dump().Contains("audio hit_gale_metal_wpn")); f++) Program.Run(1);

@@ -14,12 +14,24 @@ public class ComponentsTests : IDisposable {
 		Engine.Reset();
 	}
 
-	static GameObject Block(string name, int layer, Vector3 position, Vector2 size) {
+	internal static GameObject Block(string name, int layer, Vector3 position, Vector2 size) {
 		GameObject go = new GameObject(name);
 		go.layer = layer;
 		go.transform.position = position;
 		go.AddComponent<BoxCollider2D>().size = size;
 		return go;
+	}
+
+	/// <summary>A 5 x 1 conveyor belt at the origin (top at y 0.5) that runs right at 2 units a second.</summary>
+	internal static void Belt() {
+		GameObject belt = new GameObject("belt");
+		belt.layer = GL.num_layer_GROUND;
+		belt.AddComponent<BoxCollider2D>();
+		GameObject gfx = new GameObject("gfx");
+		gfx.transform.parent = belt.transform;
+		gfx.AddComponent<SpriteRenderer>();
+		gfx.AddComponent<Animator>();
+		belt.AddComponent<ConveyerLogic>().Initialize(0, 0, 2f, DIRECTION.RIGHT, null);
 	}
 
 	[Fact]
@@ -42,15 +54,7 @@ public class ComponentsTests : IDisposable {
 
 	[Fact]
 	public void ABeltCarriesAMoverUntilAWallStopsIt() {
-		GameObject belt = new GameObject("belt");
-		belt.layer = GL.num_layer_GROUND;
-		belt.AddComponent<BoxCollider2D>();
-		GameObject gfx = new GameObject("gfx");
-		gfx.transform.parent = belt.transform;
-		gfx.AddComponent<SpriteRenderer>();
-		gfx.AddComponent<Animator>();
-		ConveyerLogic conveyor = belt.AddComponent<ConveyerLogic>();
-		conveyor.Initialize(0, 0, 2f, DIRECTION.RIGHT, null);	// a 5 x 1 belt, top at y 0.5
+		Belt();	// a 5 x 1 belt, top at y 0.5
 
 		// A wall standing on the belt, its left face at x 1.5.
 		Block("wall", GL.num_layer_GROUND, new Vector3(2f, 2f, 0f), new Vector2(1f, 3f));

@@ -2,51 +2,19 @@
 // names a test level is loaded from the title menu, then the level's enemies, bosses and world map foes run.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class EnemyJobsTests : IDisposable
+public class EnemyJobsTests : StartRun
 {
-	readonly string _save_dir = Path.Combine(Path.GetTempPath(), "enemyjobs-" + Guid.NewGuid().ToString("N"));
-
-	public void Dispose()
-	{
-		Engine.Reset();
-		try { Directory.Delete(_save_dir, true); } catch (IOException) { }
-	}
-
-	// Boots with slot 0 holding a new game whose level field names the level (the bat equipped, the given hp), and
-	// loads it from the title menu as the player does.
+	// Opens the level from slot 0 holding a new game (the bat equipped, the given hp), as the player does from the title menu.
 	void StartIn(string level, int hp = 30)
 	{
-		Directory.CreateDirectory(_save_dir);
-		Application.dataPath = Path.Combine(RepoRoot(), "001_part", "Assets");
-		Application.persistentDataPath = _save_dir;
-		string[] fields = new SaveFile()._NS_CreateEmptySaveString().Split(',');
-		fields[0] = level;
-		fields[1 + (int)SaveFile.SAVE_ENUMS.HP] = hp.ToString();
-		fields[1 + (int)SaveFile.SAVE_ENUMS.EQUIPPED_BAT] = "1";
-		new SaveDataHandler().save(string.Join(",", fields), "file_0");
-
-		Program.Boot(_save_dir);
-		Program.Run(30);
-		for (int i = 0; i < 40 && LevelBuildLogic.level_name != level; i++) Program.Press(KeyCode.Z, 30);
-		Assert.Equal(level, LevelBuildLogic.level_name);
+		OpenSlot(NewGame(level, (1 + (int)SaveFile.SAVE_ENUMS.HP, hp.ToString()), (1 + (int)SaveFile.SAVE_ENUMS.EQUIPPED_BAT, "1")));
 	}
-
-	static string RepoRoot()
-	{
-		foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
-			for (string dir = start; dir != null; dir = Path.GetDirectoryName(dir))
-				if (File.Exists(Path.Combine(dir, "Game.csproj"))) return dir;
-		throw new DirectoryNotFoundException("repo root");
-	}
-
-	static Transform Player => PT2.gale_script.GetTransform();
 
 	// Every enemy and boss class a level places.
 	static readonly Type[] KINDS = {
@@ -171,9 +139,7 @@ public class EnemyJobsTests : IDisposable
 			KeyCode toward = dx > 0 ? KeyCode.RightArrow : KeyCode.LeftArrow;
 			if (Mathf.Abs(dx) > 1.2f || Mathf.Sign(Player.localScale.x) != Mathf.Sign(dx))
 			{
-				Input.SetKey(toward, true);
-				Program.Run(Mathf.Abs(dx) > 1.2f ? 6 : 1);
-				Input.SetKey(toward, false);
+				Hold(toward, Mathf.Abs(dx) > 1.2f ? 6 : 1);
 				continue;
 			}
 			Program.Press(KeyCode.Z, 30);

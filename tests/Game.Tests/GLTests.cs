@@ -10,25 +10,11 @@ public class GLTests : IDisposable {
 
 	public void Dispose() { Engine.Reset(); }
 
-	static GameObject Crate(string name, int layer, Vector3 position) {
-		GameObject go = new GameObject(name);
-		go.layer = layer;
-		go.transform.position = position;
-		go.AddComponent<BoxCollider2D>().size = Vector2.one;
-		return go;
-	}
+	static GameObject Crate(string name, int layer, Vector3 position) => ComponentsTests.Block(name, layer, position, Vector2.one);
 
 	[Fact]
 	public void ABeltCarriesTheStackOnItButNotWhatStandsBesideIt() {
-		GameObject belt = new GameObject("belt");
-		belt.layer = GL.num_layer_GROUND;
-		belt.AddComponent<BoxCollider2D>();
-		GameObject gfx = new GameObject("gfx");
-		gfx.transform.parent = belt.transform;
-		gfx.AddComponent<SpriteRenderer>();
-		gfx.AddComponent<Animator>();
-		ConveyerLogic conveyor = belt.AddComponent<ConveyerLogic>();
-		conveyor.Initialize(0, 0, 2f, DIRECTION.RIGHT, null);	// a 5 x 1 belt, top at y 0.5
+		ComponentsTests.Belt();	// a 5 x 1 belt, top at y 0.5
 
 		GameObject low = Crate("low", GL.num_layer_LOOT, new Vector3(0f, 1f, 0f));			// on the belt
 		GameObject high = Crate("high", GL.num_layer_LIFTABLE, new Vector3(0f, 2f, 0f));	// on the low one

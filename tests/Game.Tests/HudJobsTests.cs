@@ -1,42 +1,19 @@
 // Issue 14's jobs 5-8 from the program's start: each test writes save slot 0 naming its test level, boots the start,
 // loads the slot from the title with scripted keys and plays the job, reading it back from the screen dump.
 using System;
-using System.IO;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
 
 [Collection("Engine")]
-public class HudJobsTests : IDisposable {
-	readonly ITestOutputHelper _out;
-	readonly string _dir = Path.Combine(Path.GetTempPath(), "hudjobs-" + Guid.NewGuid().ToString("N"));
+public class HudJobsTests : StartRun {
+	public HudJobsTests(ITestOutputHelper output) : base(output) { }
 
-	public HudJobsTests(ITestOutputHelper output) { _out = output; }
-
-	public void Dispose() {
-		Engine.Reset();
-		try { Directory.Delete(_dir, true); } catch (IOException) { }
-	}
-
-	/// <summary>Writes slot 0 as a new game whose level field names the level, boots the start and confirms the title
-	/// menu (title, slot, "Play this file?") until the level is open, then waits out the fade.</summary>
+	/// <summary>Opens the level from slot 0 holding a new game with the given fields, then waits out the fade.</summary>
 	void StartIn(string level, params (int field, string value)[] set) {
-		Program.Boot(_dir);
-		string[] fields = new SaveFile()._NS_CreateEmptySaveString().Split(',');
-		fields[0] = level;
-		foreach ((int field, string value) in set) fields[field] = value;
-		new SaveDataHandler().save(string.Join(",", fields), "file_0");
-		Program.Run(30);
-		for (int i = 0; i < 40 && LevelBuildLogic.level_name != level; i++) {
-			Program.Press(KeyCode.Z, 0);
-			for (int f = 0; f < 30 && LevelBuildLogic.level_name != level; f++) Program.Run(1);
-		}
-		Assert.Equal(level, LevelBuildLogic.level_name);
-		Program.Run(60);
+		OpenSlot(NewGame(level, set), 60);
 	}
-
-	string Dump() { string d = Program.Dump(); _out.WriteLine(d); return d; }
 
 	// 5. End credits: the level's p_end_credits object gets "auto_play" from a trigger, shows its pages from the
 	// end-credits sheet, then writes the end-game save and runs SHOW_END_ARTS, whose script returns to the title.
@@ -74,9 +51,7 @@ public class HudJobsTests : IDisposable {
 		Assert.Contains("audio 50 (LevelBuilder/GlobalChannel1, volume 0.45)", landed);
 		Assert.DoesNotContain("audio 18 ", landed);
 
-		Input.SetKey(KeyCode.RightArrow, true);
-		Program.Run(120);
-		Input.SetKey(KeyCode.RightArrow, false);
+		Hold(KeyCode.RightArrow, 120);
 		Program.Run(120);
 		string next = Dump();
 		Assert.Contains("level test_build2", next);

@@ -8,16 +8,8 @@ using Xunit;
 using Xunit.Abstractions;
 
 [Collection("Engine")]
-public class ItemJobsTests : IDisposable {
-	readonly ITestOutputHelper _out;
-	readonly string _dir = Path.Combine(Path.GetTempPath(), "itemjobs-" + Guid.NewGuid().ToString("N"));
-
-	public ItemJobsTests(ITestOutputHelper output) { _out = output; }
-
-	public void Dispose() {
-		Engine.Reset();
-		try { Directory.Delete(_dir, true); } catch (IOException) { }
-	}
+public class ItemJobsTests : StartRun {
+	public ItemJobsTests(ITestOutputHelper output) : base(output) { }
 
 	/// <summary>A slot's save string (280 fields, SaveFile's layout): level, 64 general ints, 20 tools, 64 items and their
 	/// counts, the wheel's 8 ids and 8 data indexes, 48 status ints, the badges and the bools.</summary>
@@ -35,18 +27,9 @@ public class ItemJobsTests : IDisposable {
 		return s.Append(',').ToString();
 	}
 
-	/// <summary>Writes the slot as the game stores it, boots the start, loads slot 0 from the title (confirm on the title,
-	/// on the slot, on "Play this file?") and waits out the second after a level opens in which the menus stay shut.</summary>
+	/// <summary>Opens the slot's level from the title and waits out the second after a level opens in which the menus stay shut.</summary>
 	void StartIn(string save) {
-		Directory.CreateDirectory(_dir);
-		using (FileStream f = File.Create(Path.Combine(_dir, "file_0_save.dat")))
-			new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(f, new FileDataX(save));
-		Program.Boot(_dir);
-		Program.Run(300);
-		Program.Press(KeyCode.Z, 60);
-		Program.Press(KeyCode.Z, 60);
-		Program.Press(KeyCode.Z, 260);
-		Assert.Equal(save.Substring(0, save.IndexOf(',')), LevelBuildLogic.level_name);
+		OpenSlot(save, 60);
 	}
 
 	/// <summary>A bool's index in the save, as SaveFile numbers the bools sheet: sheet row i (file line i + 2) is bool i + 2.</summary>
@@ -56,8 +39,6 @@ public class ItemJobsTests : IDisposable {
 			if (Directory.Exists(Path.Combine(dir, "001_part", "Assets"))) data = Path.Combine(dir, "001_part", "Assets");
 		return Array.IndexOf(File.ReadAllLines(Path.Combine(data, "Resources", "Data", "Phoenotopia 2 - Spread Sheets - p1_bools.csv")), name) + 1;
 	}
-
-	string Dump() { string d = Program.Dump(); _out.WriteLine(d); return d; }
 
 	/// <summary>The screen dump shows, on the text at that object path under the GUI camera, text starting so.</summary>
 	void Shown(string path, string text) {
@@ -215,5 +196,5 @@ public class ItemJobsTests : IDisposable {
 		Assert.Equal(0, Engine.ExceptionCount);
 	}
 
-	static void Walk(KeyCode key, int frames) { Input.SetKey(key, true); Program.Run(frames); Input.SetKey(key, false); Program.Run(10); }
+	static void Walk(KeyCode key, int frames) { Hold(key, frames); Program.Run(10); }
 }

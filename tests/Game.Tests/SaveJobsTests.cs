@@ -6,41 +6,11 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class SaveJobsTests : IDisposable
+public class SaveJobsTests : StartRun
 {
-	readonly string _save_dir = Path.Combine(Path.GetTempPath(), "savejobs-" + Guid.NewGuid().ToString("N"));
-
-	public SaveJobsTests()
-	{
-		Directory.CreateDirectory(_save_dir);
-		Application.dataPath = Path.Combine(RepoRoot(), "001_part", "Assets");
-		Application.persistentDataPath = _save_dir;
-	}
-
-	public void Dispose()
-	{
-		Engine.Reset();
-		try { Directory.Delete(_save_dir, true); } catch (IOException) { }
-	}
-
-	static string RepoRoot()
-	{
-		for (string dir = AppContext.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir))
-			if (File.Exists(Path.Combine(dir, "Game.csproj"))) return dir;
-		throw new DirectoryNotFoundException("repo root");
-	}
-
-	// A slot file as the game writes it: a new-game string with some fields changed.
-	static void WriteSlot(int slot, params (int field, string value)[] changes)
-	{
-		string[] fields = new SaveFile()._NS_CreateEmptySaveString().Split(',');
-		foreach ((int field, string value) in changes) fields[field] = value;
-		new SaveDataHandler().save(string.Join(",", fields), "file_" + slot);
-	}
-
 	void Boot()
 	{
-		Program.Boot(_save_dir);
+		Program.Boot(save_dir);
 		Program.Run(30);
 	}
 
@@ -106,7 +76,7 @@ public class SaveJobsTests : IDisposable
 	[Fact]
 	public void EscapePausesIntoOptionsAndTheVolumesAreSavedForTheNextStart()
 	{
-		WriteSlot(0, (0, "test_save"));
+		WriteSlot(0, NewGame("test_save"));
 		Boot();
 		ToFileSelect();
 		PlaySlot(0);
@@ -146,7 +116,7 @@ public class SaveJobsTests : IDisposable
 	[Fact]
 	public void AccessibilityTogglesAreAppliedAndSavedThenQuitGoesToTheTitle()
 	{
-		WriteSlot(0, (0, "test_save"));
+		WriteSlot(0, NewGame("test_save"));
 		Boot();
 		ToFileSelect();
 		PlaySlot(0);
@@ -183,7 +153,7 @@ public class SaveJobsTests : IDisposable
 	[Fact]
 	public void ScreenOptionsSetFullscreenResolutionAndLighting()
 	{
-		WriteSlot(0, (0, "test_save"));
+		WriteSlot(0, NewGame("test_save"));
 		Boot();
 		ToFileSelect();
 		PlaySlot(0);
@@ -234,7 +204,7 @@ public class SaveJobsTests : IDisposable
 	[Fact]
 	public void RebindingJumpInTheControlMapperIsKeptForTheNextStart()
 	{
-		WriteSlot(0, (0, "test_save"));
+		WriteSlot(0, NewGame("test_save"));
 		Boot();
 		ToFileSelect();
 		PlaySlot(0);
@@ -278,8 +248,8 @@ public class SaveJobsTests : IDisposable
 	public void ExitToDesktopEndsTheProgram()
 	{
 		// The game kills its own process, so this runs the start as a program with a key script.
-		WriteSlot(0, (0, "test_save"));
-		string keys = Path.Combine(_save_dir, "keys.txt");
+		WriteSlot(0, NewGame("test_save"));
+		string keys = Path.Combine(save_dir, "keys.txt");
 		File.WriteAllText(keys, "60 press Z\n100 press Z\n140 press Z\n170 press Z\n200 press Z\n500 press Escape\n"
 			+ "510 press DownArrow\n520 press DownArrow\n530 press DownArrow\n540 press DownArrow\n550 press DownArrow\n560 press DownArrow\n"
 			+ "570 press Z\n580 dump\n590 press DownArrow\n600 press Z\n900 dump\n");
@@ -289,7 +259,7 @@ public class SaveJobsTests : IDisposable
 			RedirectStandardOutput = true,
 			UseShellExecute = false,
 		};
-		foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Game.dll"), "--keys", keys, "--save-dir", _save_dir })
+		foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Game.dll"), "--keys", keys, "--save-dir", save_dir })
 			start.ArgumentList.Add(arg);
 		using System.Diagnostics.Process game = System.Diagnostics.Process.Start(start);
 		string output = game.StandardOutput.ReadToEnd();
@@ -306,8 +276,8 @@ public class SaveJobsTests : IDisposable
 	public void AMissingSlotFileIsWrittenNewAndACutShortOneThrowsAsTheCodeSays()
 	{
 		// Slots 1 and 2 have no file; slot 3's file is cut short.
-		WriteSlot(2, (0, "test_save"));
-		string cut = Path.Combine(_save_dir, "file_2_save.dat");
+		WriteSlot(2, NewGame("test_save"));
+		string cut = Path.Combine(save_dir, "file_2_save.dat");
 		byte[] whole = File.ReadAllBytes(cut);
 		File.WriteAllBytes(cut, whole[..(whole.Length / 2)]);
 
@@ -324,7 +294,7 @@ public class SaveJobsTests : IDisposable
 		Assert.Equal(new SaveFile()._NS_CreateEmptySaveString(), created);
 		Assert.Contains("Exception: System.Runtime.Serialization.SerializationException", log.ToString());
 		Assert.Equal(whole[..(whole.Length / 2)], File.ReadAllBytes(cut));
-		Assert.False(File.Exists(Path.Combine(_save_dir, "file_3_save.dat")));
+		Assert.False(File.Exists(Path.Combine(save_dir, "file_3_save.dat")));
 		Assert.Equal("game_start", LevelBuildLogic.level_name);
 	}
 
@@ -332,7 +302,7 @@ public class SaveJobsTests : IDisposable
 	public void ASlotFileLoadsItsLevelHpMoneyAndInventory()
 	{
 		// Slot 2: level, 1:02:05 played, HP 22 of 30 + 4 * 2, 345 money, item 20 x1 and item 21 x1.
-		WriteSlot(1, (0, "test_save"), (1, "3725"), (2, "22"), (3, "2"), (11, "345"), (85, "20"), (86, "21"), (149, "1"), (150, "1"));
+		WriteSlot(1, NewGame("test_save", (1, "3725"), (2, "22"), (3, "2"), (11, "345"), (85, "20"), (86, "21"), (149, "1"), (150, "1")));
 		Boot();
 		ToFileSelect();
 		Assert.Equal("Save Test\n<#7bb4c8>1:02:05</color>", Title.menu_choices[1]._text.text);
@@ -352,7 +322,7 @@ public class SaveJobsTests : IDisposable
 	public void TalkingToTheSavePointWritesTheSlotThatLoadsBackTheSame()
 	{
 		// HP 5 of 30: the save circle under the player heals it to half, 15, before the save.
-		WriteSlot(0, (0, "test_save"), (2, "5"), (11, "70"), (85, "20"), (149, "1"));
+		WriteSlot(0, NewGame("test_save", (2, "5"), (11, "70"), (85, "20"), (149, "1")));
 		Boot();
 		ToFileSelect();
 		PlaySlot(0);
@@ -385,7 +355,7 @@ public class SaveJobsTests : IDisposable
 	public void DyingGoesToLimboAndContinueReloadsTheLastSave()
 	{
 		// HP 2, 40 money; the spike a few steps right of the door takes 2.
-		WriteSlot(0, (0, "test_death"), (2, "2"), (11, "40"));
+		WriteSlot(0, NewGame("test_death", (2, "2"), (11, "40")));
 		Boot();
 		ToFileSelect();
 		PlaySlot(0);

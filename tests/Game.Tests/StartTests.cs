@@ -7,22 +7,19 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class StartTests : IDisposable {
-	private readonly string _saveDir = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N"));
-
+public class StartTests : StartRun {
 	public StartTests() {
 		Environment.SetEnvironmentVariable("REWIRED_PLATFORM", "none");
 	}
 
-	public void Dispose() {
-		Engine.Reset();
+	public override void Dispose() {
+		base.Dispose();
 		Environment.SetEnvironmentVariable("REWIRED_PLATFORM", null);
-		if (Directory.Exists(_saveDir)) Directory.Delete(_saveDir, true);
 	}
 
 	[Fact]
 	public void BootShowsTheCompanyLogoThenTheTitleWithItsPrompt() {
-		Program.Boot(_saveDir);
+		Program.Boot(save_dir);
 		Program.Run(30);
 		string logo = Program.Dump();
 		Assert.Contains("level game_start", logo);
@@ -38,7 +35,7 @@ public class StartTests : IDisposable {
 
 	[Fact]
 	public void TheTitleMenuCopiesErasesScrollsCreditsOpensOptionsAndSwitchesLanguage() {
-		Program.Boot(_saveDir);
+		Program.Boot(save_dir);
 		Program.Run(250);
 		Program.Press(KeyCode.Z);
 		string select = Program.Dump();
@@ -49,7 +46,7 @@ public class StartTests : IDisposable {
 		Assert.Contains("File copied.", Program.Dump());
 		Program.Run(130);
 
-		string slot = Path.Combine(_saveDir, "file_0_save.dat");
+		string slot = Path.Combine(save_dir, "file_0_save.dat");
 		File.Delete(slot);
 		Keys(KeyCode.UpArrow, KeyCode.RightArrow, KeyCode.Z, KeyCode.DownArrow, KeyCode.Z, KeyCode.RightArrow, KeyCode.Z);
 		Assert.Contains("File erased.", Program.Dump());
@@ -73,7 +70,7 @@ public class StartTests : IDisposable {
 		Keys(KeyCode.DownArrow, KeyCode.Z);
 		Program.Run(100);
 		Assert.Contains("Choisissez un fichier", Program.Dump());
-		Assert.Contains("LANGUAGE:FRENCH", File.ReadAllText(Path.Combine(_saveDir, "settings_save.dat")));
+		Assert.Contains("LANGUAGE:FRENCH", File.ReadAllText(Path.Combine(save_dir, "settings_save.dat")));
 		Assert.Equal(0, Engine.ExceptionCount);
 	}
 

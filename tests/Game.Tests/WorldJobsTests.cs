@@ -1,54 +1,12 @@
 // The world jobs from the program's start: a save slot names a test level, the title menu is confirmed with
 // scripted keys, and the level's dialogue, scripts, build, puzzles and world objects run through the game's code.
-using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class WorldJobsTests : IDisposable
+public class WorldJobsTests : StartRun
 {
-	private readonly string _saves;
-
-	public WorldJobsTests()
-	{
-		_saves = Path.Combine(Path.GetTempPath(), "worldjobs-" + Guid.NewGuid().ToString("N"));
-	}
-
-	public void Dispose()
-	{
-		Engine.Reset();
-		if (Directory.Exists(_saves)) Directory.Delete(_saves, true);
-	}
-
-	/// <summary>
-	/// Writes slot 0 as a new game whose level field is the given level, starts the program and confirms the
-	/// title menu until that level is open.
-	/// </summary>
-	private void StartInLevel(string level)
-	{
-		Directory.CreateDirectory(_saves);
-		Application.dataPath = Path.Combine(RepoRoot(), "001_part", "Assets");
-		Application.persistentDataPath = _saves;
-		string[] fields = new SaveFile()._NS_CreateEmptySaveString().Split(',');
-		fields[0] = level;
-		new SaveDataHandler().save(string.Join(",", fields), "file_0");
-
-		Program.Boot(_saves);
-		Program.Run(30);
-		for (int i = 0; i < 1200 && LevelBuildLogic.level_name != level; i++)
-		{
-			if (i % 30 == 0)
-			{
-				Input.SetKey(KeyCode.Z, true);
-			}
-			Program.Run(1);
-			Input.SetKey(KeyCode.Z, false);
-		}
-		Assert.Equal(level, LevelBuildLogic.level_name);
-	}
-
 	/// <summary>
 	/// The texts the dialogue bubbles show now.
 	/// </summary>
@@ -64,7 +22,7 @@ public class WorldJobsTests : IDisposable
 	[Fact]
 	public void TalkingToAnNpcRunsItsDialogueAndCutscene()
 	{
-		StartInLevel("test_dialogue");
+		OpenSlot(NewGame("test_dialogue"));
 		Program.Run(60);
 		Transform npc = PT2.director.name_transform_map["tnpc"];
 
@@ -113,7 +71,7 @@ public class WorldJobsTests : IDisposable
 	{
 		// The player appears inside a trigger whose GIS sets variables, save flags, items, money, sound, music, camera
 		// and fades, spawns loot, runs a GIS pack (CONTINUE_IF, then DELAY before change_scene) and stops at ABORT_IF.
-		StartInLevel("test_gis");
+		OpenSlot(NewGame("test_gis"));
 		Program.Run(10);
 		Dictionary<string, int> vars = PT2.director.var_int_map;
 		Assert.Equal(5, vars["gis_n"]);
@@ -141,7 +99,7 @@ public class WorldJobsTests : IDisposable
 	[Fact]
 	public void ALevelIsBuiltFromItsFileAndADoorLeadsToTheNextLevel()
 	{
-		StartInLevel("test_build");
+		OpenSlot(NewGame("test_build"));
 		Program.Run(60);
 		LevelBuildLogic builder = PT2.level_builder;
 		tk2dTileMap map = builder.tile_map;
@@ -204,7 +162,7 @@ public class WorldJobsTests : IDisposable
 	[Fact]
 	public void AWeightSwitchFiresATrapThatHitsASwitchWhichOpensADoor()
 	{
-		StartInLevel("test_puzzle");
+		OpenSlot(NewGame("test_puzzle"));
 		Program.Run(60);
 		Dictionary<string, Transform> names = PT2.director.name_transform_map;
 		float door_y = names["door1"].position.y;
@@ -257,7 +215,7 @@ public class WorldJobsTests : IDisposable
 	[Fact]
 	public void TriggersAndWorldObjectsActInALevel()
 	{
-		StartInLevel("test_world");
+		OpenSlot(NewGame("test_world"));
 		Dictionary<string, Transform> names = PT2.director.name_transform_map;
 		Vector3 perro = names["perro"].position, puki = names["puki"].position, bird = names["bird"].position, weed = names["weed"].position;
 		Transform fan = names["recycler"].Find("Sucker");
@@ -290,13 +248,5 @@ public class WorldJobsTests : IDisposable
 		Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<WaterCircleLogic>());
 		Assert.NotEqual(0f, fan.eulerAngles.z);
 		Assert.Equal(0, Engine.ExceptionCount);
-	}
-
-	private static string RepoRoot()
-	{
-		for (string dir = AppContext.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir))
-			if (File.Exists(Path.Combine(dir, "Game.csproj")))
-				return dir;
-		throw new DirectoryNotFoundException("repo root");
 	}
 }

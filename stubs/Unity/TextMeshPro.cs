@@ -46,6 +46,10 @@ namespace TMPro
 		internal virtual float UnitScale => 1f;
 		string _text = "";
 		string _shown;                 // text with rich-text tags removed
+		// TextMesh Pro's rich-text tags (its docs' list) besides the <#RRGGBB> colour form; other <...> text is shown as written.
+		static readonly string[] RichTextTags = { "align", "allcaps", "alpha", "b", "br", "color", "cspace", "font", "font-weight", "gradient", "i",
+			"indent", "line-height", "line-indent", "link", "lowercase", "margin", "mark", "mspace", "nobr", "noparse", "page", "pos", "rotate", "s",
+			"size", "smallcaps", "space", "sprite", "strikethrough", "style", "sub", "sup", "u", "uppercase", "voffset", "width" };
 		TMP_TextInfo _info;
 		public string text { get { return _text; } set { _text = value ?? ""; _info = null; _shown = null; } }
 		public void SetText(string t) { text = t; }
@@ -81,7 +85,16 @@ namespace TMPro
 				for (int i = 0; i < _text.Length; i++)
 				{
 					int close = _text[i] == '<' ? _text.IndexOf('>', i + 1) : -1;
-					if (close > i + 1 && _text.IndexOf('<', i + 1, close - i - 1) < 0) { i = close; continue; }
+					string tag = close > i + 1 && _text.IndexOf('<', i + 1, close - i - 1) < 0 ? _text.Substring(i + 1, close - i - 1) : null;
+					string name = tag?.TrimStart('/').Split('=', ' ')[0].ToLowerInvariant();
+					if (tag != null && (tag.StartsWith("#") || Array.IndexOf(RichTextTags, name) >= 0))
+					{
+						// A sprite is one character (a private-use code point here); a line-break tag is a line feed.
+						if (name == "sprite" && tag[0] != '/') sb.Append('\uE000');
+						if (name == "br") sb.Append('\n');
+						i = close;
+						continue;
+					}
 					sb.Append(_text[i]);
 				}
 				return _shown = sb.ToString();

@@ -38,11 +38,12 @@ public class WorldJobsTests : StartRun
 
 		// The second choice is taken and its branch runs: a GIS variable, its line, then background talk (SA_BgTalk)
 		// and a wait (SA_System).
-		// Down moves the highlight (a press while the bubble still types only finishes the typing).
-		for (int i = 0; i < 3 && !Bubbles().Contains("<i>No</i>"); i++)
-		{
-			Program.Press(KeyCode.DownArrow, 10);
-		}
+		// The bubble still types (33 characters at 30 a second), so the first Down only finishes the typing; the second
+		// moves the highlight.
+		Program.Press(KeyCode.DownArrow, 10);
+		Assert.Contains("<i>Yes</i>", Bubbles());
+		Program.Press(KeyCode.DownArrow, 10);
+		Assert.Contains("<i>No</i>", Bubbles());
 		Program.Press(KeyCode.Z, 90);
 		Assert.Equal(2, PT2.director.var_int_map["td_choice"]);
 		Assert.Contains("Oh well.", Bubbles());

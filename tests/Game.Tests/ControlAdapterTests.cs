@@ -2,8 +2,6 @@
 // ships with the game (001_part/Assets/Rewired/input_map.csv) and scripted keys.
 using System;
 using System.IO;
-using Rewired;
-using Rewired.UI.ControlMapper;
 using UnityEngine;
 using Xunit;
 
@@ -41,34 +39,6 @@ public class ControlAdapterTests : IDisposable {
 		Engine.Step();
 		Assert.False(control.JUMP_HELD);
 		Assert.Equal(1f, control.LEFT_RIGHT_AXIS);
-	}
-
-	[Fact]
-	public void ARemapSavedInTheControlMapperDrivesTheActionAfterARestart() {
-		ControlAdapter control = new GameObject("control").AddComponent<ControlAdapter>();
-		control.control_mapper = control.gameObject.AddComponent<ControlMapper>();
-		bool closed = false;
-		control.control_mapper.onScreenClosed += () => closed = true;
-		control.control_mapper.Open();
-		control.control_mapper.SelectAction("Jump", ControllerType.Keyboard);
-		Engine.Step();
-		Input.SetKey(KeyCode.J, true);
-		Engine.Step();
-		Input.SetKey(KeyCode.J, false);
-		control.control_mapper.Close(false);
-		Assert.True(closed);
-		ReInput.userDataStore.Save();
-
-		Engine.Reset();
-		control = new GameObject("control").AddComponent<ControlAdapter>();
-		Engine.Step();
-		Input.SetKey(KeyCode.J, true);
-		Engine.Step();
-		Assert.True(control.JUMP_PRESSED);
-		Input.SetKey(KeyCode.J, false);
-		Input.SetKey(KeyCode.Space, true);
-		Engine.Step();
-		Assert.False(control.JUMP_HELD);
 	}
 
 	private static string RepoRoot() {

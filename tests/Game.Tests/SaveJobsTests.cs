@@ -76,11 +76,7 @@ public class SaveJobsTests : StartRun
 	[Fact]
 	public void EscapePausesIntoOptionsAndTheVolumesAreSavedForTheNextStart()
 	{
-		WriteSlot(0, NewGame("test_save"));
-		Boot();
-		ToFileSelect();
-		PlaySlot(0);
-		Program.Run(60);
+		OpenSlot(NewGame("test_save"), 60);
 
 		Program.Press(KeyCode.Escape, 10);
 		Assert.Equal(0f, Time.timeScale);
@@ -116,11 +112,7 @@ public class SaveJobsTests : StartRun
 	[Fact]
 	public void AccessibilityTogglesAreAppliedAndSavedThenQuitGoesToTheTitle()
 	{
-		WriteSlot(0, NewGame("test_save"));
-		Boot();
-		ToFileSelect();
-		PlaySlot(0);
-		Program.Run(60);
+		OpenSlot(NewGame("test_save"), 60);
 
 		Program.Press(KeyCode.Escape, 10);
 		// Accessibility is the third entry; its first two toggles: slow messages, no screen shake.
@@ -153,11 +145,7 @@ public class SaveJobsTests : StartRun
 	[Fact]
 	public void ScreenOptionsSetFullscreenResolutionAndLighting()
 	{
-		WriteSlot(0, NewGame("test_save"));
-		Boot();
-		ToFileSelect();
-		PlaySlot(0);
-		Program.Run(60);
+		OpenSlot(NewGame("test_save"), 60);
 
 		// Screen is the fourth entry: fullscreen, 720, 900, 1080, 1440, lighting off.
 		Program.Press(KeyCode.Escape, 10);
@@ -204,11 +192,7 @@ public class SaveJobsTests : StartRun
 	[Fact]
 	public void RebindingJumpInTheControlMapperIsKeptForTheNextStart()
 	{
-		WriteSlot(0, NewGame("test_save"));
-		Boot();
-		ToFileSelect();
-		PlaySlot(0);
-		Program.Run(60);
+		OpenSlot(NewGame("test_save"), 60);
 		Assert.True(JumpHeight(KeyCode.Space) > 1f);
 
 		// Rebind Controls is the second entry; confirm opens the mapper, where Jump's keyboard field is picked and K pressed.

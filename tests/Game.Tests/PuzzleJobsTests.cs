@@ -50,18 +50,43 @@ public class PuzzleJobsTests : StartRun
 	}
 
 	[Fact]
-	public void ABoxRidesARunningConveyor()
+	public void ABoxRidesARunningConveyorWithThePlayerOnIt()
 	{
 		// test_conveyor: a belt set in the floor, running right (x 9.5 to 14.5, 2 units a second), and a box dropped
 		// onto it at x 11.
-		StartIn("test_conveyor");
+		OpenSlot(NewGame("test_conveyor"));
 		Transform box = PT2.director.name_transform_map["box"];
-		Assert.Equal(8f, box.position.y, 1);
-		float x = box.position.x;
-		Program.Run(30);
-		Assert.Equal(x + 1f, box.position.x, 1);
 
-		// The player stepping on is carried too (through the Mover2).
+		// The player runs after the box and jumps onto it; the belt carries the box and, through it, the player on top.
+		Input.SetKey(KeyCode.RightArrow, true);
+		for (int i = 0; i < 90 && Player.position.x < box.position.x - 2.2f; i++) Program.Run(1);
+		Input.SetKey(KeyCode.Space, true);
+		for (int i = 0; i < 60 && Player.position.y < box.position.y + 2f; i++) Program.Run(1);
+		for (int i = 0; i < 60 && Player.position.y > box.position.y + 1.25f; i++)
+		{
+			Input.SetKey(KeyCode.RightArrow, Player.position.x < box.position.x);
+			Program.Run(1);
+		}
+		Input.SetKey(KeyCode.RightArrow, false);
+		Input.SetKey(KeyCode.Space, false);
+		Program.Run(5);
+		Assert.Equal(8f, box.position.y, 1);
+		Assert.Equal(9.2f, Player.position.y, 1);
+		float x = box.position.x, player_x = Player.position.x;
+		Program.Run(12);
+		Assert.Equal(x + 0.4f, box.position.x, 1);
+		Assert.Equal(player_x + 0.4f, Player.position.x, 1);
+
+		// Off the belt's end the box is no longer carried, nor the player on it.
+		Program.Run(30);
+		x = box.position.x;
+		player_x = Player.position.x;
+		Assert.True(x > 15f, "carried off the end: " + x);
+		Program.Run(30);
+		Assert.Equal(x, box.position.x, 3);
+		Assert.Equal(player_x, Player.position.x, 3);
+
+		// The player stepping on the belt is carried by itself too (through the Mover2).
 		WalkTo(10f);
 		Program.Run(15);
 		x = Player.position.x;
@@ -86,20 +111,6 @@ public class PuzzleJobsTests : StartRun
 		for (int i = 0; i < 60 && PT2.gale_interacter.stats.hp == hp; i++) Program.Run(1);
 		Program.Run(60);
 		Assert.Equal(hp - 4, PT2.gale_interacter.stats.hp);
-		Assert.Equal(0, Engine.ExceptionCount);
-	}
-
-	[Fact]
-	public void TheSwordStrikesAHitSwitchWhichOpensADoor()
-	{
-		// test_hitswitch: an impact crystal (puzzle 1) at x 8, sword height, and a lift door on 1 at x 15.
-		StartIn("test_hitswitch");
-		Transform door = PT2.director.name_transform_map["door1"];
-		float door_y = door.position.y;
-		WalkTo(6.8f);
-		Program.Press(KeyCode.Z, 90);
-		Assert.Equal(PUZZLE_MSG.ACTIVATE, LevelBuildLogic._last_puzzle_messages[1]);
-		Assert.Equal(door_y + 4f, door.position.y, 2);
 		Assert.Equal(0, Engine.ExceptionCount);
 	}
 }

@@ -54,13 +54,11 @@ public class SaveJobsTests : StartRun
 		ToFileSelect();
 		PlaySlot(0);
 		Program.Run(240);
-		Console.WriteLine(Program.Dump());
 		Assert.False(PT2.gale_script.QueryStatus(GALE_QUERY_STATUS.ACCESS_ENERGY));
 
 		// Easy, Standard, Hard: Standard turns instant eating and attack stamina on, energy off.
 		Program.Press(KeyCode.DownArrow, 10);
 		Program.Press(KeyCode.Z, 60);
-		Console.WriteLine(Program.Dump());
 		Assert.True(PT2.gale_script.QueryStatus(GALE_QUERY_STATUS.ACCESS_INSTANT_EAT));
 		Assert.True(PT2.gale_script.QueryStatus(GALE_QUERY_STATUS.ACCESS_ATTACK_STAMINA));
 		Assert.False(PT2.gale_script.QueryStatus(GALE_QUERY_STATUS.ACCESS_ENERGY));
@@ -88,9 +86,7 @@ public class SaveJobsTests : StartRun
 		Program.Press(KeyCode.DownArrow, 5);
 		Program.Press(KeyCode.RightArrow, 5);
 		Program.Press(KeyCode.RightArrow, 5);
-		Console.WriteLine(Program.Dump());
 		Program.Press(KeyCode.X, 120);
-		Console.WriteLine(Program.Dump());
 		Assert.Equal(0f, Time.timeScale);
 		string settings = null;
 		Assert.True(new SaveDataHandler().load(ref settings, "settings"));
@@ -121,7 +117,6 @@ public class SaveJobsTests : StartRun
 		Program.Press(KeyCode.Z, 10);
 		Program.Press(KeyCode.DownArrow, 5);
 		Program.Press(KeyCode.Z, 10);
-		Console.WriteLine(Program.Dump());
 		Assert.True(PT2.gale_script.QueryStatus(GALE_QUERY_STATUS.ACCESS_MESSAGE));
 		Assert.True(PT2.gale_script.QueryStatus(GALE_QUERY_STATUS.ACCESS_SCREEN_SHAKE));
 		Program.Press(KeyCode.X, 120);
@@ -135,7 +130,6 @@ public class SaveJobsTests : StartRun
 		Program.Press(KeyCode.Z, 10);
 		Program.Press(KeyCode.DownArrow, 5);
 		Program.Press(KeyCode.Z, 60);
-		Console.WriteLine(Program.Dump());
 		Assert.Equal("game_start", LevelBuildLogic.level_name);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.NotNull(Title);
@@ -167,7 +161,6 @@ public class SaveJobsTests : StartRun
 		Program.Press(KeyCode.Z, 10);
 		for (int i = 0; i < 5; i++) Program.Press(KeyCode.DownArrow, 5);
 		Program.Press(KeyCode.Z, 10);
-		Console.WriteLine(Program.Dump());
 		Assert.True(PT2.level_builder.OPT_LIGHTING_DISABLED);
 		Assert.True(PT2.save_file.GetBoolByName("OPT_LIGHTS_DISABLED"));
 		// Cancel backs out to the main list, and from there resumes.
@@ -206,9 +199,7 @@ public class SaveJobsTests : StartRun
 		// The check that the new controls work: each direction and confirm once.
 		foreach (KeyCode key in new[] { KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.Z })
 			Program.Press(key, 10);
-		Console.WriteLine(Program.Dump());
 		Program.Run(200);
-		Console.WriteLine(Program.Dump());
 		Assert.StartsWith("OPTIONS", OptionsText);
 		// View Controls, the first entry, shows the new key; cancel returns, cancel again resumes.
 		Program.Press(KeyCode.Z, 10);
@@ -362,7 +353,6 @@ public class SaveJobsTests : StartRun
 		Program.Press(KeyCode.Z, 60);
 		for (int i = 0; i < 300 && LevelBuildLogic.level_name != "test_death"; i++) Program.Run(1);
 		Program.Run(120);
-		Console.WriteLine(Program.Dump());
 		Assert.Equal("test_death", LevelBuildLogic.level_name);
 		Assert.Equal(2, PT2.gale_interacter.stats.hp);
 		Assert.Equal(40, PT2.save_file.GetInt((int)SaveFile.SAVE_ENUMS.MONEY));

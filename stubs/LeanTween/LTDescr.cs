@@ -35,7 +35,6 @@ public class LTDescr
 	public LTDescr setEase(LeanTweenType ease_type) { ease = ease_type; return this; }
 	public LTDescr setDelay(float delay_time) { delay = delay_time; return this; }
 	public LTDescr setOnComplete(Action on_complete_fn) { on_complete = on_complete_fn; return this; }
-	public LTDescr setOnUpdate(Action<float> on_update_fn) { on_update_float = on_update_fn; return this; }
 
 	/// <summary>True: runs on unscaled (real) frame time, so it keeps going while timeScale is 0.</summary>
 	public LTDescr setUseEstimatedTime(bool use_estimated_time) { use_unscaled_time = use_estimated_time; return this; }

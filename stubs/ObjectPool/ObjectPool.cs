@@ -166,8 +166,6 @@ public static class ObjectPoolExtensions
 	{
 		return ObjectPool.Spawn(prefab.gameObject, null, position, rotation).GetComponent<T>();
 	}
-	public static GameObject Spawn(this GameObject prefab) { return ObjectPool.Spawn(prefab, null, Vector3.zero, Quaternion.identity); }
-	public static GameObject Spawn(this GameObject prefab, Vector3 position) { return ObjectPool.Spawn(prefab, null, position, Quaternion.identity); }
 	public static GameObject Spawn(this GameObject prefab, Vector3 position, Quaternion rotation) { return ObjectPool.Spawn(prefab, null, position, rotation); }
 
 	public static void Recycle<T>(this T obj) where T : Component { ObjectPool.Recycle(obj.gameObject); }
@@ -193,6 +191,5 @@ public static class ObjectPoolExtensions
 	/// <summary>The game's addition, in extension form: ObjectPool.IsARecycled.</summary>
 	public static bool IsARecycled(this GameObject obj) { return ObjectPool.IsARecycled(obj); }
 
-	public static void DestroyAll<T>(this T prefab) where T : Component { ObjectPool.DestroyAll(prefab.gameObject); }
 	public static void DestroyAll(this GameObject prefab) { ObjectPool.DestroyAll(prefab); }
 }

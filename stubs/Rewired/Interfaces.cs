@@ -22,11 +22,6 @@ namespace Rewired.Interfaces {
 	// What the core reads of a back-end's joystick.
 	public interface IInputManagerJoystickPublic {
 		string name { get; }
-		long? systemId { get; }
-		int unityId { get; }
-		Guid instanceGuid { get; }
-		Guid persistentGuid { get; }
-		Controller.Extension extension { get; }
 	}
 
 	// A back-end's joystick as the core drives it.
@@ -34,11 +29,7 @@ namespace Rewired.Interfaces {
 		int rewiredId { get; set; }
 		int inputManagerId { get; set; }
 		void SetVibration(float amount, int motorIndex);
-		void StopVibration();
 		void Update();
-		void FillData(ControllerDataUpdater dataUpdater);
-		BridgedController ToBridgedController();
-		ControllerDisconnectedEventArgs ToControllerDisconnectedEventArgs();
 	}
 }
 

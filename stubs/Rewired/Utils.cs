@@ -13,7 +13,6 @@ namespace Rewired.Utils {
 		public static int Abs(int value) { return value < 0 ? -value : value; }
 		public static float Abs(float value) { return value < 0f ? -value : value; }
 		public static int Sign(int value) { return value > 0 ? 1 : (value < 0 ? -1 : 0); }
-		public static float Sign(float value) { return value > 0f ? 1f : (value < 0f ? -1f : 0f); }
 		public static int Clamp(int value, int min, int max) { return value < min ? min : (value > max ? max : value); }
 		public static float Clamp(float value, float min, float max) { return value < min ? min : (value > max ? max : value); }
 		public static float Clamp01(float value) { return Clamp(value, 0f, 1f); }

@@ -8,9 +8,6 @@ public static class SteamManager
 {
 	private static readonly List<int> _unlocked_achievements = new List<int>();
 
-	/// <summary>Achievement ids unlocked so far, in unlock order, each once.</summary>
-	public static IReadOnlyList<int> UnlockedAchievements => _unlocked_achievements;
-
 	public static void UnlockAchievement(int achievement_id)
 	{
 		if (!_unlocked_achievements.Contains(achievement_id)) _unlocked_achievements.Add(achievement_id);

@@ -141,7 +141,6 @@ namespace UnityEngine
 		public float length = 1f;
 		public bool isLooping;
 		internal readonly List<AnimationEvent> _events = new List<AnimationEvent>();
-		public AnimationEvent[] events => _events.ToArray();
 		public void AddEvent(AnimationEvent evt) { _events.Add(evt); }
 	}
 
@@ -153,7 +152,6 @@ namespace UnityEngine
 		internal readonly Dictionary<int, AnimationClip> _states = new Dictionary<int, AnimationClip>();
 		public RuntimeAnimatorController(string parameter) { _parameter = Animator.StringToHash(parameter); }
 		public void AddState(int value, AnimationClip clip) { _states[value] = clip; }
-		public AnimationClip[] animationClips => new List<AnimationClip>(_states.Values).ToArray();
 	}
 
 	// The animators with a controller in the scene get their events sent once a frame by a hidden object's behaviour.

@@ -5,52 +5,27 @@ using System.IO;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, LinuxPlayer = 13 }
-	public enum SystemLanguage { English = 10, Unknown = 43 }
-
 	public static class Application
 	{
 		// Settable stand-in paths: the start points them at the data folder (Unity layout) and a save folder.
 		public static string dataPath { get; set; } = Path.Combine(Directory.GetCurrentDirectory(), "Assets");
 		public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "persistent");
-		public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
 		public static int targetFrameRate { get; set; } = -1;
 		public static bool isEditor => false;
-		public static bool isPlaying => true;
-		public static bool runInBackground { get; set; }
-		public static string version { get; set; } = "1.0";
-		public static SystemLanguage systemLanguage => SystemLanguage.English;
-		public static RuntimePlatform platform =>
-			OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : RuntimePlatform.LinuxPlayer;
 		// Quit() only raises this flag; the start reads it and stops its loop.
 		public static bool quitRequested { get; set; }
 		public static void Quit() { quitRequested = true; }
 		public static void Quit(int exitCode) { quitRequested = true; }
-		public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
 	}
-
-	public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
 
 	// Log lines go to standard output.
 	public static class Debug
 	{
-		public static bool isDebugBuild => false;
 		public static void Log(object message) { Console.Out.WriteLine(message); }
-		public static void Log(object message, Object context) { Log(message); }
-		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
 		public static void LogWarning(object message) { Console.Out.WriteLine("Warning: " + message); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { Console.Out.WriteLine("Error: " + message); }
-		public static void LogError(object message, Object context) { LogError(message); }
-		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
 		public static void LogException(Exception e) { Console.Out.WriteLine("Exception: " + e); }
-		public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
-		public static void Assert(bool condition, object message) { if (!condition) LogError("Assertion failed: " + message); }
-		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
-		public static void DrawRay(Vector3 start, Vector3 dir) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
-		public static void Break() { }
 	}
 
 	public enum KeyCode
@@ -80,11 +55,8 @@ namespace UnityEngine
 		static HashSet<KeyCode> _now = new HashSet<KeyCode>(), _prev = new HashSet<KeyCode>();
 		static readonly Dictionary<string, float> _axes = new Dictionary<string, float>();
 		public static Vector3 mousePosition { get; set; }
-		public static Vector2 mouseScrollDelta { get; set; }
 
 		public static void SetKey(KeyCode key, bool down) { if (down) _held.Add(key); else _held.Remove(key); }
-		public static void SetMouseButton(int button, bool down) { SetKey(KeyCode.Mouse0 + button, down); }
-		public static void SetAxis(string axisName, float value) { _axes[axisName] = value; }
 		internal static void NextFrame() { _prev = _now; _now = new HashSet<KeyCode>(_held); }
 		internal static void Clear() { _held.Clear(); _now.Clear(); _prev.Clear(); _axes.Clear(); mousePosition = Vector3.zero; }
 
@@ -93,20 +65,13 @@ namespace UnityEngine
 		public static bool GetKeyUp(KeyCode key) => !_now.Contains(key) && _prev.Contains(key);
 		public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-		public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-		public static bool anyKey => _now.Count > 0;
-		public static bool anyKeyDown { get { foreach (KeyCode k in _now) if (!_prev.Contains(k)) return true; return false; } }
-		public static float GetAxis(string axisName) => _axes.TryGetValue(axisName, out float v) ? v : 0f;
-		public static float GetAxisRaw(string axisName) => GetAxis(axisName);
 	}
 
 	public class TextAsset : Object
 	{
 		readonly byte[] _bytes;
-		public TextAsset(string text) { _bytes = System.Text.Encoding.UTF8.GetBytes(text ?? ""); }
 		internal TextAsset(byte[] bytes) { _bytes = bytes; }
 		public string text { get { string s = System.Text.Encoding.UTF8.GetString(_bytes); return s.Length > 0 && s[0] == '\uFEFF' ? s.Substring(1) : s; } }
-		public byte[] bytes => _bytes;
 		public override string ToString() => text;
 	}
 
@@ -168,7 +133,6 @@ namespace UnityEngine
 			foreach (KeyValuePair<(string, Type), Object> kv in new List<KeyValuePair<(string, Type), Object>>(_cache))
 				if (ReferenceEquals(kv.Value, assetToUnload)) _cache.Remove(kv.Key);
 		}
-		public static void UnloadUnusedAssets() { }
 	}
 
 	// Attributes (no effect here beyond SerializeField, which Instantiate honours).
@@ -177,18 +141,9 @@ namespace UnityEngine
 	public sealed class RequireComponent : Attribute
 	{
 		public Type m_Type0, m_Type1;
-		public RequireComponent(Type t) { m_Type0 = t; }
-		public RequireComponent(Type t0, Type t1) { m_Type0 = t0; m_Type1 = t1; }
 	}
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
 }
 
 namespace UnityEngine.SceneManagement
@@ -199,9 +154,6 @@ namespace UnityEngine.SceneManagement
 	{
 		internal string _name; internal int _index;
 		public string name => _name;
-		public int buildIndex => _index;
-		public bool isLoaded => _name != null;
-		public bool IsValid() => _name != null;
 	}
 
 	// Scenes are factories the start registers by name (the build index is the registration order).
@@ -218,14 +170,12 @@ namespace UnityEngine.SceneManagement
 			if (i >= 0) _scenes[i] = (name, build); else _scenes.Add((name, build));
 		}
 		public static Scene GetActiveScene() => _active;
-		public static int sceneCountInBuildSettings => _scenes.Count;
 		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
 		public static void LoadScene(string sceneName, LoadSceneMode mode)
 		{
 			if (_scenes.FindIndex(s => s.name == sceneName) < 0) { Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been registered."); return; }
 			_pending = sceneName;
 		}
-		public static void LoadScene(int sceneBuildIndex) { if (sceneBuildIndex >= 0 && sceneBuildIndex < _scenes.Count) _pending = _scenes[sceneBuildIndex].name; }
 
 		// At the end of the frame: destroy the scene's objects (not DontDestroyOnLoad ones), then build the new scene.
 		internal static void ProcessLoad()

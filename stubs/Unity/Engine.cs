@@ -20,12 +20,9 @@ namespace UnityEngine
 		public static float deltaTime => _inFixed ? fixedDeltaTime : _deltaTime;
 		public static float time => (float)timeAsDouble;
 		public static double timeAsDouble => _inFixed ? _fixedTime : _time;
-		public static float fixedTime => (float)_fixedTime;
 		public static float unscaledDeltaTime => Engine.FrameTime;
 		public static float unscaledTime => (float)_unscaledTime;
 		public static float realtimeSinceStartup => (float)_unscaledTime;
-		public static float smoothDeltaTime => _deltaTime;
-		public static float timeSinceLevelLoad => (float)(_time - _levelLoadTime);
 		public static int frameCount { get; internal set; }
 	}
 
@@ -40,7 +37,6 @@ namespace UnityEngine
 		internal struct InvokeEntry
 		{
 			public string method; public double due; public float rate;
-			public InvokeEntry(string m, double d, float r) { method = m; due = d; rate = r; }
 		}
 
 		static readonly List<GameObject> _objects = new List<GameObject>();

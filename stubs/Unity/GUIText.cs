@@ -2,6 +2,4 @@
 public class GUIText : UnityEngine.Behaviour
 {
 	public string text { get; set; } = "";
-	public UnityEngine.Color color { get; set; } = UnityEngine.Color.white;
-	public int fontSize { get; set; }
 }

@@ -1,8 +1,7 @@
-// Stand-in for Unity's MonoBehaviour: life-cycle state, coroutines, Invoke, print (called by the player loop in Engine.cs), after Unity's public docs.
+// Stand-in for Unity's MonoBehaviour: life-cycle state, coroutines, print (called by the player loop in Engine.cs), after Unity's public docs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -11,8 +10,6 @@ namespace UnityEngine
 		internal bool _awoken, _onEnabled, _started;
 		internal readonly List<Coroutine> _coroutines = new List<Coroutine>();
 		internal readonly List<Engine.InvokeEntry> _invokes = new List<Engine.InvokeEntry>();
-
-		public bool useGUILayout { get; set; } = true;
 
 		// Object became active in the hierarchy: Awake once (even when disabled), then OnEnable if enabled.
 		internal void Activate()
@@ -61,28 +58,7 @@ namespace UnityEngine
 			co.Advance();
 			return co;
 		}
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-		public Coroutine StartCoroutine(string methodName, object value)
-		{
-			MethodInfo m = Engine.FindMessage(GetType(), methodName, value);
-			if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType)) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-			IEnumerator e = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new object[] { value });
-			Coroutine co = StartCoroutine(e);
-			if (co != null) co._methodName = methodName;
-			return co;
-		}
-		public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in _coroutines.ToArray()) if (c._root == routine) c.Stop(); }
-		public void StopCoroutine(Coroutine routine) { if (routine != null && routine._owner == this) routine.Stop(); }
-		public void StopCoroutine(string methodName) { foreach (Coroutine c in _coroutines.ToArray()) if (c._methodName == methodName) c.Stop(); }
 		public void StopAllCoroutines() { foreach (Coroutine c in _coroutines.ToArray()) c.Stop(); }
-
-		// Invoke: calls the named method after a delay in scaled time (from the player loop).
-		public void Invoke(string methodName, float time) { _invokes.Add(new Engine.InvokeEntry(methodName, Time.time + Math.Max(0f, time), -1f)); Engine.Track(this); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { _invokes.Add(new Engine.InvokeEntry(methodName, Time.time + Math.Max(0f, time), repeatRate)); Engine.Track(this); }
-		public void CancelInvoke() { _invokes.Clear(); }
-		public void CancelInvoke(string methodName) { _invokes.RemoveAll(e => e.method == methodName); }
-		public bool IsInvoking() => _invokes.Count > 0;
-		public bool IsInvoking(string methodName) => _invokes.Exists(e => e.method == methodName);
 	}
 
 	public class YieldInstruction { }
@@ -90,36 +66,9 @@ namespace UnityEngine
 	public sealed class WaitForSeconds : YieldInstruction
 	{
 		internal float _seconds;
-		public WaitForSeconds(float seconds) { _seconds = seconds; }
 	}
 	public sealed class WaitForFixedUpdate : YieldInstruction { }
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-	public abstract class CustomYieldInstruction : IEnumerator
-	{
-		public abstract bool keepWaiting { get; }
-		public object Current => null;
-		public bool MoveNext() => keepWaiting;
-		public void Reset() { }
-	}
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		readonly float _until;
-		public WaitForSecondsRealtime(float time) { _until = Time.realtimeSinceStartup + time; }
-		public override bool keepWaiting => Time.realtimeSinceStartup < _until;
-	}
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> _p;
-		public WaitUntil(Func<bool> predicate) { _p = predicate; }
-		public override bool keepWaiting => !_p();
-	}
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> _p;
-		public WaitWhile(Func<bool> predicate) { _p = predicate; }
-		public override bool keepWaiting => _p();
-	}
 
 	// A running coroutine: a stack of enumerators (nested IEnumerators run inside it) and what it waits for.
 	public sealed class Coroutine : YieldInstruction

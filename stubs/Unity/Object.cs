@@ -44,11 +44,6 @@ namespace UnityEngine
 
 		public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, null, null, false);
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Clone(original, position, rotation, null, false);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Engine.Clone(original, position, rotation, parent, false);
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, null, null, parent, false);
-		public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object => (T)Engine.Clone(original, null, null, parent, instantiateInWorldSpace);
-		public static Object Instantiate(Object original) => Engine.Clone(original, null, null, null, false);
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Engine.Clone(original, position, rotation, null, false);
 
 		// Only live (scene, active) objects; no assets, no inactive objects.
 		public static T FindObjectOfType<T>() where T : Object { T[] a = FindObjectsOfType<T>(); return a.Length > 0 ? a[0] : null; }
@@ -60,20 +55,10 @@ namespace UnityEngine
 					foreach (Component c in go._components) if (c is T t && !c._destroyed) res.Add(t);
 			return res.ToArray();
 		}
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			List<Object> res = new List<Object>();
-			foreach (GameObject go in Engine.SceneObjects())
-				if (go.activeInHierarchy)
-					foreach (Component c in go._components) if (type.IsInstanceOfType(c) && !c._destroyed) res.Add(c);
-			return res.ToArray();
-		}
 	}
 
 	public class ScriptableObject : Object
 	{
-		public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-		public static ScriptableObject CreateInstance(Type t) => (ScriptableObject)Activator.CreateInstance(t, true);
 	}
 
 	public sealed class GameObject : Object
@@ -89,14 +74,9 @@ namespace UnityEngine
 		public bool CompareTag(string t) => _tag == t;
 		public Transform transform => (Transform)_components[0];
 		public GameObject gameObject => this;
-		public UnityEngine.SceneManagement.Scene scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene();
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, false) { }
-		public GameObject(string name, params Type[] components) : this(name, false)
-		{
-			foreach (Type t in components) AddComponent(t);
-		}
 		internal GameObject(string name, bool rect)
 		{
 			_name = name ?? "";
@@ -200,11 +180,6 @@ namespace UnityEngine
 			foreach (Component c in _components) if (type.IsInstanceOfType(c) && !c._destroyed) return c;
 			return null;
 		}
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in _components) if (c.GetType().Name == type && !c._destroyed) return c;
-			return null;
-		}
 		public T[] GetComponents<T>()
 		{
 			List<T> res = new List<T>();
@@ -217,12 +192,6 @@ namespace UnityEngine
 			T[] a = GetComponentsInChildren<T>(includeInactive);
 			return a.Length > 0 ? a[0] : default(T);
 		}
-		public Component GetComponentInChildren(Type type)
-		{
-			foreach (Component c in GetComponentsInChildren<Component>(false)) if (type.IsInstanceOfType(c)) return c;
-			return null;
-		}
-		public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 		// Depth first, self first; without includeInactive only objects active in the hierarchy (activeSelf chain for assets).
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
 		{
@@ -237,25 +206,8 @@ namespace UnityEngine
 			foreach (Component c in t._gameObject._components) if (c is T x && !c._destroyed) res.Add(x);
 			foreach (Transform ch in t._children.ToArray()) Collect(ch, includeInactive, res);
 		}
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = transform; t != null; t = t._parent)
-			{
-				T c = t._gameObject.GetComponent<T>();
-				if (c != null) return c;
-			}
-			return default(T);
-		}
-		public T[] GetComponentsInParent<T>()
-		{
-			List<T> res = new List<T>();
-			for (Transform t = transform; t != null; t = t._parent) res.AddRange(t._gameObject.GetComponents<T>());
-			return res.ToArray();
-		}
 
 		// Calls the named method (any access level, 0 or 1 parameter) on every active, enabled MonoBehaviour.
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
 			bool received = false;
@@ -270,12 +222,6 @@ namespace UnityEngine
 			}
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			List<GameObject> tree = new List<GameObject>();
-			transform.CollectTree(tree);
-			foreach (GameObject go in tree) go.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
 		}
 
 		// Name (or "a/b/c" path from a root) among active scene objects.
@@ -294,18 +240,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-		public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			foreach (GameObject go in Engine.SceneObjects()) if (go.activeInHierarchy && go._tag == tag) return go;
-			return null;
-		}
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> res = new List<GameObject>();
-			foreach (GameObject go in Engine.SceneObjects()) if (go.activeInHierarchy && go._tag == tag) res.Add(go);
-			return res.ToArray();
-		}
 	}
 
 	public class Component : Object
@@ -315,7 +249,6 @@ namespace UnityEngine
 		public Transform transform => _gameObject?.transform;
 		public override string name { get { return _gameObject != null ? _gameObject.name : _name; } set { if (_gameObject != null) _gameObject.name = value; else _name = value; } }
 		public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
-		public bool CompareTag(string t) => _gameObject.CompareTag(t);
 
 		// Hooks for other stand-in parts (physics): right after attaching, and when destroyed.
 		internal virtual void OnAttached() { }
@@ -323,17 +256,10 @@ namespace UnityEngine
 
 		public T GetComponent<T>() => _gameObject.GetComponent<T>();
 		public Component GetComponent(Type type) => _gameObject.GetComponent(type);
-		public Component GetComponent(string type) => _gameObject.GetComponent(type);
 		public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
 		public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>(false);
-		public T GetComponentInChildren<T>(bool includeInactive) => _gameObject.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>() => _gameObject.GetComponentsInChildren<T>(false);
 		public T[] GetComponentsInChildren<T>(bool includeInactive) => _gameObject.GetComponentsInChildren<T>(includeInactive);
-		public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
-		public T[] GetComponentsInParent<T>() => _gameObject.GetComponentsInParent<T>();
-		public void SendMessage(string methodName) { _gameObject.SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver) { _gameObject.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { _gameObject.BroadcastMessage(methodName, value, options); }
 	}
 
 	public class Behaviour : Component

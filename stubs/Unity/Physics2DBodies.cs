@@ -88,9 +88,7 @@ namespace UnityEngine
 	{
 		internal Collider2D _collider;
 		internal ContactPoint2D[] _contacts;
-		public Collider2D collider => _collider;
 		public GameObject gameObject => _collider.gameObject;
-		public Transform transform => _collider.transform;
 		public ContactPoint2D[] contacts => _contacts;
 	}
 

@@ -143,8 +143,6 @@ namespace UnityEngine
 		// Unity's default polygon is a pentagon; only path 0 is used by the game.
 		Vector2[][] _paths = { new[] { new Vector2(0f, 1f), new Vector2(-0.9511f, 0.309f), new Vector2(-0.5878f, -0.809f), new Vector2(0.5878f, -0.809f), new Vector2(0.9511f, 0.309f) } };
 
-		public int pathCount => _paths.Length;
-
 		public void SetPath(int index, Vector2[] points)
 		{
 			if (index >= _paths.Length) { System.Array.Resize(ref _paths, index + 1); }

@@ -6,13 +6,9 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
 	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-	public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
 	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 	public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
-	public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
-	public enum LightRenderMode { Auto = 0, ForcePixel = 1, ForceVertex = 2 }
 	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-	public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
 
 	public class Shader : Object
 	{
@@ -35,18 +31,11 @@ namespace UnityEngine
 		internal Material() { }
 		public void SetColor(string n, Color c) { _props[n] = c; }
 		public Color GetColor(string n) => _props.TryGetValue(n, out object v) && v is Color c ? c : Color.white;
-		public void SetFloat(string n, float f) { _props[n] = f; }
-		public float GetFloat(string n) => _props.TryGetValue(n, out object v) && v is float f ? f : 0f;
-		public void SetInt(string n, int i) { _props[n] = (float)i; }
-		public int GetInt(string n) => (int)GetFloat(n);
 		public void SetTexture(string n, Texture t) { _props[n] = t; }
 		public Texture GetTexture(string n) => _props.TryGetValue(n, out object v) ? v as Texture : null;
-		public void SetVector(string n, Vector4 v) { _props[n] = v; }
-		public bool HasProperty(string n) => _props.ContainsKey(n);
 		public void SetTextureOffset(string n, Vector2 v) { _props[n + "_ST_offset"] = v; }
 		public Vector2 GetTextureOffset(string n) => _props.TryGetValue(n + "_ST_offset", out object v) ? (Vector2)v : Vector2.zero;
 		public void SetTextureScale(string n, Vector2 v) { _props[n + "_ST_scale"] = v; }
-		public Vector2 GetTextureScale(string n) => _props.TryGetValue(n + "_ST_scale", out object v) ? (Vector2)v : Vector2.one;
 	}
 
 	public class Texture : Object
@@ -55,7 +44,6 @@ namespace UnityEngine
 		public virtual int width { get { return _width; } set { _width = value; } }
 		public virtual int height { get { return _height; } set { _height = value; } }
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode { get; set; }
 	}
 
 	// Pixels kept in memory (SetPixel/GetPixel/Apply are real on that buffer).
@@ -70,15 +58,9 @@ namespace UnityEngine
 			_pixels = new Color[Math.Max(0, width * height)];
 		}
 		public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < _width && y < _height) _pixels[y * _width + x] = c; }
-		public Color GetPixel(int x, int y) { x = Mathf.Clamp(x, 0, _width - 1); y = Mathf.Clamp(y, 0, _height - 1); return _pixels.Length == 0 ? Color.clear : _pixels[y * _width + x]; }
-		public Color[] GetPixels() => (Color[])_pixels.Clone();
-		public void SetPixels(Color[] colors) { Array.Copy(colors, _pixels, Math.Min(colors.Length, _pixels.Length)); }
 		public Color32[] GetPixels32() { Color32[] r = new Color32[_pixels.Length]; for (int i = 0; i < r.Length; i++) r[i] = _pixels[i]; return r; }
 		public void SetPixels32(Color32[] colors) { for (int i = 0; i < Math.Min(colors.Length, _pixels.Length); i++) _pixels[i] = colors[i]; }
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-		public bool Resize(int width, int height) { _width = width; _height = height; _pixels = new Color[width * height]; return true; }
 	}
 
 	public class Sprite : Object
@@ -97,7 +79,6 @@ namespace UnityEngine
 		internal bool _enabled = true;
 		Material _material;
 		public bool enabled { get { return _enabled; } set { _enabled = value; } }
-		public bool isVisible => _enabled && _gameObject != null && _gameObject.activeInHierarchy;
 		// .material hands out this renderer's own copy of the shared material, as in Unity.
 		public Material sharedMaterial { get; set; }
 		public Material material
@@ -109,8 +90,6 @@ namespace UnityEngine
 			}
 			set { _material = value; sharedMaterial = value; }
 		}
-		public Material[] materials { get { return new Material[] { material }; } set { material = value.Length > 0 ? value[0] : null; } }
-		public Material[] sharedMaterials { get { return new Material[] { sharedMaterial }; } set { sharedMaterial = value.Length > 0 ? value[0] : null; } }
 		public string sortingLayerName { get { return SortingLayer.IDToName(sortingLayerID); } set { sortingLayerID = SortingLayer.NameToID(value); } }
 		public int sortingLayerID { get; set; }
 		public int sortingOrder { get; set; }
@@ -143,9 +122,6 @@ namespace UnityEngine
 		bool _sizeSet;
 		public Sprite sprite { get; set; }
 		public Color color { get; set; } = Color.white;
-		public bool flipX { get; set; }
-		public bool flipY { get; set; }
-		public SpriteDrawMode drawMode { get; set; }
 		public Vector2 size
 		{
 			get { return _sizeSet || sprite == null ? _size : new Vector2(sprite.rect.width / sprite.pixelsPerUnit, sprite.rect.height / sprite.pixelsPerUnit); }
@@ -155,7 +131,6 @@ namespace UnityEngine
 	}
 
 	public class MeshRenderer : Renderer { }
-	public class MeshFilter : Component { }
 
 	public class Light : Behaviour
 	{
@@ -164,14 +139,8 @@ namespace UnityEngine
 		public float intensity { get; set; } = 1f;
 		public float range { get; set; } = 10f;
 		public float spotAngle { get; set; } = 30f;
-		public float bounceIntensity { get; set; } = 1f;
-		public LightShadows shadows { get; set; }
-		public float shadowStrength { get; set; } = 1f;
-		public LightRenderMode renderMode { get; set; }
 		public int cullingMask { get; set; } = -1;
 	}
-
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 
 	// Orthographic camera maths over the Screen size.
 	public class Camera : Behaviour
@@ -185,18 +154,7 @@ namespace UnityEngine
 				return null;
 			}
 		}
-		public bool orthographic { get; set; } = true;
 		public float orthographicSize { get; set; } = 5f;
-		public float fieldOfView { get; set; } = 60f;
-		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
-		public float depth { get; set; }
-		public int cullingMask { get; set; } = -1;
-		public Color backgroundColor { get; set; } = Color.black;
-		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.SolidColor;
-		public float aspect => Screen.height == 0 ? 1f : (float)Screen.width / Screen.height;
-		public int pixelWidth => Screen.width;
-		public int pixelHeight => Screen.height;
 		public Vector3 ScreenToWorldPoint(Vector3 p)
 		{
 			float u = Screen.height == 0 ? 0f : 2f * orthographicSize / Screen.height;
@@ -209,8 +167,6 @@ namespace UnityEngine
 			Vector3 c = transform.position;
 			return new Vector3((p.x - c.x) * u + Screen.width / 2f, (p.y - c.y) * u + Screen.height / 2f, p.z - c.z);
 		}
-		public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z));
-		public Vector3 WorldToViewportPoint(Vector3 p) { Vector3 s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
 	}
 
 	public struct Resolution
@@ -224,7 +180,6 @@ namespace UnityEngine
 		public static int width { get; private set; } = 1920;
 		public static int height { get; private set; } = 1080;
 		public static bool fullScreen { get; set; }
-		public static int dpi => 96;
 		public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
 		// The display modes offered, smallest first (the last is the display's own).
 		public static Resolution[] resolutions => new[]
@@ -234,31 +189,22 @@ namespace UnityEngine
 			new Resolution { width = 1920, height = 1080, refreshRate = 60 },
 		};
 		public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
-		public static void SetResolution(int w, int h, bool full, int preferredRefreshRate) { SetResolution(w, h, full); }
 		internal static void Reset() { width = 1920; height = 1080; fullScreen = false; }
 	}
 
 	public static class RenderSettings
 	{
 		public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
-		public static float ambientIntensity { get; set; } = 1f;
-		public static bool fog { get; set; }
-		public static Color fogColor { get; set; } = Color.gray;
 	}
 
 	public class GUIStyle
 	{
 		public int fontSize { get; set; }
 		public TextAnchor alignment { get; set; }
-		public FontStyle fontStyle { get; set; }
-		public bool wordWrap { get; set; }
 		public GUIStyleState normal { get; set; } = new GUIStyleState();
 		public GUIStyle() { }
-		public GUIStyle(GUIStyle other) { fontSize = other.fontSize; alignment = other.alignment; fontStyle = other.fontStyle; wordWrap = other.wordWrap; normal = new GUIStyleState { textColor = other.normal.textColor }; }
 	}
-	public class GUIStyleState { public Color textColor { get; set; } = Color.black; public Texture2D background { get; set; } }
-	public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
-	public class GUIContent { public string text; public GUIContent(string text) { this.text = text; } }
+	public class GUIStyleState { public Color textColor { get; set; } = Color.black; }
 
 	// Immediate-mode GUI: nothing is drawn; the last label is kept for inspection.
 	public static class GUI
@@ -282,24 +228,14 @@ namespace UnityEngine.UI
 	public class Graphic : Behaviour
 	{
 		public Color color { get; set; } = Color.white;
-		public Material material { get; set; }
 		public RectTransform rectTransform => transform as RectTransform;
 	}
 	public class Image : Graphic
 	{
-		public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-		public Sprite sprite { get; set; }
-		public Type type { get; set; }
 		public float fillAmount { get; set; } = 1f;
-		public bool preserveAspect { get; set; }
 	}
 }
 
 namespace UnityEngine.Tilemaps { internal static class NamespaceMarker { } }
-namespace UnityEngine.Events
-{
-	public delegate void UnityAction();
-	public delegate void UnityAction<T0>(T0 arg0);
-	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-}
+namespace UnityEngine.Events { internal static class NamespaceMarker { } }
 namespace UnityEngine.Assertions { internal static class NamespaceMarker { } }

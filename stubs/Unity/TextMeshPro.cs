@@ -15,8 +15,6 @@ namespace TMPro
 		MidlineLeft = 4097, Midline = 4098, MidlineRight = 4100,
 		CaplineLeft = 8193, Capline = 8194, CaplineRight = 8196,
 	}
-	public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Masking = 2, Truncate = 3, ScrollRect = 4, Page = 5, Linked = 6 }
-	public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32 }
 
 	public class TMP_FontAsset : ScriptableObject { }
 
@@ -52,27 +50,18 @@ namespace TMPro
 			"size", "smallcaps", "space", "sprite", "strikethrough", "style", "sub", "sup", "u", "uppercase", "voffset", "width" };
 		TMP_TextInfo _info;
 		public string text { get { return _text; } set { _text = value ?? ""; _info = null; _shown = null; } }
-		public void SetText(string t) { text = t; }
 		public TMP_FontAsset font { get; set; }
 		public float fontSize { get; set; } = 36f;
-		public FontStyles fontStyle { get; set; }
 		public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
 		public int maxVisibleCharacters { get; set; } = 99999;
 		public int maxVisibleWords { get; set; } = 99999;
-		public int maxVisibleLines { get; set; } = 99999;
 		public float lineSpacing { get { return _lineSpacing; } set { _lineSpacing = value; _info = null; } }
 		float _lineSpacing;
 		public float characterSpacing { get; set; }
 		public float outlineWidth { get; set; }
-		public Color32 outlineColor { get; set; }
-		public Color32 faceColor { get; set; } = new Color32(255, 255, 255, 255);
 		public bool richText { get; set; } = true;
-		public bool enableWordWrapping { get { return _wrap; } set { _wrap = value; _info = null; } }
 		bool _wrap = true;
-		public TextOverflowModes overflowMode { get; set; }
-		public bool enableAutoSizing { get; set; }
 		public Vector4 margin { get; set; }
-		public int pageToDisplay { get; set; } = 1;
 		public float alpha { get { return color.a; } set { Color c = color; c.a = value; color = c; } }
 
 		string Shown
@@ -156,7 +145,6 @@ namespace TMPro
 			}
 		}
 		public void ForceMeshUpdate() { _info = null; _ = textInfo; }
-		public void ForceMeshUpdate(bool ignoreActiveState, bool forceTextReparsing = false) { ForceMeshUpdate(); }
 
 		public float preferredWidth
 		{
@@ -168,18 +156,11 @@ namespace TMPro
 			}
 		}
 		public float preferredHeight => (Shown.Length == 0 ? 0 : Lines().Length) * LineHeight + margin.y + margin.w;
-		public Vector2 GetPreferredValues() => new Vector2(preferredWidth, preferredHeight);
-		public float renderedWidth => preferredWidth;
-		public float renderedHeight => preferredHeight;
-		public bool isTextOverflowing { get { RectTransform rt = rectTransform; return rt != null && preferredHeight > rt.sizeDelta.y; } }
 	}
 
 	public class TextMeshPro : TMP_Text
 	{
 		internal override float UnitScale => 0.1f;
-		public int sortingOrder { get; set; }
-		public int sortingLayerID { get; set; }
-		public Renderer renderer => GetComponent<Renderer>();
 	}
 	public class TextMeshProUGUI : TMP_Text { }
 }

@@ -70,8 +70,6 @@ namespace UnityEngine
 			return new Vector3(Div(l.x, _localScale.x), Div(l.y, _localScale.y), Div(l.z, _localScale.z));
 		}
 		public Vector3 TransformDirection(Vector3 d) => rotation * d;
-		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-		public Vector3 TransformVector(Vector3 v) => position - TransformPoint(Vector3.zero) + TransformPoint(v) - position;
 		static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
 		Vector3 RotateLocal(Vector3 v)
@@ -95,10 +93,6 @@ namespace UnityEngine
 			return Quaternion.Inverse(localRotation) * v;
 		}
 
-		public Vector3 right { get { return rotation * Vector3.right; } set { eulerAngles = new Vector3(0f, 0f, Mathf.Atan2(value.y, value.x) * Mathf.Rad2Deg); } }
-		public Vector3 up { get { return rotation * Vector3.up; } set { eulerAngles = new Vector3(0f, 0f, Mathf.Atan2(-value.x, value.y) * Mathf.Rad2Deg); } }
-		public Vector3 forward => rotation * Vector3.forward;
-
 		static Vector3 Norm(Vector3 e) => new Vector3(N(e.x), N(e.y), N(e.z));
 		static float N(float a) { if (a >= 0f && a < 360f) return a; a %= 360f; if (a < 0f) a += 360f; if (a >= 360f) a -= 360f; return a; }
 
@@ -107,7 +101,6 @@ namespace UnityEngine
 		public Transform root { get { Transform t = this; while (t._parent != null) t = t._parent; return t; } }
 		public int childCount => _children.Count;
 		public Transform GetChild(int index) => _children[index];
-		public void SetParent(Transform p) { SetParent(p, true); }
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			if (p == _parent) return;
@@ -129,10 +122,6 @@ namespace UnityEngine
 		}
 		public void SetAsFirstSibling() { if (_parent != null) { _parent._children.Remove(this); _parent._children.Insert(0, this); } }
 		public void SetAsLastSibling() { if (_parent != null) { _parent._children.Remove(this); _parent._children.Add(this); } }
-		public int GetSiblingIndex() => _parent == null ? 0 : _parent._children.IndexOf(this);
-		public void SetSiblingIndex(int i) { if (_parent != null) { _parent._children.Remove(this); _parent._children.Insert(Math.Max(0, Math.Min(i, _parent._children.Count)), this); } }
-		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t._parent) if (t == p) return true; return false; }
-		public void DetachChildren() { foreach (Transform c in _children.ToArray()) c.SetParent(null, true); }
 
 		// Direct child by name, or a "a/b/c" path of names.
 		public Transform Find(string n)
@@ -147,7 +136,6 @@ namespace UnityEngine
 			}
 			return cur;
 		}
-		public Transform FindChild(string n) => Find(n);
 
 		internal void CollectTree(List<GameObject> list)
 		{
@@ -161,8 +149,6 @@ namespace UnityEngine
 			if (relativeTo == Space.World) position += translation;
 			else position += TransformDirection(translation);
 		}
-		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
-		public void Translate(float x, float y, float z, Space relativeTo) { Translate(new Vector3(x, y, z), relativeTo); }
 		public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
 		public void Rotate(Vector3 eulers, Space relativeTo)
 		{
@@ -171,8 +157,6 @@ namespace UnityEngine
 			if (relativeTo == Space.Self) localRotation = localRotation * q;
 			else rotation = q * rotation;
 		}
-		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
-		public void Rotate(float x, float y, float z, Space relativeTo) { Rotate(new Vector3(x, y, z), relativeTo); }
 		public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self) { Rotate(axis.normalized * angle, relativeTo); }
 		public void RotateAround(Vector3 point, Vector3 axis, float angle)
 		{
@@ -197,13 +181,5 @@ namespace UnityEngine
 		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-		// With anchors together, the anchored position is the local position relative to the anchor point.
-		public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
-		public Vector3 anchoredPosition3D { get { return localPosition; } set { localPosition = value; } }
-		public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
-		public Vector2 offsetMin { get { return anchoredPosition - Vector2.Scale(sizeDelta, pivot); } }
-		public Vector2 offsetMax { get { return anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot); } }
-		public enum Axis { Horizontal = 0, Vertical = 1 }
-		public void SetSizeWithCurrentAnchors(Axis axis, float size) { Vector2 s = sizeDelta; s[(int)axis] = size; sizeDelta = s; }
 	}
 }

@@ -25,8 +25,8 @@ public static class MainScene
 		// read (DirectorLogic, ItemGridLogic, DisplayMessagesLogic, MapNameLogic) before GaleLogicOne's, which runs last.
 		// MainCam is active from the start, as GameObject.Find (PT2.Initialize, ParallaxScroller.Awake) finds active objects only.
 		GameObject tv_hud = Root("TVHud", typeof(TVHudLogic));
-		// The options menu text shows with the pause screen's "PauseText".
-		GameObject director = Director(Part<TextMeshProUGUI>("OptionsText", Obj("PauseText", tv_hud.transform).transform));
+		// The options menu text, over the pause screen: AppearPauseScreen shows it with or without the paused label.
+		GameObject director = Director(Part<TextMeshProUGUI>("OptionsText", tv_hud.transform));
 		GameObject gui_camera = GuiCamera();
 		GameObject map_display = MapDisplay();
 		GameObject main_cam = MainCam();

@@ -204,8 +204,8 @@ public class TVHudLogic : MonoBehaviour
 
 	#region Pause screen and master
 	/// <summary>
-	/// Darkens (or clears) the picture behind a pause or options screen to the given alpha, with
-	/// or without the paused label.
+	/// Darkens (or clears) the picture behind a pause or options screen to the given alpha and shows
+	/// (or hides) the options text on it, with or without the paused label.
 	/// </summary>
 	public void AppearPauseScreen( bool appear, bool show_paused_text, float alpha )
 	{
@@ -213,6 +213,7 @@ public class TVHudLogic : MonoBehaviour
 		_pause_from = _pause_alpha;
 		_pause_to = appear ? alpha : 0f;
 		_pause_text.SetActive( appear && show_paused_text );
+		PT2.director.options_text.gameObject.SetActive( appear );
 		LeanTween.value( _pause_screen.gameObject, _PauseScreenTween, 0f, 1f, 0.125f ).setUseEstimatedTime( true );
 	}
 

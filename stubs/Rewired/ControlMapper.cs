@@ -1,11 +1,16 @@
 // Stands in for Rewired's core (outside input plug-in): its ControlMapper screen, where the player
-// binds actions to other keys and buttons, and the remapping event data. The screen has no
-// drawing; its flow is: Open(), SelectAction(action, controller type[, pole]) as if the player
-// picked that action's field, then the next key or joystick element pressed is bound to it
-// (another action bound to that element loses it). Escape or UICancel while no field is
-// picked, or Close(save), closes the screen and fires onScreenClosed.
+// binds actions to other keys and buttons, and the remapping event data. The screen is drawn as one
+// text, "ControlMapper": a row for each action (toward each pole it has in the input map) with its
+// keyboard and joystick elements; ">" marks the cursor's row, brackets its field, "?" a field
+// waiting for its element. Its flow: Open(); the arrows (or DpadUp/Down/Left/Right) move over the
+// rows and between the two fields; Return or UISubmit picks the field (as SelectAction(action,
+// controller type[, pole]) does), then the next key or joystick element pressed is bound to it
+// (another action bound to that element loses it). Escape or UICancel while no field is picked,
+// or Close(save), closes the screen and fires onScreenClosed.
 using System;
 using System.Collections.Generic;
+using System.Text;
+using TMPro;
 using UnityEngine;
 
 namespace Rewired.UI.ControlMapper {
@@ -21,16 +26,34 @@ namespace Rewired.UI.ControlMapper {
 		private int _listenFromFrame;
 		private int _openedFrame;
 		private readonly Dictionary<Joystick, bool[]> _heldAtStart = new Dictionary<Joystick, bool[]>();
+		private readonly List<(string action, Pole pole)> _rows = new List<(string, Pole)>();
+		private int _row;
+		private ControllerType _field;
+		private TextMeshProUGUI _text;
 
 		public void Open() {
 			_isOpen = true;
 			_openedFrame = Time.frameCount;
+			_rows.Clear();
+			foreach (ActionElementMap map in ReInput.Map.Maps) {
+				if (!_rows.Contains((map.actionDescriptiveName, map.axisContribution))) _rows.Add((map.actionDescriptiveName, map.axisContribution));
+			}
+			_row = 0;
+			_field = ControllerType.Keyboard;
+			if (_text == null) {
+				GameObject go = new GameObject("ControlMapper");
+				go.transform.SetParent(transform, false);
+				_text = go.AddComponent<TextMeshProUGUI>();
+			}
+			_text.gameObject.SetActive(true);
+			Draw();
 		}
 
 		public void Close(bool save) {
 			if (!_isOpen) return;
 			_isOpen = false;
 			_action = null;
+			_text.gameObject.SetActive(false);
 			if (save) ReInput.userDataStore.Save();
 			if (onScreenClosed != null) onScreenClosed();
 		}
@@ -50,12 +73,13 @@ namespace Rewired.UI.ControlMapper {
 		private void Update() {
 			if (!_isOpen) return;
 			if (_action == null) {
-				if (Time.frameCount > _openedFrame && (Input.GetKeyDown(KeyCode.Escape) || ReInput.players.GetPlayer(0).GetButtonDown("UICancel"))) Close(false);
+				if (Time.frameCount > _openedFrame) Navigate();
 				return;
 			}
 			if (Time.frameCount < _listenFromFrame) return;
 			if (Input.GetKeyDown(KeyCode.Escape)) {
 				_action = null;
+				Draw();
 				return;
 			}
 			string element = null;
@@ -81,6 +105,40 @@ namespace Rewired.UI.ControlMapper {
 			if (element != null) Bind(element, pole);
 		}
 
+		private void Navigate() {
+			if (Input.GetKeyDown(KeyCode.Escape) || ReInput.players.GetPlayer(0).GetButtonDown("UICancel")) Close(false);
+			else if (Pressed(KeyCode.UpArrow, "DpadUp")) _row = (_row + _rows.Count - 1) % _rows.Count;
+			else if (Pressed(KeyCode.DownArrow, "DpadDown")) _row = (_row + 1) % _rows.Count;
+			else if (Pressed(KeyCode.LeftArrow, "DpadLeft") || Pressed(KeyCode.RightArrow, "DpadRight")) _field = _field == ControllerType.Keyboard ? ControllerType.Joystick : ControllerType.Keyboard;
+			else if (Pressed(KeyCode.Return, "UISubmit")) SelectAction(_rows[_row].action, _field, _rows[_row].pole);
+			if (_isOpen) Draw();
+		}
+
+		private static bool Pressed(KeyCode key, string action) {
+			return Input.GetKeyDown(key) || ReInput.players.GetPlayer(0).GetButtonDown(action);
+		}
+
+		private void Draw() {
+			var sb = new StringBuilder();
+			for (int i = 0; i < _rows.Count; i++) {
+				sb.Append(i == _row ? "> " : "  ").Append(_rows[i].action).Append(_rows[i].pole == Pole.Negative ? " (-)" : "")
+					.Append(": ").Append(Field(i, ControllerType.Keyboard)).Append(" | ").Append(Field(i, ControllerType.Joystick)).Append('\n');
+			}
+			_text.text = sb.ToString();
+		}
+
+		private string Field(int row, ControllerType type) {
+			string element = "none";
+			foreach (ActionElementMap map in ReInput.Map.Maps) {
+				if (map.actionDescriptiveName == _rows[row].action && map.controllerType == type && map.axisContribution == _rows[row].pole) {
+					element = map.element;
+					break;
+				}
+			}
+			if (row != _row || type != _field) return element;
+			return "[" + (_action != null ? "?" : element) + "]";
+		}
+
 		private void Bind(string element, Pole pole) {
 			InputMap map = ReInput.Map;
 			string action = _action;
@@ -96,6 +154,7 @@ namespace Rewired.UI.ControlMapper {
 			}
 			if (target != null) InputMap.SetElement(target, element);
 			else map.Add(action, _controllerType, element, pole);
+			Draw();
 		}
 	}
 

@@ -195,14 +195,18 @@ public class SaveJobsTests : StartRun
 		OpenSlot(NewGame("test_save"), 60);
 		Assert.True(JumpHeight(KeyCode.Space) > 1f);
 
-		// Rebind Controls is the second entry; confirm opens the mapper, where Jump's keyboard field is picked and K pressed.
+		// Rebind Controls is the second entry; confirm opens the mapper, its cursor on Jump's keyboard field: confirm picks it,
+		// K binds it.
 		Program.Press(KeyCode.Escape, 10);
 		Program.Press(KeyCode.DownArrow, 5);
 		Program.Press(KeyCode.Z, 10);
+		Assert.Contains("OptionsText (0.0, 0.0): Rebind Controls\\nPress confirm", Dump());
 		Program.Press(KeyCode.Z, 10);
-		PT2.director.control.control_mapper.SelectAction("Jump", Rewired.ControllerType.Keyboard);
+		Program.Press(KeyCode.Z, 10);
+		Assert.Contains("ControlMapper (0.0, 0.0): > Jump: [?] | Button 1\\n", Dump());
 		Program.Press(KeyCode.K, 10);
 		Program.Press(KeyCode.Escape, 10);
+		Assert.Contains("OptionsText (0.0, 0.0): Rebind Controls\\nPress each once", Dump());
 		// The check that the new controls work: each direction and confirm once.
 		foreach (KeyCode key in new[] { KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.Z })
 			Program.Press(key, 10);
@@ -214,9 +218,11 @@ public class SaveJobsTests : StartRun
 		Program.Press(KeyCode.Z, 10);
 		Console.WriteLine(OptionsText);
 		Assert.Contains("Jump: <sprite=47><sprite=41><#fffffe>K</color>", OptionsText);
+		Assert.Contains("OptionsText (0.0, 50.0): Controls\\n", Dump());
 		Program.Press(KeyCode.Escape, 10);
 		Program.Press(KeyCode.Escape, 30);
 		Assert.Equal(1f, Time.timeScale);
+		Assert.DoesNotContain("OptionsText", Dump());
 		Assert.True(JumpHeight(KeyCode.K) > 1f);
 		Assert.Equal(0f, JumpHeight(KeyCode.Space), 2);
 

@@ -1,5 +1,5 @@
 // The start: does the engine's part (Unity's) and sets the game going.
-//   dotnet run --project Game.csproj -- [--keys FILE] [--frames N] [--save-dir DIR]
+//   dotnet run --project Game.csproj -- [--keys FILE] [--frames N] [--save-dir DIR] [--scene Boot|ElementIdentifier]
 // Key script (from --keys FILE, or standard input when it is redirected), one command a line, '#' starts a comment:
 //   <frame> down <KeyCode>    <frame> up <KeyCode>    <frame> press <KeyCode>    <frame> dump    <frame> quit
 // A command at frame N acts after N frames have run; "press" holds the key for one frame.
@@ -17,14 +17,15 @@ public static class Program
 
 	public static int Main(string[] args)
 	{
-		string keys_file = null, save_dir = Environment.GetEnvironmentVariable("GAME_SAVE_DIR");
+		string keys_file = null, save_dir = Environment.GetEnvironmentVariable("GAME_SAVE_DIR"), scene = "Boot";
 		int frames = -1;
 		for (int i = 0; i + 1 < args.Length; i += 2)
 		{
 			if (args[i] == "--keys") keys_file = args[i + 1];
 			else if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
 			else if (args[i] == "--save-dir") save_dir = args[i + 1];
-			else { Console.Error.WriteLine("usage: [--keys FILE] [--frames N] [--save-dir DIR]"); return 2; }
+			else if (args[i] == "--scene") scene = args[i + 1];
+			else { Console.Error.WriteLine("usage: [--keys FILE] [--frames N] [--save-dir DIR] [--scene Boot|ElementIdentifier]"); return 2; }
 		}
 		if (save_dir == null)
 			save_dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", "game-saves");
@@ -41,7 +42,7 @@ public static class Program
 		cmds.Sort((a, b) => a.frame.CompareTo(b.frame));
 		if (frames < 0) frames = cmds.Count > 0 ? cmds[cmds.Count - 1].frame : 600;
 
-		Boot(save_dir);
+		Boot(save_dir, scene);
 		List<KeyCode> release = new List<KeyCode>();
 		int dumped = -1;
 		for (int f = 0, c = 0; f <= frames && !Application.quitRequested; f++)
@@ -55,19 +56,20 @@ public static class Program
 				if (verb == "down" || verb == "press") Input.SetKey(key, true);
 				if (verb == "up") Input.SetKey(key, false);
 				if (verb == "press") release.Add(key);
-				if (verb == "dump") { Console.Out.Write(Dump()); dumped = Time.frameCount; }
+				if (verb == "dump") { Console.Out.Write(Dump() + GuiTexts()); dumped = Time.frameCount; }
 				if (verb == "quit") Application.Quit();
 			}
 		}
-		if (dumped != Time.frameCount) Console.Out.Write(Dump());
+		if (dumped != Time.frameCount) Console.Out.Write(Dump() + GuiTexts());
+		// The engine ends as Unity's does on quit: every object destroyed, its OnDestroy run (so Rewired stops its back-end).
+		Engine.Reset();
 		return 0;
 	}
 
 	/// <summary>Starts the game as the player does: a fresh engine, the data and save folders, the scenes and prefabs, and the
-	/// boot scene loaded on the first frame.</summary>
-	public static void Boot(string save_dir)
+	/// boot scene (or the one named) loaded on the first frame.</summary>
+	public static void Boot(string save_dir, string scene = "Boot")
 	{
-		if (Environment.GetEnvironmentVariable("REWIRED_PLATFORM") == null) Environment.SetEnvironmentVariable("REWIRED_PLATFORM", "none");
 		Engine.Reset();
 		Application.dataPath = Environment.GetEnvironmentVariable("GAME_DATA_PATH") ?? DataPath();
 		Application.persistentDataPath = save_dir;
@@ -79,6 +81,7 @@ public static class Program
 		_last_level = null;
 
 		SceneManager.RegisterScene("Boot", () => new GameObject("GameBootUp").AddComponent<GameBootUpLogic>());
+		SceneManager.RegisterScene("ElementIdentifier", () => new GameObject("Element Identifier").AddComponent<Rewired.ElementIdentifier>());
 		MainScene.Register();
 		Prefabs.Register();
 		// Each area's prefabs: one line per start/Prefabs.<Area>.cs.
@@ -87,7 +90,7 @@ public static class Program
 		HudPrefabs.Register();
 		ItemPrefabs.Register();
 
-		SceneManager.LoadScene("Boot");
+		SceneManager.LoadScene(scene);
 	}
 
 	/// <summary>Runs frames, printing each level as it opens.</summary>
@@ -141,6 +144,15 @@ public static class Program
 				sb.AppendLine("art " + PathOf(m.transform) + ": " + m.sharedMaterial.mainTexture.name + " offset " + Xy(m.sharedMaterial.GetTextureOffset("_MainTex")));
 		foreach (tk2dCamera c in UnityEngine.Object.FindObjectsOfType<tk2dCamera>())
 			sb.AppendLine("camera " + PathOf(c.transform) + " " + Xy(c.transform.position) + " zoom " + N(c.ZoomFactor) + (c.transform.eulerAngles.z != 0f ? " angle " + N(c.transform.eulerAngles.z) : ""));
+		return sb.ToString();
+	}
+
+	/// <summary>The GUIText labels shown (the element identifier's), one a line.</summary>
+	static string GuiTexts()
+	{
+		StringBuilder sb = new StringBuilder();
+		foreach (GUIText g in UnityEngine.Object.FindObjectsOfType<GUIText>())
+			if (g.enabled && g.text.Length > 0) sb.AppendLine("guitext " + PathOf(g.transform) + ": " + g.text.Replace("\n", "\\n"));
 		return sb.ToString();
 	}
 

@@ -2,7 +2,8 @@
 // macOS back-end calls: off macOS their paths load the C stand-in libfakemac.so
 // (stubs/native/fakemac), found through the FAKEMAC_LIB variable, beside the program, or in the
 // source tree above it. Installed when this library loads; on macOS the real frameworks load
-// first and this is never asked.
+// first and this is never asked. Also the turn of the main thread's run loop that a macOS player
+// makes each frame.
 using System;
 using System.IO;
 using System.Reflection;
@@ -14,7 +15,21 @@ namespace Rewired.OSX {
 	public static class OsxFrameworks {
 		public const string ControlLibrary = "fakemac";
 		private const string FrameworksPath = "/System/Library/Frameworks/";
-		private static IntPtr _library;
+		private const string CoreFoundation = FrameworksPath + "CoreFoundation.framework/CoreFoundation";
+		private static IntPtr _library, _defaultMode;
+		private static int _turns;
+
+		[DllImport(CoreFoundation)]
+		private static extern int CFRunLoopRunInMode(IntPtr mode, double seconds, byte returnAfterSourceHandled);
+
+		// Turns the calling thread's run loop in the default mode, without waiting, once for each
+		// frame since the last call: a macOS player turns its main thread's every frame from the
+		// first, so the frames before the input started get their turns now. The HID callbacks
+		// scheduled on it fire in it.
+		internal static void TurnRunLoop() {
+			if (_defaultMode == IntPtr.Zero) _defaultMode = Marshal.ReadIntPtr(NativeLibrary.GetExport(NativeLibrary.Load(CoreFoundation, typeof(OsxFrameworks).Assembly, null), "kCFRunLoopDefaultMode"));
+			do CFRunLoopRunInMode(_defaultMode, 0, 1); while (++_turns < UnityEngine.Time.frameCount);
+		}
 
 		[ModuleInitializer]
 		internal static void Install() {

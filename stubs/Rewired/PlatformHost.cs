@@ -3,7 +3,9 @@
 // JoystickInputManager on macOS; the environment variable REWIRED_PLATFORM=linux|osx|none
 // chooses another), initializes and updates it, turns the devices it reports into Joysticks and
 // gives each device a hardware map: a generic one (element i -> axis/button i), as no device is
-// known to the stand-in.
+// known to the stand-in. With the macOS back-end it turns the main thread's run loop once a frame
+// before the manager updates, as the player on macOS does. Also the element identifier's host
+// component.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -15,17 +17,26 @@ namespace Rewired {
 		private PlatformInputManager _manager;
 		private Action<int, ControllerDataUpdater> _updateData;
 		private int _nextJoystickId;
+		private bool _turnRunLoop;
 
 		private static List<Joystick> Joysticks { get { return ReInput.controllers.joysticks; } }
 
+		// linux, osx or none: REWIRED_PLATFORM, else the OS the program runs on.
+		internal static string ChosenPlatform {
+			get {
+				string platform = Environment.GetEnvironmentVariable("REWIRED_PLATFORM");
+				return string.IsNullOrEmpty(platform) ? (OperatingSystem.IsLinux() ? "linux" : (OperatingSystem.IsMacOS() ? "osx" : "none")) : platform;
+			}
+		}
+
 		public void Start() {
-			string platform = Environment.GetEnvironmentVariable("REWIRED_PLATFORM");
-			if (string.IsNullOrEmpty(platform)) platform = OperatingSystem.IsLinux() ? "linux" : (OperatingSystem.IsMacOS() ? "osx" : "none");
+			string platform = ChosenPlatform;
 			string typeName;
 			if (platform == "linux") typeName = "LinuxJoystickInputManager";
 			else if (platform == "osx") typeName = "JoystickInputManager";
 			else return;
-			Type type = FindManagerType(typeName);
+			_turnRunLoop = platform == "osx";
+			Type type = FindType(typeName, typeof(PlatformInputManager));
 			if (type == null) {
 				Logger.LogWarning("Rewired: no platform input manager " + typeName + " is loaded; joysticks are not read.");
 				return;
@@ -47,6 +58,7 @@ namespace Rewired {
 		public void Update() {
 			if (_manager == null) return;
 			try {
+				if (_turnRunLoop) OSX.OsxFrameworks.TurnRunLoop();
 				_manager.Update(UpdateLoopType.Update);
 			} catch (Exception e) {
 				Logger.LogError("Rewired: " + e);
@@ -77,10 +89,10 @@ namespace Rewired {
 			}
 		}
 
-		private static Type FindManagerType(string typeName) {
+		internal static Type FindType(string typeName, Type baseType) {
 			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies()) {
 				Type type = assembly.GetType(typeName, false);
-				if (type != null && typeof(PlatformInputManager).IsAssignableFrom(type)) return type;
+				if (type != null && baseType.IsAssignableFrom(type)) return type;
 			}
 			return null;
 		}
@@ -211,6 +223,38 @@ namespace Rewired {
 				map.map = osx;
 			}
 			return map;
+		}
+	}
+
+	// The element identifier: shows the platform's devices and their live element values in a
+	// GUIText through the platform's tool (only macOS has one), which it starts, updates each frame
+	// after the input and ends with itself.
+	public sealed class ElementIdentifier : UnityEngine.MonoBehaviour {
+		private Internal.IElementIdentifierTool _tool;
+
+		private void Awake() {
+			Type type = PlatformHost.ChosenPlatform == "osx" ? PlatformHost.FindType("OsxJoystickElementIdentifier", typeof(Internal.IElementIdentifierTool)) : null;
+			if (type == null) {
+				Logger.LogWarning("Rewired: no element identifier for the platform " + PlatformHost.ChosenPlatform + ".");
+				return;
+			}
+			var tool = (Internal.IElementIdentifierTool)Activator.CreateInstance(type, true);
+			tool.Initialize(gameObject.AddComponent<GUIText>());
+			_tool = tool;
+		}
+
+		private void Start() {
+			if (_tool != null) _tool.Start();
+		}
+
+		private void Update() {
+			if (_tool == null) return;
+			ReInput.Tick();
+			_tool.Update();
+		}
+
+		private void OnDestroy() {
+			if (_tool != null) _tool.OnDestroy();
 		}
 	}
 }

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 using Rewired;
 using UnityEngine;
 using Xunit;
@@ -145,6 +147,27 @@ public class LinuxJoystickTests : IDisposable {
 		Assert.True(monitor.IsAlive);
 		Engine.Reset();
 		Assert.False(monitor.IsAlive);
+	}
+
+	[Fact]
+	public void TheStartReadsThePadThroughTheOsBackEndByDefaultAndExitsAtItsEnd() {
+		// The start as a program, with no REWIRED_PLATFORM, seeing this test bed's gamepad (its Button 1 held).
+		AddGamepad(7);
+		Directory.CreateDirectory(_persistentPath);
+		string keys = Path.Combine(_persistentPath, "keys.txt");
+		File.WriteAllText(keys, "250 dump\n");
+		var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet") { RedirectStandardOutput = true };
+		foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Game.dll"), "--keys", keys, "--save-dir", _persistentPath }) start.ArgumentList.Add(arg);
+		start.Environment.Remove("REWIRED_PLATFORM");
+		start.Environment["UMOCKDEV_DIR"] = Marshal.PtrToStringUTF8(Umockdev.umockdev_testbed_get_root_dir(_testbed));
+		using Process game = Process.Start(start);
+		Task<string> output = game.StandardOutput.ReadToEndAsync();
+		bool exited = game.WaitForExit(30000);
+		if (!exited) game.Kill(true);
+		Assert.True(exited, "the start did not end");
+		Assert.Equal(0, game.ExitCode);
+		// The title's prompt names a joystick button: the game reads the pad.
+		Assert.Contains("InfoText (-16.7, 16.2): Press <sprite=48><sprite=41><#fffffe>Button 3", output.Result);
 	}
 
 	private void AddGamepad(int number, bool scripted = true) {
@@ -294,6 +317,7 @@ public class LinuxJoystickTests : IDisposable {
 		private const string GObject = "libgobject-2.0.so.0";
 
 		[DllImport(Lib)] public static extern IntPtr umockdev_testbed_new();
+		[DllImport(Lib)] public static extern IntPtr umockdev_testbed_get_root_dir(IntPtr testbed);
 		[DllImport(Lib)] public static extern int umockdev_testbed_add_from_string(IntPtr testbed, [MarshalAs(UnmanagedType.LPUTF8Str)] string data, IntPtr error);
 		[DllImport(Lib)] public static extern int umockdev_testbed_load_ioctl(IntPtr testbed, [MarshalAs(UnmanagedType.LPUTF8Str)] string dev, [MarshalAs(UnmanagedType.LPUTF8Str)] string file, IntPtr error);
 		[DllImport(Lib)] public static extern int umockdev_testbed_load_evemu_events(IntPtr testbed, [MarshalAs(UnmanagedType.LPUTF8Str)] string dev, [MarshalAs(UnmanagedType.LPUTF8Str)] string file, IntPtr error);

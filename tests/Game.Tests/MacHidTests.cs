@@ -1,15 +1,13 @@
 // The macOS HID joystick back-end (003) run as the Rewired stand-in drives it (REWIRED_PLATFORM=osx),
 // on the IOKit/CoreFoundation/ForceFeedback stand-in libfakemac.so (stubs/native/fakemac), whose
-// control API plays the OS: it plugs fake devices in and out, moves their elements and turns the
-// run loop.
+// control API plays the OS: it plugs fake devices in and out and moves their elements. The host
+// turns the run loop each frame.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Rewired;
-using Rewired.Internal;
 using UnityEngine;
 using Xunit;
 
@@ -21,7 +19,6 @@ public class MacHidTests : IDisposable {
 		[DllImport("fakemac")] public static extern void fakemac_attach(uint service);
 		[DllImport("fakemac")] public static extern void fakemac_detach(uint service);
 		[DllImport("fakemac")] public static extern int fakemac_set_value(uint service, uint cookie, long value);
-		[DllImport("fakemac")] public static extern int fakemac_pump();
 		[DllImport("fakemac")] public static extern int fakemac_escape_count(uint service);
 		[DllImport("fakemac")] public static extern int fakemac_escape_get(uint service, int index, out uint command, out uint inSize, byte[] bytes);
 		[DllImport("fakemac")] public static extern void fakemac_reset();
@@ -74,9 +71,8 @@ public class MacHidTests : IDisposable {
 		return pad;
 	}
 
-	// One run loop turn of the OS, then one frame of the game.
+	// One frame of the game, with its turn of the OS's run loop.
 	private static void Frame() {
-		FakeMac.fakemac_pump();
 		Engine.Step();
 	}
 
@@ -173,26 +169,17 @@ public class MacHidTests : IDisposable {
 
 	[Fact]
 	public void ElementIdentifierShowsThePadAndItsLiveValues() {
-		Type toolType = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType("OsxJoystickElementIdentifier", false)).First(t => t != null);
-		var tool = (IElementIdentifierTool)Activator.CreateInstance(toolType, true);
-		GUIText text = new GameObject("Element Identifier").AddComponent<GUIText>();
 		uint pad = CreatePad("Shown Pad", 0x1234, 0x0003);
 		FakeMac.fakemac_attach(pad);
-		tool.Initialize(text);
-		try {
-			tool.Start();
-			FakeMac.fakemac_pump();
-			tool.Update();
-			Assert.Contains("Current OSX device 0: Shown Pad", text.text);
+		Program.Boot(_persistentPath, "ElementIdentifier");
+		Program.Run(3);
+		GUIText text = UnityEngine.Object.FindObjectOfType<GUIText>();
+		Assert.Contains("Current OSX device 0: Shown Pad", text.text);
 
-			FakeMac.fakemac_set_value(pad, AxisX, 255);
-			FakeMac.fakemac_set_value(pad, Button1, 1);
-			FakeMac.fakemac_pump();
-			tool.Update();
-			Assert.Contains("Stick 0 Axis X: = 65536", text.text);
-			Assert.Contains("Buttons  = 0", text.text);
-		} finally {
-			tool.OnDestroy();
-		}
+		FakeMac.fakemac_set_value(pad, AxisX, 255);
+		FakeMac.fakemac_set_value(pad, Button1, 1);
+		Program.Run(1);
+		Assert.Contains("Stick 0 Axis X: = 65536", text.text);
+		Assert.Contains("Buttons  = 0", text.text);
 	}
 }

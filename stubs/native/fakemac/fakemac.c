@@ -2,14 +2,28 @@
  * Stands in for macOS's CoreFoundation, IOKit (registry + HID manager/device/queue) and
  * ForceFeedback frameworks, for running the macOS HID joystick back-end (003) on other systems.
  * Holds only the functions and data symbols that back-end calls, plus a control API (fakemac_*)
- * for runs and tests: create/attach/detach fake HID devices, set element values, pump the run
- * loop (fires the registered callbacks on the calling thread), read captured FF escapes and
- * output reports.
+ * for tests: create/attach/detach fake HID devices, set element values, read captured FF escapes
+ * and output reports. The registered callbacks fire only in CFRunLoopRunInMode, on the calling
+ * thread: the host turns its main thread's run loop once a frame, as a macOS player does.
+ *
+ * Device script for runs: the file named by FAKEMAC_SCRIPT, read at the first run loop turn. One
+ * command a line, '#' starts a comment, lines in time order. A line at <turn> acts in the run loop
+ * turn after that many turns; the host makes one turn a frame, so <turn> counts frames as the
+ * start's key script does (a line at 300 acts after 300 frames have run):
+ *   <turn> attach <pad> <vendor> <product> <class> <axes> <buttons> <hats> <name>
+ *   <turn> attach <pad>                                plugs in again a pad attached before
+ *   <turn> set <pad> axis|button|hat <n> <value>       n counts from 1
+ *   <turn> detach <pad>
+ * <pad> is a word naming the pad in the script, <class> its driver class (IOClass, e.g.
+ * Xbox360ControllerClass) or - for none, <name> the product name (the rest of the line). A pad is
+ * a game pad (Generic Desktop / Game Pad) with up to 9 axes (X, Y, Z, Rx, Ry, Rz, slider, dial,
+ * wheel: 0..255, centred at 128), hats (0 up, clockwise to 7 up-left; 8 centred) and buttons (0/1).
  *
  * Build: gcc -shared -fPIC -O2 -o libfakemac.so fakemac.c -lpthread
  */
 #define _GNU_SOURCE
 #include <stdint.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <pthread.h>
@@ -445,7 +459,7 @@ const void *IOHIDElementGetChildren(Element *e) { return e ? e->children : NULL;
 CFIndex IOHIDValueGetIntegerValue(Value *v) { return v ? (CFIndex)v->v : 0; }
 Element *IOHIDValueGetElement(Value *v) { return v ? v->element : NULL; }
 
-/* ---------- IOHIDManager and IOHIDQueue, with the run loop pump ---------- */
+/* ---------- IOHIDManager and IOHIDQueue ---------- */
 
 typedef void (*DeviceCallback)(void *ctx, int result, void *sender, void *device);
 typedef void (*QueueCallback)(void *ctx, int result, void *sender);
@@ -751,7 +765,7 @@ int fakemac_device_add_element(io_object_t service, uint32_t parentCookie, uint3
 	return 1;
 }
 
-/* Plugs the device in: matching HID managers get their matched callback on the next pump. */
+/* Plugs the device in: matching HID managers get their matched callback on the next run loop turn. */
 void fakemac_attach(io_object_t service) {
 	LOCK();
 	Device *d = find_device(service);
@@ -797,11 +811,103 @@ int fakemac_set_value(io_object_t service, uint32_t cookie, long value) {
 	return 1;
 }
 
-/* One run loop turn on the calling thread: device matched/removed callbacks of open, scheduled
- * managers, then value-available callbacks of started, scheduled queues with values. Returns the
- * number of callbacks made. */
-int fakemac_pump(void) {
+/* ---------- device script and run loop ---------- */
+
+typedef struct ScriptPad { char id[32]; io_object_t service; int count[3]; /* axes, hats, buttons */ } ScriptPad;
+static ScriptPad pads[MAX_DEVICES];
+static int padCount;
+static long turns;
+static char *script; /* the lines not yet run */
+
+static ScriptPad *script_pad(const char *id) {
+	for (int i = 0; i < padCount; i++) if (strcmp(pads[i].id, id) == 0) return &pads[i];
+	return NULL;
+}
+
+/* The cookie of a pad's element n (from 1) of a kind (0 axis, 1 hat, 2 button), 0 if none:
+ * 1 is the pad's collection, then come its axes, hats and buttons. */
+static uint32_t script_cookie(ScriptPad *p, int kind, int n) {
+	if (kind < 0 || n < 1 || n > p->count[kind]) return 0;
+	return 1 + n + (kind > 0 ? p->count[0] : 0) + (kind > 1 ? p->count[1] : 0);
+}
+
+static void script_attach(const char *id, const char *args) {
+	ScriptPad *p = script_pad(id);
+	long vendor, product;
+	char ioClass[128], serial[40];
+	int n = 0;
+	if (!p && padCount < MAX_DEVICES) {
+		p = &pads[padCount];
+		if (sscanf(args, "%li %li %127s %d %d %d %n", &vendor, &product, ioClass, &p->count[0], &p->count[2], &p->count[1], &n) < 6 || !n) {
+			fprintf(stderr, "fakemac: new pad %s: attach needs its vendor, product, class, axes, buttons, hats and name\n", id);
+			return;
+		}
+		padCount++;
+		snprintf(p->id, sizeof(p->id), "%s", id);
+		snprintf(serial, sizeof(serial), "SN-%s", id);
+		if (p->count[0] > 9) p->count[0] = 9;
+		p->service = fakemac_device_create(args + n, "Fake", serial, "USB", vendor, product, 0x100, 0x14100000 + padCount, 1, 5,
+			strcmp(ioClass, "-") ? ioClass : NULL, 0);
+		fakemac_device_add_element(p->service, 0, 1, 513, 1, 5, 0, 0, 0, NULL);
+		for (int i = 1; i <= p->count[0]; i++) {
+			fakemac_device_add_element(p->service, 1, script_cookie(p, 0, i), 3, 1, 0x2f + i, 8, 0, 255, NULL);
+			fakemac_set_value(p->service, script_cookie(p, 0, i), 128);
+		}
+		for (int i = 1; i <= p->count[1]; i++) {
+			fakemac_device_add_element(p->service, 1, script_cookie(p, 1, i), 1, 1, 0x39, 4, 0, 7, "Hat");
+			fakemac_set_value(p->service, script_cookie(p, 1, i), 8);
+		}
+		for (int i = 1; i <= p->count[2]; i++) fakemac_device_add_element(p->service, 1, script_cookie(p, 2, i), 2, 9, i, 1, 0, 1, NULL);
+	}
+	if (p) fakemac_attach(p->service);
+}
+
+static void script_line(char *line) {
+	char command[16], id[32], kind[16] = "";
+	int n = 0, index = 0;
+	long value = 0;
+	line[strcspn(line, "#\r")] = 0;
+	if (sscanf(line, "%*d %15s %31s %n", command, id, &n) == 2 && strcmp(command, "attach") == 0) {
+		script_attach(id, line + n);
+		return;
+	}
+	ScriptPad *p = n ? script_pad(id) : NULL;
+	uint32_t cookie = p && sscanf(line + n, "%15s %d %ld", kind, &index, &value) == 3
+		? script_cookie(p, !strcmp(kind, "axis") ? 0 : !strcmp(kind, "hat") ? 1 : !strcmp(kind, "button") ? 2 : -1, index) : 0;
+	if (p && strcmp(command, "detach") == 0) fakemac_detach(p->service);
+	else if (cookie && strcmp(command, "set") == 0) fakemac_set_value(p->service, cookie, value);
+	else if (line[strspn(line, " \t")]) fprintf(stderr, "fakemac: bad script line: %s\n", line);
+}
+
+/* Runs the script's lines due at this turn. */
+static void script_turn(void) {
+	if (!script) {
+		const char *path = getenv("FAKEMAC_SCRIPT");
+		FILE *f = path && *path ? fopen(path, "rb") : NULL;
+		long size = f && fseek(f, 0, SEEK_END) == 0 ? ftell(f) : 0;
+		script = calloc(1, size > 0 ? size + 1 : 1);
+		if (f) { rewind(f); size = fread(script, 1, size > 0 ? size : 0, f); fclose(f); }
+		else if (path && *path) fprintf(stderr, "fakemac: can't read the device script %s\n", path);
+	}
+	turns++;
+	while (*script) {
+		char *end;
+		long at = strtol(script, &end, 10);
+		if (end != script && at >= turns) break;
+		end = script + strcspn(script, "\n");
+		char *next = *end ? end + 1 : end;
+		*end = 0;
+		script_line(script);
+		script = next;
+	}
+}
+
+/* One run loop turn on the calling thread, whatever the mode, never waiting: the device script's
+ * lines due, then device matched/removed callbacks of open, scheduled managers, then
+ * value-available callbacks of started, scheduled queues with values. */
+int32_t CFRunLoopRunInMode(const void *mode, double seconds, Boolean returnAfterSourceHandled) {
 	int fired = 0;
+	script_turn();
 	/* Held across the callbacks (recursive): they call back in, and no other thread may free a
 	 * manager or queue meanwhile. */
 	LOCK();
@@ -833,7 +939,7 @@ int fakemac_pump(void) {
 		fired++;
 	}
 	UNLOCK();
-	return fired;
+	return fired ? 4 : 3; /* kCFRunLoopRunHandledSource, kCFRunLoopRunTimedOut */
 }
 
 int fakemac_escape_count(io_object_t service) {

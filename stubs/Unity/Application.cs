@@ -53,12 +53,11 @@ namespace UnityEngine
 	{
 		static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>();
 		static HashSet<KeyCode> _now = new HashSet<KeyCode>(), _prev = new HashSet<KeyCode>();
-		static readonly Dictionary<string, float> _axes = new Dictionary<string, float>();
 		public static Vector3 mousePosition { get; set; }
 
 		public static void SetKey(KeyCode key, bool down) { if (down) _held.Add(key); else _held.Remove(key); }
 		internal static void NextFrame() { _prev = _now; _now = new HashSet<KeyCode>(_held); }
-		internal static void Clear() { _held.Clear(); _now.Clear(); _prev.Clear(); _axes.Clear(); mousePosition = Vector3.zero; }
+		internal static void Clear() { _held.Clear(); _now.Clear(); _prev.Clear(); mousePosition = Vector3.zero; }
 
 		public static bool GetKey(KeyCode key) => _now.Contains(key);
 		public static bool GetKeyDown(KeyCode key) => _now.Contains(key) && !_prev.Contains(key);

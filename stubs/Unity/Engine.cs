@@ -34,10 +34,6 @@ namespace UnityEngine
 		public static int ExceptionCount { get; private set; }
 
 		internal enum Hook { Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy }
-		internal struct InvokeEntry
-		{
-			public string method; public double due; public float rate;
-		}
 
 		static readonly List<GameObject> _objects = new List<GameObject>();
 		static readonly List<MonoBehaviour> _behaviours = new List<MonoBehaviour>();
@@ -87,7 +83,6 @@ namespace UnityEngine
 			RunStarts();
 			ForEachRunning(Hook.Update);
 			RunCoroutines(Coroutine.Phase.Update);
-			RunInvokes();
 			ForEachRunning(Hook.LateUpdate);
 			RunCoroutines(Coroutine.Phase.EndOfFrame);
 			ProcessDestroys();
@@ -142,26 +137,6 @@ namespace UnityEngine
 				if (mb._coroutines.Count == 0 || mb._destroyed) continue;
 				foreach (Coroutine co in mb._coroutines.ToArray())
 					if (co.Ready(phase)) co.Advance();
-			}
-		}
-		static void RunInvokes()
-		{
-			int n = _behaviours.Count;
-			for (int i = 0; i < n; i++)
-			{
-				MonoBehaviour mb = _behaviours[i];
-				if (mb._invokes.Count == 0 || mb._destroyed || !mb._gameObject.activeInHierarchy) continue;
-				for (int k = 0; k < mb._invokes.Count; k++)
-				{
-					InvokeEntry e = mb._invokes[k];
-					if (Time._time < e.due) continue;
-					if (e.rate > 0f) { e.due += e.rate; mb._invokes[k] = e; }
-					else { mb._invokes.RemoveAt(k); k--; }
-					MethodInfo m = FindMessage(mb.GetType(), e.method, null);
-					if (m == null) Debug.LogError("Trying to Invoke method: " + mb.GetType().Name + "." + e.method + " couldn't be called.");
-					else CallMessage(mb, m, null);
-					if (mb._destroyed) break;
-				}
 			}
 		}
 		static void Compact()
@@ -263,7 +238,6 @@ namespace UnityEngine
 			{
 				if (mb._awoken) CallHook(mb, Hook.OnDestroy);
 				mb.StopAllCoroutines();
-				mb._invokes.Clear();
 			}
 			c.OnDetached();
 			c._destroyed = true;

@@ -9,7 +9,6 @@ namespace UnityEngine
 	{
 		internal bool _awoken, _onEnabled, _started;
 		internal readonly List<Coroutine> _coroutines = new List<Coroutine>();
-		internal readonly List<Engine.InvokeEntry> _invokes = new List<Engine.InvokeEntry>();
 
 		// Object became active in the hierarchy: Awake once (even when disabled), then OnEnable if enabled.
 		internal void Activate()
@@ -53,7 +52,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
 				return null;
 			}
-			Coroutine co = new Coroutine(this, routine, null);
+			Coroutine co = new Coroutine(this, routine);
 			_coroutines.Add(co);
 			co.Advance();
 			return co;
@@ -63,10 +62,6 @@ namespace UnityEngine
 
 	public class YieldInstruction { }
 
-	public sealed class WaitForSeconds : YieldInstruction
-	{
-		internal float _seconds;
-	}
 	public sealed class WaitForFixedUpdate : YieldInstruction { }
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
 
@@ -76,17 +71,15 @@ namespace UnityEngine
 		internal enum Phase { Update, Fixed, EndOfFrame }
 		internal readonly MonoBehaviour _owner;
 		internal readonly IEnumerator _root;
-		internal string _methodName;
 		readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
 		internal bool _done;
 		internal Phase _phase;
 		int _afterFrame;           // resume no earlier than the frame after this one
-		double _until = -1;        // scaled time to wait for
 		Coroutine _waitingOn;
 
-		internal Coroutine(MonoBehaviour owner, IEnumerator root, string methodName)
+		internal Coroutine(MonoBehaviour owner, IEnumerator root)
 		{
-			_owner = owner; _root = root; _methodName = methodName;
+			_owner = owner; _root = root;
 			_stack.Push(root);
 		}
 
@@ -97,13 +90,12 @@ namespace UnityEngine
 			if (_done || phase != _phase) return false;
 			if (_waitingOn != null) return _waitingOn._done;
 			if (phase == Phase.Update && Time.frameCount <= _afterFrame) return false;
-			if (_until >= 0 && Time.timeAsDouble < _until) return false;
 			return true;
 		}
 
 		internal void Advance()
 		{
-			_waitingOn = null; _until = -1;
+			_waitingOn = null;
 			while (!_done)
 			{
 				if (_owner._destroyed) { Stop(); return; }
@@ -122,7 +114,6 @@ namespace UnityEngine
 				_afterFrame = Time.frameCount;
 				switch (y)
 				{
-					case WaitForSeconds ws: _until = Time.timeAsDouble + ws._seconds; return;
 					case WaitForFixedUpdate _: _phase = Phase.Fixed; return;
 					case WaitForEndOfFrame _: _phase = Phase.EndOfFrame; return;
 					case Coroutine c: _waitingOn = c; return;

@@ -60,7 +60,6 @@ namespace TMPro
 		public float characterSpacing { get; set; }
 		public float outlineWidth { get; set; }
 		public bool richText { get; set; } = true;
-		bool _wrap = true;
 		public Vector4 margin { get; set; }
 		public float alpha { get { return color.a; } set { Color c = color; c.a = value; color = c; } }
 
@@ -94,7 +93,7 @@ namespace TMPro
 			get
 			{
 				RectTransform rt = rectTransform;
-				return _wrap && rt != null ? rt.sizeDelta.x - margin.x - margin.z : 0f;
+				return rt != null ? rt.sizeDelta.x - margin.x - margin.z : 0f;
 			}
 		}
 		float LineHeight => fontSize * UnitScale * (1f + lineSpacing / 100f);

@@ -76,6 +76,7 @@ public static class Program
 		SaveFile.file_0_string_data = SaveFile.file_1_string_data = SaveFile.file_2_string_data = SaveFile.file_3_string_data = null;
 		LevelBuildLogic.prefabs_in_memory.Clear();
 		DB.GAME_LANGUAGE = null;
+		typeof(OpeningMenuLogic).GetField("_FIRST_BOOT_UP", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, true);	// the title menu's first boot again
 		_last_level = null;
 
 		SceneManager.RegisterScene("Boot", () => new GameObject("GameBootUp").AddComponent<GameBootUpLogic>());

@@ -176,9 +176,9 @@ public static class CombatPrefabs
 	{
 		if (logic is VarmintLogic || logic is JointCritterLogic)
 		{
-			// their hitbox is a circle (SetColliderSize(false, ...))
+			// their hitbox is a circle (SetColliderSize(false, ...)); Hitbox keeps its box beside it, off
 			GameObject hitbox = go.transform.Find("Hitbox").gameObject;
-			UnityEngine.Object.DestroyImmediate(hitbox.GetComponent<BoxCollider2D>());
+			hitbox.GetComponent<BoxCollider2D>().enabled = false;
 			hitbox.AddComponent<CircleCollider2D>().isTrigger = true;
 		}
 		if (logic is AquaFoeLogic aqua)
@@ -226,7 +226,6 @@ public static class CombatPrefabs
 	{
 		GameObject go = Root("EnemyMegalith", Body.Box);
 		GameObject gfx = Node("Graphic", go, go.layer);
-		Hurt(go, go.transform);
 		GameObject laser = Node("Laser", gfx, go.layer);
 		MegalithLogic logic = go.AddComponent<MegalithLogic>();
 		logic.graphic_parent = gfx.transform;

@@ -25,11 +25,11 @@ public static class WorldPrefabs
 	// ============================================================= PARTS ================================================================= //
 
 	/// <summary>
-	/// The world's hurtboxes: neutral, of no material, poise 0.
+	/// The world's hurtboxes: neutral, of no material, poise 1 (critters set their own).
 	/// </summary>
 	static Hurtbox Hurt(GameObject parent, float w = 1f, float h = 1f)
 	{
-		return Prefabs.Hurt(parent, parent.transform, "Hurtbox", w, h, Hitbox.TEAM_ORIENTATION.NEUTRAL, Hurtbox.HURTBOX_MATERIAL.NONE, 0f);
+		return Prefabs.Hurt(parent, parent.transform, "Hurtbox", w, h, Hitbox.TEAM_ORIENTATION.NEUTRAL, Hurtbox.HURTBOX_MATERIAL.NONE);
 	}
 
 	/// <summary>

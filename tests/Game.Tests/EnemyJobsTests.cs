@@ -58,9 +58,10 @@ public class EnemyJobsTests : StartRun
 	public void EveryEnemyAndBossKindRunsItsStateMachineBesideThePlayer()
 	{
 		// test_enemies_crowd places one of each kind within twelve tiles of the player (who has hp to spare); a trigger at
-		// the door sends the bosses the messages their cutscenes send to start a fight, and summons a krill.
+		// the door sends the bosses the messages their cutscenes send to start a fight, and summons a krill. The crowd
+		// runs long enough for the megalith to scan the critters' hitboxes and for stray hits to land on it.
 		StartIn("test_enemies_crowd", 9999);
-		Dictionary<MonoBehaviour, List<string>> seen = Watch(300);
+		Dictionary<MonoBehaviour, List<string>> seen = Watch(1000);
 
 		Assert.Equal(0, Engine.ExceptionCount);
 		foreach (Type kind in KINDS)

@@ -216,7 +216,7 @@ public class WorldJobsTests : StartRun
 	[Fact]
 	public void TriggersAndWorldObjectsActInALevel()
 	{
-		OpenSlot(NewGame("test_world"));
+		OpenSlot(NewGame("test_world", (1 + (int)SaveFile.SAVE_ENUMS.EQUIPPED_BAT, "1")));
 		Dictionary<string, Transform> names = PT2.director.name_transform_map;
 		Vector3 perro = names["perro"].position, puki = names["puki"].position, bird = names["bird"].position, weed = names["weed"].position;
 		Transform fan = names["recycler"].Find("Sucker");
@@ -249,5 +249,14 @@ public class WorldJobsTests : StartRun
 		Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<WaterCircleLogic>());
 		Assert.NotEqual(0f, fan.eulerAngles.z);
 		Assert.Equal(0, Engine.ExceptionCount);
+
+		// A bat swing at the box knocks the fruit on it away, and the player walks on.
+		Hold(KeyCode.RightArrow, 50);
+		Hold(KeyCode.Z, 1);
+		Program.Run(60);
+		Assert.InRange(names["fruit"].position.x, 9f, 20f);
+		Hold(KeyCode.LeftArrow, 30);
+		Assert.InRange(PT2.gale_script.GetTransform().position.x, 3f, 6.5f);
+		Assert.Equal(8.2f, PT2.gale_script.GetTransform().position.y, 0);
 	}
 }

@@ -35,6 +35,7 @@ public static class MainScene
 		GameObject player = Player();
 		foreach (GameObject go in new[] { director, gui_camera, map_display, main_cam, level_builder, tv_hud, sprite_loader, player })
 			go.SetActive(true);
+		Obj("FPSDisplay", null, typeof(FPSDisplay));
 	}
 
 	static GameObject Root(string name, params System.Type[] components)

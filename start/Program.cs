@@ -114,7 +114,7 @@ public static class Program
 		Run(frames_after);
 	}
 
-	/// <summary>What is on screen and playing: the active texts with their object paths, the audio, the sprites, lights,
+	/// <summary>What is on screen and playing: the active texts with their object paths, the GUI labels, the audio, the sprites, lights,
 	/// parallax art and camera, the level.</summary>
 	public static string Dump()
 	{
@@ -124,6 +124,8 @@ public static class Program
 			if (t.enabled && t.text.Length > 0)
 				sb.AppendLine("text " + PathOf(t.transform) + " (" + t.transform.position.x.ToString("0.0", CultureInfo.InvariantCulture) + ", " + t.transform.position.y.ToString("0.0", CultureInfo.InvariantCulture) + ")"
 					+ (t.alpha < 0.01f ? " hidden" : "") + ": " + t.text.Replace("\n", "\\n").Replace("\r", ""));
+		foreach (string l in GUI.labels)
+			sb.AppendLine("label " + l);
 		foreach (AudioSource a in UnityEngine.Object.FindObjectsOfType<AudioSource>())
 			if (a.isPlaying)
 				sb.AppendLine("audio " + a.clip.name + " (" + PathOf(a.transform) + ", volume " + a.volume.ToString("0.00", CultureInfo.InvariantCulture) + ")");

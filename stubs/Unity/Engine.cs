@@ -36,7 +36,7 @@ namespace UnityEngine
 		// Exceptions thrown by game code inside the loop are logged and counted (Unity logs and goes on).
 		public static int ExceptionCount { get; private set; }
 
-		internal enum Hook { Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy }
+		internal enum Hook { Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy, OnGUI }
 		internal struct InvokeEntry
 		{
 			public string method; public double due; public float rate;
@@ -93,6 +93,9 @@ namespace UnityEngine
 			RunCoroutines(Coroutine.Phase.Update);
 			RunInvokes();
 			ForEachRunning(Hook.LateUpdate);
+			// after rendering, the immediate-mode GUI
+			GUI.labels.Clear();
+			ForEachRunning(Hook.OnGUI);
 			RunCoroutines(Coroutine.Phase.EndOfFrame);
 			ProcessDestroys();
 			SceneManager.ProcessLoad();
@@ -213,8 +216,8 @@ namespace UnityEngine
 			Type type = mb.GetType();
 			if (!_hooks.TryGetValue(type, out MethodInfo[] hooks))
 			{
-				hooks = new MethodInfo[8];
-				for (int i = 0; i < 8; i++)
+				hooks = new MethodInfo[9];
+				for (int i = 0; i < 9; i++)
 					foreach (MethodInfo m in Methods(type, ((Hook)i).ToString())) if (m.GetParameters().Length == 0) { hooks[i] = m; break; }
 				_hooks[type] = hooks;
 			}

@@ -260,13 +260,14 @@ namespace UnityEngine
 	public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
 	public class GUIContent { public string text; public GUIContent(string text) { this.text = text; } }
 
-	// Immediate-mode GUI: nothing is drawn; the last label is kept for inspection.
+	// Immediate-mode GUI: nothing is drawn; the labels this frame's OnGUI calls drew are kept (the player loop empties
+	// the list before them).
 	public static class GUI
 	{
-		public static string lastLabel { get; private set; }
+		public static readonly List<string> labels = new List<string>();
 		public static Color color { get; set; } = Color.white;
-		public static void Label(Rect position, string text) { lastLabel = text; }
-		public static void Label(Rect position, string text, GUIStyle style) { lastLabel = text; }
+		public static void Label(Rect position, string text) { labels.Add(text); }
+		public static void Label(Rect position, string text, GUIStyle style) { labels.Add(text); }
 	}
 }
 

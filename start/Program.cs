@@ -56,11 +56,11 @@ public static class Program
 				if (verb == "down" || verb == "press") Input.SetKey(key, true);
 				if (verb == "up") Input.SetKey(key, false);
 				if (verb == "press") release.Add(key);
-				if (verb == "dump") { Console.Out.Write(Dump() + GuiTexts()); dumped = Time.frameCount; }
+				if (verb == "dump") { Console.Out.Write(Dump()); dumped = Time.frameCount; }
 				if (verb == "quit") Application.Quit();
 			}
 		}
-		if (dumped != Time.frameCount) Console.Out.Write(Dump() + GuiTexts());
+		if (dumped != Time.frameCount) Console.Out.Write(Dump());
 		// The engine ends as Unity's does on quit: every object destroyed, its OnDestroy run (so Rewired stops its back-end).
 		Engine.Reset();
 		return 0;
@@ -78,6 +78,7 @@ public static class Program
 		SaveFile.file_0_string_data = SaveFile.file_1_string_data = SaveFile.file_2_string_data = SaveFile.file_3_string_data = null;
 		LevelBuildLogic.prefabs_in_memory.Clear();
 		DB.GAME_LANGUAGE = null;
+		typeof(OpeningMenuLogic).GetField("_FIRST_BOOT_UP", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, true);	// the title menu's first boot again
 		_last_level = null;
 
 		SceneManager.RegisterScene("Boot", () => new GameObject("GameBootUp").AddComponent<GameBootUpLogic>());
@@ -116,7 +117,7 @@ public static class Program
 		Run(frames_after);
 	}
 
-	/// <summary>What is on screen and playing: the active texts with their object paths, the audio, the sprites, lights,
+	/// <summary>What is on screen and playing: the active texts with their object paths, the GUI labels and GUITexts, the audio, the sprites, lights,
 	/// parallax art and camera, the level.</summary>
 	public static string Dump()
 	{
@@ -126,6 +127,10 @@ public static class Program
 			if (t.enabled && t.text.Length > 0)
 				sb.AppendLine("text " + PathOf(t.transform) + " (" + t.transform.position.x.ToString("0.0", CultureInfo.InvariantCulture) + ", " + t.transform.position.y.ToString("0.0", CultureInfo.InvariantCulture) + ")"
 					+ (t.alpha < 0.01f ? " hidden" : "") + ": " + t.text.Replace("\n", "\\n").Replace("\r", ""));
+		foreach (string l in GUI.labels)
+			sb.AppendLine("label " + l);
+		foreach (GUIText g in UnityEngine.Object.FindObjectsOfType<GUIText>())
+			if (g.enabled && g.text.Length > 0) sb.AppendLine("guitext " + PathOf(g.transform) + ": " + g.text.Replace("\n", "\\n"));
 		foreach (AudioSource a in UnityEngine.Object.FindObjectsOfType<AudioSource>())
 			if (a.isPlaying)
 				sb.AppendLine("audio " + a.clip.name + " (" + PathOf(a.transform) + ", volume " + a.volume.ToString("0.00", CultureInfo.InvariantCulture) + ")");
@@ -144,15 +149,6 @@ public static class Program
 				sb.AppendLine("art " + PathOf(m.transform) + ": " + m.sharedMaterial.mainTexture.name + " offset " + Xy(m.sharedMaterial.GetTextureOffset("_MainTex")));
 		foreach (tk2dCamera c in UnityEngine.Object.FindObjectsOfType<tk2dCamera>())
 			sb.AppendLine("camera " + PathOf(c.transform) + " " + Xy(c.transform.position) + " zoom " + N(c.ZoomFactor) + (c.transform.eulerAngles.z != 0f ? " angle " + N(c.transform.eulerAngles.z) : ""));
-		return sb.ToString();
-	}
-
-	/// <summary>The GUIText labels shown (the element identifier's), one a line.</summary>
-	static string GuiTexts()
-	{
-		StringBuilder sb = new StringBuilder();
-		foreach (GUIText g in UnityEngine.Object.FindObjectsOfType<GUIText>())
-			if (g.enabled && g.text.Length > 0) sb.AppendLine("guitext " + PathOf(g.transform) + ": " + g.text.Replace("\n", "\\n"));
 		return sb.ToString();
 	}
 

@@ -33,7 +33,7 @@ namespace UnityEngine
 		// Exceptions thrown by game code inside the loop are logged and counted (Unity logs and goes on).
 		public static int ExceptionCount { get; private set; }
 
-		internal enum Hook { Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy }
+		internal enum Hook { Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy, OnGUI }
 
 		static readonly List<GameObject> _objects = new List<GameObject>();
 		static readonly List<MonoBehaviour> _behaviours = new List<MonoBehaviour>();
@@ -84,6 +84,9 @@ namespace UnityEngine
 			ForEachRunning(Hook.Update);
 			RunCoroutines(Coroutine.Phase.Update);
 			ForEachRunning(Hook.LateUpdate);
+			// after rendering, the immediate-mode GUI
+			GUI.labels.Clear();
+			ForEachRunning(Hook.OnGUI);
 			RunCoroutines(Coroutine.Phase.EndOfFrame);
 			ProcessDestroys();
 			SceneManager.ProcessLoad();
@@ -184,8 +187,8 @@ namespace UnityEngine
 			Type type = mb.GetType();
 			if (!_hooks.TryGetValue(type, out MethodInfo[] hooks))
 			{
-				hooks = new MethodInfo[8];
-				for (int i = 0; i < 8; i++)
+				hooks = new MethodInfo[9];
+				for (int i = 0; i < 9; i++)
 					foreach (MethodInfo m in Methods(type, ((Hook)i).ToString())) if (m.GetParameters().Length == 0) { hooks[i] = m; break; }
 				_hooks[type] = hooks;
 			}

@@ -206,13 +206,14 @@ namespace UnityEngine
 	}
 	public class GUIStyleState { public Color textColor { get; set; } = Color.black; }
 
-	// Immediate-mode GUI: nothing is drawn; the last label is kept for inspection.
+	// Immediate-mode GUI: nothing is drawn; the labels this frame's OnGUI calls drew are kept (the player loop empties
+	// the list before them).
 	public static class GUI
 	{
-		public static string lastLabel { get; private set; }
+		public static readonly List<string> labels = new List<string>();
 		public static Color color { get; set; } = Color.white;
-		public static void Label(Rect position, string text) { lastLabel = text; }
-		public static void Label(Rect position, string text, GUIStyle style) { lastLabel = text; }
+		public static void Label(Rect position, string text) { labels.Add(text); }
+		public static void Label(Rect position, string text, GUIStyle style) { labels.Add(text); }
 	}
 }
 

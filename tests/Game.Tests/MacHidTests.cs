@@ -173,13 +173,13 @@ public class MacHidTests : IDisposable {
 		FakeMac.fakemac_attach(pad);
 		Program.Boot(_persistentPath, "ElementIdentifier");
 		Program.Run(3);
-		GUIText text = UnityEngine.Object.FindObjectOfType<GUIText>();
-		Assert.Contains("Current OSX device 0: Shown Pad", text.text);
+		Assert.Contains("Current OSX device 0: Shown Pad", Program.Dump());
 
 		FakeMac.fakemac_set_value(pad, AxisX, 255);
 		FakeMac.fakemac_set_value(pad, Button1, 1);
 		Program.Run(1);
-		Assert.Contains("Stick 0 Axis X: = 65536", text.text);
-		Assert.Contains("Buttons  = 0", text.text);
+		string dump = Program.Dump();
+		Assert.Contains("Stick 0 Axis X: = 65536", dump);
+		Assert.Contains("Buttons  = 0", dump);
 	}
 }

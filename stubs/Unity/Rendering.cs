@@ -211,8 +211,6 @@ namespace UnityEngine
 	public static class GUI
 	{
 		public static readonly List<string> labels = new List<string>();
-		public static Color color { get; set; } = Color.white;
-		public static void Label(Rect position, string text) { labels.Add(text); }
 		public static void Label(Rect position, string text, GUIStyle style) { labels.Add(text); }
 	}
 }

@@ -57,7 +57,8 @@ public class EnemyJobsTests : StartRun
 	[Fact]
 	public void EveryEnemyAndBossKindRunsItsStateMachineBesideThePlayer()
 	{
-		// test_enemies_crowd places one of each kind within twelve tiles of the player (who has hp to spare); a trigger at
+		// test_enemies_crowd places one of each kind within twelve tiles of the player (who has hp to spare; the Man-Eater,
+		// which can't swallow most kinds, behind a wall, and the boss toad's fruit and light beside it); a trigger at
 		// the door sends the bosses the messages their cutscenes send to start a fight, and summons a krill. The crowd
 		// runs long enough for the megalith to scan the critters' hitboxes and for stray hits to land on it.
 		StartIn("test_enemies_crowd", 9999);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 public class AnimatedTileLogic : MonoBehaviour
@@ -112,15 +113,15 @@ public class AnimatedTileLogic : MonoBehaviour
     {
       _USE_COLOR_SINE_TWEEN = true;
       // Keeps the current RGB, so the colour from Set must already be applied.
-      _color1 = new Color(sprite.color.r, sprite.color.g, sprite.color.b, float.Parse(effect_params[1]));
-      _color2 = new Color(sprite.color.r, sprite.color.g, sprite.color.b, float.Parse(effect_params[2]));
+      _color1 = new Color(sprite.color.r, sprite.color.g, sprite.color.b, float.Parse(effect_params[1], CultureInfo.InvariantCulture));
+      _color2 = new Color(sprite.color.r, sprite.color.g, sprite.color.b, float.Parse(effect_params[2], CultureInfo.InvariantCulture));
 
-      float secs_per_full_period = float.Parse(effect_params[3]);
+      float secs_per_full_period = float.Parse(effect_params[3], CultureInfo.InvariantCulture);
       _time_scale = 2f / secs_per_full_period;
 
       if (effect_params.Length > 4)
       {
-        _effect_timer = float.Parse(effect_params[4]);
+        _effect_timer = float.Parse(effect_params[4], CultureInfo.InvariantCulture);
       }
       else
       {
@@ -137,12 +138,12 @@ public class AnimatedTileLogic : MonoBehaviour
       _color1 = PT2.GIS_ParseColor(effect_params[1]);
       _color2 = PT2.GIS_ParseColor(effect_params[2]);
 
-      float secs_per_full_period = float.Parse(effect_params[3]);
+      float secs_per_full_period = float.Parse(effect_params[3], CultureInfo.InvariantCulture);
       _time_scale = 2f / secs_per_full_period;
 
       if (effect_params.Length > 4)
       {
-        _effect_timer = float.Parse(effect_params[4]);
+        _effect_timer = float.Parse(effect_params[4], CultureInfo.InvariantCulture);
       }
     }
     // Add a constant rotation effect based on a time value
@@ -150,21 +151,21 @@ public class AnimatedTileLogic : MonoBehaviour
     {
       _USE_ROTATE_EFFECT = true;
       // For rotate, the value is degrees added every fixed step, not a period.
-      _effect_timer = float.Parse(effect_params[1]);
+      _effect_timer = float.Parse(effect_params[1], CultureInfo.InvariantCulture);
     }
     // Add a sine-wave rotation effect based on a time value
     else if (effect_params[0] == "rotate_sine")
     {
       _USE_ROTATE_SINE_EFFECT = true;
       // For rotate_sine, these are absolute z angles in degrees.
-      _low_distance = float.Parse(effect_params[1]);
-      _high_distance = float.Parse(effect_params[2]);
-      float secs_per_full_period = float.Parse(effect_params[3]);
+      _low_distance = float.Parse(effect_params[1], CultureInfo.InvariantCulture);
+      _high_distance = float.Parse(effect_params[2], CultureInfo.InvariantCulture);
+      float secs_per_full_period = float.Parse(effect_params[3], CultureInfo.InvariantCulture);
       _time_scale = 2f / secs_per_full_period;
 
       if (effect_params.Length > 4)
       {
-        _effect_timer = float.Parse(effect_params[4]);
+        _effect_timer = float.Parse(effect_params[4], CultureInfo.InvariantCulture);
       }
       else
       {
@@ -177,14 +178,14 @@ public class AnimatedTileLogic : MonoBehaviour
       _USE_FLOAT_EFFECT = true;
       // For float, the offsets are taken from the y position at call time. FixedUpdate also forces
       // z to 0.
-      _low_distance = _transform.position.y + float.Parse(effect_params[1]);
-      _high_distance = _transform.position.y + float.Parse(effect_params[2]);
-      float secs_per_full_period = float.Parse(effect_params[3]);
+      _low_distance = _transform.position.y + float.Parse(effect_params[1], CultureInfo.InvariantCulture);
+      _high_distance = _transform.position.y + float.Parse(effect_params[2], CultureInfo.InvariantCulture);
+      float secs_per_full_period = float.Parse(effect_params[3], CultureInfo.InvariantCulture);
       _time_scale = 2f / secs_per_full_period;
 
       if (effect_params.Length > 4)
       {
-        _effect_timer = float.Parse(effect_params[4]);
+        _effect_timer = float.Parse(effect_params[4], CultureInfo.InvariantCulture);
       }
       else
       {

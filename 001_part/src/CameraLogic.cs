@@ -471,7 +471,7 @@ public class CameraLogic : MonoBehaviour
         // A blocked request plays the refusal sound and jiggles the HUD, and the zoom stays
         // unchanged.
         if ((PT2.director.is_directing || in_zoom_transition || _resolving_camera_movement || fixed_camera
-            || _useable_zoom_configurations == 1 || PT2.level_load_in_progress ||
+            || _useable_zoom_configurations <= 1 || PT2.level_load_in_progress ||
             PT2.gale_script.QueryStatus(GALE_QUERY_STATUS.IS_COOKING))) 
         { 
             PT2.sound_g.PlayGlobalCommonSfx(20, 1.0f, 1.0f, 2);

@@ -71,8 +71,8 @@ public class DebugTexter : MonoBehaviour
     _text_expiration_times.Dequeue();
     _text_messages.Dequeue();
 
-    // When the last message expires the mesh text is left as it was, not emptied.
-    if(_text_messages.Count != 0) _ReconstructText();
+    // When the last message expires the mesh text is emptied.
+    _ReconstructText();
   }// _RenderDebugTexts()
 
   public static void Clear()

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
@@ -1041,7 +1042,7 @@ public class DialoguerLogic : MonoBehaviour
                 { 
                     // The argument is characters per second, so "rate=20" gives 0.05 s per
                     // character. Zero or a non-number makes this fail or divide by zero.
-                    _char_reveal_interval = 1.0f / float.Parse(flow_pair[2]);
+                    _char_reveal_interval = 1.0f / float.Parse(flow_pair[2], CultureInfo.InvariantCulture);
                     _char_reveal_time = 0;
                 } 
                 break;
@@ -1049,7 +1050,7 @@ public class DialoguerLogic : MonoBehaviour
             case "pause": 
                 { 
                     // The argument is a pause length in seconds, held as a negative reveal time.
-                    _char_reveal_time = -float.Parse(flow_pair[2]); 
+                    _char_reveal_time = -float.Parse(flow_pair[2], CultureInfo.InvariantCulture); 
                 } 
                 break;
     

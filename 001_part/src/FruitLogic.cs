@@ -1056,8 +1056,8 @@ public class FruitLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IGaleJumpable
             PT2.sound_g.PlayUncommonSfx("wrecker_emp_burst", _transform.position, 1f, 0.3f, 1f);
             // _multi_var1 is set to -1 so the first pre-increment in the tween makes it 0. Values
             // 0 to 3 give the bolt bursts and values 4 to 7 the afterglow, so there are 8 calls
-            // 0.07 s apart, about 0.56 s in total. The chain runs after Recycle, reading the
-            // transform position the object has in the pool.
+            // 0.07 s apart, about 0.56 s in total. The chain runs after Recycle, using the
+            // position and step captured when the burst starts.
             _multi_var1 = -1;
             _Tween_ElectricBurstOverTime();
             PT2.item_gen.BorrowHitbox(0.5f, false, _transform.position, new Vector2(3.7f, 3.7f), DB.AT_map["p1_wrecker_emp"], _transform, Hitbox.TEAM_ORIENTATION.NEUTRAL);
@@ -1079,31 +1079,35 @@ public class FruitLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IGaleJumpable
     void _Tween_ElectricBurstOverTime()
     {
         _multi_var1++;
+        _ElectricBurstStep(_transform.position, _multi_var1);
+    }
 
+    private void _ElectricBurstStep(Vector3 pos, int step)
+    {
         // burst
-        if (_multi_var1 < 4)
+        if (step < 4)
         {
-            PT2.p_g.NEWTYPE_GraphicBurst(false, 27, _transform.position, _multi_var1 % 2 == 0 ? Color.white : Color.cyan, 0.8f, 0f, 0.3f, 1f);
-            PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.LINGERING_PARTICLE, GL.M_GetLocationWithDevi(_transform.position, new Vector2(3.5f, 3.5f)), 2, Vector2.up, DIRECTION.UP, "00ffff", false);
+            PT2.p_g.NEWTYPE_GraphicBurst(false, 27, pos, step % 2 == 0 ? Color.white : Color.cyan, 0.8f, 0f, 0.3f, 1f);
+            PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.LINGERING_PARTICLE, GL.M_GetLocationWithDevi(pos, new Vector2(3.5f, 3.5f)), 2, Vector2.up, DIRECTION.UP, "00ffff", false);
             // generate cline effect
-            Vector2 start_point = GL.M_GetPointOnCircle(_transform.position, 3.5f, (_multi_var1 * 45f));
-            Vector2 end_point = GL.M_GetPointOnCircle(_transform.position, 3.5f, (_multi_var1 * 45f + 180f));
+            Vector2 start_point = GL.M_GetPointOnCircle(pos, 3.5f, (step * 45f));
+            Vector2 end_point = GL.M_GetPointOnCircle(pos, 3.5f, (step * 45f + 180f));
             PT2.p_g.GenerateClineParticles(ParticleGenerator.CLINE_PART.WRECKER_BOLT, start_point, end_point);
 
-            LeanTween.SafeDelayedCall(0.07f, _Tween_ElectricBurstOverTime);
+            LeanTween.SafeDelayedCall(0.07f, () => _ElectricBurstStep(pos, step + 1));
         }
         // afterglow
-        else if (_multi_var1 < 8)
+        else if (step < 8)
         {
-            if (_multi_var1 == 4)
+            if (step == 4)
             {
-                PT2.p_g.NEWTYPE_GraphicBurst(false, 27, _transform.position, _multi_var1 % 2 == 0 ? Color.white : Color.cyan, 0.8f, 0f, 0.3f, 1f);
+                PT2.p_g.NEWTYPE_GraphicBurst(false, 27, pos, step % 2 == 0 ? Color.white : Color.cyan, 0.8f, 0f, 0.3f, 1f);
             }
             for (int i = 0; i < 3; i++)
             {
-                PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.LINGERING_PARTICLE, GL.M_GetLocationWithDevi(_transform.position, new Vector2(3.5f, 3.5f)), 2, Vector2.up, DIRECTION.UP, "00ffff", false);
+                PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.LINGERING_PARTICLE, GL.M_GetLocationWithDevi(pos, new Vector2(3.5f, 3.5f)), 2, Vector2.up, DIRECTION.UP, "00ffff", false);
             }
-            LeanTween.SafeDelayedCall(0.07f, _Tween_ElectricBurstOverTime);
+            LeanTween.SafeDelayedCall(0.07f, () => _ElectricBurstStep(pos, step + 1));
         }
     }
 

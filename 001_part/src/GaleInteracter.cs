@@ -309,6 +309,7 @@ public class GaleInteracter : MonoBehaviour
                 // The UP slot keeps the last pipe_UP or door found in the stack.
                 case "pipe_UP":
                     _up_interact_object = current_collider.gameObject;
+                    there_is_a_door = false;
                     break;
                 case "door":
                     _up_interact_object = current_collider.gameObject;
@@ -346,8 +347,8 @@ public class GaleInteracter : MonoBehaviour
         }
         else if (_up_interact_object != null)
         {
-            // A door collider is expected to carry a FunnelStart component; there_is_a_door may be
-            // set by a door that a later pipe_UP replaced in the UP slot.
+            // A door collider is expected to carry a FunnelStart component; there_is_a_door is
+            // cleared when a later pipe_UP replaces the door in the UP slot.
             if (there_is_a_door && _up_interact_object.GetComponent<FunnelStart>().IsLocked())
             {
                 sign_num = 32;

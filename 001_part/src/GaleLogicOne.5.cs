@@ -355,10 +355,9 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
 		if (from_aerial_atk) {
 			// We go out of our way to calculate the amount of lag based on how far our animation went, hint hint
 			AnimatorStateInfo t_anistate = _anim.GetCurrentAnimatorStateInfo(0);
-			// normalizedTime is divided by the clip length, so the fraction only spans 0..1 over
-			// one play of a one-second clip; a 0.5s clip that finished gives 2, which would push
-			// the lag below SHORTEST_LAG and can make it zero or negative, skipping landing lag.
-			float t_ani_time = t_anistate.normalizedTime / t_anistate.length;
+			// normalizedTime already spans 0..1 over one play of the clip, whatever its length;
+			// it is capped at 1 so the lag never drops below SHORTEST_LAG.
+			float t_ani_time = Mathf.Clamp01(t_anistate.normalizedTime);
 			// Lag shrinks the further the aerial animation has played: at fraction 0 it is
 			// LONGEST_LAG, at fraction 1 it is SHORTEST_LAG.
 			r_lag = LONGEST_LAG - ((LONGEST_LAG - SHORTEST_LAG) * t_ani_time);

@@ -43,11 +43,13 @@ public class HeartHudLogic : MonoBehaviour {
                 _heart_outline_graphic = child.GetComponent<SpriteRenderer>();
             }
             else if (child.name == "HPDisplay") {                
-                // The HP text child also takes over the outline fields, so if it comes after
-                // HeartOutlineGraphic in the hierarchy, outline tweens and shakes act on the text
-                // object.
-                _heart_outline_graphic_transform = child;
-                _heart_outline_graphic = child.GetComponent<SpriteRenderer>();
+                // The HP text child fills the outline fields only while HeartOutlineGraphic has
+                // not been found, so hierarchy order does not change what outline tweens and shakes
+                // act on.
+                if (_heart_outline_graphic_transform == null) {
+                    _heart_outline_graphic_transform = child;
+                    _heart_outline_graphic = child.GetComponent<SpriteRenderer>();
+                }
                 hp_display = child.GetComponent<TextMeshPro>();
             }
 		}

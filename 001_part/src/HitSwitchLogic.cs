@@ -588,10 +588,16 @@ public class HitSwitchLogic : MonoBehaviour, IPuzzleElement, IOwnHurtbox
 			_current_time -= Time.deltaTime;
 
 			// On expiry the switch flips back to FLIP_OFF. The index wraps from 1 to 0 and
-			// _current_time is set to -1, which stops this block. The result is broadcast by
-			// puzzle id.
+			// _current_time is set to -1, which stops this block. The result goes out the same
+			// way as a strike's.
 			if(_current_time < 0f && _profile == -3)
-				LevelBuildLogic.BroadcastPuzzleMsg(_puzzle_id, _MoveToNextState(true));
+			{
+				PUZZLE_MSG expired_message = _MoveToNextState(true);
+				if(_gis_puzzle_map == null)
+					LevelBuildLogic.BroadcastPuzzleMsg(_puzzle_id, expired_message);
+				else
+					PT2.GIS_Execute_GisPuzzleMap(_gis_puzzle_map, expired_message);
+			}
 		}
 	}
 }

@@ -426,6 +426,11 @@ public class Hitbox : MonoBehaviour
             {
                 return;
             }
+            // Both hitboxes receive this callback, so only the one with the larger instance ID
+            // resolves the clash for the pair, unless that one ignores this hitbox's layer.
+            if (GetInstanceID() < hit_box.GetInstanceID() &&
+                !(hit_box._can_ignore_a_hurt_layer && hit_box._num_layer_to_ignore == gameObject.layer))
+                return;
             // The other hitbox reports its own result to its owner itself. Only the outcome for
             // this side comes back here, and clashes deal 0 damage.
             atk_result = hit_box.ResolveHitboxesClang(attack_stats);

@@ -227,9 +227,10 @@ public class Hurtbox : MonoBehaviour
             col_approx_pt = _transform.position;
         }
 
-        // A higher poise reduces knockback. Poise 0 gives infinity or NaN here. This value is
+        // A higher poise reduces knockback. Poise 0 is treated as no reduction. This value is
         // computed but not used, since knock_back is worked out separately below.
-        float actual_knock_applied = attack_stats.knock_back_force / poise;
+        float poise_divisor = poise != 0f ? poise : 1f;
+        float actual_knock_applied = attack_stats.knock_back_force / poise_divisor;
 
         if (actual_knock_applied <= 0f)
         {
@@ -241,7 +242,7 @@ public class Hurtbox : MonoBehaviour
         atk_result.atk_status = Hitbox.ATK_STATUS.HURT_RECEIVED;
         atk_result.atk_effect1 = attack_stats.atk_effect1;
         atk_result.atk_effect2 = attack_stats.atk_effect2;
-        atk_result.knock_back = attack_stats.GetKnockback(hitbox_position, logic_holder.position) / poise;
+        atk_result.knock_back = attack_stats.GetKnockback(hitbox_position, logic_holder.position) / poise_divisor;
         atk_result.dmg_to_limb = limb_number;
         atk_result.collided_layer_mask = GL.mask_HITBOX;
         atk_result.atk_class = attack_stats.atk_class;

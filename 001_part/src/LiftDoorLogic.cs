@@ -60,8 +60,8 @@ public class LiftDoorLogic : MonoBehaviour, IPuzzleElement {
 			// field is added to x and the third is subtracted from world y, so a positive third
 			// field moves the lift down. Example: "relative,0,4" at world (10,100) stores 10,27
 			// then 10,31, i.e. world y 96.
-			_locations[2] = _transform.position.x + float.Parse(location_jamz[1]);
-			_locations[3] = 127f - (_transform.position.y - float.Parse(location_jamz[2]));
+			_locations[2] = _transform.position.x + float.Parse(location_jamz[1], System.Globalization.CultureInfo.InvariantCulture);
+			_locations[3] = 127f - (_transform.position.y - float.Parse(location_jamz[2], System.Globalization.CultureInfo.InvariantCulture));
 		}
 		else {
 			// Absolute mode reads flat x,y pairs already in level coordinates. An odd count leaves
@@ -69,7 +69,7 @@ public class LiftDoorLogic : MonoBehaviour, IPuzzleElement {
 			// float.Parse throw.
 			_locations = new float[location_jamz.Length];
 			for(int i = 0; i < _locations.Length; i++) {
-				_locations[i] = float.Parse(location_jamz[i]);
+				_locations[i] = float.Parse(location_jamz[i], System.Globalization.CultureInfo.InvariantCulture);
 			}
 		}
 		// When the condition holds the lift starts snapped at stop 1 instead of stop 0, so the

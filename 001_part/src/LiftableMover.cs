@@ -532,6 +532,7 @@ public class LiftableMover : MonoBehaviour {
             _GetObstaclesInWay_HelpFn(_liftable_transform, new Vector2(ray_length, 0f), 4, in_way_objects);
         } else {
             ray_length = Mathf.Abs(velocity.y) + skin_width;
+            ray_length = velocity.y > 0 ? ray_length : -ray_length;
 
             _GetObstaclesInWay_HelpFn(_liftable_transform, new Vector2(0f, ray_length), 4, in_way_objects);
         }
@@ -659,10 +660,11 @@ public class LiftableMover : MonoBehaviour {
         } else if (move_dir.x < 0f) {
             found_objects = GL.C_CastRaysAllByBounds(bounds, true, false, true, true, move_dir, GL.mask_LIFTABLE_ENEMY);
         } else {
+            passenger.gameObject.layer = old_layer;
             return;
         }
 
-        // The layer is only restored on the cast paths; a zero move direction returns earlier.
+        // The layer is restored on every path; other move directions return earlier without casting.
         passenger.gameObject.layer = old_layer;
 
         foreach (GameObject object_hit in found_objects) {

@@ -11,7 +11,7 @@ public class LoopingAudioLogic : MonoBehaviour
 	Transform _transform, _client_to_follow;
 
 	bool _adjust_vol_gradually;
-	float _adjust_vol_rate,
+	float _adjust_vol_rate = 0.01f,
 			_adjust_vol_goal,
 			_adjust_vol_goal_TRUE;
 

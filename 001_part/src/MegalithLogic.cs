@@ -79,9 +79,9 @@ public class MegalithLogic : MonoBehaviour
         _invincible = false;
         _yes_diamond = true;
         bool hurt_range_declared = false;
-        // The saved "m_" code is checked before any "oc" key is read, so a renamed object code
-        // only affects what is written on deactivation.
-        bool already_off_downreaded = PT2.save_file.OC_Exists("m_" + _object_code);
+        // The saved "m_" code is checked after any "oc" key is read, so a renamed object code
+        // is used both for the check and for what is written on deactivation.
+        bool already_off_downreaded = false;
         if (instruction != null)
         {
             string[] instructions_arr = instruction.Split(',');
@@ -134,6 +134,7 @@ public class MegalithLogic : MonoBehaviour
                 }
             }
         }
+        already_off_downreaded = already_off_downreaded || PT2.save_file.OC_Exists("m_" + _object_code);
         // An escape range of 0, whether defaulted or given, means "use 2.5 times sight". With
         // sight 5 that is 12.5.
         if (_escape_range == 0f)

@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 public class NpcLogic : MonoBehaviour, IScriptActionMoveable, IMessageInterface
 {
@@ -443,10 +444,9 @@ public class NpcLogic : MonoBehaviour, IScriptActionMoveable, IMessageInterface
 				if (_travel_index >= locs.Length) {
 					_travel_index = 0;
 				}
-				// float.Parse uses the current culture, and the pacing string is built with
-				// float.ToString, also culture-dependent. Both sides therefore need to agree on
-				// the decimal separator.
-				_travel_goal_x = float.Parse(locs[_travel_index]);
+				// float.Parse uses the invariant culture, matching the pacing string, which is
+				// built with invariant-culture float.ToString.
+				_travel_goal_x = float.Parse(locs[_travel_index], CultureInfo.InvariantCulture);
 				if (_travel_goal_x > _transform.position.x) {
 					_velocity.x = _spd_vx;
 					_transform.localScale = Vector3.one;
@@ -729,26 +729,26 @@ public class NpcLogic : MonoBehaviour, IScriptActionMoveable, IMessageInterface
 	/// </summary>
 	string _GeneratePacingString(float start_pos_x, float tiles_to_walk_each_set, int num_sets) {
 		if (num_sets == 0) { // Custom-made pattern for front row students that just wanders back and forth
-			return (start_pos_x + tiles_to_walk_each_set).ToString() + "," +
-				(start_pos_x - tiles_to_walk_each_set).ToString();
+			return (start_pos_x + tiles_to_walk_each_set).ToString(CultureInfo.InvariantCulture) + "," +
+				(start_pos_x - tiles_to_walk_each_set).ToString(CultureInfo.InvariantCulture);
 		}
 		else {
-			string pattern = start_pos_x.ToString() + ',';
+			string pattern = start_pos_x.ToString(CultureInfo.InvariantCulture) + ',';
 		float walk_to_pos = start_pos_x;
 			for (int i = 0; i < num_sets; i++) {
 				walk_to_pos += tiles_to_walk_each_set;
-				pattern += walk_to_pos.ToString() + ',';
+				pattern += walk_to_pos.ToString(CultureInfo.InvariantCulture) + ',';
 			}
 			for (int i = 0; i < num_sets * 2; i++) {
 				walk_to_pos -= tiles_to_walk_each_set;
-				pattern += walk_to_pos.ToString() + ',';
+				pattern += walk_to_pos.ToString(CultureInfo.InvariantCulture) + ',';
 			}
 			for (int i = 1; i < num_sets; i++) {
 				walk_to_pos += tiles_to_walk_each_set;
 				if (i + 1 == num_sets) {
-					pattern += walk_to_pos.ToString();
+					pattern += walk_to_pos.ToString(CultureInfo.InvariantCulture);
 				} else {
-					pattern += walk_to_pos.ToString() + ',';
+					pattern += walk_to_pos.ToString(CultureInfo.InvariantCulture) + ',';
 				}
 			}
 			// With one set, the third loop adds nothing, so the trailing comma from the second

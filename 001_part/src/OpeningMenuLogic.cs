@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 public class OpeningMenuLogic : MonoBehaviour
@@ -1140,9 +1141,9 @@ public class OpeningMenuLogic : MonoBehaviour
 
         // Each stat is shown as a percentage of its maximum, capped at 100. For example, a field 3
         // value of 27.5 shows as 50%.
-        int first_stat_percent  = Mathf.RoundToInt(float.Parse(save_fields[3]) / 55f  * 100f);
-        int second_stat_percent = Mathf.RoundToInt(float.Parse(save_fields[4]) / 33f  * 100f);
-        int third_stat_percent  = Mathf.RoundToInt(float.Parse(save_fields[9]) / 111f * 100f);
+        int first_stat_percent  = Mathf.RoundToInt(float.Parse(save_fields[3], CultureInfo.InvariantCulture) / 55f  * 100f);
+        int second_stat_percent = Mathf.RoundToInt(float.Parse(save_fields[4], CultureInfo.InvariantCulture) / 33f  * 100f);
+        int third_stat_percent  = Mathf.RoundToInt(float.Parse(save_fields[9], CultureInfo.InvariantCulture) / 111f * 100f);
 
         if (first_stat_percent > 100)
             first_stat_percent = 100;

@@ -479,6 +479,7 @@ public class P1BossToadLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IG
                 break;
             
             case BOSS_TOAD_STATE.SUCTION_3:
+                _my_looping_audio.Stop();
                 PT2.camera_control.ActionShake(0.25f,0.0625f,2,0,false);
                 _anim.SetInteger(GL.anim, 7);
                 StateFn = _STATE_SuctionAtk3;
@@ -528,6 +529,7 @@ public class P1BossToadLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IG
                 break;
 
             case BOSS_TOAD_STATE.CONFUSED_1:
+                _my_looping_audio.Stop();
                 _SpitOutGale();
                 PT2.sound_g.PlayUncommonSfx("p1_boss_pain",_transform.position, 1,0.7f,1f,0.25f);
                 PT2.item_gen.DisplaySymbol(

@@ -119,6 +119,7 @@ public class P1CohortLogic : MonoBehaviour,
                 int which_line1 = csv_line_start + 12 + UnityEngine.Random.Range(0, 3);
                 _DropMoney();
                 PT2.GIS_ProcessInstructions("cutscene,take_control$false,line$" + which_line1, Vector3.zero);
+                StateFn = _STATE_Hurt;
             }
             break;
             case BIRDY_STATE.RETREAT:

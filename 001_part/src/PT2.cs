@@ -1197,12 +1197,12 @@ public static class PT2 {
         Vector3 pos = GIS_ParseVec(args[1]);
 
         //death packet
-        string death_rx_pkt = (args.Length > 2) ? args[2] : null;
+        string death_rx_pkt = (args.Length > 2) ? "GIS_PAK," + args[2] : null;
 
         //finally
         GameObject obj = level_builder.CreateObjectAtRuntime(LevelBuildLogic.RUNTIME_OBJ.P1_ZOMBOT, pos, DIRECTION.NONE);
         ZombotLogic zombot_logic = obj.GetComponent<ZombotLogic>();
-        zombot_logic.Initialize_Zombot(zombot_type, null, null, death_rx_pkt, UnityEngine.Random.value > 0.5f);
+        zombot_logic.Initialize_Zombot(zombot_type, null, death_rx_pkt, null, UnityEngine.Random.value > 0.5f);
     }
 
 

@@ -978,7 +978,7 @@ public class QueenBugLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface
     {
       // Each hit during DIZZY_1 extends the roll by 0.75 s, postponing the recovery that comes at
       // 11 s.
-      _wait_time += 0.75f;
+      _wait_time -= 0.75f;
     }
     _hp -= attack_result.final_damage_transferred;
     if (_my_health_bar != null) {_my_health_bar.UpdateHealth(_hp, _max_hp, true);}

@@ -61,8 +61,9 @@ public class SA_BgTalkLogic : MonoBehaviour, IScriptAction
 			{
 				_dialoguer.Exit();
 				_sa_status = ScriptActionStatus.FINISHED;
-				// The director is alerted even when non_block is false.
-				PT2.director.AlertNonBlockingActionFinished();
+				// The director is alerted only when non_block is true.
+				if (_non_blocked_action)
+					PT2.director.AlertNonBlockingActionFinished();
 			}
 		}
 	}

@@ -48,6 +48,7 @@ public class SA_ControlCameraLogic : MonoBehaviour, IScriptAction
 
     public void Initialize_FollowNpc(Transform npc_to_follow, bool non_blocking_action = false)
     {
+        _sa_status = ScriptActionStatus.NOT_FINISHED;
         _non_blocked_action = non_blocking_action;
         _wait_time = 0f;
 

@@ -270,6 +270,7 @@ public class SA_MoveNpcLogic : MonoBehaviour, IScriptAction
 			if (_num_jumps > 0)
 			{
 				_wait_time = 0f;
+				_starting_position.x = _sa_moveable_transform.position.x;
 				return;
 			}
 			

@@ -1530,6 +1530,11 @@ public class ShadowLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInter
       case "master_defeated":
         if (!_is_master) {
           PT2.item_gen.CreateCarcass(-73, _transform.position, Vector2.zero, true, _transform.localScale.x < 0f);
+          _my_looping_audio2.Release();
+          _my_looping_audio2 = null;
+          _my_looping_audio.Release();
+          _my_looping_audio = null;
+          StateFn = null;
           gameObject.Recycle();
         }
         break;

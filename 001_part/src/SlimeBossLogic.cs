@@ -131,8 +131,7 @@ public class SlimeBossLogic : MonoBehaviour , IOwnHurtbox, IOwnHitbox, IMessageI
         _sprite.color = GL.C_HexToColor(_slime_color);
 
 		// null means start as a puddle that wakes on sight, and "sleep" waits for the "awaken"
-		// message. Any other value throws, including the "dropping" passed by
-		// GIS_InitializeP1SlimeBoss.
+		// message. Any other value throws.
 		if(instruction == null)
         {
             _GoToState(SLIME_STATE.PUDDLE);
@@ -149,7 +148,7 @@ public class SlimeBossLogic : MonoBehaviour , IOwnHurtbox, IOwnHitbox, IMessageI
 	
 	public void GIS_InitializeP1SlimeBoss(string[] args)
 	{
-		InitializeP1SlimeBoss(string.Empty, null, "dropping", 0);
+		InitializeP1SlimeBoss(string.Empty, null, null, 0);
 		this._transform.position = PT2.GIS_ParseVec(args[2]);
         
 	}

@@ -37,6 +37,7 @@ public class SlimeLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInterf
     string _defeated_GIS;
     bool _is_poison_type;
     string _slime_color;
+    Light _bulb;
 
     Vector3 _velocity;
 
@@ -61,6 +62,7 @@ public class SlimeLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInterf
     public void InitializeP1Slime(string object_code, string defeated_GIS, string instruction, int variant = 0) {
         _object_code = object_code;
         _defeated_GIS = defeated_GIS;
+        _ReleaseBulb();
 
 
         // Overwritten a few lines later; the random facing never survives initialization.
@@ -93,6 +95,7 @@ public class SlimeLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInterf
             _hitbox.attack_stats = DB.AT_map["p1_poison_slime"];
 
             Light bulb = PT2.light_eng.RequestBulbLight(GL.C_HexToColor("00ff00"), 5f, 2f);
+            _bulb = bulb;
             bulb.GetComponent<LightUnitLogic>().SetLightBehavior(LightUnitLogic.LIGHT_OBJ_BEHAVIOR.PULSATE_INTENSITY, 0.9f, 1.3f, 0.02f);
             bulb.transform.parent = _transform;
             bulb.transform.localPosition = new Vector3(0f, 0f, -1.5f);
@@ -567,7 +570,16 @@ public class SlimeLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInterf
     }
 
     private void _Exit() {
+        _ReleaseBulb();
         this.gameObject.Recycle();
+    }
+
+    private void _ReleaseBulb() {
+        // Only a bulb still parented here is ours; a level load recycles every light.
+        if (_bulb != null && _bulb.transform.parent == _transform) {
+            _bulb.gameObject.Recycle();
+        }
+        _bulb = null;
     }
 
 

@@ -77,8 +77,8 @@ public class StealerBirdLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessage
 				throw new Exception("Unrecognized 'instruction' used to initialize StealerBird!!");
 			}
 		}
-		// The looping flap audio is requested on every initialization and only released on death,
-		// so recycling by other paths keeps the object.
+		// The looping flap audio is requested on every initialization and only released on death
+		// or when a retreating bird is recycled, so recycling by other paths keeps the object.
 		_my_looping_audio = PT2.sound_g.RequestLoopingAudioObj();
 		_my_looping_audio.Follow(_transform);
 		_my_looping_audio.SetUp(false, 0, "crow_flap", false, 1f, 0.95f, 1f, 40f, true);
@@ -255,6 +255,9 @@ public class StealerBirdLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessage
 			// Recycle if more than 100 units away from player
 			if (Vector2.Distance((Vector2)_transform.position,
 					PT2.gale_script.GetTransform().position) > 100f) {
+				_my_looping_audio.Stop();
+				_my_looping_audio.Release();
+				_my_looping_audio = null;
 				gameObject.Recycle();
 			}
 		}

@@ -354,7 +354,7 @@ public class ThingWheelLogic : MonoBehaviour
 			int T = item_counts[data_index];
 			if (T > 1) {
 				_num_sprites[_right_stick_index].enabled = true;
-				_num_sprites[_right_stick_index].sprite  = PT2.sprite_lib.hud_sprites[5+T];
+				_num_sprites[_right_stick_index].sprite  = PT2.sprite_lib.hud_sprites[5+Mathf.Min(T,9)];
 			}
 			else {
 				_num_sprites[_right_stick_index].enabled = false;
@@ -519,7 +519,7 @@ public class ThingWheelLogic : MonoBehaviour
 				if (is_y_button) {
 					command_to_find = _commands[1];
 				}
-				if (_commands.Length > 2) {
+				if (is_y_button && _commands.Length > 2) {
 					button_range = System.Int32.Parse(_commands[2]);
 				}
 				break;
@@ -527,7 +527,7 @@ public class ThingWheelLogic : MonoBehaviour
 				if (!is_y_button) {
 					command_to_find = _commands[1];
 				}
-				if (_commands.Length > 2) {
+				if (!is_y_button && _commands.Length > 2) {
 					button_range = System.Int32.Parse(_commands[2]);
 				}
 				break;
@@ -589,7 +589,7 @@ public class ThingWheelLogic : MonoBehaviour
 					int T = item_counts[wheel_dis[i]];
 					if (T > 1) {
 						_num_sprites[i].enabled = true;
-						_num_sprites[i].sprite  = PT2.sprite_lib.hud_sprites[5+T];
+						_num_sprites[i].sprite  = PT2.sprite_lib.hud_sprites[5+Mathf.Min(T,9)];
 					}
 					else {
 						_num_sprites[i].enabled = false;

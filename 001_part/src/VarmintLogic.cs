@@ -1552,8 +1552,9 @@ public class VarmintLogic : MonoBehaviour,IOwnHurtbox,IMessageInterface
 			l.Recycle();
 		}
 		
-		// Records the defeat under the object code so the save knows this jelly is gone.
-		PT2.save_file.OC_WriteAndDoGisCmd(_object_code,null,_transform.position);
+		// Runs the defeat command given at spawn, or without one records the defeat under the object
+		// code so the save knows this jelly is gone.
+		PT2.save_file.OC_WriteAndDoGisCmd(_object_code,_defeated_GIS,_transform.position);
 		
 		gameObject.Recycle();
 		

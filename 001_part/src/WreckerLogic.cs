@@ -334,6 +334,8 @@ public class WreckerLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInte
       break;
     case WRECKER_STATE.AGGRO_GRAB_N_THROW:
       _anim.SetInteger(GL.anim, 7);
+      gameObject.tag = GL.tag_enemy_wall;
+      _mover2.SetCollisionRule(Mover2.MOVER_COLLISION_RULE.TEAM_ENEMY_NO_LIFTABLE_AND_OWP);
       PT2.sound_g.StopSfx(_dash_sfx_index);
       // The player is handled through commands. A box is taken over directly and made kinematic so
       // it can be moved with the hand. "dropped" or "throw" restores it.

@@ -291,6 +291,7 @@ public class ZombotLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInter
             _sprite.transform.eulerAngles = Vector3.zero;
 
             _hitbox.Deactivate();
+            _hitbox.SetColliderSize(true, 1.5f, 1.5f, new Vector2(1.1f, 0f));
         }
 
 

@@ -434,9 +434,12 @@ public class FishingGameLogic : MonoBehaviour
 					
 				}
 				
-				// Flips on every reversal, even when ACCESS_FISHING_NORM skipped the visual
-				// rotation, so the next reversal takes the revert branch.
-				this._reversed_HUD = !this._reversed_HUD;
+				// Flips only when the HUD was actually rotated, so keyboard directions keep
+				// matching what is on screen when ACCESS_FISHING_NORM skipped the rotation.
+				if ( (this._reversed_HUD) || (PT2.gale_script.QueryStatus(GALE_QUERY_STATUS.ACCESS_FISHING_NORM) == false) )
+				{
+					this._reversed_HUD = !this._reversed_HUD;
+				}
 				
 			}
 			

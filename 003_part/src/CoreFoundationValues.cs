@@ -7,6 +7,9 @@ using System.Runtime.InteropServices;
 /// into managed values; every handle is passed in by the caller and none is released here.
 /// </summary>
 internal static class CoreFoundationValues {
+    [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation")]
+    [return: MarshalAs(UnmanagedType.I1)]
+    private static extern bool CFBooleanGetValue(nint boolean);
     /// <summary>
     /// Adds the entry under name only when the key is present, or a zero when addDefaultIfMissing
     /// is set; otherwise values is left unchanged.
@@ -180,9 +183,9 @@ internal static class CoreFoundationValues {
                 "Dictionary key \"" + key.Text + "\" not found!"
                 );
         }
-        // Reads the first byte at the value's address as the flag; with throwIfMissing false and a
-        // missing key this reads from a zero handle.
-        return Marshal.ReadByte(value) != 0;
+        // Reads the flag from the CFBoolean; with throwIfMissing false and a
+        // missing key this passes a zero handle.
+        return CFBooleanGetValue(value);
     }
 
     public static string GetStringValue(
@@ -261,7 +264,7 @@ internal static class CoreFoundationValues {
         if (boolean == IntPtr.Zero || (int)CoreFoundationNative2.CFGetTypeID(boolean) != (int)CoreFoundationNative2.CFBooleanGetTypeID()) {
             return false;
         }
-        return Marshal.ReadByte(boolean) != 0;
+        return CFBooleanGetValue(boolean);
     }
 
     /// <summary>

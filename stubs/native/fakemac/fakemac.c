@@ -97,6 +97,11 @@ CFTypeID CFNumberGetTypeID(void) { return TID_NUMBER; }
 CFTypeID CFBooleanGetTypeID(void) { return TID_BOOLEAN; }
 CFTypeID CFArrayGetTypeID(void) { return TID_ARRAY; }
 
+/* booleans: two static objects, as in CF; the value is which of the two it is */
+static Obj booleanTrue = { TID_BOOLEAN, -1 }, booleanFalse = { TID_BOOLEAN, -1 };
+const void *kCFBooleanTrue = &booleanTrue, *kCFBooleanFalse = &booleanFalse;
+Boolean CFBooleanGetValue(const void *b) { return b == &booleanTrue; }
+
 /* strings */
 Str *CFStringCreateWithCString(const void *alloc, const char *s, uint32_t encoding) {
 	if (!s) return NULL;

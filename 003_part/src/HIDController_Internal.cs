@@ -74,8 +74,8 @@ internal class HidAxisElement : HidElementBase { // Generic Element
                 int bitsizeval = 1 << bitSize;
                 if (this.IsSigned) {
                     this.DefaultValue = 0;
-                    this.LogicalMin = bitsizeval * -1;
-                    this.LogicalMax = bitsizeval - 1;
+                    this.LogicalMin = (bitsizeval >> 1) * -1;
+                    this.LogicalMax = (bitsizeval >> 1) - 1;
                 } else {
                     // For an unsigned 8-bit field the resting value is 128 within 0..255.
                     this.DefaultValue = bitsizeval >> 1;

@@ -197,15 +197,16 @@ internal sealed class HidDevice : IDisposable, IDeviceInfo {
 		if(a.LocationId < b.LocationId) return -1;
 		if(a.LogicalDeviceIndex > b.LogicalDeviceIndex) return 1;
 		if(a.LogicalDeviceIndex < b.LogicalDeviceIndex) return -1;
-		if(a.ControllerType != ControllerKind.None) {
+		if(a.ControllerType != ControllerKind.None || b.ControllerType != ControllerKind.None) {
 			if(a.ControllerType == b.ControllerType) {
 				if(a.SlotNumber >= 0 && b.SlotNumber < 0) return -1;
 				if(b.SlotNumber >= 0 && a.SlotNumber < 0) return 1;
 				return a.SlotNumber.CompareTo(b.SlotNumber);
 			}
-			// Different controller kinds, or a as a Steam device and b as an ordinary one, always
-			// put a first. This is not symmetric: only a's kind is tested.
-			return -1;
+			// A Steam device comes before an ordinary one; different Steam kinds compare by kind.
+			if(b.ControllerType == ControllerKind.None) return -1;
+			if(a.ControllerType == ControllerKind.None) return 1;
+			return a.ControllerType.CompareTo(b.ControllerType);
 		}
 		return 0;
 	}
@@ -256,7 +257,8 @@ internal sealed class HidDevice : IDisposable, IDeviceInfo {
 			nint valueRef;
 			// A failed read, or one that throws, yields 0, which cannot be told apart from a
 			// genuine zero value.
-			IOHidNative.IOHIDDeviceGetValue(_deviceRef, element.ElementRef, out valueRef);
+			int status = IOHidNative.IOHIDDeviceGetValue(_deviceRef, element.ElementRef, out valueRef);
+			if(status != 0 || valueRef == System.IntPtr.Zero) return 0;
 			return (int)IOHidNative.IOHIDValueGetIntegerValue(valueRef);
 		} catch {
 			// Ignore the exception

@@ -58,7 +58,7 @@ internal sealed class HidElement
 
 	public bool HasPreferredState
 	{
-		get { return (bool)elementProperties["HasNullState"]; }
+		get { return (bool)elementProperties["HasPreferredState"]; }
 	}
 
 	public bool IsArray
@@ -129,13 +129,15 @@ internal sealed class HidElement
 		}
 		// Elements whose usage needs no override keep the dictionary Min and Max, which MinValue
 		// and MaxValue then read directly.
-		if (!ShouldOverrideRange((ushort)num, (ushort)num2, out isSpecialRange))
+		bool special;
+		if (!ShouldOverrideRange((ushort)num, (ushort)num2, out special))
 		{
 			return;
 		}
 		// ComputeRange runs while both range flags are still false, so MinValue and MaxValue read
 		// the raw dictionary values here.
 		ComputeRange();
+		isSpecialRange = special;
 		if (!isSpecialRange)
 		{
 			hasExplicitRange = true;

@@ -52,6 +52,7 @@ internal static class HidPropertyReader {
 		properties["IsArray"] = IOHidNative.IOHIDElementIsArray(element);
 		properties["IsRelative"] = IOHidNative.IOHIDElementIsRelative(element);
 		properties["IsWrapping"] = IOHidNative.IOHIDElementIsWrapping(element);
+		properties["HasPreferredState"] = IOHidNative.IOHIDElementHasPreferredState(element);
 		properties["HasNullState"] = IOHidNative.IOHIDElementHasNullState(element);
 		properties[HidElement.ElementRefKey] = element;
 		IntPtr[] children = CoreFoundationValues.ToHandleArray(IOHidNative.IOHIDElementGetChildren(element));

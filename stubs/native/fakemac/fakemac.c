@@ -456,6 +456,8 @@ const void *IOHIDElementGetName(Element *e) { return e ? e->name : NULL; }
 Boolean IOHIDElementIsArray(Element *e) { return 0; }
 Boolean IOHIDElementIsRelative(Element *e) { return 0; }
 Boolean IOHIDElementIsWrapping(Element *e) { return 0; }
+/* Sticks and buttons spring back to rest. */
+Boolean IOHIDElementHasPreferredState(Element *e) { return 1; }
 /* Hat switches report a value outside their range when centred. */
 Boolean IOHIDElementHasNullState(Element *e) { return e && e->page == 1 && e->usage == 0x39; }
 Element *IOHIDElementGetParent(Element *e) { return e ? e->parent : NULL; }

@@ -699,9 +699,9 @@ internal static class IOHidNative {
         } else {
             UInt32 value;
             TryGetDeviceUInt32Property(device, key.reference, out value);
-            // The uint is zero-extended into the long. For example, stored bits 0x80000000 give
-            // 2147483648.
-            result = value;
+            // The uint is reinterpreted as Int32 and sign-extended into the long. For example,
+            // stored bits 0x80000000 give -2147483648.
+            result = (Int32)value;
         }
         GC.KeepAlive(key);
         key.Dispose(); key = null;

@@ -183,8 +183,8 @@ partial class JoystickInputManager {
 			// AxisValues and HardwareButtons.
 			UpdatePlatformGameJoystickMap();
 
-			ControllerGuid = _platformGameJoystickMap.hardwareMapIdentifier.guid; // Hardware Map's GUID is the type GUID
-			ControllerName = _platformGameJoystickMap.controllerName;
+			ControllerGuid = _platformGameJoystickMap != null ? _platformGameJoystickMap.hardwareMapIdentifier.guid : Guid.Empty; // Hardware Map's GUID is the type GUID
+			ControllerName = _platformGameJoystickMap != null ? _platformGameJoystickMap.controllerName : joystick.ProductName;
 			// An empty type GUID marks the controller as unknown, which enables the synthetic hat
 			// layout in CreateUnknownControllerHatMap.
 			_isUnknownController = ControllerGuid == Guid.Empty;
@@ -439,7 +439,7 @@ partial class JoystickInputManager {
 		#region Update Axes
 
 		private void UpdateAxes() {
-			if(AxisCount <= 0) return;
+			if(AxisCount <= 0 || _platformGameJoystickMap == null) return;
 
 			var platform = _platformGameJoystickMap.map.platform;
 
@@ -618,7 +618,7 @@ partial class JoystickInputManager {
 		#region Update Buttons
 
 		private void UpdateButtons() {
-			if(ButtonCount <= 0) return;
+			if(ButtonCount <= 0 || _platformGameJoystickMap == null) return;
 
 			var platform = _platformGameJoystickMap.map.platform;
 
@@ -922,7 +922,7 @@ partial class JoystickInputManager {
 
 		private HardwareButtonData[] CreateHardwareButtonInfo(int buttonCount) {
 			var info = new HardwareButtonData[buttonCount];
-			var map = _platformGameJoystickMap.map as HardwareJoystickMap.Platform_OSX_Base;
+			var map = _platformGameJoystickMap != null ? _platformGameJoystickMap.map as HardwareJoystickMap.Platform_OSX_Base : null;
 
 			if(map == null) {
 				for(int i = 0; i < buttonCount; i++) {
@@ -954,7 +954,7 @@ partial class JoystickInputManager {
 		/// </summary>
 		private void InitAxisProcessing() {
 			if(AxisCount <= 0) return;
-			if(_platformGameJoystickMap.map.platform != PlatformOSX) return;
+			if(_platformGameJoystickMap == null || _platformGameJoystickMap.map.platform != PlatformOSX) return;
 
 			var list = ((HardwareJoystickMap.Platform_OSX_Base)_platformGameJoystickMap.map).Axes_orig;
 			if(list == null) return;
@@ -1021,7 +1021,7 @@ partial class JoystickInputManager {
 		private void CopyControllerInfoToBridgedData(BridgedController data) {
 			CopyControllerInfoToBridgedData((BridgedControllerHWInfo)data);
 			data.sourceJoystick = this;
-			data.gameHardwareMap = _platformGameJoystickMap.ToGameHardwareControllerMap();
+			data.gameHardwareMap = _platformGameJoystickMap != null ? _platformGameJoystickMap.ToGameHardwareControllerMap() : null;
 			data.instanceName = NativeJoystick.ProductName;
 			data.productName = NativeJoystick.ProductName;
 			data.isXInputDevice = false;

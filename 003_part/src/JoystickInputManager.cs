@@ -418,6 +418,7 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager {
 				// without a spurious release.
 				joystick.CopyStateFrom(oldJoystick);
 				_controllerStore.UpdateRecord(joystick);
+				break;
 			}
 		}
 	}

@@ -264,7 +264,7 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool
 
     private void OnElementChanged(InputController device, int elementType, int stickIndex, int elementIndex, int value)
     {
-        if (device == null)
+        if (device == null || _joysticks == null)
         {
             return;
         }
@@ -381,8 +381,15 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool
 
         public void SetElementValue(ElementKind elementType, int stickIndex, int index, int value)
         {
-            // Every element, including plain buttons, must arrive with a valid stick index. On a
-            // device with no sticks this throws before any button value is stored.
+            // Buttons do not belong to a stick, so they are stored before the stick index is
+            // checked.
+            if (elementType == ElementKind.Button)
+            {
+                SetButtonValue(index, value);
+                return;
+            }
+
+            // Every other element must arrive with a valid stick index.
             if (stickIndex < 0 || stickIndex >= StickCount)
             {
                 throw new System.ArgumentOutOfRangeException("stickIndex");

@@ -8,6 +8,8 @@ public class GameBootUpLogic : MonoBehaviour
 	/// </summary>
 	void Start ()
 	{
+		// The game's data and saves write numbers with a dot, whatever the system's locale.
+		System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
 		DPLoadScreen.Instance.LoadLevel("Main_Game_scene", false, "LoadScreen");
 	}
 }

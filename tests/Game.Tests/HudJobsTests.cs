@@ -150,6 +150,24 @@ public class HudJobsTests : StartRun {
 		Assert.Equal(0, Engine.ExceptionCount);
 	}
 
+	// On a system whose locale writes a decimal comma, the level's numbers, written with a dot, are read as written:
+	// the sun's intensity 0.6, the animated tile floating from 0.25 below to 0.25 above its place.
+	[Fact]
+	public void ALevelsDecimalsReadAsWrittenUnderACommaLocale() {
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		StartIn("test_hud");
+		Assert.Contains("light Sun (0.00, 0.00): Directional intensity 0.60", Dump());
+		float low = float.MaxValue, high = float.MinValue;
+		for (int i = 0; i < 120; i++) {
+			Program.Run(1);
+			float y = float.Parse(Regex.Match(Program.Dump(), @"sprite AnimatedTile\(Clone\)/Graphic \(18.00, ([-0-9.]+)\)").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+			low = Math.Min(low, y);
+			high = Math.Max(high, y);
+		}
+		Assert.InRange(high - low, 0.4f, 0.5f);
+		Assert.Equal(0, Engine.ExceptionCount);
+	}
+
 	// 8. Debug tools, walking right through test_debug (new game with the weapon): the sword hits the level's
 	// "tester" object (TesterLogic: its hit GIS, then its chain of juice effects on its sprite); GIS INIT_GALE
 	// re-initialises the player (hp 50 starts at half, items, coins, slots); GOD_MODE makes a hit harmless and the

@@ -680,8 +680,8 @@ public class BoxLogic : MonoBehaviour {
 	}
 
     //Used for event callback.
-    private void _BlowUp() {
-		PT2.item_gen.CreateExplosion(ItemGenerator.COMPLEX_THING.P1_BOMB, this.transform.position, false);
+    private void _BlowUp(Vector3 position) {
+		PT2.item_gen.CreateExplosion(ItemGenerator.COMPLEX_THING.P1_BOMB, position, false);
 	}
 	private void _CustomEffectsAndSound(bool is_destroyed, Vector2 knock_back) {
 		bool play_deflect = true;
@@ -707,9 +707,9 @@ public class BoxLogic : MonoBehaviour {
 			case DESTROY_BEHAVIOR.P1_BOMB_BOX:
 				if(is_destroyed) {
 					// The explosion fires 0.125 s after the break, by which point the object has
-					// already been recycled. _BlowUp reads whatever position the pooled object has
-					// then.
-					LeanTween.SafeDelayedCall(0.125f, new Action(_BlowUp));
+					// already been recycled, so _BlowUp gets the position the box had at the break.
+					Vector3 blow_up_position = _transform.position;
+					LeanTween.SafeDelayedCall(0.125f, () => _BlowUp(blow_up_position));
 					PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD,            _transform.position, 1, Vector2.one, DIRECTION.UP,    null);
 					PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_DEBRIS_WOOD_CHIPS, _transform.position, 4, knock_back, DIRECTION.RIGHT, null);
 				}

@@ -132,6 +132,29 @@ public class CombatJobsTests : StartRun
 	}
 
 	[Fact]
+	public void AnAerialSwingEndsInLandingLag()
+	{
+		// A jump and a swing in the air (the aerial swing, anim 19); on landing the player is held in landing lag (anim
+		// 4) for a moment, shorter the further the swing played, before standing again.
+		StartIn("test_player");
+		Animator anim = Player.Find("Graphic").GetComponent<Animator>();
+		int anim_id = Animator.StringToHash("anim");
+		Input.SetKey(KeyCode.Space, true);
+		Program.Run(3);
+		Program.Press(KeyCode.Z, 0);
+		Assert.Equal(19, anim.GetInteger(anim_id));
+		Input.SetKey(KeyCode.Space, false);
+		bool lag = false;
+		for (int i = 0; i < 120 && !lag; i++)
+		{
+			Program.Run(1);
+			lag = anim.GetInteger(anim_id) == 4;
+		}
+		Assert.True(lag);
+		Assert.Equal(0, Engine.ExceptionCount);
+	}
+
+	[Fact]
 	public void ThePlayerRunsJumpsLiftsUsesToolsClimbsSwimsAndIsHurtBySpikes()
 	{
 		// The tools held: slingshot (30), javelin (31), lamp (43) and flute (32), the items sheet's tool rows.

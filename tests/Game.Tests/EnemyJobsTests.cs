@@ -152,4 +152,24 @@ public class EnemyJobsTests : StartRun
 		Assert.True(Vector3.Distance(contact, Player.position) < 0.01f, Player.position + " vs " + contact);
 		Assert.Equal(0, Engine.ExceptionCount);
 	}
+
+	[Fact]
+	public void AZombotSpawnedByScriptWithADeathPackRunsThePackWhenItFalls()
+	{
+		// test_gis's trigger has run its pack 0 once (gis_pak 1); a script spawns a zombot with pack 0 as its death pack,
+		// and blasts bring it down.
+		StartIn("test_gis", 9999);
+		Program.Run(60);
+		PT2.GIS_ProcessInstructions("SPAWN_white_zombot,tmx(20/118),0", Vector3.zero);
+		ZombotLogic zombot = UnityEngine.Object.FindObjectsOfType<ZombotLogic>().Single();
+		for (int k = 0; k < 40 && zombot.gameObject.activeInHierarchy; k++)
+		{
+			Vector3 at = zombot.transform.position;
+			PT2.GIS_ProcessInstructions("SPAWN_explosion,P1_MOTHER_EXPLOSION,vec3(" + at.x + "/" + at.y + "/0)", Vector3.zero);
+			Program.Run(20);
+		}
+		Assert.False(zombot.gameObject.activeInHierarchy);
+		Assert.Equal(2, PT2.director.var_int_map["gis_pak"]);
+		Assert.Equal(0, Engine.ExceptionCount);
+	}
 }

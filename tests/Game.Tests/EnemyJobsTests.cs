@@ -100,6 +100,27 @@ public class EnemyJobsTests : StartRun
 	}
 
 	[Fact]
+	public void AJellyKilledRunsItsDefeatGis()
+	{
+		// The jelly's defeated_GIS (VAR_SET,jelly_done,1) runs when the bat kills it.
+		StartIn("test_enemies_jelly");
+		VarmintLogic jelly = UnityEngine.Object.FindObjectsOfType<VarmintLogic>().Single();
+		for (int k = 0; k < 300 && jelly.gameObject.activeInHierarchy; k++)
+		{
+			float dx = jelly.transform.position.x - Player.position.x;
+			if (Mathf.Abs(dx) > 1.2f || Mathf.Sign(Player.localScale.x) != Mathf.Sign(dx))
+			{
+				Hold(dx > 0 ? KeyCode.RightArrow : KeyCode.LeftArrow, Mathf.Abs(dx) > 1.2f ? 6 : 1);
+				continue;
+			}
+			Program.Press(KeyCode.Z, 30);
+		}
+		Assert.False(jelly.gameObject.activeInHierarchy);
+		Assert.Equal(1, PT2.director.var_int_map.GetValueOrDefault("jelly_done"));
+		Assert.Equal(0, Engine.ExceptionCount);
+	}
+
+	[Fact]
 	public void AWorldMapFoeWandersTouchingItStartsItsBattleAndWinningReturnsToTheMap()
 	{
 		StartIn("test_worldmap", 9999);

@@ -254,6 +254,12 @@ partial class JoystickInputManager {
 		public void SetAxisValue(StickComponent component, int stickIndex, int elementIndex, int value, double timestamp) {
 			if(!isConnected) return;
 
+			// Buttons do not belong to a stick, so they are stored before the stick index is checked.
+			if(component == StickComponent.Button) {
+				SetButtonValue(elementIndex, value, timestamp);
+				return;
+			}
+
 			// Stick and element indexes come from the device thread unchanged. Out-of-range values
 			// throw rather than being ignored.
 			if(stickIndex < 0 || stickIndex >= StickCount) throw new ArgumentOutOfRangeException("stickIndex");

@@ -310,6 +310,7 @@ internal class LinuxJoystickInputManager : PlatformInputManager {
 				if (joystick.GetMatchScore(previous) < minScore) continue;
 				joystick.CopyFrom(previous);
 				_registry.Register(joystick);
+				break;
 			}
 		}
 	}

@@ -131,6 +131,21 @@ public class MacHidTests : IDisposable {
 	}
 
 	[Fact]
+	public void ButtonOfAPadWithNoSticksDrivesTheGameControls() {
+		ControlAdapter control = new GameObject("control").AddComponent<ControlAdapter>();
+		uint pad = FakeMac.fakemac_device_create("Button Pad", "Maker", "SN-Button Pad", "USB", 0x1234, 0x0004, 0x100, 0x14101234, 1, 5, null, 0);
+		FakeMac.fakemac_device_add_element(pad, 0, PadCollection, 513, 1, 5, 0, 0, 0, null);
+		FakeMac.fakemac_device_add_element(pad, PadCollection, Button1, 2, 9, 1, 1, 0, 1, null);
+		FakeMac.fakemac_attach(pad);
+		Frame();
+		Frame();
+
+		FakeMac.fakemac_set_value(pad, Button1, 1);
+		Frame();
+		Assert.True(control.JUMP_PRESSED);
+	}
+
+	[Fact]
 	public void VibrationReachesAnXbox360DriverPadThroughItsEscape() {
 		StartInput();
 		uint pad = CreatePad("Rumble Pad", 0x045e, 0x028e, "Xbox360ControllerClass", 2);

@@ -1,4 +1,4 @@
-// The combat jobs (issue 13, jobs 1-2), each from the program's start with scripted keys: a save slot whose level field
+// The combat jobs, each from the program's start with scripted keys: a save slot whose level field
 // names a test level is loaded from the title menu, then the keys play: the player's control, and a fight.
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// The game's own components written for issue 7, each reached through a first-commit caller:
+// The game's own added components, each reached through a first-commit caller:
 // an NPC falling onto the ground, a level change finishing when the TV hud's
 // fade to black ends, and the heart hud's low-health warning on a SoundGenerator channel.
 using System;

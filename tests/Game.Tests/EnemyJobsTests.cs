@@ -1,4 +1,4 @@
-// The enemy jobs (issue 13, jobs 3-4), each from the program's start with scripted keys: a save slot whose level field
+// The enemy jobs, each from the program's start with scripted keys: a save slot whose level field
 // names a test level is loaded from the title menu, then the level's enemies, bosses and world map foes run.
 using System;
 using System.Collections.Generic;

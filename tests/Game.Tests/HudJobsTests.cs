@@ -1,4 +1,4 @@
-// Issue 14's jobs 5-8 from the program's start: each test writes save slot 0 naming its test level, boots the start,
+// The end credits, sound, HUD and debug jobs from the program's start: each test writes save slot 0 naming its test level, boots the start,
 // loads the slot from the title with scripted keys and plays the job, reading it back from the screen dump.
 using System;
 using System.Text.RegularExpressions;
@@ -15,7 +15,7 @@ public class HudJobsTests : StartRun {
 		OpenSlot(NewGame(level, set), 60);
 	}
 
-	// 5. End credits: the level's p_end_credits object gets "auto_play" from a trigger, shows its pages from the
+	// End credits: the level's p_end_credits object gets "auto_play" from a trigger, shows its pages from the
 	// end-credits sheet, then writes the end-game save and runs SHOW_END_ARTS, whose script returns to the title.
 	[Fact]
 	public void EndCreditsRollWriteTheEndGameSaveAndReturnToTheTitle() {
@@ -38,7 +38,7 @@ public class HudJobsTests : StartRun {
 		Assert.Equal(0, Engine.ExceptionCount);
 	}
 
-	// 7. Sound: the level's music plays; the jump and the landing play their sound effects; walking through the
+	// Sound: the level's music plays; the jump and the landing play their sound effects; walking through the
 	// door into the next level changes the music.
 	[Fact]
 	public void MusicFollowsTheLevelAndTheGamePlaysSoundEffects() {
@@ -60,7 +60,7 @@ public class HudJobsTests : StartRun {
 		Assert.Equal(0, Engine.ExceptionCount);
 	}
 
-	// 6. HUD and effects, walking right through test_hud. On arrival the level's lighting (sun, bulb, spotlight),
+	// HUD and effects, walking right through test_hud. On arrival the level's lighting (sun, bulb, spotlight),
 	// parallax art, snow emitter, animated tile and AONC are up, and the first trigger's GIS has run: the money HUD,
 	// the GameBoard score and timer, a display message, spark particles and a symbol; the tutorial trigger shows
 	// its text on the map-name HUD. Sprinting drains the stamina bar into the second trigger: a hit (heart HUD,
@@ -168,7 +168,7 @@ public class HudJobsTests : StartRun {
 		Assert.Equal(0, Engine.ExceptionCount);
 	}
 
-	// 8. Debug tools, walking right through test_debug (new game with the weapon): the sword hits the level's
+	// Debug tools, walking right through test_debug (new game with the weapon): the sword hits the level's
 	// "tester" object (TesterLogic: its hit GIS, then its chain of juice effects on its sprite); GIS INIT_GALE
 	// re-initialises the player (hp 50 starts at half, items, coins, slots); GOD_MODE makes a hit harmless and the
 	// second GOD_MODE undoes it; MARK_ALL_SAVE / CLEAR_ALL_SAVE set and clear every save flag, which the next

@@ -1,4 +1,4 @@
-// Issue 14's jobs from the program's start: each test writes save slot 0 naming its test level and holding its items,
+// The item jobs from the program's start: each test writes save slot 0 naming its test level and holding its items,
 // boots the start, loads the slot from the title with scripted keys and plays the job with more keys.
 using System;
 using System.IO;
@@ -47,7 +47,7 @@ public class ItemJobsTests : StartRun {
 
 	static void Press(KeyCode key, int frames_after = 20) { Program.Press(key, frames_after); }
 
-	// 1. Inventory. The gear-ring key 1 (the wheel's bottom slot) puts the apple in hand and the tool key eats it (its TIDAL
+	// Inventory. The gear-ring key 1 (the wheel's bottom slot) puts the apple in hand and the tool key eats it (its TIDAL
 	// commands ACT1,EAT and EFFECT,hp,4). Then the menu: the items page, the cursor, a swap, the sub-commands (eat, split,
 	// discard, equip, wear), the status and badge pages, earning a badge, and the art viewer of an earned badge after the
 	// game is cleared (the bool GAME_CLR).
@@ -97,7 +97,7 @@ public class ItemJobsTests : StartRun {
 		Assert.Equal(0, Engine.ExceptionCount);
 	}
 
-	// 4. Money, loot and selling. Walking over the loot adds two gems to the one held; the gem in hand is sold to the
+	// Money, loot and selling. Walking over the loot adds two gems to the one held; the gem in hand is sold to the
 	// recycler (send_message from the shop's GIS) at 3 x its price 10, paid out as coins that the player picks up (the
 	// money HUD counts them); GIS money_adjust adds 15 and demo_money_set sets 7; the pawn's GIS (CONTINUE_IF holding an apple,
 	// SELL_equipped_item, money_adjust by the apple's price) sells the apple.
@@ -128,7 +128,7 @@ public class ItemJobsTests : StartRun {
 		Assert.Equal(0, Engine.ExceptionCount);
 	}
 
-	// 2. Cooking. Talking to the fire with an apple in hand (the fire's GIS: CONTINUE_IF,CAN_COOK_EQUIPPED_ITEM, then
+	// Cooking. Talking to the fire with an apple in hand (the fire's GIS: CONTINUE_IF,CAN_COOK_EQUIPPED_ITEM, then
 	// PERFORM_COOKING sent to the player) starts the minigame; the apple's COOK command shows U,L,D,R. Each direction
 	// entered as the marker crosses the middle cooks it into a baked apple (TIMES_COOKED 1); a wrong direction and the
 	// clock running out burns the second apple.
@@ -164,7 +164,7 @@ public class ItemJobsTests : StartRun {
 		Assert.Equal(0, Engine.ExceptionCount);
 	}
 
-	// 3. Fishing. With the rod (tool 40, ACT1,FISH_CAST) in hand the tool key held and let go casts the lure into the pond;
+	// Fishing. With the rod (tool 40, ACT1,FISH_CAST) in hand the tool key held and let go casts the lure into the pond;
 	// the fish there sees it, bites, and the reel minigame starts. Left alone, the player's stamina runs out and the fish
 	// gets away; the second time the arrow keys keep the arrow on the fish's section until its stamina is gone: the fish is
 	// landed (FISH_CAUGHT 1) and drops its loot (drop_sheet P1_FISH_S: a fish, item 104), which lands in the player's hands.

@@ -1,4 +1,4 @@
-// The puzzle jobs left after the world jobs (issue 12 job 4, issue 7's PipeNodeLogic), each from the program's start
+// The puzzle jobs left after the world jobs (the conveyor, PipeNodeLogic), each from the program's start
 // with scripted keys: a save slot names a test level, the title menu is confirmed, and the keys play.
 using UnityEngine;
 using Xunit;

@@ -1,4 +1,4 @@
-// The save jobs (issue 11), each from the program's start with scripted keys: a new game, loading a slot file
+// The save jobs, each from the program's start with scripted keys: a new game, loading a slot file
 // written beforehand, saving at a save point, game over and reload, the options/pause menu.
 using System;
 using System.IO;

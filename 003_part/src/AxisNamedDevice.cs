@@ -3,7 +3,7 @@
 /// driver once, at construction. Button, axis and hat values are refreshed whenever the device
 /// raises Changed.
 /// </summary>
-internal sealed partial class AxisNamedDevice : HidDevice2, System.IDisposable, IDeviceInfo, InputController {
+internal sealed partial class AxisNamedDevice : HidJoystick, System.IDisposable, IDeviceInfo, InputController {
     #region State
 
     private IJoystickElementListener elementChangedDelegate;
@@ -120,7 +120,7 @@ internal sealed partial class AxisNamedDevice : HidDevice2, System.IDisposable, 
 
     #region Device Methods
 
-    public override bool Matches(HidDevice2 device, bool strict) {
+    public override bool Matches(HidJoystick device, bool strict) {
         if (!base.Matches(device, strict)) return false;
         AxisNamedDevice preInstantiatedDevice = device as AxisNamedDevice;
         if (preInstantiatedDevice == null) return false;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-internal sealed class DefaultJoystickFactory : HidDevice2, System.IDisposable, IDeviceInfo, InputController {
+internal sealed class DefaultJoystickFactory : HidJoystick, System.IDisposable, IDeviceInfo, InputController {
     private List<HidElementSet> elementSets;
     private List<HidElement> buttons;
     private List<List<HidElement>> logicalDevices;
@@ -370,7 +370,7 @@ internal sealed class DefaultJoystickFactory : HidDevice2, System.IDisposable, I
         }
     }
 
-    public override bool Matches(HidDevice2 d, bool forControllerCreation) {
+    public override bool Matches(HidJoystick d, bool forControllerCreation) {
         if(!base.Matches(d, forControllerCreation)) return false;
         DefaultJoystickFactory device = d as DefaultJoystickFactory;
         if(device == null) return false;

@@ -6,16 +6,16 @@ using Rewired;
 /// per-frame updates, and disposes it with the wrapper. Subclasses add the element layout and
 /// vibration.
 /// </summary>
-internal abstract class HidDevice2 : IDisposable, IDeviceInfo, InputController {
+internal abstract class HidJoystick : IDisposable, IDeviceInfo, InputController {
 	private HidDevice _hidDevice;
 	private bool _isDisposed;
 
-	protected HidDevice2(HidDevice hidDevice) {
+	protected HidJoystick(HidDevice hidDevice) {
 		if(hidDevice == null) throw new ArgumentNullException("hidDevice");
 		_hidDevice = hidDevice;
 	}
 
-	~HidDevice2() {
+	~HidJoystick() {
 		Dispose(false);
 	}
 
@@ -68,7 +68,7 @@ internal abstract class HidDevice2 : IDisposable, IDeviceInfo, InputController {
 	/// <summary>
 	/// Strict matching asks for the same device instance; otherwise the same model is enough.
 	/// </summary>
-	public virtual bool Matches(HidDevice2 device, bool strict) {
+	public virtual bool Matches(HidJoystick device, bool strict) {
 		if(device == null) return false;
 		if(ReferenceEquals(device, this)) return true;
 		if(device.Type != Type || device.VendorId != VendorId || device.ProductId != ProductId) return false;
@@ -104,7 +104,7 @@ internal abstract class HidDevice2 : IDisposable, IDeviceInfo, InputController {
 
 	public abstract void StopVibration();
 
-	public static int CompareDevices(HidDevice2 a, HidDevice2 b) {
+	public static int CompareDevices(HidJoystick a, HidJoystick b) {
 		return HidDevice.CompareDevices(a._hidDevice, b._hidDevice);
 	}
 }

@@ -50,7 +50,7 @@ partial class JoystickInputManager {
 		public readonly int HardwareIndex;
 		public Guid ControllerGuid;
 		public string ControllerName;
-		public readonly HidDevice2 NativeJoystick;
+		public readonly HidJoystick NativeJoystick;
 		public readonly int StickCount;
 		public int AxisCount;
 		public int ButtonCount;
@@ -152,7 +152,7 @@ partial class JoystickInputManager {
 		#region Construction/Deconstruction
 
 		public JoystickController(
-				HidDevice2 joystick,
+				HidJoystick joystick,
 				int hardwareIndex,
 				Func<BridgedControllerHWInfo, Rewired.HardwareJoystickMap_InputManager> getHardwareJoystickMap_InputManager,
 				Action wakeSystemDelegate

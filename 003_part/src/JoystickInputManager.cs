@@ -209,7 +209,7 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager {
 	/// carried over through AssignJoystickIds, then disconnect events are sent before connect
 	/// events.
 	/// </summary>
-	private void UpdateControllers(List<HidDevice2> list) {
+	private void UpdateControllers(List<HidJoystick> list) {
 		var oldJoysticks = _joysticks;
 		int oldCount = _joystickCount;
 
@@ -314,11 +314,11 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager {
 		}
 	}
 
-	private List<HidDevice2> GetDeviceList() {
+	private List<HidJoystick> GetDeviceList() {
 		// This refreshes the device layer's list before it is copied. The copy keeps later changes
 		// in the device layer from altering the list in use.
 		_deviceManager.UpdateAndGetDeviceCount();
-		return new List<HidDevice2>(_deviceManager.GetDevices());
+		return new List<HidJoystick>(_deviceManager.GetDevices());
 	}
 
 	private void AssignJoystickIds(int oldCount, int newCount, List<JoystickController> oldJoysticks, List<JoystickController> newJoysticks) {
@@ -480,7 +480,7 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager {
 	/// Three tests are applied in turn: any joystick already disconnected, any listed device with
 	/// no strict match, and any joystick with no strict match in the list.
 	/// </summary>
-	private bool HaveDevicesChanged(List<HidDevice2> list) {
+	private bool HaveDevicesChanged(List<HidJoystick> list) {
 		for(int i = 0; i < _joystickCount; i++) {
 			if(_joysticks[i] != null && !_joysticks[i].isConnected) return true;
 		}

@@ -1,12 +1,12 @@
 internal sealed partial class JoystickManager : System.IDisposable, IJoystickElementListener {
-    private HidDevice2[] _joysticks;
+    private HidJoystick[] _joysticks;
     private int _joystickCount;
     private readonly bool _useCustomDrivers;
     private ElementChangedCallback _elementChangedCallback;
     private AttachedCallback _attachedCallback;
     private DetachedCallback _detachedCallback;
     private bool _disposed;
-    public HidDevice2[] Joysticks => _joysticks;
+    public HidJoystick[] Joysticks => _joysticks;
     public int JoystickCount => _joystickCount;
     public JoystickManager(bool useCustomDrivers, ElementChangedCallback joystickElementChangedCallback, AttachedCallback joystickAttachedCallback, DetachedCallback joystickDetachedCallback) {
         _useCustomDrivers = useCustomDrivers;
@@ -16,10 +16,10 @@ internal sealed partial class JoystickManager : System.IDisposable, IJoystickEle
     }
     public void RefreshJoysticks() {
         try {
-            System.Collections.Generic.List<HidDevice2> found = CreateJoystickList();
-            HidDevice2[] previous = _joysticks ?? new HidDevice2[0];
-            System.Collections.Generic.List<HidDevice2> current = new System.Collections.Generic.List<HidDevice2>();
-            foreach (HidDevice2 joystick in found) {
+            System.Collections.Generic.List<HidJoystick> found = CreateJoystickList();
+            HidJoystick[] previous = _joysticks ?? new HidJoystick[0];
+            System.Collections.Generic.List<HidJoystick> current = new System.Collections.Generic.List<HidJoystick>();
+            foreach (HidJoystick joystick in found) {
                 current.Add(joystick);
                 bool isNew = true;
                 for (int p = 0; p < previous.Length; p++) {
@@ -40,12 +40,12 @@ internal sealed partial class JoystickManager : System.IDisposable, IJoystickEle
             // must run after the first pass so that reused wrappers, which appear in both lists,
             // are never disposed.
             for (int p = 0; p < previous.Length; p = p + 1) {
-                HidDevice2 old = previous[p];
+                HidJoystick old = previous[p];
                 if (old == null) {
                     continue;
                 }
                 bool stillPresent = false;
-                foreach (HidDevice2 joystick in current) {
+                foreach (HidJoystick joystick in current) {
                     if (joystick == old) {
                         stillPresent = true;
                         break;
@@ -56,9 +56,9 @@ internal sealed partial class JoystickManager : System.IDisposable, IJoystickEle
                 }
                 old.Dispose();
             }
-            // Sorting by HidDevice2.CompareDevices keeps the published array in a stable order
+            // Sorting by HidJoystick.CompareDevices keeps the published array in a stable order
             // from one refresh to the next.
-            current.Sort(HidDevice2.CompareDevices);
+            current.Sort(HidJoystick.CompareDevices);
             SetJoysticks(current.ToArray());
         } catch (System.Exception) {
             Rewired.Logger.LogError("Encountered an exception during joystick refresh!");
@@ -67,7 +67,7 @@ internal sealed partial class JoystickManager : System.IDisposable, IJoystickEle
     public void UpdateJoystickValues() {
         // Only the first _joystickCount entries are polled, and null slots are skipped.
         for (int i = 0; i < _joystickCount; i = i + 1) {
-            HidDevice2 joystick = _joysticks[i];
+            HidJoystick joystick = _joysticks[i];
             if (joystick == null) {
                 continue;
             }
@@ -113,9 +113,9 @@ internal sealed partial class JoystickManager : System.IDisposable, IJoystickEle
             _elementChangedCallback(controller, 4, 0, index, value);
         }
     }
-    private System.Collections.Generic.List<HidDevice2> CreateJoystickList() {
+    private System.Collections.Generic.List<HidJoystick> CreateJoystickList() {
         System.Collections.Generic.List<HidDevice> devices = FindDevices();
-        System.Collections.Generic.List<HidDevice2> joysticks = new System.Collections.Generic.List<HidDevice2>();
+        System.Collections.Generic.List<HidJoystick> joysticks = new System.Collections.Generic.List<HidJoystick>();
         // Walks backwards so RemoveAt(i) never shifts an entry still to be visited. A device whose
         // InstanceGuid matches a joystick already held is disposed and the existing wrapper is
         // reused, so a device stays the same object across refreshes.
@@ -131,7 +131,7 @@ internal sealed partial class JoystickManager : System.IDisposable, IJoystickEle
                 joysticks.Add(_joysticks[existingIndex]);
                 continue;
             }
-            HidDevice2 joystick = CreateJoystick(device);
+            HidJoystick joystick = CreateJoystick(device);
             if (joystick != null) {
                 joysticks.Add(joystick);
                 continue;
@@ -139,7 +139,7 @@ internal sealed partial class JoystickManager : System.IDisposable, IJoystickEle
             device.Dispose();
             devices.RemoveAt(i);
         }
-        joysticks.Sort(HidDevice2.CompareDevices);
+        joysticks.Sort(HidJoystick.CompareDevices);
         return joysticks;
     }
     private System.Collections.Generic.List<HidDevice> FindDevices() {
@@ -286,7 +286,7 @@ internal sealed partial class JoystickManager : System.IDisposable, IJoystickEle
             device.Dispose();
         }
     }
-    private HidDevice2 CreateJoystick(HidDevice device) {
+    private HidJoystick CreateJoystick(HidDevice device) {
         if (device == null) {
             return null;
         }
@@ -329,7 +329,7 @@ internal sealed partial class JoystickManager : System.IDisposable, IJoystickEle
         }
         return DefaultJoystickFactory.Create(device);
     }
-    private void SetJoysticks(HidDevice2[] joysticks) {
+    private void SetJoysticks(HidJoystick[] joysticks) {
         // Assigning the same array again is a no-op. Otherwise the count follows the new array's
         // length.
         if (_joysticks == joysticks) {
@@ -349,7 +349,7 @@ internal sealed partial class JoystickManager : System.IDisposable, IJoystickEle
         }
         return -1;
     }
-    private int IndexOfDevice(HidDevice2[] joysticks, System.Guid instanceGuid) {
+    private int IndexOfDevice(HidJoystick[] joysticks, System.Guid instanceGuid) {
         if (joysticks == null) {
             return -1;
         }

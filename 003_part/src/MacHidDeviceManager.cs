@@ -126,9 +126,9 @@ internal sealed class MacHidDeviceManager : IDisposable
         return this.joystickManager.JoystickCount;
     }
 
-    public HidDevice2[] GetDevices()
+    public HidJoystick[] GetDevices()
     {
-        return (this.joystickManager.Joysticks ?? new HidDevice2[0]);
+        return (this.joystickManager.Joysticks ?? new HidJoystick[0]);
     }
 
     public void UpdateIfNotAsync()

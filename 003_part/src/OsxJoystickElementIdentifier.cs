@@ -228,7 +228,7 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool
     /// Replaces the whole list, which throws away the values cached for earlier devices. Element
     /// values collected before this point are lost.
     /// </summary>
-    private void JoyPollAndCreate(List<HidDevice2> inList)
+    private void JoyPollAndCreate(List<HidJoystick> inList)
     {
         // Reset list
         _joysticks = new List<JoystickInfo>();
@@ -245,11 +245,11 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool
         }
     }
 
-    private List<HidDevice2> DoPollForControllers()
+    private List<HidJoystick> DoPollForControllers()
     {
         // Refreshes the device manager's state before the device list is read.
         _joystick.UpdateAndGetDeviceCount();
-        return new List<HidDevice2>(_joystick.GetDevices());
+        return new List<HidJoystick>(_joystick.GetDevices());
     }
 
     public void MarkRefreshPending()
@@ -324,7 +324,7 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool
         public int LastButtonIndex;
 
         // Underlying device
-        public readonly HidDevice2 Joystick;
+        public readonly HidJoystick Joystick;
 
         // Cached sticks
         public readonly StickState[] Sticks;
@@ -333,7 +333,7 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool
         /// Caches the element state of a device.
         /// </summary>
         /// <param name="joy">Joystick platform object.</param>
-        public JoystickInfo(HidDevice2 joy)
+        public JoystickInfo(HidJoystick joy)
         {
             Joystick = joy;
 

@@ -59,7 +59,7 @@ partial class JoystickInputManager {
 		public readonly int HardwareHatCount;
 		public readonly float[] hardwareAxisValues;
 		public readonly int[] HatValues;
-		public readonly ButtonData2[] Buttons;
+		public readonly ButtonData[] Buttons;
 		public readonly StickData[] Sticks;
 		public readonly HardwareButtonData[] HardwareButtons;
 		public readonly float[] AxisValues;
@@ -918,10 +918,10 @@ partial class JoystickInputManager {
 		/// </summary>
 		/// <param name="buttonCount"></param>
 		/// <returns></returns>
-		private ButtonData2[] CreateButtonInfo(int buttonCount) {
-			var info = new ButtonData2[buttonCount];
+		private ButtonData[] CreateButtonInfo(int buttonCount) {
+			var info = new ButtonData[buttonCount];
 			for(int i = 0; i < buttonCount; i++) {
-				info[i] = new ButtonData2(NativeJoystick.IsButtonPressureSensitive(i));
+				info[i] = new ButtonData(NativeJoystick.IsButtonPressureSensitive(i));
 			}
 			return info;
 		}
@@ -1158,7 +1158,7 @@ partial class JoystickInputManager {
 			}
 		}
 
-		public class ButtonData2 {
+		public class ButtonData {
 			public readonly bool IsPressureSensitive;
 			private int _rawValue;
 			public float PressureValue;
@@ -1181,7 +1181,7 @@ partial class JoystickInputManager {
 				get { return _loopSet.Current.effectiveValue[0]; }
 			}
 
-			public ButtonData2(bool isPressureSensitive) {
+			public ButtonData(bool isPressureSensitive) {
 				IsPressureSensitive = isPressureSensitive;
 				_loopSet = new ButtonLoopSet(ReInput.configVars.updateLoop, 1);
 			}
@@ -1211,7 +1211,7 @@ partial class JoystickInputManager {
 				else _loopSet.Current.SetValue(0, pressed);
 			}
 
-			public void CopyFrom(ButtonData2 source) {
+			public void CopyFrom(ButtonData source) {
 				if(source == null) return;
 				_rawValue = source._rawValue;
 				PressureValue = source.PressureValue;

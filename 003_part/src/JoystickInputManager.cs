@@ -453,7 +453,7 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager {
 		var records = _controllerStore.Records;
 		for(int i = 0; i < records.Count; i++) {
 			if(records[i].InputManagerId < 0) continue;
-			if(!records[i].Matches2(joystick, level, false)) continue;
+			if(!records[i].Matches(joystick, level, false)) continue;
 			// A record whose rewired id is already held in the current list is skipped, so two
 			// joysticks never share a rewired id.
 			if(HasJoystickRewiredId(joysticks, records[i].RewiredId)) continue;
@@ -586,7 +586,7 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager {
 			for(int i = 0; i < count; i++) {
 				// With strict set, only the rewired id is compared. The record is found by
 				// identity, not by hardware description.
-				if(!Records[i].Matches2(joystick, MatchLevel.Basic, true)) continue;
+				if(!Records[i].Matches(joystick, MatchLevel.Basic, true)) continue;
 
 				var record = Records[i];
 				record.RewiredId = joystick.rewiredId;
@@ -636,7 +636,7 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager {
 		public bool HasMatch(JoystickController joystick, MatchLevel level) {
 			int count = Records.Count;
 			for(int i = 0; i < count; i++) {
-				if(Records[i].Matches2(joystick, level, false)) return true;
+				if(Records[i].Matches(joystick, level, false)) return true;
 			}
 			return false;
 		}
@@ -644,7 +644,7 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager {
 		public ControllerRecord FindMatch(JoystickController joystick, MatchLevel level) {
 			int count = Records.Count;
 			for(int i = 0; i < count; i++) {
-				if(Records[i].Matches2(joystick, level, false)) return Records[i];
+				if(Records[i].Matches(joystick, level, false)) return Records[i];
 			}
 			return null;
 		}
@@ -677,7 +677,7 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager {
 			public long HwLongId;
 			public int LocalMotorCount;
 
-			public bool Matches2(JoystickController joystick, MatchLevel level, bool strict) {
+			public bool Matches(JoystickController joystick, MatchLevel level, bool strict) {
 				// An equal rewired id matches before any field is compared. With strict set,
 				// nothing else can match.
 				if(joystick.rewiredId == RewiredId) return true;

@@ -249,7 +249,7 @@ internal sealed class DefaultJoystickFactory : HidJoystick, System.IDisposable, 
         // Search axis types
         for(int i = 0; i < elementSets.Count; i++) {
             // Search main axis
-            HidElement e = elementSets[i].XAxis2;
+            HidElement e = elementSets[i].XAxis;
             if(e != null && e.Cookie == cookie) {
                 buttonIndex = i;
                 element = e;
@@ -267,7 +267,7 @@ internal sealed class DefaultJoystickFactory : HidJoystick, System.IDisposable, 
         // Search axis types
         for(int i = 0; i < elementSets.Count; i++) {
             // Search main axis
-            HidElement e = elementSets[i].YAxis2;
+            HidElement e = elementSets[i].YAxis;
             if(e != null && e.Cookie == cookie) {
                 axisIndex = i;
                 element = e;
@@ -396,14 +396,14 @@ internal sealed class DefaultJoystickFactory : HidJoystick, System.IDisposable, 
             HidElementSet axis = elementSets[i];
 
             //main axis element update
-            if(axis.XAxis2 != null) {
-                HidElement element = axis.XAxis2;
+            if(axis.XAxis != null) {
+                HidElement element = axis.XAxis;
                 elementListener.ElementValueChanged_XAxis(this, i, ScaleValue(element, HidDeviceHandle.ReadElementValue(element), false));
             }
 
             // Second main axis element update
-            if(axis.YAxis2 != null) {
-                HidElement element = axis.YAxis2;
+            if(axis.YAxis != null) {
+                HidElement element = axis.YAxis;
                 elementListener.ElementValueChanged_YAxis(this, i, ScaleValue(element, HidDeviceHandle.ReadElementValue(element), false));
             }
 

@@ -108,8 +108,8 @@ internal sealed class HidElementSet {
 
     // Properties
 
-    public HidElement XAxis2 { get { return xAxis; } }
-    public HidElement YAxis2 { get { return yAxis; } }
+    public HidElement XAxis { get { return xAxis; } }
+    public HidElement YAxis { get { return yAxis; } }
     public int OtherAxisCount { get { return otherAxes.Count; } }
     public HidElement GetOtherAxis(int index) { return otherAxes[index]; }
     /// <summary>

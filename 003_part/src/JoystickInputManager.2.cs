@@ -1107,8 +1107,8 @@ partial class JoystickInputManager {
 			public readonly TimedAxisSnapshot[] HatData;
 
 			public StickData(HidElementSet stick) {
-				HasXAxis = stick.XAxis2 != null;
-				HasYAxis = stick.YAxis2 != null;
+				HasXAxis = stick.XAxis != null;
+				HasYAxis = stick.YAxis != null;
 				OtherAxisCount = stick.OtherAxisCount;
 				HatCount = stick.PovCount;
 

@@ -485,8 +485,8 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool
 
             public StickState(HidElementSet stick)
             {
-                this.HasXAxis = (stick.XAxis2 == null) ? false : true;
-                this.HasYAxis = (stick.YAxis2 == null) ? false : true;
+                this.HasXAxis = (stick.XAxis == null) ? false : true;
+                this.HasYAxis = (stick.YAxis == null) ? false : true;
                 this.OtherAxisCount = stick.OtherAxisCount;
                 this.ButtonCount = stick.PovCount;
 

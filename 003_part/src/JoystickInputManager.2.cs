@@ -344,7 +344,7 @@ partial class JoystickInputManager {
 			this._hasReceivedInput = external._hasReceivedInput;
 		}
 
-		public void SetUpdateLoop2(UpdateLoopType currentUpdateLoop) {
+		public void SetUpdateLoop(UpdateLoopType currentUpdateLoop) {
 			if(!isConnected) return;
 
 			for(int i = 0; i < HardwareButtonCount; i++) {

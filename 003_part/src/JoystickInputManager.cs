@@ -116,7 +116,7 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager {
 			if(joystick == null) continue;
 			// Buttons must know the current update loop before any value is written to them this
 			// frame.
-			joystick.SetUpdateLoop2(currentUpdateLoop);
+			joystick.SetUpdateLoop(currentUpdateLoop);
 		}
 
 		// Queued element values are applied before UpdateJoysticks, so the mapped axes and buttons

@@ -460,7 +460,7 @@ internal sealed class DefaultJoystickFactory : HidJoystick, System.IDisposable, 
         }
     }
 
-    public override int VibrationMotorCount { get { if(forceFeedback == null) return 0; return forceFeedback.StateVersion; } }
+    public override int VibrationMotorCount { get { if(forceFeedback == null) return 0; return forceFeedback.MotorCount; } }
     /// <summary>
     /// Vibration is available only when the created device also implements IForceFeedback;
     /// SetVibration and StopVibration do nothing otherwise.

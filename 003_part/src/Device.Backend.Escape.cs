@@ -120,10 +120,10 @@ internal class NativeRumbleDevice : DeviceBase, IForceFeedback
     }
 
     public void SetMotorLevels(float leftStrength, float rightStrength) {
-        if(!HasDeviceHandle || StateVersion == 0) return;
+        if(!HasDeviceHandle || MotorCount == 0) return;
         valueBuffer[LARGE_MOTOR_INDEX] = MathTools.Clamp01(leftStrength);
         // The small motor is stored only when at least two motors are usable.
-        if(StateVersion > 1) valueBuffer[SMALL_MOTOR_INDEX] = MathTools.Clamp01(rightStrength);
+        if(MotorCount > 1) valueBuffer[SMALL_MOTOR_INDEX] = MathTools.Clamp01(rightStrength);
         isDirty = true;
     }
 
@@ -153,16 +153,16 @@ internal class NativeRumbleDevice : DeviceBase, IForceFeedback
     }
 
     public void SetVibration(int motor, float strength, bool stopOtherMotors) {
-        // StateVersion acts as the count of usable motors here. Indices at or above it are
+        // MotorCount is the count of usable motors. Indices at or above it are
         // ignored.
-        if(!HasDeviceHandle || motor < 0 || motor >= StateVersion) return;
+        if(!HasDeviceHandle || motor < 0 || motor >= MotorCount) return;
         if(stopOtherMotors) Array.Clear(valueBuffer, 0, valueBuffer.Length);
         valueBuffer[motor] = MathTools.Clamp01(strength);
         isDirty = true;
     }
     
     public void StopVibration() {
-        if(!HasDeviceHandle || StateVersion == 0) return;
+        if(!HasDeviceHandle || MotorCount == 0) return;
 
         // Clear all motor strengths.
         Array.Clear(valueBuffer, 0, valueBuffer.Length);
@@ -171,7 +171,7 @@ internal class NativeRumbleDevice : DeviceBase, IForceFeedback
     }
 
     public void FlushReports() {
-        if(!HasDeviceHandle || StateVersion == 0) return;
+        if(!HasDeviceHandle || MotorCount == 0) return;
 
         // Clear all motor strengths.
         Array.Clear(valueBuffer, 0, valueBuffer.Length);
@@ -183,14 +183,14 @@ internal class NativeRumbleDevice : DeviceBase, IForceFeedback
     }
 
     private void SendStartCommit(bool flushed = true) {
-        if(!HasDeviceHandle || StateVersion == 0) return;
+        if(!HasDeviceHandle || MotorCount == 0) return;
 
         if(flushed) {
             MotorLevels packet = new MotorLevels();
             // Strength 0 to 1 is scaled to a byte, and the cast truncates. For example, 0.5 gives
             // 127.5, which becomes 127.
-            if(StateVersion > 0) { packet.LeftMotor = (byte)MathTools.Clamp((int)(valueBuffer[0] * 255.0f), 0, 255); }// LARGE_MOTOR, 
-            if(StateVersion > 1) { packet.RightMotor = (byte)MathTools.Clamp((int)(valueBuffer[1] * 255.0f), 0, 255); }// SMALL_MOTOR
+            if(MotorCount > 0) { packet.LeftMotor = (byte)MathTools.Clamp((int)(valueBuffer[0] * 255.0f), 0, 255); }// LARGE_MOTOR, 
+            if(MotorCount > 1) { packet.RightMotor = (byte)MathTools.Clamp((int)(valueBuffer[1] * 255.0f), 0, 255); }// SMALL_MOTOR
             outputQueue.Enqueue(packet);
         } else {
             lock (bufferLock) {
@@ -219,7 +219,7 @@ internal class NativeRumbleDevice : DeviceBase, IForceFeedback
 
         // Check if any motor values are > 0. If any value is >0, it needs to be continuously updated so the device doesn't shutdown.
         if(!HasDeviceHandle) return;
-        if(StateVersion == 0) return;
+        if(MotorCount == 0) return;
 
         for(int i = 0; i < valueBuffer.Length; i++) {
             // Negative and near-zero strengths count as stopped, so they trigger no refresh.

@@ -18,7 +18,7 @@ internal abstract class DeviceBase : IDisposable, IPollableDevice {
 		get { return contextHandle != IntPtr.Zero; }
 	}
 
-	public int StateVersion {
+	public int MotorCount {
 		get { return (int)capabilities.ElementCount; }
 	}		
 

@@ -5,7 +5,7 @@ internal partial class ForceFeedbackJoystick {
     private IntPtr _ffEffect;
 
     // One strength per motor, held in the base's value buffer.
-    private int _motorCount { get { return StateVersion; } }
+    private int _motorCount { get { return MotorCount; } }
     private float[] _motorStrengths { get { return valueBuffer; } }
     private IntPtr _deviceReference { get { return deviceHandle; } }
     private bool IsFFCapable { get { return HasDeviceHandle; } }

@@ -1,11 +1,11 @@
 using System;
 
 /// <summary>
-/// A device polled with Update; StateVersion lets callers see whether its state has changed.
+/// A device polled with Update; MotorCount is the number of force-feedback motors it drives.
 /// </summary>
 internal interface IPollableDevice : IDisposable
 {
-    int StateVersion { get; }
+    int MotorCount { get; }
 
     void Update();
 }

@@ -103,9 +103,9 @@ internal sealed class HidElement
 	public HidElement(Dictionary<string, object> properties)
 	{
 		elementProperties = properties;
-		uint num = Rewired.Utils.CollectionTools.GetDictionaryValueSafe<uint>(elementProperties, "UsagePage");
-		uint num2 = Rewired.Utils.CollectionTools.GetDictionaryValueSafe<uint>(elementProperties, "Usage");
-		usage = new HidUsage((ushort)num, (ushort)num2);
+		uint usagePage = Rewired.Utils.CollectionTools.GetDictionaryValueSafe<uint>(elementProperties, "UsagePage");
+		uint usageId = Rewired.Utils.CollectionTools.GetDictionaryValueSafe<uint>(elementProperties, "Usage");
+		usage = new HidUsage((ushort)usagePage, (ushort)usageId);
 		if (properties.ContainsKey(ElementRefKey))
 		{
 			elementRef = (IntPtr)properties[ElementRefKey];
@@ -130,7 +130,7 @@ internal sealed class HidElement
 		// Elements whose usage needs no override keep the dictionary Min and Max, which MinValue
 		// and MaxValue then read directly.
 		bool special;
-		if (!ShouldOverrideRange((ushort)num, (ushort)num2, out special))
+		if (!ShouldOverrideRange((ushort)usagePage, (ushort)usageId, out special))
 		{
 			return;
 		}
@@ -144,12 +144,12 @@ internal sealed class HidElement
 		}
 	}
 
-	public static List<HidElement> FromDictionaries(List<object> a)
+	public static List<HidElement> FromDictionaries(List<object> dictionaries)
 	{
 		List<HidElement> list = new List<HidElement>();
-		for (int i = 0; i < a.Count; i++)
+		for (int i = 0; i < dictionaries.Count; i++)
 		{
-			Dictionary<string, object> properties = (Dictionary<string, object>)a[i];
+			Dictionary<string, object> properties = (Dictionary<string, object>)dictionaries[i];
 			HidElement item = new HidElement(properties);
 			list.Add(item);
 		}
@@ -161,36 +161,36 @@ internal sealed class HidElement
 		get { return elementProperties; }
 	}
 
-	public string PassThrough(string a) { return a; }
+	public string PassThrough(string value) { return value; }
 
 	/// <summary>
 	/// Only adds unsignedMax to negatives when ComputeRange replaced a degenerate range; otherwise
 	/// the value passes through unchanged.
 	/// </summary>
-	public int ToUnsigned(int a)
+	public int ToUnsigned(int value)
 	{
 		if (useUnsignedConversion)
 		{
-			if (a < 0)
+			if (value < 0)
 			{
-				a += unsignedMax;
+				value += unsignedMax;
 			}
 		}
-		return a;
+		return value;
 	}
 
 	/// <summary>
 	/// The first argument labels this element and the second is the indent, which grows by four
 	/// spaces per nesting level.
 	/// </summary>
-	public string DescribeTree(string a, string b)
+	public string DescribeTree(string label, string indent)
 	{
-		string text = a + ":\n" + b + "DDHidElement:\n" + b + "usagePage = " + Usage.UsagePage + "\n" + b + "usage = " + Usage.UsageName + "\n" + b + "cookie = " + Cookie + "\n" + b + "name = " + Name + "\n" + b + "hasNullState = " + HasNullState + "\n" + b + "hasPreferredState = " + HasPreferredState + "\n" + b + "isArray = " + IsArray + "\n" + b + "isRelative = " + IsRelative + "\n" + b + "isWrapping = " + IsWrapping + "\n" + b + "maxValue = " + MaxValue + "\n" + b + "minValue = " + MinValue + "\n" + b + "elementRef = " + ElementRef + "\n" + b + "bitSize = " + ReportSize + "\n" + b + "unsignedMax = " + unsignedMax + "\n";
-		int num = 0;
+		string text = label + ":\n" + indent + "DDHidElement:\n" + indent + "usagePage = " + Usage.UsagePage + "\n" + indent + "usage = " + Usage.UsageName + "\n" + indent + "cookie = " + Cookie + "\n" + indent + "name = " + Name + "\n" + indent + "hasNullState = " + HasNullState + "\n" + indent + "hasPreferredState = " + HasPreferredState + "\n" + indent + "isArray = " + IsArray + "\n" + indent + "isRelative = " + IsRelative + "\n" + indent + "isWrapping = " + IsWrapping + "\n" + indent + "maxValue = " + MaxValue + "\n" + indent + "minValue = " + MinValue + "\n" + indent + "elementRef = " + ElementRef + "\n" + indent + "bitSize = " + ReportSize + "\n" + indent + "unsignedMax = " + unsignedMax + "\n";
+		int childIndex = 0;
 		foreach (HidElement child in children)
 		{
-			text = text + child.DescribeTree(b + "Child element [" + num + "]", b + "    ");
-			num++;
+			text = text + child.DescribeTree(indent + "Child element [" + childIndex + "]", indent + "    ");
+			childIndex++;
 		}
 		return text;
 	}
@@ -207,12 +207,12 @@ internal sealed class HidElement
 		return text;
 	}
 
-	private bool ShouldOverrideRange(ushort a, ushort b, out bool f)
+	private bool ShouldOverrideRange(ushort usagePage, ushort usageId, out bool isSpecial)
 	{
-		f = false;
-		if (!HidUsageFilter.IsExplicitRangeUsage(a, b))
+		isSpecial = false;
+		if (!HidUsageFilter.IsExplicitRangeUsage(usagePage, usageId))
 		{
-			return CheckSpecialRange(a, b, out f);
+			return CheckSpecialRange(usagePage, usageId, out isSpecial);
 		}
 		return true;
 	}
@@ -220,15 +220,15 @@ internal sealed class HidElement
 	/// <summary>
 	/// One-bit elements never get a special range.
 	/// </summary>
-	private bool CheckSpecialRange(ushort a, ushort b, out bool f)
+	private bool CheckSpecialRange(ushort usagePage, ushort usageId, out bool isSpecial)
 	{
-		f = false;
+		isSpecial = false;
 		if (reportSize <= 1)
 		{
 			return false;
 		}
-		f = HidUsageFilter.IsSpecialRangeUsage(Usage.UsagePage, Usage.UsageId);
-		return f;
+		isSpecial = HidUsageFilter.IsSpecialRangeUsage(Usage.UsagePage, Usage.UsageId);
+		return isSpecial;
 	}
 
 	private void ComputeRange()
@@ -240,9 +240,9 @@ internal sealed class HidElement
 			if (ReportSize > 1 && ReportSize < 32)
 			{
 				// Example: ReportSize 8 gives rangeMin 0 and rangeMax 255.
-				int num = 1 << (int)ReportSize;
+				int span = 1 << (int)ReportSize;
 				rangeMin = 0L;
-				rangeMax = num - 1;
+				rangeMax = span - 1;
 			}
 			else
 			{

@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 internal static class CoreFoundationNative
 {
     [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation")]
-    internal static extern void CFRelease(IntPtr p0);
+    internal static extern void CFRelease(IntPtr cf);
     [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation")]
-    internal static extern IntPtr CFRetain(IntPtr p0);
+    internal static extern IntPtr CFRetain(IntPtr cf);
 }

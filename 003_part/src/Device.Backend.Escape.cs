@@ -71,9 +71,9 @@ internal class NativeRumbleDevice : DeviceBase, IForceFeedback
         public byte LeftMotor;
         public byte RightMotor;
 
-        public MotorLevels(byte byte1, byte byte2) {
-            LeftMotor = byte1;
-            RightMotor = byte2;
+        public MotorLevels(byte left, byte right) {
+            LeftMotor = left;
+            RightMotor = right;
         }
     }
 
@@ -127,10 +127,10 @@ internal class NativeRumbleDevice : DeviceBase, IForceFeedback
         isDirty = true;
     }
 
-    public void WriteByte(byte a) {
+    public void WriteByte(byte value) {
         if(!HasDeviceHandle) return;
         lock (bufferLock) {
-            header.Write(a, 0);
+            header.Write(value, 0);
             WriteCommitData(DeviceCommand.Write);
         }
     }
@@ -249,15 +249,15 @@ internal class NativeRumbleDevice : DeviceBase, IForceFeedback
     }
 
     // Do not accept offloaded thread to update data concurrently with other thread
-    private unsafe void WriteCommitData(DeviceCommand a) {
+    private unsafe void WriteCommitData(DeviceCommand command) {
         if(!HasDeviceHandle) return;
 
         lock (bufferLock) {
             HidOutputReport* tmpCommitData = (HidOutputReport*)(void*)(IntPtr)commitData.Pointer;
             // effectTypeId comes from the mapping below, while value carries the raw command
             // number, so Write sends 1 and 2 in these fields.
-            tmpCommitData->effectTypeId = ConvertEscapeDataId(a);
-            tmpCommitData->value = (uint)a;
+            tmpCommitData->effectTypeId = ConvertEscapeDataId(command);
+            tmpCommitData->value = (uint)command;
 
             // Send the output report
             try {

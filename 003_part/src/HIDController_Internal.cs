@@ -125,29 +125,29 @@ internal class HidAxisElement : HidElementBase { // Generic Element
     /// A zero-width source range returns the low end of the target range instead of dividing by
     /// zero.
     /// </summary>
-    private static float Remap(float a, float b, float f, float g, float h) {
-        float c;
-        float m = f - b;
-        if (!MathTools.Approximately(m, 0f)) {
-            float r = h - g;
-            c = (a - b) * r / m + g;
+    private static float Remap(float value, float fromMin, float fromMax, float toMin, float toMax) {
+        float result;
+        float fromSpan = fromMax - fromMin;
+        if (!MathTools.Approximately(fromSpan, 0f)) {
+            float toSpan = toMax - toMin;
+            result = (value - fromMin) * toSpan / fromSpan + toMin;
         } else {
-            c = g;
+            result = toMin;
         }
-        return c;
+        return result;
     }
 
-    private static int Remap(int a, int b, int f, int g, int h) {
-        long c;
-        int m = f - b;
-        if (m == 0) {
-            c = g;
+    private static int Remap(int value, int fromMin, int fromMax, int toMin, int toMax) {
+        long result;
+        int fromSpan = fromMax - fromMin;
+        if (fromSpan == 0) {
+            result = toMin;
         } else {
-            int r = h - g;
+            int toSpan = toMax - toMin;
             // Widened to long so the product cannot overflow int before the division.
-            c = ((long)(a - b) * r) / m + g;
+            result = ((long)(value - fromMin) * toSpan) / fromSpan + toMin;
         }
-        return (int)c;
+        return (int)result;
     }
 
     /// <summary>
@@ -155,10 +155,10 @@ internal class HidAxisElement : HidElementBase { // Generic Element
     /// </summary>
     private void SetNegativeSignBit(int bitSize) {
         if (bitSize > 0 && bitSize < 32) {
-            int a = 1 << bitSize;
-            int b = a >> 1;
-            _maxPositiveValue = b - 1;
-            negativeSignBitMask = a * -1;
+            int range = 1 << bitSize;
+            int half = range >> 1;
+            _maxPositiveValue = half - 1;
+            negativeSignBitMask = range * -1;
             _negativeSignBit = true;
         }
     }

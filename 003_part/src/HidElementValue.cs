@@ -9,20 +9,20 @@ internal struct HidElementValue
 	/// Takes the value reference and caches its element's cookie; the cookie stays 0 when the
 	/// reference or its element is zero or the lookup throws.
 	/// </summary>
-	public void Attach(IntPtr a)
+	public void Attach(IntPtr value)
 	{
-		valueRef = a;
+		valueRef = value;
 		cookie = 0u;
 		if (valueRef == IntPtr.Zero)
 		{
 			return;
 		}
-		IntPtr intPtr = ElementRef;
-		if (intPtr != IntPtr.Zero)
+		IntPtr element = ElementRef;
+		if (element != IntPtr.Zero)
 		{
 			try
 			{
-				cookie = (uint)IOHidNative.GetElementCookie(intPtr);
+				cookie = (uint)IOHidNative.GetElementCookie(element);
 			}
 			catch
 			{

@@ -334,14 +334,14 @@ internal static class IOHidNative {
     /// GetElementCookie chooses between the two declarations by process bitness.
     /// </summary>
     [DllImport(IOKITDLL, EntryPoint = "IOHIDElementGetCookie", CallingConvention = CallingConvention.Cdecl)]
-    static extern IntPtr IOHIDElementGetCookiePtr(IntPtr p0);
+    static extern IntPtr IOHIDElementGetCookiePtr(IntPtr element);
 
     /// <summary>
     /// Same native symbol, declared with a 32-bit return. Only the low 32 bits of the return
     /// register are read.
     /// </summary>
     [DllImport(IOKITDLL, EntryPoint = "IOHIDElementGetCookie", CallingConvention = CallingConvention.Cdecl)]
-    static extern UInt32 IOHIDElementGetCookieUInt32(IntPtr p0);
+    static extern UInt32 IOHIDElementGetCookieUInt32(IntPtr element);
 
     [DllImport(IOKITDLL, CallingConvention = CallingConvention.Cdecl)]
     [CustomObfuscation(rename = false)]

@@ -10,7 +10,7 @@ internal sealed class HidUsageNames {
 	/// Built lazily on first access with no lock, so two threads arriving together may each build a
 	/// table and one instance wins.
 	/// </summary>
-	public static HidUsageNames Instance { get { if(_instance == null) { var lookup = Load_HATSwitchLookupTable(); _instance = new HidUsageNames(lookup); } return _instance; } }
+	public static HidUsageNames Instance { get { if(_instance == null) { var lookup = LoadUsagePages(); _instance = new HidUsageNames(lookup); } return _instance; } }
 	public HidUsageNames(UsagePage[] lookupTables) {
 		this.lookupTables = lookupTables;
 	}
@@ -36,7 +36,7 @@ internal sealed class HidUsageNames {
 	/// <summary>
 	/// Holds only the Generic Desktop page, id 1; every other page falls through to the hex text.
 	/// </summary>
-	static UsagePage[] Load_HATSwitchLookupTable() {
+	static UsagePage[] LoadUsagePages() {
 		UsagePage genericDesktop;
 	
 		var tables = new UsagePage[1];

@@ -172,7 +172,7 @@ internal static class IOHidNative {
     /// </summary>
     [DllImport(IOKITDLL, CallingConvention = CallingConvention.Cdecl)]
     [CustomObfuscation(rename = false)]
-    public static extern IntPtrIndex IOHIDDeviceGetTypeID();
+    public static extern CFIndex IOHIDDeviceGetTypeID();
 
     /// <summary>
     /// Returns a new, owned reference (Create rule). The caller must CFRelease it.
@@ -299,7 +299,7 @@ internal static class IOHidNative {
 
     [DllImport(IOKITDLL, CallingConvention = CallingConvention.Cdecl)]
     [CustomObfuscation(rename = false)]
-    public static extern IntPtrIndex IOHIDElementGetTypeID();
+    public static extern CFIndex IOHIDElementGetTypeID();
 
     [DllImport(IOKITDLL, CallingConvention = CallingConvention.Cdecl)]
     [CustomObfuscation(rename = false)]
@@ -437,7 +437,7 @@ internal static class IOHidNative {
 
     [DllImport(IOKITDLL, CallingConvention = CallingConvention.Cdecl)]
     [CustomObfuscation(rename = false)]
-    public static extern IntPtrIndex IOHIDManagerGetTypeID();
+    public static extern CFIndex IOHIDManagerGetTypeID();
 
     [DllImport(IOKITDLL, CallingConvention = CallingConvention.Cdecl)]
     [CustomObfuscation(rename = false)]
@@ -488,7 +488,7 @@ internal static class IOHidNative {
 
     [DllImport(IOKITDLL, CallingConvention = CallingConvention.Cdecl)]
     [CustomObfuscation(rename = false)]
-    public static extern IntPtrIndex IOHIDQueueGetTypeID();
+    public static extern CFIndex IOHIDQueueGetTypeID();
 
     /// <summary>
     /// depth is the number of values the queue buffers before older ones are lost.

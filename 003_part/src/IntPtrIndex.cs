@@ -1,9 +1,9 @@
 using System;
 
 /// <summary>
-/// Wraps a pointer-sized index so it converts to int or long implicitly.
+/// CoreFoundation's CFIndex: wraps a pointer-sized index so it converts to int or long implicitly.
 /// </summary>
-internal struct IntPtrIndex
+internal struct CFIndex
 {
     private IntPtr _value;
 
@@ -14,43 +14,43 @@ internal struct IntPtrIndex
 
     public long AsLong => _value.ToInt64();
 
-    private IntPtrIndex(IntPtr value)
+    private CFIndex(IntPtr value)
     {
         _value = value;
     }
 
-    public static implicit operator int(IntPtrIndex index)
+    public static implicit operator int(CFIndex index)
     {
         return index._value.ToInt32();
     }
 
-    public static implicit operator IntPtrIndex(int value)
+    public static implicit operator CFIndex(int value)
     {
-        return new IntPtrIndex(new IntPtr(value));
+        return new CFIndex(new IntPtr(value));
     }
 
-    public static implicit operator long(IntPtrIndex index)
+    public static implicit operator long(CFIndex index)
     {
         return index._value.ToInt64();
     }
 
     public override bool Equals(object obj)
     {
-        IntPtrIndex other;
+        CFIndex other;
         if (obj == null)
         {
             return false;
         }
-        if (!(obj is IntPtrIndex))
+        if (!(obj is CFIndex))
         {
             return false;
         }
-        other = (IntPtrIndex)obj;
+        other = (CFIndex)obj;
         // Equality compares only the wrapped pointer value.
         return _value == other._value;
     }
 
-    public bool EqualsValue(IntPtrIndex other)
+    public bool EqualsValue(CFIndex other)
     {
         return _value == other._value;
     }

@@ -1,2 +1,0 @@
-// CoreFoundation's CFIndex is the pointer-sized index IntPtrIndex declares.
-global using CFIndex = IntPtrIndex;

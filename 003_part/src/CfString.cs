@@ -9,7 +9,7 @@ internal sealed class CfString : IDisposable {
 	private HandleName _handleName;
 
 	public CfString(string text) {
-		_handleName = new HandleName(CoreFoundationNative2.CFStringCreateWithCString(CoreFoundationNative2.DefaultAllocator, text, CoreFoundationNative2.kCFStringEncodingUTF8), text);
+		_handleName = new HandleName(CoreFoundationNative.CFStringCreateWithCString(CoreFoundationNative.DefaultAllocator, text, CoreFoundationNative.kCFStringEncodingUTF8), text);
 	}
 
 	~CfString() {
@@ -27,7 +27,7 @@ internal sealed class CfString : IDisposable {
 	public void Dispose() {
 		IntPtr handle = _handleName;
 		_handleName = new HandleName(IntPtr.Zero, _handleName);
-		if(handle != IntPtr.Zero) CoreFoundationNative2.CFRelease(handle);
+		if(handle != IntPtr.Zero) CoreFoundationNative.CFRelease(handle);
 		GC.SuppressFinalize(this);
 	}
 
@@ -36,10 +36,10 @@ internal sealed class CfString : IDisposable {
 	/// </summary>
 	public static string ToManagedString(IntPtr cfString) {
 		if(cfString == IntPtr.Zero) return null;
-		long size = (long)CoreFoundationNative2.CFStringGetMaximumSizeForEncoding(CoreFoundationNative2.CFStringGetLength(cfString), CoreFoundationNative2.kCFStringEncodingUTF8) + 1;
+		long size = (long)CoreFoundationNative.CFStringGetMaximumSizeForEncoding(CoreFoundationNative.CFStringGetLength(cfString), CoreFoundationNative.kCFStringEncodingUTF8) + 1;
 		IntPtr buffer = Marshal.AllocHGlobal((int)size);
 		try {
-			if(!CoreFoundationNative2.CFStringGetCString(cfString, buffer, (int)size, CoreFoundationNative2.kCFStringEncodingUTF8)) return null;
+			if(!CoreFoundationNative.CFStringGetCString(cfString, buffer, (int)size, CoreFoundationNative.kCFStringEncodingUTF8)) return null;
 			return Marshal.PtrToStringUTF8(buffer);
 		} finally {
 			Marshal.FreeHGlobal(buffer);
@@ -47,6 +47,6 @@ internal sealed class CfString : IDisposable {
 	}
 
 	public static int GetTypeID() {
-		return (int)CoreFoundationNative2.CFStringGetTypeID();
+		return (int)CoreFoundationNative.CFStringGetTypeID();
 	}
 }

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 /// <summary>
 /// The caller owns each retain and must pair it with exactly one release.
 /// </summary>
-internal static class CoreFoundationNative
+internal static partial class CoreFoundationNative
 {
     [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation")]
     internal static extern void CFRelease(IntPtr cf);

@@ -29,7 +29,7 @@ internal static class CoreFoundationValues {
         }
         // Presence is checked first so the getter's own missing-key exception is never reached
         // from here.
-        if (CoreFoundationNative2.CFDictionaryContainsKey(dictionary, (nint)key)) {
+        if (CoreFoundationNative.CFDictionaryContainsKey(dictionary, (nint)key)) {
             // Dictionary.Add throws if name is already in values, so each name can be added only
             // once per table.
             values.Add(name, GetUInt32Value(dictionary, key, true));
@@ -51,7 +51,7 @@ internal static class CoreFoundationValues {
         if (values == null || string.IsNullOrEmpty(name) || dictionary == IntPtr.Zero || key == null || (nint)key == IntPtr.Zero) {
             throw new ArgumentNullException();
         }
-        if (CoreFoundationNative2.CFDictionaryContainsKey(dictionary, (nint)key)) {
+        if (CoreFoundationNative.CFDictionaryContainsKey(dictionary, (nint)key)) {
             values.Add(name, GetInt64Value(dictionary, key, true));
         } else if (addDefaultIfMissing) {
             values.Add(name, 0L);
@@ -69,7 +69,7 @@ internal static class CoreFoundationValues {
         if (values == null || string.IsNullOrEmpty(name) || dictionary == IntPtr.Zero || key == null || (nint)key == IntPtr.Zero) {
             throw new ArgumentNullException();
         }
-        if (CoreFoundationNative2.CFDictionaryContainsKey(dictionary, (nint)key)) {
+        if (CoreFoundationNative.CFDictionaryContainsKey(dictionary, (nint)key)) {
             values.Add(name, GetBoolValue(dictionary, key, true));
         } else if (addDefaultIfMissing) {
             values.Add(name, false);
@@ -87,7 +87,7 @@ internal static class CoreFoundationValues {
         if (values == null || string.IsNullOrEmpty(name) || dictionary == IntPtr.Zero || key == null || (nint)key == IntPtr.Zero) {
             throw new ArgumentNullException();
         }
-        if (CoreFoundationNative2.CFDictionaryContainsKey(dictionary, (nint)key)) {
+        if (CoreFoundationNative.CFDictionaryContainsKey(dictionary, (nint)key)) {
             values.Add(name, GetPointerValue(dictionary, key, true));
         } else if (addDefaultIfMissing) {
             values.Add(name, IntPtr.Zero);
@@ -105,7 +105,7 @@ internal static class CoreFoundationValues {
         if (values == null || string.IsNullOrEmpty(name) || dictionary == IntPtr.Zero || key == null || (nint)key == IntPtr.Zero) {
             throw new ArgumentNullException();
         }
-        if (CoreFoundationNative2.CFDictionaryContainsKey(dictionary, (nint)key)) {
+        if (CoreFoundationNative.CFDictionaryContainsKey(dictionary, (nint)key)) {
             values.Add(name, GetStringValue(dictionary, key, true));
         } else if (addDefaultIfMissing) {
             values.Add(name, string.Empty);
@@ -121,14 +121,14 @@ internal static class CoreFoundationValues {
         if (dictionary == IntPtr.Zero || key == null || (nint)key == IntPtr.Zero) {
             throw new ArgumentNullException();
         }
-        nint value = CoreFoundationNative2.
+        nint value = CoreFoundationNative.
             CFDictionaryGetValue(dictionary, (nint)key);
         if (value == IntPtr.Zero && throwIfMissing) {
             throw new Exception(
                 "Dictionary key \"" + key.Text + "\" not found!"
                 );
         }
-        return CoreFoundationNative2.NumberGetUInt32(value);
+        return CoreFoundationNative.NumberGetUInt32(value);
     }
 
     /// <summary>
@@ -144,7 +144,7 @@ internal static class CoreFoundationValues {
         if (dictionary == IntPtr.Zero || key == null || (nint)key == IntPtr.Zero) {
             throw new ArgumentNullException();
         }
-        nint value = CoreFoundationNative2.
+        nint value = CoreFoundationNative.
             CFDictionaryGetValue(dictionary, (nint)key);
         // With throwIfMissing false a zero handle passes on to CFNumberGetByteSize, so the result
         // for a missing key depends on that call.
@@ -153,13 +153,13 @@ internal static class CoreFoundationValues {
                 "Dictionary key \"" + key.Text + "\" not found!"
                 );
         }
-        long size = (long)CoreFoundationNative2.
+        long size = (long)CoreFoundationNative.
             CFNumberGetByteSize(value);
         if (size == 8L) {
-            return CoreFoundationNative2.NumberGetInt64(value);
+            return CoreFoundationNative.NumberGetInt64(value);
         }
         if (size == 4L) {
-            return CoreFoundationNative2.NumberGetInt32(value);
+            return CoreFoundationNative.NumberGetInt32(value);
         }
         // Any other width, such as 2 or 16 bytes, is rejected rather than truncated.
         throw new Exception(
@@ -176,7 +176,7 @@ internal static class CoreFoundationValues {
         if (dictionary == IntPtr.Zero || key == null || (nint)key == IntPtr.Zero) {
             throw new ArgumentNullException();
         }
-        nint value = CoreFoundationNative2.
+        nint value = CoreFoundationNative.
             CFDictionaryGetValue(dictionary, (nint)key);
         if (value == IntPtr.Zero && throwIfMissing) {
             throw new Exception(
@@ -197,7 +197,7 @@ internal static class CoreFoundationValues {
         if (dictionary == IntPtr.Zero || key == null || (nint)key == IntPtr.Zero) {
             throw new ArgumentNullException();
         }
-        nint value = CoreFoundationNative2.
+        nint value = CoreFoundationNative.
             CFDictionaryGetValue(dictionary, (nint)key);
         if (value == IntPtr.Zero && throwIfMissing) {
             throw new Exception(
@@ -219,7 +219,7 @@ internal static class CoreFoundationValues {
         if (dictionary == IntPtr.Zero || key == null || (nint)key == IntPtr.Zero) {
             throw new ArgumentNullException();
         }
-        nint value = CoreFoundationNative2.
+        nint value = CoreFoundationNative.
             CFDictionaryGetValue(dictionary, (nint)key);
         if (value == IntPtr.Zero && throwIfMissing) {
             throw new Exception(
@@ -238,10 +238,10 @@ internal static class CoreFoundationValues {
         )
     {
         // Comparing the type ID first keeps a non-number from being handed to the number reader.
-        if (number == IntPtr.Zero || (int)CoreFoundationNative2.CFGetTypeID(number) != (int)CoreFoundationNative2.CFNumberGetTypeID()) {
+        if (number == IntPtr.Zero || (int)CoreFoundationNative.CFGetTypeID(number) != (int)CoreFoundationNative.CFNumberGetTypeID()) {
             return 0u;
         }
-        return CoreFoundationNative2.NumberGetUInt32(number);
+        return CoreFoundationNative.NumberGetUInt32(number);
     }
 
     /// <summary>
@@ -251,17 +251,17 @@ internal static class CoreFoundationValues {
         nint number
         )
     {
-        if (number == IntPtr.Zero || (int)CoreFoundationNative2.CFGetTypeID(number) != (int)CoreFoundationNative2.CFNumberGetTypeID()) {
+        if (number == IntPtr.Zero || (int)CoreFoundationNative.CFGetTypeID(number) != (int)CoreFoundationNative.CFNumberGetTypeID()) {
             return 0L;
         }
-        return CoreFoundationNative2.NumberGetInt64(number);
+        return CoreFoundationNative.NumberGetInt64(number);
     }
 
     public static bool BooleanValue(
         nint boolean
         )
     {
-        if (boolean == IntPtr.Zero || (int)CoreFoundationNative2.CFGetTypeID(boolean) != (int)CoreFoundationNative2.CFBooleanGetTypeID()) {
+        if (boolean == IntPtr.Zero || (int)CoreFoundationNative.CFGetTypeID(boolean) != (int)CoreFoundationNative.CFBooleanGetTypeID()) {
             return false;
         }
         return CFBooleanGetValue(boolean);
@@ -275,7 +275,7 @@ internal static class CoreFoundationValues {
         nint text
         )
     {
-        if (text == IntPtr.Zero || (int)CoreFoundationNative2.
+        if (text == IntPtr.Zero || (int)CoreFoundationNative.
             CFGetTypeID(text) != CfString.GetTypeID()) {
             return string.Empty;
         }
@@ -294,9 +294,9 @@ internal static class CoreFoundationValues {
             return null;
         }
         nint[] handles =
-        new nint[(int)CoreFoundationNative2.CFArrayGetCount(array)];
+        new nint[(int)CoreFoundationNative.CFArrayGetCount(array)];
         for (int i = 0; i < handles.Length; i++) {
-            handles[i] = CoreFoundationNative2.
+            handles[i] = CoreFoundationNative.
                 CFArrayGetValueAtIndex(array, (CFIndex)i);
         }
         return handles;

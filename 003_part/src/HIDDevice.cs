@@ -65,7 +65,7 @@ internal sealed class HidDevice : IDisposable, IDeviceInfo {
 			_isIoObjectRetained = true;
 
 			// Create the device object
-			_deviceRef = IOHidNative.IOHIDDeviceCreate(CoreFoundationNative2.DefaultAllocator, deviceService);
+			_deviceRef = IOHidNative.IOHIDDeviceCreate(CoreFoundationNative.DefaultAllocator, deviceService);
 			if(_deviceRef == System.IntPtr.Zero) throw new Exception();
 			// Read device info
 			if(!_ReadDeviceInfo()) throw new Exception();
@@ -154,7 +154,7 @@ internal sealed class HidDevice : IDisposable, IDeviceInfo {
 
 			if(_deviceRef != System.IntPtr.Zero) {
 				// Free the device object reference
-				CoreFoundationNative2.CFRelease(_deviceRef);
+				CoreFoundationNative.CFRelease(_deviceRef);
 				_deviceRef = System.IntPtr.Zero;
 			}
 
@@ -168,7 +168,7 @@ internal sealed class HidDevice : IDisposable, IDeviceInfo {
 
 			if(_runLoop != System.IntPtr.Zero) {
 				// Free the retained run loop
-				CoreFoundationNative2.CFRelease(_runLoop);
+				CoreFoundationNative.CFRelease(_runLoop);
 				_runLoop = System.IntPtr.Zero;
 			}
 
@@ -385,13 +385,13 @@ internal sealed class HidDevice : IDisposable, IDeviceInfo {
 			nint elementArrayRef = IOHidNative.IOHIDDeviceCopyMatchingElements(_deviceRef, IntPtr.Zero, 0u);
 			// The copied array is owned by this code and released below. The element references
 			// are copied out first and used after the release.
-			if(elementArrayRef == System.IntPtr.Zero || (int)CoreFoundationNative2.CFGetTypeID(elementArrayRef) != CoreFoundationTypes.CFArrayGetTypeID()) throw new Exception("Error creating all device elements array!");
-			CFIndex count = CoreFoundationNative2.CFArrayGetCount(elementArrayRef);
+			if(elementArrayRef == System.IntPtr.Zero || (int)CoreFoundationNative.CFGetTypeID(elementArrayRef) != CoreFoundationTypes.CFArrayGetTypeID()) throw new Exception("Error creating all device elements array!");
+			CFIndex count = CoreFoundationNative.CFArrayGetCount(elementArrayRef);
 			nint[] elements = new nint[(int)count];
 			for(int i = 0; i < (int)count; i++) {
-				elements[i] = CoreFoundationNative2.CFArrayGetValueAtIndex(elementArrayRef, (CFIndex)i);
+				elements[i] = CoreFoundationNative.CFArrayGetValueAtIndex(elementArrayRef, (CFIndex)i);
 			}
-			CoreFoundationNative2.CFRelease(elementArrayRef);
+			CoreFoundationNative.CFRelease(elementArrayRef);
 			List<object> elementList = HidPropertyReader.ReadElementProperties(elements, true);
 			if(elementList == null) throw new Exception("No elements found in device.");
 			_allElements = HidElement.FromDictionaries(elementList);
@@ -462,7 +462,7 @@ internal sealed class HidDevice : IDisposable, IDeviceInfo {
 		try {
 			// Close is attempted only when the reference is still a live IOHIDDevice. Any error is
 			// ignored and the object is marked closed anyway.
-			if((int)IOHidNative.IOHIDDeviceGetTypeID() == (int)CoreFoundationNative2.CFGetTypeID(_deviceRef)) {
+			if((int)IOHidNative.IOHIDDeviceGetTypeID() == (int)CoreFoundationNative.CFGetTypeID(_deviceRef)) {
 				IOHidNative.IOHIDDeviceClose(_deviceRef, 0u);
 			}
 		} catch {

@@ -39,7 +39,7 @@ internal struct HidElementValue
 		{
 			try
 			{
-				CoreFoundationNative2.CFRelease(valueRef);
+				CoreFoundationNative.CFRelease(valueRef);
 			}
 			catch
 			{

@@ -187,7 +187,7 @@ internal sealed class HidInputReader : IDisposable
         IntPtr intPtr;
         try
         {
-            intPtr = CoreFoundationNative2.CFRunLoopGetCurrent();
+            intPtr = CoreFoundationNative.CFRunLoopGetCurrent();
         }
         catch
         {
@@ -197,7 +197,7 @@ internal sealed class HidInputReader : IDisposable
         {
             // Retained so the run loop reference stays valid until UnscheduleFromRunLoop releases
             // it.
-            _runLoop = CoreFoundationNative2.CFRetain(intPtr);
+            _runLoop = CoreFoundationNative.CFRetain(intPtr);
         }
         catch
         {
@@ -205,13 +205,13 @@ internal sealed class HidInputReader : IDisposable
         }
         try
         {
-            IOHidNative.IOHIDDeviceScheduleWithRunLoop(_deviceRef, _runLoop, CoreFoundationNative2.DefaultRunLoopMode);
+            IOHidNative.IOHIDDeviceScheduleWithRunLoop(_deviceRef, _runLoop, CoreFoundationNative.DefaultRunLoopMode);
         }
         catch
         {
             if (_runLoop != IntPtr.Zero)
             {
-                CoreFoundationNative2.CFRelease(_runLoop);
+                CoreFoundationNative.CFRelease(_runLoop);
             }
             return false;
         }
@@ -230,7 +230,7 @@ internal sealed class HidInputReader : IDisposable
         }
         try
         {
-            IOHidNative.IOHIDDeviceUnscheduleFromRunLoop(_deviceRef, _runLoop, CoreFoundationNative2.DefaultRunLoopMode);
+            IOHidNative.IOHIDDeviceUnscheduleFromRunLoop(_deviceRef, _runLoop, CoreFoundationNative.DefaultRunLoopMode);
         }
         catch
         {
@@ -238,7 +238,7 @@ internal sealed class HidInputReader : IDisposable
         }
         try
         {
-            CoreFoundationNative2.CFRelease(_runLoop);
+            CoreFoundationNative.CFRelease(_runLoop);
         }
         catch
         {

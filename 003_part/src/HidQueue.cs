@@ -33,7 +33,7 @@ internal sealed class HidQueue : IDisposable {
         try {
             if(hidDeviceRef == IntPtr.Zero) throw new ArgumentNullException("hidDeviceRef");
 
-            queueRef = IOHidNative.IOHIDQueueCreate(CoreFoundationNative2.DefaultAllocator, hidDeviceRef, (CFIndex)(int)size, 0u);
+            queueRef = IOHidNative.IOHIDQueueCreate(CoreFoundationNative.DefaultAllocator, hidDeviceRef, (CFIndex)(int)size, 0u);
             // Without this matching call the device delivers no input values to the queue, even
             // for elements that were added.
             if(queueRef != IntPtr.Zero) IOHidNative.IOHIDDeviceSetInputValueMatchingMultiple(hidDeviceRef, queueRef);
@@ -82,7 +82,7 @@ internal sealed class HidQueue : IDisposable {
     public void ScheduleOnCurrentRunLoop() {
         // use the current runloop
         try {
-            ScheduleOnRunLoop(CoreFoundationNative2.CFRunLoopGetCurrent());
+            ScheduleOnRunLoop(CoreFoundationNative.CFRunLoopGetCurrent());
         } catch {
         }
     }
@@ -95,7 +95,7 @@ internal sealed class HidQueue : IDisposable {
         try {
 
             // Retained so the run loop stays valid while scheduled. Unschedule releases it.
-            this.runLoop = CoreFoundationNative2.CFRetain(runLoop);
+            this.runLoop = CoreFoundationNative.CFRetain(runLoop);
 
         } catch {
             return;
@@ -109,13 +109,13 @@ internal sealed class HidQueue : IDisposable {
             IOHidNative.IOHIDQueueRegisterValueAvailableCallback(queueRef, Marshal.GetFunctionPointerForDelegate(callbackDelegate), new IntPtr((int)instanceId));
 
             // schedule
-            IOHidNative.IOHIDQueueScheduleWithRunLoop(queueRef, this.runLoop, CoreFoundationNative2.DefaultRunLoopMode); // kCFRunLoopDefaultMode
+            IOHidNative.IOHIDQueueScheduleWithRunLoop(queueRef, this.runLoop, CoreFoundationNative.DefaultRunLoopMode); // kCFRunLoopDefaultMode
 
             // start
             IOHidNative.IOHIDQueueStart(queueRef);
 
         } catch {
-            if(this.runLoop != IntPtr.Zero) CoreFoundationNative2.CFRelease(this.runLoop);
+            if(this.runLoop != IntPtr.Zero) CoreFoundationNative.CFRelease(this.runLoop);
             return;
         }
 
@@ -129,11 +129,11 @@ internal sealed class HidQueue : IDisposable {
 
         if(!isScheduled) return;
         try {
-            IOHidNative.IOHIDQueueUnscheduleFromRunLoop(queueRef, runLoop, CoreFoundationNative2.DefaultRunLoopMode);
+            IOHidNative.IOHIDQueueUnscheduleFromRunLoop(queueRef, runLoop, CoreFoundationNative.DefaultRunLoopMode);
             IOHidNative.IOHIDQueueStop(queueRef);
             // Stop and unschedule run before the run loop is released, because the queue still
             // refers to it until then.
-            CoreFoundationNative2.CFRelease(runLoop);
+            CoreFoundationNative.CFRelease(runLoop);
         } catch {
         }
 
@@ -195,7 +195,7 @@ internal sealed class HidQueue : IDisposable {
             Unschedule();
 
             // release native object
-            if(queueRef != IntPtr.Zero) CoreFoundationNative2.CFRelease(queueRef);
+            if(queueRef != IntPtr.Zero) CoreFoundationNative.CFRelease(queueRef);
             queueRef = IntPtr.Zero;
 
             ObjectInstanceTracker.Default.Unregister(instanceId);

@@ -572,19 +572,19 @@ internal static class IOHidNative {
         if(device == IntPtr.Zero) return false;
         // Passing a non-device ref to IOHIDDeviceGetProperty is not defined, so the type is
         // checked first.
-        if((int)IOHIDDeviceGetTypeID() != (int)CoreFoundationNative2.CFGetTypeID(device)) return false;
+        if((int)IOHIDDeviceGetTypeID() != (int)CoreFoundationNative.CFGetTypeID(device)) return false;
         IntPtr number = IOHIDDeviceGetProperty(device, key);
         // IOHIDDeviceGetProperty follows the Get rule, so the property is not released here.
         if(number == IntPtr.Zero) return false;
         // CFNumberGetValue needs a CFNumber. Other property types, such as strings, are rejected
         // here.
-        if((int)CoreFoundationNative2.CFNumberGetTypeID() != (int)CoreFoundationNative2.CFGetTypeID(number)) return false;
+        if((int)CoreFoundationNative.CFNumberGetTypeID() != (int)CoreFoundationNative.CFGetTypeID(number)) return false;
 
         // Scratch buffer for exactly one 32-bit integer, freed before returning.
         IntPtr pNum = Marshal.AllocHGlobal(4);
         // Type 3 is CoreFoundation's kCFNumberSInt32Type. The result is false when the stored
         // number does not fit losslessly, for example 5000000000 stored as a 64-bit value.
-        result = CoreFoundationNative2.CFNumberGetValue(number, 3, pNum);
+        result = CoreFoundationNative.CFNumberGetValue(number, 3, pNum);
         // The signed 32 bits are reinterpreted as unsigned, so -1 becomes 4294967295.
         value = (uint)Marshal.ReadInt32(pNum);
         Marshal.FreeHGlobal(pNum);
@@ -599,12 +599,12 @@ internal static class IOHidNative {
         var result = false;
         value = 0;
         if(device == IntPtr.Zero) return false;
-        if((int)IOHIDDeviceGetTypeID() != (int)CoreFoundationNative2.CFGetTypeID(device)) return false;
+        if((int)IOHIDDeviceGetTypeID() != (int)CoreFoundationNative.CFGetTypeID(device)) return false;
         IntPtr number = IOHIDDeviceGetProperty(device, key);
-        if(number != IntPtr.Zero && (int)CoreFoundationNative2.CFNumberGetTypeID() == (int)CoreFoundationNative2.CFGetTypeID(number)) {
+        if(number != IntPtr.Zero && (int)CoreFoundationNative.CFNumberGetTypeID() == (int)CoreFoundationNative.CFGetTypeID(number)) {
             IntPtr pNum = Marshal.AllocHGlobal(8);
             // Type 4 is CoreFoundation's kCFNumberSInt64Type, written into the 8-byte buffer.
-            result = CoreFoundationNative2.CFNumberGetValue(number, 4, pNum);
+            result = CoreFoundationNative.CFNumberGetValue(number, 4, pNum);
             value = Marshal.ReadInt64(pNum);
             Marshal.FreeHGlobal(pNum);
         }
@@ -622,14 +622,14 @@ internal static class IOHidNative {
         Marshal.Copy(BitConverter.GetBytes(value), 0, valPtr, 4);
         // CFNumberCreate copies the bytes, so the scratch buffer can be freed right after the
         // call.
-        number = CoreFoundationNative2.CFNumberCreate(CoreFoundationNative2.DefaultAllocator, 3, valPtr);
+        number = CoreFoundationNative.CFNumberCreate(CoreFoundationNative.DefaultAllocator, 3, valPtr);
         Marshal.FreeHGlobal(valPtr);
 
         // If creation fails, the property is left unchanged and nothing is reported to the caller.
         if(number != IntPtr.Zero) {
             IOHIDDeviceSetProperty(device, key, number);
             // Balances the Create above. The device keeps its own reference to the stored number.
-            CoreFoundationNative2.CFRelease(number);
+            CoreFoundationNative.CFRelease(number);
         }
     }
 
@@ -641,12 +641,12 @@ internal static class IOHidNative {
         IntPtr number;
         IntPtr valPtr = Marshal.AllocHGlobal(8);
         Marshal.Copy(BitConverter.GetBytes(value), 0, valPtr, 8);
-        number = CoreFoundationNative2.CFNumberCreate(CoreFoundationNative2.DefaultAllocator, 4, valPtr);
+        number = CoreFoundationNative.CFNumberCreate(CoreFoundationNative.DefaultAllocator, 4, valPtr);
         Marshal.FreeHGlobal(valPtr);
 
         if(number != IntPtr.Zero) {
             IOHIDDeviceSetProperty(device, key, number);
-            CoreFoundationNative2.CFRelease(number);
+            CoreFoundationNative.CFRelease(number);
         }
     }
 

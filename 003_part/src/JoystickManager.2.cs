@@ -16,11 +16,11 @@ internal sealed partial class JoystickManager {
     private static unsafe void SetMatchingNumber(System.IntPtr dictionary, CfString key, uint value) {
         int number = (int)value;
         // Type 9 is kCFNumberIntType; the dictionary keeps its own reference to the number.
-        System.IntPtr numberRef = CoreFoundationNative2.CFNumberCreate(CoreFoundationNative2.DefaultAllocator, 9, (System.IntPtr)(&number));
+        System.IntPtr numberRef = CoreFoundationNative.CFNumberCreate(CoreFoundationNative.DefaultAllocator, 9, (System.IntPtr)(&number));
         if (numberRef == System.IntPtr.Zero) {
             return;
         }
-        CoreFoundationNative2.CFDictionarySetValue(dictionary, (System.IntPtr)key, numberRef);
-        CoreFoundationNative2.CFRelease(numberRef);
+        CoreFoundationNative.CFDictionarySetValue(dictionary, (System.IntPtr)key, numberRef);
+        CoreFoundationNative.CFRelease(numberRef);
     }
 }

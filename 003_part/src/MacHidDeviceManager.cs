@@ -153,8 +153,8 @@ internal sealed class MacHidDeviceManager : IDisposable
         {
             return;
         }
-        this.hidManager = IOHidNative.IOHIDManagerCreate(CoreFoundationNative2.DefaultAllocator, 0u);
-        IntPtr matchingArray = CoreFoundationNative2.CFArrayCreateMutable(CoreFoundationNative2.DefaultAllocator, (CFIndex) 0, CoreFoundationNative2.ArrayCallBacks);
+        this.hidManager = IOHidNative.IOHIDManagerCreate(CoreFoundationNative.DefaultAllocator, 0u);
+        IntPtr matchingArray = CoreFoundationNative.CFArrayCreateMutable(CoreFoundationNative.DefaultAllocator, (CFIndex) 0, CoreFoundationNative.ArrayCallBacks);
         if (matchingArray != IntPtr.Zero)
         {
             // Each call matches one usage on usage page 1; the error messages name 4, 5 and 8 as
@@ -162,10 +162,10 @@ internal sealed class MacHidDeviceManager : IDisposable
             IntPtr dictionary = this.CreateMatchingDictionary(1u, 4u);
             if (dictionary != IntPtr.Zero)
             {
-                CoreFoundationNative2.CFArrayAppendValue(matchingArray, dictionary);
+                CoreFoundationNative.CFArrayAppendValue(matchingArray, dictionary);
                 // The array keeps its own reference to the dictionary, so the local reference is
                 // released right after appending.
-                CoreFoundationNative2.CFRelease(dictionary);
+                CoreFoundationNative.CFRelease(dictionary);
             }
             else
             {
@@ -175,8 +175,8 @@ internal sealed class MacHidDeviceManager : IDisposable
             dictionary = this.CreateMatchingDictionary(1u, 5u);
             if (dictionary != IntPtr.Zero)
             {
-                CoreFoundationNative2.CFArrayAppendValue(matchingArray, dictionary);
-                CoreFoundationNative2.CFRelease(dictionary);
+                CoreFoundationNative.CFArrayAppendValue(matchingArray, dictionary);
+                CoreFoundationNative.CFRelease(dictionary);
             }
             else
             {
@@ -186,8 +186,8 @@ internal sealed class MacHidDeviceManager : IDisposable
             dictionary = this.CreateMatchingDictionary(1u, 8u);
             if (dictionary != IntPtr.Zero)
             {
-                CoreFoundationNative2.CFArrayAppendValue(matchingArray, dictionary);
-                CoreFoundationNative2.CFRelease(dictionary);
+                CoreFoundationNative.CFArrayAppendValue(matchingArray, dictionary);
+                CoreFoundationNative.CFRelease(dictionary);
             }
             else
             {
@@ -206,7 +206,7 @@ internal sealed class MacHidDeviceManager : IDisposable
         IOHidNative.IOHIDManagerSetDeviceMatchingMultiple(this.hidManager, matchingArray);
         GC.KeepAlive(matchingArray);
         // The manager keeps what it needs from the array, so it is released once matching is set.
-        CoreFoundationNative2.CFRelease(matchingArray);
+        CoreFoundationNative.CFRelease(matchingArray);
 
         // The delegates are stored in fields so they stay reachable while native code holds their
         // function pointers; a collected delegate would leave the manager calling freed code.
@@ -218,8 +218,8 @@ internal sealed class MacHidDeviceManager : IDisposable
         IOHidNative.IOHIDManagerRegisterDeviceRemovalCallback(this.hidManager, Marshal.GetFunctionPointerForDelegate(this.deviceRemovedCallback), new IntPtr((int) this.instanceId));
         // The run loop is retained so it stays valid until Destroy unschedules from it and
         // releases it. Events arrive on the thread that constructed this object.
-        this.runLoop = CoreFoundationNative2.CFRetain(CoreFoundationNative2.CFRunLoopGetCurrent());
-        IOHidNative.IOHIDManagerScheduleWithRunLoop(this.hidManager, this.runLoop, CoreFoundationNative2.DefaultRunLoopMode);
+        this.runLoop = CoreFoundationNative.CFRetain(CoreFoundationNative.CFRunLoopGetCurrent());
+        IOHidNative.IOHIDManagerScheduleWithRunLoop(this.hidManager, this.runLoop, CoreFoundationNative.DefaultRunLoopMode);
         IOHidNative.IOHIDManagerOpen(this.hidManager, 0u);
         this.initialized = true;
     }
@@ -235,9 +235,9 @@ internal sealed class MacHidDeviceManager : IDisposable
         // that is being torn down.
         IOHidNative.IOHIDManagerRegisterDeviceMatchingCallback(this.hidManager, IntPtr.Zero, IntPtr.Zero);
         IOHidNative.IOHIDManagerRegisterDeviceRemovalCallback(this.hidManager, IntPtr.Zero, IntPtr.Zero);
-        IOHidNative.IOHIDManagerUnscheduleFromRunLoop(this.hidManager, this.runLoop, CoreFoundationNative2.DefaultRunLoopMode);
-        CoreFoundationNative2.CFRelease(this.runLoop);
-        CoreFoundationNative2.CFRelease(this.hidManager);
+        IOHidNative.IOHIDManagerUnscheduleFromRunLoop(this.hidManager, this.runLoop, CoreFoundationNative.DefaultRunLoopMode);
+        CoreFoundationNative.CFRelease(this.runLoop);
+        CoreFoundationNative.CFRelease(this.hidManager);
         this.hidManager = IntPtr.Zero;
         this.initialized = false;
     }
@@ -248,7 +248,7 @@ internal sealed class MacHidDeviceManager : IDisposable
     /// </summary>
     private IntPtr CreateMatchingDictionary(uint usagePage, uint usage)
     {
-        IntPtr dictionary = CoreFoundationNative2.CFDictionaryCreateMutable(CoreFoundationNative2.DefaultAllocator, (CFIndex) 0, CoreFoundationNative2.DictionaryKeyCallBacks, CoreFoundationNative2.DictionaryValueCallBacks);
+        IntPtr dictionary = CoreFoundationNative.CFDictionaryCreateMutable(CoreFoundationNative.DefaultAllocator, (CFIndex) 0, CoreFoundationNative.DictionaryKeyCallBacks, CoreFoundationNative.DictionaryValueCallBacks);
         // The values are pinned so their addresses stay fixed while CFNumberCreate reads from
         // them; the handles are freed on every path below.
         GCHandle usagePageHandle = GCHandle.Alloc(usagePage, GCHandleType.Pinned);
@@ -263,20 +263,20 @@ internal sealed class MacHidDeviceManager : IDisposable
         else if (usagePage > 0)
         {
             // Type 9 is passed for both numbers, read from the pinned 32-bit values.
-            IntPtr usagePageNumber = CoreFoundationNative2.CFNumberCreate(CoreFoundationNative2.DefaultAllocator, 9, usagePagePtr);
+            IntPtr usagePageNumber = CoreFoundationNative.CFNumberCreate(CoreFoundationNative.DefaultAllocator, 9, usagePagePtr);
             if (usagePageNumber != IntPtr.Zero)
             {
-                CoreFoundationNative2.CFDictionarySetValue(dictionary, (IntPtr) HidTypes.DeviceUsagePageKey, usagePageNumber);
+                CoreFoundationNative.CFDictionarySetValue(dictionary, (IntPtr) HidTypes.DeviceUsagePageKey, usagePageNumber);
                 // The dictionary holds its own reference to the number, so the local one is
                 // released at once.
-                CoreFoundationNative2.CFRelease(usagePageNumber);
+                CoreFoundationNative.CFRelease(usagePageNumber);
                 if (usage > 0)
                 {
-                    IntPtr usageNumber = CoreFoundationNative2.CFNumberCreate(CoreFoundationNative2.DefaultAllocator, 9, usagePtr);
+                    IntPtr usageNumber = CoreFoundationNative.CFNumberCreate(CoreFoundationNative.DefaultAllocator, 9, usagePtr);
                     if (usageNumber != IntPtr.Zero)
                     {
-                        CoreFoundationNative2.CFDictionarySetValue(dictionary, (IntPtr) HidTypes.DeviceUsageKey, usageNumber);
-                        CoreFoundationNative2.CFRelease(usageNumber);
+                        CoreFoundationNative.CFDictionarySetValue(dictionary, (IntPtr) HidTypes.DeviceUsageKey, usageNumber);
+                        CoreFoundationNative.CFRelease(usageNumber);
                     }
                     else
                     {

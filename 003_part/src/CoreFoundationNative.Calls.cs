@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 /// The CoreFoundation calls and constants the HID layer uses. The constants are data symbols of
 /// the framework, read from the same loaded library the calls go to.
 /// </summary>
-internal static class CoreFoundationNative2 {
+internal static partial class CoreFoundationNative {
 	private const string CFDLL = "/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation";
 
 	// CFNumberType values
@@ -17,7 +17,7 @@ internal static class CoreFoundationNative2 {
 	private static IntPtr _library;
 
 	private static IntPtr GetExport(string name) {
-		if(_library == IntPtr.Zero) _library = NativeLibrary.Load(CFDLL, typeof(CoreFoundationNative2).Assembly, null);
+		if(_library == IntPtr.Zero) _library = NativeLibrary.Load(CFDLL, typeof(CoreFoundationNative).Assembly, null);
 		return NativeLibrary.GetExport(_library, name);
 	}
 
@@ -35,9 +35,6 @@ internal static class CoreFoundationNative2 {
 	public static IntPtr ArrayCallBacks { get { return GetExport("kCFTypeArrayCallBacks"); } }
 	public static IntPtr DictionaryKeyCallBacks { get { return GetExport("kCFTypeDictionaryKeyCallBacks"); } }
 	public static IntPtr DictionaryValueCallBacks { get { return GetExport("kCFTypeDictionaryValueCallBacks"); } }
-
-	public static void CFRelease(IntPtr cf) { CoreFoundationNative.CFRelease(cf); }
-	public static IntPtr CFRetain(IntPtr cf) { return CoreFoundationNative.CFRetain(cf); }
 
 	[DllImport(CFDLL)]
 	public static extern CFIndex CFGetTypeID(IntPtr cf);
@@ -124,6 +121,6 @@ internal static class CoreFoundationNative2 {
 /// </summary>
 internal static class CoreFoundationTypes {
 	public static int CFArrayGetTypeID() {
-		return (int)CoreFoundationNative2.CFArrayGetTypeID();
+		return (int)CoreFoundationNative.CFArrayGetTypeID();
 	}
 }

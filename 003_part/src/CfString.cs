@@ -9,7 +9,7 @@ internal sealed class CfString : IDisposable {
 	private HandleName _handleName;
 
 	public CfString(string text) {
-		_handleName = new HandleName(CoreFoundationNative.CFStringCreateWithCString(CoreFoundationNative.DefaultAllocator, text, CoreFoundationNative.kCFStringEncodingUTF8), text);
+		_handleName = new HandleName(CoreFoundationNative.CFStringCreateWithCString(CoreFoundationNative.kCFAllocatorDefault, text, CoreFoundationNative.kCFStringEncodingUTF8), text);
 	}
 
 	~CfString() {

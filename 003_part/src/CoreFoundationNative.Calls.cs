@@ -24,17 +24,17 @@ internal static partial class CoreFoundationNative {
 	/// <summary>
 	/// Value of kCFAllocatorDefault.
 	/// </summary>
-	public static IntPtr DefaultAllocator { get { return Marshal.ReadIntPtr(GetExport("kCFAllocatorDefault")); } }
+	public static IntPtr kCFAllocatorDefault { get { return Marshal.ReadIntPtr(GetExport("kCFAllocatorDefault")); } }
 	/// <summary>
 	/// Value of kCFRunLoopDefaultMode.
 	/// </summary>
-	public static IntPtr DefaultRunLoopMode { get { return Marshal.ReadIntPtr(GetExport("kCFRunLoopDefaultMode")); } }
+	public static IntPtr kCFRunLoopDefaultMode { get { return Marshal.ReadIntPtr(GetExport("kCFRunLoopDefaultMode")); } }
 	/// <summary>
 	/// Address of kCFTypeArrayCallBacks; the callback structs are passed by address.
 	/// </summary>
-	public static IntPtr ArrayCallBacks { get { return GetExport("kCFTypeArrayCallBacks"); } }
-	public static IntPtr DictionaryKeyCallBacks { get { return GetExport("kCFTypeDictionaryKeyCallBacks"); } }
-	public static IntPtr DictionaryValueCallBacks { get { return GetExport("kCFTypeDictionaryValueCallBacks"); } }
+	public static IntPtr kCFTypeArrayCallBacks { get { return GetExport("kCFTypeArrayCallBacks"); } }
+	public static IntPtr kCFTypeDictionaryKeyCallBacks { get { return GetExport("kCFTypeDictionaryKeyCallBacks"); } }
+	public static IntPtr kCFTypeDictionaryValueCallBacks { get { return GetExport("kCFTypeDictionaryValueCallBacks"); } }
 
 	[DllImport(CFDLL)]
 	public static extern CFIndex CFGetTypeID(IntPtr cf);

@@ -65,7 +65,7 @@ internal sealed class HidDevice : IDisposable, IDeviceInfo {
 			_isIoObjectRetained = true;
 
 			// Create the device object
-			_deviceRef = IOHidNative.IOHIDDeviceCreate(CoreFoundationNative.DefaultAllocator, deviceService);
+			_deviceRef = IOHidNative.IOHIDDeviceCreate(CoreFoundationNative.kCFAllocatorDefault, deviceService);
 			if(_deviceRef == System.IntPtr.Zero) throw new Exception();
 			// Read device info
 			if(!_ReadDeviceInfo()) throw new Exception();

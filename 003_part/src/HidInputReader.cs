@@ -205,7 +205,7 @@ internal sealed class HidInputReader : IDisposable
         }
         try
         {
-            IOHidNative.IOHIDDeviceScheduleWithRunLoop(_deviceRef, _runLoop, CoreFoundationNative.DefaultRunLoopMode);
+            IOHidNative.IOHIDDeviceScheduleWithRunLoop(_deviceRef, _runLoop, CoreFoundationNative.kCFRunLoopDefaultMode);
         }
         catch
         {
@@ -230,7 +230,7 @@ internal sealed class HidInputReader : IDisposable
         }
         try
         {
-            IOHidNative.IOHIDDeviceUnscheduleFromRunLoop(_deviceRef, _runLoop, CoreFoundationNative.DefaultRunLoopMode);
+            IOHidNative.IOHIDDeviceUnscheduleFromRunLoop(_deviceRef, _runLoop, CoreFoundationNative.kCFRunLoopDefaultMode);
         }
         catch
         {

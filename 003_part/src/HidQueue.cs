@@ -33,7 +33,7 @@ internal sealed class HidQueue : IDisposable {
         try {
             if(hidDeviceRef == IntPtr.Zero) throw new ArgumentNullException("hidDeviceRef");
 
-            queueRef = IOHidNative.IOHIDQueueCreate(CoreFoundationNative.DefaultAllocator, hidDeviceRef, (CFIndex)(int)size, 0u);
+            queueRef = IOHidNative.IOHIDQueueCreate(CoreFoundationNative.kCFAllocatorDefault, hidDeviceRef, (CFIndex)(int)size, 0u);
             // Without this matching call the device delivers no input values to the queue, even
             // for elements that were added.
             if(queueRef != IntPtr.Zero) IOHidNative.IOHIDDeviceSetInputValueMatchingMultiple(hidDeviceRef, queueRef);
@@ -109,7 +109,7 @@ internal sealed class HidQueue : IDisposable {
             IOHidNative.IOHIDQueueRegisterValueAvailableCallback(queueRef, Marshal.GetFunctionPointerForDelegate(callbackDelegate), new IntPtr((int)instanceId));
 
             // schedule
-            IOHidNative.IOHIDQueueScheduleWithRunLoop(queueRef, this.runLoop, CoreFoundationNative.DefaultRunLoopMode); // kCFRunLoopDefaultMode
+            IOHidNative.IOHIDQueueScheduleWithRunLoop(queueRef, this.runLoop, CoreFoundationNative.kCFRunLoopDefaultMode);
 
             // start
             IOHidNative.IOHIDQueueStart(queueRef);
@@ -129,7 +129,7 @@ internal sealed class HidQueue : IDisposable {
 
         if(!isScheduled) return;
         try {
-            IOHidNative.IOHIDQueueUnscheduleFromRunLoop(queueRef, runLoop, CoreFoundationNative.DefaultRunLoopMode);
+            IOHidNative.IOHIDQueueUnscheduleFromRunLoop(queueRef, runLoop, CoreFoundationNative.kCFRunLoopDefaultMode);
             IOHidNative.IOHIDQueueStop(queueRef);
             // Stop and unschedule run before the run loop is released, because the queue still
             // refers to it until then.

@@ -622,7 +622,7 @@ internal static class IOHidNative {
         Marshal.Copy(BitConverter.GetBytes(value), 0, valPtr, 4);
         // CFNumberCreate copies the bytes, so the scratch buffer can be freed right after the
         // call.
-        number = CoreFoundationNative.CFNumberCreate(CoreFoundationNative.DefaultAllocator, 3, valPtr);
+        number = CoreFoundationNative.CFNumberCreate(CoreFoundationNative.kCFAllocatorDefault, 3, valPtr);
         Marshal.FreeHGlobal(valPtr);
 
         // If creation fails, the property is left unchanged and nothing is reported to the caller.
@@ -641,7 +641,7 @@ internal static class IOHidNative {
         IntPtr number;
         IntPtr valPtr = Marshal.AllocHGlobal(8);
         Marshal.Copy(BitConverter.GetBytes(value), 0, valPtr, 8);
-        number = CoreFoundationNative.CFNumberCreate(CoreFoundationNative.DefaultAllocator, 4, valPtr);
+        number = CoreFoundationNative.CFNumberCreate(CoreFoundationNative.kCFAllocatorDefault, 4, valPtr);
         Marshal.FreeHGlobal(valPtr);
 
         if(number != IntPtr.Zero) {

@@ -16,7 +16,7 @@ internal sealed partial class JoystickManager {
     private static unsafe void SetMatchingNumber(System.IntPtr dictionary, CfString key, uint value) {
         int number = (int)value;
         // Type 9 is kCFNumberIntType; the dictionary keeps its own reference to the number.
-        System.IntPtr numberRef = CoreFoundationNative.CFNumberCreate(CoreFoundationNative.DefaultAllocator, 9, (System.IntPtr)(&number));
+        System.IntPtr numberRef = CoreFoundationNative.CFNumberCreate(CoreFoundationNative.kCFAllocatorDefault, 9, (System.IntPtr)(&number));
         if (numberRef == System.IntPtr.Zero) {
             return;
         }

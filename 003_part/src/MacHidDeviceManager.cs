@@ -153,8 +153,8 @@ internal sealed class MacHidDeviceManager : IDisposable
         {
             return;
         }
-        this.hidManager = IOHidNative.IOHIDManagerCreate(CoreFoundationNative.DefaultAllocator, 0u);
-        IntPtr matchingArray = CoreFoundationNative.CFArrayCreateMutable(CoreFoundationNative.DefaultAllocator, (CFIndex) 0, CoreFoundationNative.ArrayCallBacks);
+        this.hidManager = IOHidNative.IOHIDManagerCreate(CoreFoundationNative.kCFAllocatorDefault, 0u);
+        IntPtr matchingArray = CoreFoundationNative.CFArrayCreateMutable(CoreFoundationNative.kCFAllocatorDefault, (CFIndex) 0, CoreFoundationNative.kCFTypeArrayCallBacks);
         if (matchingArray != IntPtr.Zero)
         {
             // Each call matches one usage on usage page 1; the error messages name 4, 5 and 8 as
@@ -219,7 +219,7 @@ internal sealed class MacHidDeviceManager : IDisposable
         // The run loop is retained so it stays valid until Destroy unschedules from it and
         // releases it. Events arrive on the thread that constructed this object.
         this.runLoop = CoreFoundationNative.CFRetain(CoreFoundationNative.CFRunLoopGetCurrent());
-        IOHidNative.IOHIDManagerScheduleWithRunLoop(this.hidManager, this.runLoop, CoreFoundationNative.DefaultRunLoopMode);
+        IOHidNative.IOHIDManagerScheduleWithRunLoop(this.hidManager, this.runLoop, CoreFoundationNative.kCFRunLoopDefaultMode);
         IOHidNative.IOHIDManagerOpen(this.hidManager, 0u);
         this.initialized = true;
     }
@@ -235,7 +235,7 @@ internal sealed class MacHidDeviceManager : IDisposable
         // that is being torn down.
         IOHidNative.IOHIDManagerRegisterDeviceMatchingCallback(this.hidManager, IntPtr.Zero, IntPtr.Zero);
         IOHidNative.IOHIDManagerRegisterDeviceRemovalCallback(this.hidManager, IntPtr.Zero, IntPtr.Zero);
-        IOHidNative.IOHIDManagerUnscheduleFromRunLoop(this.hidManager, this.runLoop, CoreFoundationNative.DefaultRunLoopMode);
+        IOHidNative.IOHIDManagerUnscheduleFromRunLoop(this.hidManager, this.runLoop, CoreFoundationNative.kCFRunLoopDefaultMode);
         CoreFoundationNative.CFRelease(this.runLoop);
         CoreFoundationNative.CFRelease(this.hidManager);
         this.hidManager = IntPtr.Zero;
@@ -248,7 +248,7 @@ internal sealed class MacHidDeviceManager : IDisposable
     /// </summary>
     private IntPtr CreateMatchingDictionary(uint usagePage, uint usage)
     {
-        IntPtr dictionary = CoreFoundationNative.CFDictionaryCreateMutable(CoreFoundationNative.DefaultAllocator, (CFIndex) 0, CoreFoundationNative.DictionaryKeyCallBacks, CoreFoundationNative.DictionaryValueCallBacks);
+        IntPtr dictionary = CoreFoundationNative.CFDictionaryCreateMutable(CoreFoundationNative.kCFAllocatorDefault, (CFIndex) 0, CoreFoundationNative.kCFTypeDictionaryKeyCallBacks, CoreFoundationNative.kCFTypeDictionaryValueCallBacks);
         // The values are pinned so their addresses stay fixed while CFNumberCreate reads from
         // them; the handles are freed on every path below.
         GCHandle usagePageHandle = GCHandle.Alloc(usagePage, GCHandleType.Pinned);
@@ -263,7 +263,7 @@ internal sealed class MacHidDeviceManager : IDisposable
         else if (usagePage > 0)
         {
             // Type 9 is passed for both numbers, read from the pinned 32-bit values.
-            IntPtr usagePageNumber = CoreFoundationNative.CFNumberCreate(CoreFoundationNative.DefaultAllocator, 9, usagePagePtr);
+            IntPtr usagePageNumber = CoreFoundationNative.CFNumberCreate(CoreFoundationNative.kCFAllocatorDefault, 9, usagePagePtr);
             if (usagePageNumber != IntPtr.Zero)
             {
                 CoreFoundationNative.CFDictionarySetValue(dictionary, (IntPtr) HidTypes.DeviceUsagePageKey, usagePageNumber);
@@ -272,7 +272,7 @@ internal sealed class MacHidDeviceManager : IDisposable
                 CoreFoundationNative.CFRelease(usagePageNumber);
                 if (usage > 0)
                 {
-                    IntPtr usageNumber = CoreFoundationNative.CFNumberCreate(CoreFoundationNative.DefaultAllocator, 9, usagePtr);
+                    IntPtr usageNumber = CoreFoundationNative.CFNumberCreate(CoreFoundationNative.kCFAllocatorDefault, 9, usagePtr);
                     if (usageNumber != IntPtr.Zero)
                     {
                         CoreFoundationNative.CFDictionarySetValue(dictionary, (IntPtr) HidTypes.DeviceUsageKey, usageNumber);

@@ -172,7 +172,7 @@ internal sealed class DefaultJoystickFactory : HidJoystick, System.IDisposable, 
                 } else if(IoKitNative.IOObjectConformsTo(HidDeviceHandle.DeviceService, "Xbox360ControllerClass") ||
                     IoKitNative.IOObjectConformsTo(HidDeviceHandle.DeviceService, "Wireless360Controller")) {
                     // Check if the device is an XBox 360 compatible controller with a valid motor count
-                    if(ffCapabilities.ElementCount == 0) {
+                    if(ffCapabilities.numFfAxes == 0) {
                         Rewired.Logger.LogWarning("Detected a force-feedback capable XBox-compatible gamepad with an invalid motor count. Vibration will be disabled. Make you have installed the latest version of 360Controller driver.");
                         error = true;
                     } else {

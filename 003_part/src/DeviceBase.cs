@@ -19,14 +19,14 @@ internal abstract class DeviceBase : IDisposable, IPollableDevice {
 	}
 
 	public int MotorCount {
-		get { return (int)capabilities.ElementCount; }
+		get { return (int)capabilities.numFfAxes; }
 	}		
 
 	public DeviceBase(IntPtr deviceRef, DeviceCapabilities capabilities) {
 		deviceHandle = deviceRef;
 		this.capabilities = capabilities;
 		// One slot per capability element, sized once at construction.
-		valueBuffer = new float[(int)capabilities.ElementCount];
+		valueBuffer = new float[(int)capabilities.numFfAxes];
 	}
 
 	public virtual void Update() {

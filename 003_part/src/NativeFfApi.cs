@@ -55,7 +55,7 @@ internal static class EffectKind {
 }
 
 /// <summary>
-/// FFCAPABILITIES. ElementCount is numFfAxes, the number of force-feedback axes (motors).
+/// FFCAPABILITIES. numFfAxes is the number of force-feedback axes (motors).
 /// </summary>
 [StructLayout(LayoutKind.Sequential)]
 internal unsafe struct DeviceCapabilities {
@@ -63,7 +63,7 @@ internal unsafe struct DeviceCapabilities {
 	public uint supportedEffects;
 	public uint emulatedEffects;
 	public uint subType;
-	public uint ElementCount;
+	public uint numFfAxes;
 	public fixed byte ffAxes[32];
 	public uint storageCapacity;
 	public uint playbackCapacity;

@@ -86,8 +86,8 @@ internal class NativeRumbleDevice : DeviceBase, IForceFeedback
         // The report's data pointer is aimed at the 2-byte header, so writing header bytes changes
         // what every later commit sends.
         HidOutputReport* tmpCommitData = (HidOutputReport*)(void*)(IntPtr)commitData.Pointer;
-        tmpCommitData->dataSize = (uint)Marshal.SizeOf(typeof(HidOutputReport));
-        tmpCommitData->data = (IntPtr)header; // point commit data to header buffer
+        tmpCommitData->dwSize = (uint)Marshal.SizeOf(typeof(HidOutputReport));
+        tmpCommitData->lpvInBuffer = (IntPtr)header; // point commit data to header buffer
         Reset_header();
 
         deviceThreadTimeout = ReInput.realTime + MIN_COMMIT_INTERVAL;
@@ -254,10 +254,10 @@ internal class NativeRumbleDevice : DeviceBase, IForceFeedback
 
         lock (bufferLock) {
             HidOutputReport* tmpCommitData = (HidOutputReport*)(void*)(IntPtr)commitData.Pointer;
-            // effectTypeId comes from the mapping below, while value carries the raw command
+            // dwCommand comes from the mapping below, while cbInBuffer carries the raw command
             // number, so Write sends 1 and 2 in these fields.
-            tmpCommitData->effectTypeId = ConvertEscapeDataId(command);
-            tmpCommitData->value = (uint)command;
+            tmpCommitData->dwCommand = ConvertEscapeDataId(command);
+            tmpCommitData->cbInBuffer = (uint)command;
 
             // Send the output report
             try {

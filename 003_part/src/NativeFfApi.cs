@@ -102,14 +102,14 @@ internal struct ForceData {
 }
 
 /// <summary>
-/// FFEFFESCAPE: dataSize is dwSize, effectTypeId dwCommand, data lpvInBuffer, value cbInBuffer.
+/// FFEFFESCAPE.
 /// </summary>
 [StructLayout(LayoutKind.Sequential)]
 internal struct HidOutputReport {
-	public uint dataSize;
-	public uint effectTypeId;
-	public IntPtr data;
-	public uint value;
-	public IntPtr outData;
-	public uint outDataSize;
+	public uint dwSize;
+	public uint dwCommand;
+	public IntPtr lpvInBuffer;
+	public uint cbInBuffer;
+	public IntPtr lpvOutBuffer;
+	public uint cbOutBuffer;
 }

@@ -47,6 +47,6 @@ internal sealed class CfString : IDisposable {
 	}
 
 	public static int GetTypeID() {
-		return (int)CoreFoundationNative.CFStringGetTypeID();
+		return CoreFoundationNative.CFStringGetTypeID();
 	}
 }

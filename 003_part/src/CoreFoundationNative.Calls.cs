@@ -121,6 +121,6 @@ internal static partial class CoreFoundationNative {
 /// </summary>
 internal static class CoreFoundationTypes {
 	public static int CFArrayGetTypeID() {
-		return (int)CoreFoundationNative.CFArrayGetTypeID();
+		return CoreFoundationNative.CFArrayGetTypeID();
 	}
 }

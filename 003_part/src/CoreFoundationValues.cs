@@ -153,7 +153,7 @@ internal static class CoreFoundationValues {
                 "Dictionary key \"" + key.Text + "\" not found!"
                 );
         }
-        long size = (long)CoreFoundationNative.
+        long size = CoreFoundationNative.
             CFNumberGetByteSize(value);
         if (size == 8L) {
             return CoreFoundationNative.NumberGetInt64(value);
@@ -297,7 +297,7 @@ internal static class CoreFoundationValues {
         new nint[(int)CoreFoundationNative.CFArrayGetCount(array)];
         for (int i = 0; i < handles.Length; i++) {
             handles[i] = CoreFoundationNative.
-                CFArrayGetValueAtIndex(array, (CFIndex)i);
+                CFArrayGetValueAtIndex(array, i);
         }
         return handles;
     }

@@ -389,7 +389,7 @@ internal sealed class HidDevice : IDisposable, IDeviceInfo {
 			CFIndex count = CoreFoundationNative.CFArrayGetCount(elementArrayRef);
 			nint[] elements = new nint[(int)count];
 			for(int i = 0; i < (int)count; i++) {
-				elements[i] = CoreFoundationNative.CFArrayGetValueAtIndex(elementArrayRef, (CFIndex)i);
+				elements[i] = CoreFoundationNative.CFArrayGetValueAtIndex(elementArrayRef, i);
 			}
 			CoreFoundationNative.CFRelease(elementArrayRef);
 			List<object> elementList = HidPropertyReader.ReadElementProperties(elements, true);
@@ -476,7 +476,7 @@ internal sealed class HidDevice : IDisposable, IDeviceInfo {
 		if(_mode != DeviceMode.RawReports) return false;
 		if(!_isOpen) return false;
 		try {
-			int result = IOHidNative.IOHIDDeviceSetReport(_deviceRef, HidTypes.ReportKind.Output, (CFIndex)report.reportId, report.buffer, (CFIndex)report.reportLength);
+			int result = IOHidNative.IOHIDDeviceSetReport(_deviceRef, HidTypes.ReportKind.Output, report.reportId, report.buffer, report.reportLength);
 			return result == 0;
 		} catch {
 			return false;

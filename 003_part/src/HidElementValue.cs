@@ -22,7 +22,7 @@ internal struct HidElementValue
 		{
 			try
 			{
-				cookie = (uint)IOHidNative.GetElementCookie(element);
+				cookie = IOHidNative.GetElementCookie(element);
 			}
 			catch
 			{

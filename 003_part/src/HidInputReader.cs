@@ -154,7 +154,7 @@ internal sealed class HidInputReader : IDisposable
         {
             // The buffer's length caps the report size the native side writes; the instance id is
             // passed as a pointer-sized context value.
-            IOHidNative.IOHIDDeviceRegisterInputReportCallback(_deviceRef, (IntPtr)_reportBuffer, (CFIndex)_reportBuffer.Length, _callback, new IntPtr((int)_instanceId));
+            IOHidNative.IOHIDDeviceRegisterInputReportCallback(_deviceRef, (IntPtr)_reportBuffer, _reportBuffer.Length, _callback, new IntPtr((int)_instanceId));
             return true;
         }
         catch
@@ -169,7 +169,7 @@ internal sealed class HidInputReader : IDisposable
         {
             // Registering a null callback with a zero-length buffer clears the earlier
             // registration.
-            IOHidNative.IOHIDDeviceRegisterInputReportCallback(_deviceRef, IntPtr.Zero, (CFIndex)0, null, IntPtr.Zero);
+            IOHidNative.IOHIDDeviceRegisterInputReportCallback(_deviceRef, IntPtr.Zero, 0, null, IntPtr.Zero);
             return true;
         }
         catch

@@ -33,7 +33,7 @@ internal sealed class HidQueue : IDisposable {
         try {
             if(hidDeviceRef == IntPtr.Zero) throw new ArgumentNullException("hidDeviceRef");
 
-            queueRef = IOHidNative.IOHIDQueueCreate(CoreFoundationNative.kCFAllocatorDefault, hidDeviceRef, (CFIndex)(int)size, 0u);
+            queueRef = IOHidNative.IOHIDQueueCreate(CoreFoundationNative.kCFAllocatorDefault, hidDeviceRef, (int)size, 0u);
             // Without this matching call the device delivers no input values to the queue, even
             // for elements that were added.
             if(queueRef != IntPtr.Zero) IOHidNative.IOHIDDeviceSetInputValueMatchingMultiple(hidDeviceRef, queueRef);

@@ -154,7 +154,7 @@ internal sealed class MacHidDeviceManager : IDisposable
             return;
         }
         this.hidManager = IOHidNative.IOHIDManagerCreate(CoreFoundationNative.kCFAllocatorDefault, 0u);
-        IntPtr matchingArray = CoreFoundationNative.CFArrayCreateMutable(CoreFoundationNative.kCFAllocatorDefault, (CFIndex) 0, CoreFoundationNative.kCFTypeArrayCallBacks);
+        IntPtr matchingArray = CoreFoundationNative.CFArrayCreateMutable(CoreFoundationNative.kCFAllocatorDefault, 0, CoreFoundationNative.kCFTypeArrayCallBacks);
         if (matchingArray != IntPtr.Zero)
         {
             // Each call matches one usage on usage page 1; the error messages name 4, 5 and 8 as
@@ -248,7 +248,7 @@ internal sealed class MacHidDeviceManager : IDisposable
     /// </summary>
     private IntPtr CreateMatchingDictionary(uint usagePage, uint usage)
     {
-        IntPtr dictionary = CoreFoundationNative.CFDictionaryCreateMutable(CoreFoundationNative.kCFAllocatorDefault, (CFIndex) 0, CoreFoundationNative.kCFTypeDictionaryKeyCallBacks, CoreFoundationNative.kCFTypeDictionaryValueCallBacks);
+        IntPtr dictionary = CoreFoundationNative.CFDictionaryCreateMutable(CoreFoundationNative.kCFAllocatorDefault, 0, CoreFoundationNative.kCFTypeDictionaryKeyCallBacks, CoreFoundationNative.kCFTypeDictionaryValueCallBacks);
         // The values are pinned so their addresses stay fixed while CFNumberCreate reads from
         // them; the handles are freed on every path below.
         GCHandle usagePageHandle = GCHandle.Alloc(usagePage, GCHandleType.Pinned);

@@ -584,7 +584,7 @@ internal static class IOHidNative {
         IntPtr pNum = Marshal.AllocHGlobal(4);
         // Type 3 is CoreFoundation's kCFNumberSInt32Type. The result is false when the stored
         // number does not fit losslessly, for example 5000000000 stored as a 64-bit value.
-        result = CoreFoundationNative.CFNumberGetValue(number, 3, pNum);
+        result = CoreFoundationNative.CFNumberGetValue(number, CoreFoundationNative.kCFNumberSInt32Type, pNum);
         // The signed 32 bits are reinterpreted as unsigned, so -1 becomes 4294967295.
         value = (uint)Marshal.ReadInt32(pNum);
         Marshal.FreeHGlobal(pNum);
@@ -604,7 +604,7 @@ internal static class IOHidNative {
         if(number != IntPtr.Zero && (int)CoreFoundationNative.CFNumberGetTypeID() == (int)CoreFoundationNative.CFGetTypeID(number)) {
             IntPtr pNum = Marshal.AllocHGlobal(8);
             // Type 4 is CoreFoundation's kCFNumberSInt64Type, written into the 8-byte buffer.
-            result = CoreFoundationNative.CFNumberGetValue(number, 4, pNum);
+            result = CoreFoundationNative.CFNumberGetValue(number, CoreFoundationNative.kCFNumberSInt64Type, pNum);
             value = Marshal.ReadInt64(pNum);
             Marshal.FreeHGlobal(pNum);
         }
@@ -622,7 +622,7 @@ internal static class IOHidNative {
         Marshal.Copy(BitConverter.GetBytes(value), 0, valPtr, 4);
         // CFNumberCreate copies the bytes, so the scratch buffer can be freed right after the
         // call.
-        number = CoreFoundationNative.CFNumberCreate(CoreFoundationNative.kCFAllocatorDefault, 3, valPtr);
+        number = CoreFoundationNative.CFNumberCreate(CoreFoundationNative.kCFAllocatorDefault, CoreFoundationNative.kCFNumberSInt32Type, valPtr);
         Marshal.FreeHGlobal(valPtr);
 
         // If creation fails, the property is left unchanged and nothing is reported to the caller.
@@ -641,7 +641,7 @@ internal static class IOHidNative {
         IntPtr number;
         IntPtr valPtr = Marshal.AllocHGlobal(8);
         Marshal.Copy(BitConverter.GetBytes(value), 0, valPtr, 8);
-        number = CoreFoundationNative.CFNumberCreate(CoreFoundationNative.kCFAllocatorDefault, 4, valPtr);
+        number = CoreFoundationNative.CFNumberCreate(CoreFoundationNative.kCFAllocatorDefault, CoreFoundationNative.kCFNumberSInt64Type, valPtr);
         Marshal.FreeHGlobal(valPtr);
 
         if(number != IntPtr.Zero) {

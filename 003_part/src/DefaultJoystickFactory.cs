@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-internal sealed class DefaultJoystickFactory : HidDevice2, System.IDisposable, IDeviceInfo, InputController {
+internal sealed class DefaultJoystickFactory : HidJoystick, System.IDisposable, IDeviceInfo, InputController {
     private List<HidElementSet> elementSets;
     private List<HidElement> buttons;
     private List<List<HidElement>> logicalDevices;
@@ -172,7 +172,7 @@ internal sealed class DefaultJoystickFactory : HidDevice2, System.IDisposable, I
                 } else if(IoKitNative.IOObjectConformsTo(HidDeviceHandle.DeviceService, "Xbox360ControllerClass") ||
                     IoKitNative.IOObjectConformsTo(HidDeviceHandle.DeviceService, "Wireless360Controller")) {
                     // Check if the device is an XBox 360 compatible controller with a valid motor count
-                    if(ffCapabilities.ElementCount == 0) {
+                    if(ffCapabilities.numFfAxes == 0) {
                         Rewired.Logger.LogWarning("Detected a force-feedback capable XBox-compatible gamepad with an invalid motor count. Vibration will be disabled. Make you have installed the latest version of 360Controller driver.");
                         error = true;
                     } else {
@@ -249,7 +249,7 @@ internal sealed class DefaultJoystickFactory : HidDevice2, System.IDisposable, I
         // Search axis types
         for(int i = 0; i < elementSets.Count; i++) {
             // Search main axis
-            HidElement e = elementSets[i].XAxis2;
+            HidElement e = elementSets[i].XAxis;
             if(e != null && e.Cookie == cookie) {
                 buttonIndex = i;
                 element = e;
@@ -267,7 +267,7 @@ internal sealed class DefaultJoystickFactory : HidDevice2, System.IDisposable, I
         // Search axis types
         for(int i = 0; i < elementSets.Count; i++) {
             // Search main axis
-            HidElement e = elementSets[i].YAxis2;
+            HidElement e = elementSets[i].YAxis;
             if(e != null && e.Cookie == cookie) {
                 axisIndex = i;
                 element = e;
@@ -370,7 +370,7 @@ internal sealed class DefaultJoystickFactory : HidDevice2, System.IDisposable, I
         }
     }
 
-    public override bool Matches(HidDevice2 d, bool forControllerCreation) {
+    public override bool Matches(HidJoystick d, bool forControllerCreation) {
         if(!base.Matches(d, forControllerCreation)) return false;
         DefaultJoystickFactory device = d as DefaultJoystickFactory;
         if(device == null) return false;
@@ -396,14 +396,14 @@ internal sealed class DefaultJoystickFactory : HidDevice2, System.IDisposable, I
             HidElementSet axis = elementSets[i];
 
             //main axis element update
-            if(axis.XAxis2 != null) {
-                HidElement element = axis.XAxis2;
+            if(axis.XAxis != null) {
+                HidElement element = axis.XAxis;
                 elementListener.ElementValueChanged_XAxis(this, i, ScaleValue(element, HidDeviceHandle.ReadElementValue(element), false));
             }
 
             // Second main axis element update
-            if(axis.YAxis2 != null) {
-                HidElement element = axis.YAxis2;
+            if(axis.YAxis != null) {
+                HidElement element = axis.YAxis;
                 elementListener.ElementValueChanged_YAxis(this, i, ScaleValue(element, HidDeviceHandle.ReadElementValue(element), false));
             }
 
@@ -460,7 +460,7 @@ internal sealed class DefaultJoystickFactory : HidDevice2, System.IDisposable, I
         }
     }
 
-    public override int VibrationMotorCount { get { if(forceFeedback == null) return 0; return forceFeedback.StateVersion; } }
+    public override int VibrationMotorCount { get { if(forceFeedback == null) return 0; return forceFeedback.MotorCount; } }
     /// <summary>
     /// Vibration is available only when the created device also implements IForceFeedback;
     /// SetVibration and StopVibration do nothing otherwise.

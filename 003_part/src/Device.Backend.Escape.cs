@@ -71,9 +71,9 @@ internal class NativeRumbleDevice : DeviceBase, IForceFeedback
         public byte LeftMotor;
         public byte RightMotor;
 
-        public MotorLevels(byte byte1, byte byte2) {
-            LeftMotor = byte1;
-            RightMotor = byte2;
+        public MotorLevels(byte left, byte right) {
+            LeftMotor = left;
+            RightMotor = right;
         }
     }
 
@@ -86,8 +86,8 @@ internal class NativeRumbleDevice : DeviceBase, IForceFeedback
         // The report's data pointer is aimed at the 2-byte header, so writing header bytes changes
         // what every later commit sends.
         HidOutputReport* tmpCommitData = (HidOutputReport*)(void*)(IntPtr)commitData.Pointer;
-        tmpCommitData->dataSize = (uint)Marshal.SizeOf(typeof(HidOutputReport));
-        tmpCommitData->data = (IntPtr)header; // point commit data to header buffer
+        tmpCommitData->dwSize = (uint)Marshal.SizeOf(typeof(HidOutputReport));
+        tmpCommitData->lpvInBuffer = (IntPtr)header; // point commit data to header buffer
         Reset_header();
 
         deviceThreadTimeout = ReInput.realTime + MIN_COMMIT_INTERVAL;
@@ -120,17 +120,17 @@ internal class NativeRumbleDevice : DeviceBase, IForceFeedback
     }
 
     public void SetMotorLevels(float leftStrength, float rightStrength) {
-        if(!HasDeviceHandle || StateVersion == 0) return;
+        if(!HasDeviceHandle || MotorCount == 0) return;
         valueBuffer[LARGE_MOTOR_INDEX] = MathTools.Clamp01(leftStrength);
         // The small motor is stored only when at least two motors are usable.
-        if(StateVersion > 1) valueBuffer[SMALL_MOTOR_INDEX] = MathTools.Clamp01(rightStrength);
+        if(MotorCount > 1) valueBuffer[SMALL_MOTOR_INDEX] = MathTools.Clamp01(rightStrength);
         isDirty = true;
     }
 
-    public void WriteByte(byte a) {
+    public void WriteByte(byte value) {
         if(!HasDeviceHandle) return;
         lock (bufferLock) {
-            header.Write(a, 0);
+            header.Write(value, 0);
             WriteCommitData(DeviceCommand.Write);
         }
     }
@@ -153,16 +153,16 @@ internal class NativeRumbleDevice : DeviceBase, IForceFeedback
     }
 
     public void SetVibration(int motor, float strength, bool stopOtherMotors) {
-        // StateVersion acts as the count of usable motors here. Indices at or above it are
+        // MotorCount is the count of usable motors. Indices at or above it are
         // ignored.
-        if(!HasDeviceHandle || motor < 0 || motor >= StateVersion) return;
+        if(!HasDeviceHandle || motor < 0 || motor >= MotorCount) return;
         if(stopOtherMotors) Array.Clear(valueBuffer, 0, valueBuffer.Length);
         valueBuffer[motor] = MathTools.Clamp01(strength);
         isDirty = true;
     }
     
     public void StopVibration() {
-        if(!HasDeviceHandle || StateVersion == 0) return;
+        if(!HasDeviceHandle || MotorCount == 0) return;
 
         // Clear all motor strengths.
         Array.Clear(valueBuffer, 0, valueBuffer.Length);
@@ -171,7 +171,7 @@ internal class NativeRumbleDevice : DeviceBase, IForceFeedback
     }
 
     public void FlushReports() {
-        if(!HasDeviceHandle || StateVersion == 0) return;
+        if(!HasDeviceHandle || MotorCount == 0) return;
 
         // Clear all motor strengths.
         Array.Clear(valueBuffer, 0, valueBuffer.Length);
@@ -183,14 +183,14 @@ internal class NativeRumbleDevice : DeviceBase, IForceFeedback
     }
 
     private void SendStartCommit(bool flushed = true) {
-        if(!HasDeviceHandle || StateVersion == 0) return;
+        if(!HasDeviceHandle || MotorCount == 0) return;
 
         if(flushed) {
             MotorLevels packet = new MotorLevels();
             // Strength 0 to 1 is scaled to a byte, and the cast truncates. For example, 0.5 gives
             // 127.5, which becomes 127.
-            if(StateVersion > 0) { packet.LeftMotor = (byte)MathTools.Clamp((int)(valueBuffer[0] * 255.0f), 0, 255); }// LARGE_MOTOR, 
-            if(StateVersion > 1) { packet.RightMotor = (byte)MathTools.Clamp((int)(valueBuffer[1] * 255.0f), 0, 255); }// SMALL_MOTOR
+            if(MotorCount > 0) { packet.LeftMotor = (byte)MathTools.Clamp((int)(valueBuffer[0] * 255.0f), 0, 255); }// LARGE_MOTOR, 
+            if(MotorCount > 1) { packet.RightMotor = (byte)MathTools.Clamp((int)(valueBuffer[1] * 255.0f), 0, 255); }// SMALL_MOTOR
             outputQueue.Enqueue(packet);
         } else {
             lock (bufferLock) {
@@ -219,7 +219,7 @@ internal class NativeRumbleDevice : DeviceBase, IForceFeedback
 
         // Check if any motor values are > 0. If any value is >0, it needs to be continuously updated so the device doesn't shutdown.
         if(!HasDeviceHandle) return;
-        if(StateVersion == 0) return;
+        if(MotorCount == 0) return;
 
         for(int i = 0; i < valueBuffer.Length; i++) {
             // Negative and near-zero strengths count as stopped, so they trigger no refresh.
@@ -249,15 +249,15 @@ internal class NativeRumbleDevice : DeviceBase, IForceFeedback
     }
 
     // Do not accept offloaded thread to update data concurrently with other thread
-    private unsafe void WriteCommitData(DeviceCommand a) {
+    private unsafe void WriteCommitData(DeviceCommand command) {
         if(!HasDeviceHandle) return;
 
         lock (bufferLock) {
             HidOutputReport* tmpCommitData = (HidOutputReport*)(void*)(IntPtr)commitData.Pointer;
-            // effectTypeId comes from the mapping below, while value carries the raw command
+            // dwCommand comes from the mapping below, while cbInBuffer carries the raw command
             // number, so Write sends 1 and 2 in these fields.
-            tmpCommitData->effectTypeId = ConvertEscapeDataId(a);
-            tmpCommitData->value = (uint)a;
+            tmpCommitData->dwCommand = ConvertEscapeDataId(command);
+            tmpCommitData->cbInBuffer = (uint)command;
 
             // Send the output report
             try {

@@ -154,7 +154,7 @@ internal sealed class HidInputReader : IDisposable
         {
             // The buffer's length caps the report size the native side writes; the instance id is
             // passed as a pointer-sized context value.
-            IOHidNative.IOHIDDeviceRegisterInputReportCallback(_deviceRef, (IntPtr)_reportBuffer, (CFIndex)_reportBuffer.Length, _callback, new IntPtr((int)_instanceId));
+            IOHidNative.IOHIDDeviceRegisterInputReportCallback(_deviceRef, (IntPtr)_reportBuffer, _reportBuffer.Length, _callback, new IntPtr((int)_instanceId));
             return true;
         }
         catch
@@ -169,7 +169,7 @@ internal sealed class HidInputReader : IDisposable
         {
             // Registering a null callback with a zero-length buffer clears the earlier
             // registration.
-            IOHidNative.IOHIDDeviceRegisterInputReportCallback(_deviceRef, IntPtr.Zero, (CFIndex)0, null, IntPtr.Zero);
+            IOHidNative.IOHIDDeviceRegisterInputReportCallback(_deviceRef, IntPtr.Zero, 0, null, IntPtr.Zero);
             return true;
         }
         catch
@@ -187,7 +187,7 @@ internal sealed class HidInputReader : IDisposable
         IntPtr intPtr;
         try
         {
-            intPtr = CoreFoundationNative2.CFRunLoopGetCurrent();
+            intPtr = CoreFoundationNative.CFRunLoopGetCurrent();
         }
         catch
         {
@@ -197,7 +197,7 @@ internal sealed class HidInputReader : IDisposable
         {
             // Retained so the run loop reference stays valid until UnscheduleFromRunLoop releases
             // it.
-            _runLoop = CoreFoundationNative2.CFRetain(intPtr);
+            _runLoop = CoreFoundationNative.CFRetain(intPtr);
         }
         catch
         {
@@ -205,13 +205,13 @@ internal sealed class HidInputReader : IDisposable
         }
         try
         {
-            IOHidNative.IOHIDDeviceScheduleWithRunLoop(_deviceRef, _runLoop, CoreFoundationNative2.DefaultRunLoopMode);
+            IOHidNative.IOHIDDeviceScheduleWithRunLoop(_deviceRef, _runLoop, CoreFoundationNative.kCFRunLoopDefaultMode);
         }
         catch
         {
             if (_runLoop != IntPtr.Zero)
             {
-                CoreFoundationNative2.CFRelease(_runLoop);
+                CoreFoundationNative.CFRelease(_runLoop);
             }
             return false;
         }
@@ -230,7 +230,7 @@ internal sealed class HidInputReader : IDisposable
         }
         try
         {
-            IOHidNative.IOHIDDeviceUnscheduleFromRunLoop(_deviceRef, _runLoop, CoreFoundationNative2.DefaultRunLoopMode);
+            IOHidNative.IOHIDDeviceUnscheduleFromRunLoop(_deviceRef, _runLoop, CoreFoundationNative.kCFRunLoopDefaultMode);
         }
         catch
         {
@@ -238,7 +238,7 @@ internal sealed class HidInputReader : IDisposable
         }
         try
         {
-            CoreFoundationNative2.CFRelease(_runLoop);
+            CoreFoundationNative.CFRelease(_runLoop);
         }
         catch
         {

@@ -50,7 +50,7 @@ partial class JoystickInputManager {
 		public readonly int HardwareIndex;
 		public Guid ControllerGuid;
 		public string ControllerName;
-		public readonly HidDevice2 NativeJoystick;
+		public readonly HidJoystick NativeJoystick;
 		public readonly int StickCount;
 		public int AxisCount;
 		public int ButtonCount;
@@ -59,7 +59,7 @@ partial class JoystickInputManager {
 		public readonly int HardwareHatCount;
 		public readonly float[] hardwareAxisValues;
 		public readonly int[] HatValues;
-		public readonly ButtonData2[] Buttons;
+		public readonly ButtonData[] Buttons;
 		public readonly StickData[] Sticks;
 		public readonly HardwareButtonData[] HardwareButtons;
 		public readonly float[] AxisValues;
@@ -152,7 +152,7 @@ partial class JoystickInputManager {
 		#region Construction/Deconstruction
 
 		public JoystickController(
-				HidDevice2 joystick,
+				HidJoystick joystick,
 				int hardwareIndex,
 				Func<BridgedControllerHWInfo, Rewired.HardwareJoystickMap_InputManager> getHardwareJoystickMap_InputManager,
 				Action wakeSystemDelegate
@@ -344,7 +344,7 @@ partial class JoystickInputManager {
 			this._hasReceivedInput = external._hasReceivedInput;
 		}
 
-		public void SetUpdateLoop2(UpdateLoopType currentUpdateLoop) {
+		public void SetUpdateLoop(UpdateLoopType currentUpdateLoop) {
 			if(!isConnected) return;
 
 			for(int i = 0; i < HardwareButtonCount; i++) {
@@ -918,10 +918,10 @@ partial class JoystickInputManager {
 		/// </summary>
 		/// <param name="buttonCount"></param>
 		/// <returns></returns>
-		private ButtonData2[] CreateButtonInfo(int buttonCount) {
-			var info = new ButtonData2[buttonCount];
+		private ButtonData[] CreateButtonInfo(int buttonCount) {
+			var info = new ButtonData[buttonCount];
 			for(int i = 0; i < buttonCount; i++) {
-				info[i] = new ButtonData2(NativeJoystick.IsButtonPressureSensitive(i));
+				info[i] = new ButtonData(NativeJoystick.IsButtonPressureSensitive(i));
 			}
 			return info;
 		}
@@ -1107,8 +1107,8 @@ partial class JoystickInputManager {
 			public readonly TimedAxisSnapshot[] HatData;
 
 			public StickData(HidElementSet stick) {
-				HasXAxis = stick.XAxis2 != null;
-				HasYAxis = stick.YAxis2 != null;
+				HasXAxis = stick.XAxis != null;
+				HasYAxis = stick.YAxis != null;
 				OtherAxisCount = stick.OtherAxisCount;
 				HatCount = stick.PovCount;
 
@@ -1158,7 +1158,7 @@ partial class JoystickInputManager {
 			}
 		}
 
-		public class ButtonData2 {
+		public class ButtonData {
 			public readonly bool IsPressureSensitive;
 			private int _rawValue;
 			public float PressureValue;
@@ -1181,7 +1181,7 @@ partial class JoystickInputManager {
 				get { return _loopSet.Current.effectiveValue[0]; }
 			}
 
-			public ButtonData2(bool isPressureSensitive) {
+			public ButtonData(bool isPressureSensitive) {
 				IsPressureSensitive = isPressureSensitive;
 				_loopSet = new ButtonLoopSet(ReInput.configVars.updateLoop, 1);
 			}
@@ -1211,7 +1211,7 @@ partial class JoystickInputManager {
 				else _loopSet.Current.SetValue(0, pressed);
 			}
 
-			public void CopyFrom(ButtonData2 source) {
+			public void CopyFrom(ButtonData source) {
 				if(source == null) return;
 				_rawValue = source._rawValue;
 				PressureValue = source.PressureValue;

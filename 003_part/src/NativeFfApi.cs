@@ -51,11 +51,11 @@ internal static class EffectKind {
 	/// <summary>
 	/// kFFEffectType_ConstantForce_ID: E559C460-C5CD-11D6-8A1C-00039353BD00.
 	/// </summary>
-	public static IntPtr ConstantForce { get { return CoreFoundationNative2.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 0xE5, 0x59, 0xC4, 0x60, 0xC5, 0xCD, 0x11, 0xD6, 0x8A, 0x1C, 0x00, 0x03, 0x93, 0x53, 0xBD, 0x00); } }
+	public static IntPtr ConstantForce { get { return CoreFoundationNative.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 0xE5, 0x59, 0xC4, 0x60, 0xC5, 0xCD, 0x11, 0xD6, 0x8A, 0x1C, 0x00, 0x03, 0x93, 0x53, 0xBD, 0x00); } }
 }
 
 /// <summary>
-/// FFCAPABILITIES. ElementCount is numFfAxes, the number of force-feedback axes (motors).
+/// FFCAPABILITIES. numFfAxes is the number of force-feedback axes (motors).
 /// </summary>
 [StructLayout(LayoutKind.Sequential)]
 internal unsafe struct DeviceCapabilities {
@@ -63,7 +63,7 @@ internal unsafe struct DeviceCapabilities {
 	public uint supportedEffects;
 	public uint emulatedEffects;
 	public uint subType;
-	public uint ElementCount;
+	public uint numFfAxes;
 	public fixed byte ffAxes[32];
 	public uint storageCapacity;
 	public uint playbackCapacity;
@@ -102,14 +102,14 @@ internal struct ForceData {
 }
 
 /// <summary>
-/// FFEFFESCAPE: dataSize is dwSize, effectTypeId dwCommand, data lpvInBuffer, value cbInBuffer.
+/// FFEFFESCAPE.
 /// </summary>
 [StructLayout(LayoutKind.Sequential)]
 internal struct HidOutputReport {
-	public uint dataSize;
-	public uint effectTypeId;
-	public IntPtr data;
-	public uint value;
-	public IntPtr outData;
-	public uint outDataSize;
+	public uint dwSize;
+	public uint dwCommand;
+	public IntPtr lpvInBuffer;
+	public uint cbInBuffer;
+	public IntPtr lpvOutBuffer;
+	public uint cbOutBuffer;
 }

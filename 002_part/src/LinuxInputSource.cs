@@ -9,13 +9,13 @@ using Rewired.Interfaces;
 /// DevicesChanged on as DeviceChangedEvent. Linux has no unified mouse or keyboard source, so only
 /// joysticks are handled.
 /// </summary>
-internal class TtAdybCaUbooZtJBIhGzNqREAmRl : IInputSource, IDisposable {
+internal class LinuxInputSource : IInputSource, IDisposable {
 	private InputManager_Linux _manager;
 	private bool _disposed;
 
 	public event Action DeviceChangedEvent;
 
-	public TtAdybCaUbooZtJBIhGzNqREAmRl (UpdateLoopType updateLoop, bool handleJoysticks, bool handleUnifiedMouse, bool handleUnifiedKeyboard, bool useCustomDrivers) {
+	public LinuxInputSource (UpdateLoopType updateLoop, bool handleJoysticks, bool handleUnifiedMouse, bool handleUnifiedKeyboard, bool useCustomDrivers) {
 		if (!handleJoysticks) return;
 		_manager = new InputManager_Linux();
 		_manager.DevicesChanged += OnDevicesChanged;

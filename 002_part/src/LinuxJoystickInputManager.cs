@@ -29,7 +29,7 @@ internal class LinuxJoystickInputManager : PlatformInputManager {
 			_primaryInputManager = this;
 			// If anything here throws, OnDestroy releases what was already created before the
 			// exception is rethrown.
-			_inputSource = new TtAdybCaUbooZtJBIhGzNqREAmRl(configVars.updateLoop, handleJoysticks, handleUnifiedMouse, handleUnifiedKeyboard, useCustomDrivers);
+			_inputSource = new LinuxInputSource(configVars.updateLoop, handleJoysticks, handleUnifiedMouse, handleUnifiedKeyboard, useCustomDrivers);
 			_updateDataDelegate = new Action<int, ControllerDataUpdater>(UpdateControllerData);
 			_inputSource.DeviceChangedEvent += new Action(OnDeviceChanged);
 		} catch (Exception e) {

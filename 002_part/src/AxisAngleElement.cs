@@ -5,8 +5,8 @@ internal class AxisAngleElement : KeyBindingBase
     /// </summary>
     public readonly int SecondaryKeyCode;
     private int yValue;
-    private AxisCalibration2 calibrationX;
-    private AxisCalibration2 calibrationY;
+    private AbsoluteAxisCalibration calibrationX;
+    private AbsoluteAxisCalibration calibrationY;
     private double ignoreUntilTime;
     private bool isIgnoringInitialValues;
     public int XValue
@@ -54,8 +54,8 @@ internal class AxisAngleElement : KeyBindingBase
     public AxisAngleElement(int keyCodeX, int keyCodeY, AbsoluteAxisInfo absInfoX, AbsoluteAxisInfo absInfoY) : base(keyCodeX)
     {
         SecondaryKeyCode = keyCodeY;
-        calibrationX = (AxisCalibration2)absInfoX;
-        calibrationY = (AxisCalibration2)absInfoY;
+        calibrationX = (AbsoluteAxisCalibration)absInfoX;
+        calibrationY = (AbsoluteAxisCalibration)absInfoY;
         double time = Rewired.ReInput.realTime;
         // These run before the ignore flag is set, so both axes start at 0.
         SetAxisValue(0, 0, time);

@@ -1,7 +1,7 @@
 /// <summary>
 /// Range data for an absolute axis. The empty form has HasRange false and all numbers 0.
 /// </summary>
-internal class AxisCalibration2
+internal class AbsoluteAxisCalibration
 {
     public readonly bool HasRange;
     public readonly int Min;
@@ -10,19 +10,19 @@ internal class AxisCalibration2
     public int Flat;
     public readonly int Resolution;
     public readonly int Zero;
-    public static AxisCalibration2 Create(int c, int d, int e, int f, int g)
+    public static AbsoluteAxisCalibration Create(int c, int d, int e, int f, int g)
     {
-        return new AxisCalibration2(c, d, e, f, g);
+        return new AbsoluteAxisCalibration(c, d, e, f, g);
     }
-    public static AxisCalibration2 CreateEmpty()
+    public static AbsoluteAxisCalibration CreateEmpty()
     {
-        return new AxisCalibration2();
+        return new AbsoluteAxisCalibration();
     }
-    private AxisCalibration2()
+    private AbsoluteAxisCalibration()
     {
         HasRange = default(bool);
     }
-    private AxisCalibration2(int min, int max, int fuzz, int flat, int resolution)
+    private AbsoluteAxisCalibration(int min, int max, int fuzz, int flat, int resolution)
     {
         HasRange = true;
         Min = min;
@@ -77,12 +77,12 @@ internal class AxisCalibration2
     /// <summary>
     /// A null source gives a null calibration, not an empty one.
     /// </summary>
-    public static implicit operator AxisCalibration2(AbsoluteAxisInfo source)
+    public static implicit operator AbsoluteAxisCalibration(AbsoluteAxisInfo source)
     {
         if (source == null)
         {
             return null;
         }
-        return AxisCalibration2.Create(source.Minimum, source.Maximum, source.Fuzz, source.Flat, source.Resolution);
+        return AbsoluteAxisCalibration.Create(source.Minimum, source.Maximum, source.Fuzz, source.Flat, source.Resolution);
     }
 }

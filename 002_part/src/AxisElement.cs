@@ -4,7 +4,7 @@ internal class AxisElement : KeyBindingBase
     /// Holds the original Min and Max even when the constructor fell back to a default range for
     /// Zero.
     /// </summary>
-    public readonly AxisCalibration2 Calibration;
+    public readonly AbsoluteAxisCalibration Calibration;
     private readonly AxisCalibration relativeCalibration;
     private bool isRelative;
     private double lastValueTime;
@@ -64,14 +64,14 @@ internal class AxisElement : KeyBindingBase
     /// </summary>
     private AxisElement(int keyCode, AxisCalibration relInfo = null) : base(keyCode)
     {
-        Calibration = AxisCalibration2.CreateEmpty();
+        Calibration = AbsoluteAxisCalibration.CreateEmpty();
         relativeCalibration = relInfo;
         SetRawValue(0, Rewired.ReInput.realTime);
     }
     private AxisElement(int keyCode, AbsoluteAxisInfo absInfo) : base(keyCode)
     {
         // Uses the implicit conversion, which copies min, max, fuzz, flat and resolution.
-        Calibration = (AxisCalibration2)absInfo;
+        Calibration = (AbsoluteAxisCalibration)absInfo;
         SetRawValue(absInfo.Value, Rewired.ReInput.realTime);
     }
     public void SetRawValue(int c, double d)

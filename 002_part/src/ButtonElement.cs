@@ -14,7 +14,7 @@ internal class ButtonElement : KeyBindingBase
         buttonLoopSet = new Rewired.ButtonLoopSet(Rewired.ReInput.configVars.updateLoop, 1);
         SetButtonValue(initialValue, Rewired.ReInput.realTime);
     }
-    public void SetUpdateLoop2(Rewired.UpdateLoopType c)
+    public void SetUpdateLoop(Rewired.UpdateLoopType c)
     {
         buttonLoopSet.SetUpdateLoop(c);
     }

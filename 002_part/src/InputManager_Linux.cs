@@ -475,15 +475,15 @@ internal class InputManager_Linux : IDisposable {
 	#region IDisposable Support
 
 	public void Dispose() {
-		Dispose2(true);
+		Dispose(true);
 		GC.SuppressFinalize(this);
 	}
 
 	~InputManager_Linux() {
-		Dispose2(false);
+		Dispose(false);
 	}
 
-	protected virtual void Dispose2(bool disposing) {
+	protected virtual void Dispose(bool disposing) {
 		// Guards against a second Dispose, or the finalizer running after Dispose, releasing udev
 		// twice.
 		if(this.disposed) return;

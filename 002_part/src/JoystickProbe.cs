@@ -120,7 +120,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         // The loop is set on every button before ProcessInputEvents runs.
         for (int i = 0; i < joystickButtonCount; i++)
         {
-            joysticButtons[i].SetUpdateLoop2(updateLoop);
+            joysticButtons[i].SetUpdateLoop(updateLoop);
         }
         ProcessInputEvents();
         // Vibration is sent at most once per Update, after input events. The flag is cleared even

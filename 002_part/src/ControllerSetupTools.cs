@@ -3,26 +3,26 @@ using Rewired;
 
 internal class InputDeviceKey
 {
-	public string Label;
+	public string InputSysPath;
 	public readonly InputDeviceKey.DeviceInfo Details;
 	public readonly ControllerState Bindings;
-	public string DeviceName;
-	public string InstanceId;
-	public string ProductTag;
+	public string SysPath;
+	public string SysName;
+	public string SysNum;
 	public string Signature;
-	public string HardwareId;
-	public string ManufacturerName;
+	public string DevNode;
+	public string DevType;
 	public string ProductName;
-	public bool IsConnected;
-	public bool IsCustom;
-	public string Description;
-	public string KeyLayout;
-	public string LayoutName;
+	public bool IsInitialized;
+	public bool IsBluetooth;
+	public string BusType;
+	public string BluetoothAddress;
+	public string Version;
 	public int VendorId;
 	public int ProductId;
 	public string Manufacturer;
+	public string UsbProduct;
 	public string SerialNumber;
-	public string FriendlyName;
 	public PidVid DeviceIdentifier;
 	public Guid HashGuid;
 
@@ -36,12 +36,12 @@ internal class InputDeviceKey
 	public void BuildIdentifiers()
 	{
 		// Casting to ushort keeps only the low 16 bits, so an id above 65535 or a negative id
-		// wraps instead of failing. Call this after the ids and HardwareId are set, since it only
+		// wraps instead of failing. Call this after the ids and DevNode are set, since it only
 		// snapshots the current values.
 		DeviceIdentifier = new PidVid((ushort)ProductId, (ushort)VendorId);
-		// The key is hashed from HardwareId alone, so two devices sharing a hardware id get the
+		// The key is hashed from DevNode alone, so two devices sharing a device node get the
 		// same HashGuid.
-		HashGuid = Rewired.Utils.MiscTools.CreateGuidHashSHA1(HardwareId);
+		HashGuid = Rewired.Utils.MiscTools.CreateGuidHashSHA1(DevNode);
 	}
 
 	// Compares whether or not two devices match
@@ -53,11 +53,11 @@ internal class InputDeviceKey
 			return false;
 		if (this.ProductId != c.ProductId)
 			return false;
-		if (this.SerialNumber != c.SerialNumber)
+		if (this.UsbProduct != c.UsbProduct)
 			return false;
-		if (this.IsCustom != c.IsCustom)
+		if (this.IsBluetooth != c.IsBluetooth)
 			return false;
-		if (this.HardwareId != c.HardwareId)
+		if (this.DevNode != c.DevNode)
 			return false;
 
 		return true;
@@ -65,15 +65,15 @@ internal class InputDeviceKey
 
 	public class DeviceInfo
 	{
-		public string Vendor;
-		public string Model;
-		public string Revision;
-		public string Serial;
-		public string Firmware;
-		public string Platform;
-		public string Locale;
-		public string Region;
-		public string Edition;
+		public string CapsAbs;
+		public string CapsEv;
+		public string CapsFf;
+		public string CapsKey;
+		public string CapsLed;
+		public string CapsMsc;
+		public string CapsRel;
+		public string CapsSnd;
+		public string CapsSw;
 	}
 }
 

@@ -39,13 +39,13 @@ internal abstract class DeviceMatcher : IDisposable, InputDevice {
 
 	public InputDeviceKey Info { get { return deviceInfo; } }
 	public string Name { get { return deviceInfo.ProductName; } }
-	public string VendorName { get { return deviceInfo.SerialNumber; } }
+	public string VendorName { get { return deviceInfo.UsbProduct; } }
 	public string Path { get { return deviceInfo.Manufacturer; } }
 	public int VendorId { get { return deviceInfo.VendorId; } }
 	public int ProductId { get { return deviceInfo.ProductId; } }
 	public Rewired.PidVid Identifier { get { return deviceInfo.DeviceIdentifier; } }
 	public Guid InstanceGuid { get { return deviceInfo.HashGuid; } }
-	public bool IsEnabled { get { return deviceInfo.IsCustom; } }
+	public bool IsEnabled { get { return deviceInfo.IsBluetooth; } }
 	public Rewired.HID.Drivers.HIDDeviceDriver HidDriver { get { return null; } }
 	public Rewired.Controller.Extension ExtensionInfo { get { return null; } }
 	public bool SupportsVibration { get { return deviceInfo.Bindings.Flag15; } }
@@ -85,7 +85,7 @@ internal abstract class DeviceMatcher : IDisposable, InputDevice {
 		}
 		// Open is only reached with no handle held: the same state returns early and a different
 		// state closes the old handle first, keeping it if the close fails.
-		handle = NativeInterop.Open(deviceInfo.HardwareId, ToOpenFlags(state), 0);
+		handle = NativeInterop.Open(deviceInfo.DevNode, ToOpenFlags(state), 0);
 		if (handle < 0) {
 			return false;
 		}

@@ -164,10 +164,10 @@ internal class InputManager_Linux : IDisposable {
 						InputDeviceKey deviceInfo = new InputDeviceKey();
 
 						IntPtr busDevice = LibudevLoader.FindListEntry(thisDevicePtr, "bluetooth", "link");
-						// A bluetooth parent node marks the device as custom, and that node is
+						// A bluetooth parent node marks the device as bluetooth, and that node is
 						// reused below for the address.
-						deviceInfo.IsCustom = busDevice != IntPtr.Zero;
-						deviceInfo.Label = (string)LibudevLoader.GetEntryLink(inputPtr);
+						deviceInfo.IsBluetooth = busDevice != IntPtr.Zero;
+						deviceInfo.InputSysPath = (string)LibudevLoader.GetEntryLink(inputPtr);
 
 
 						// Things get a little complicated here.
@@ -190,49 +190,49 @@ internal class InputManager_Linux : IDisposable {
 
 							// These will only be in the input node. If we need more specific IDs we will need to check
 							// other nodes for them.
-							deviceInfo.Description = (string)LibudevLoader.FindEntryData(inputPtr, "id/bustype");
-							deviceInfo.LayoutName = (string)LibudevLoader.FindEntryData(inputPtr, "id/version");
+							deviceInfo.BusType = (string)LibudevLoader.FindEntryData(inputPtr, "id/bustype");
+							deviceInfo.Version = (string)LibudevLoader.FindEntryData(inputPtr, "id/version");
 
 							// Attributes for making device IDs...
 							// Bluetooth devices have their links/address attributes in the "bluetooth" type node
-							if(deviceInfo.IsCustom) {
-								deviceInfo.KeyLayout = (string)LibudevLoader.FindEntryData(busDevice, "address");
-								// Bluetooth has no USB node to read a serial from, so the product
+							if(deviceInfo.IsBluetooth) {
+								deviceInfo.BluetoothAddress = (string)LibudevLoader.FindEntryData(busDevice, "address");
+								// Bluetooth has no USB node to read a product from, so the product
 								// name stands in for it.
-								deviceInfo.SerialNumber = deviceInfo.ProductName;
+								deviceInfo.UsbProduct = deviceInfo.ProductName;
 							// USB devices have those attributes in the "usb" type node
 							} else {
 								IntPtr deviceUSB = LibudevLoader.FindListEntry(thisDevicePtr, "usb", "usb_device");
 								if(deviceUSB != IntPtr.Zero) {
 									deviceInfo.Manufacturer = StringTools.SanitizeDeviceString((string)LibudevLoader.FindEntryData(deviceUSB, "manufacturer"));
-									deviceInfo.SerialNumber = StringTools.SanitizeDeviceString((string)LibudevLoader.FindEntryData(deviceUSB, "product"));
-									deviceInfo.FriendlyName = StringTools.SanitizeDeviceString((string)LibudevLoader.FindEntryData(deviceUSB, "serial"));
+									deviceInfo.UsbProduct = StringTools.SanitizeDeviceString((string)LibudevLoader.FindEntryData(deviceUSB, "product"));
+									deviceInfo.SerialNumber = StringTools.SanitizeDeviceString((string)LibudevLoader.FindEntryData(deviceUSB, "serial"));
 								} else {
 									// Neither a bluetooth nor a USB parent was found, so the same
 									// product-name fallback is used.
-									deviceInfo.SerialNumber = deviceInfo.ProductName;
+									deviceInfo.UsbProduct = deviceInfo.ProductName;
 								}
 							}
 
 							// Attributes for tracking capabilities
-							deviceInfo.Details.Vendor = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/abs");
-							deviceInfo.Details.Model = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/ev");
-							deviceInfo.Details.Revision = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/ff");
-							deviceInfo.Details.Serial = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/key");
-							deviceInfo.Details.Firmware = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/led");
-							deviceInfo.Details.Platform = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/msc");
-							deviceInfo.Details.Locale = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/rel");
-							deviceInfo.Details.Region = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/snd");
-							deviceInfo.Details.Edition = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/sw");
+							deviceInfo.Details.CapsAbs = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/abs");
+							deviceInfo.Details.CapsEv = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/ev");
+							deviceInfo.Details.CapsFf = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/ff");
+							deviceInfo.Details.CapsKey = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/key");
+							deviceInfo.Details.CapsLed = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/led");
+							deviceInfo.Details.CapsMsc = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/msc");
+							deviceInfo.Details.CapsRel = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/rel");
+							deviceInfo.Details.CapsSnd = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/snd");
+							deviceInfo.Details.CapsSw = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/sw");
 
 							// Extra info
-							deviceInfo.DeviceName = (string)LibudevLoader.GetEntryLink(thisDevicePtr);
-							deviceInfo.InstanceId = (string)LibudevLoader.GetParentEntry(thisDevicePtr);
-							deviceInfo.ProductTag = (string)LibudevLoader.GetChildEntry(thisDevicePtr);
+							deviceInfo.SysPath = (string)LibudevLoader.GetEntryLink(thisDevicePtr);
+							deviceInfo.SysName = (string)LibudevLoader.GetParentEntry(thisDevicePtr);
+							deviceInfo.SysNum = (string)LibudevLoader.GetChildEntry(thisDevicePtr);
 							deviceInfo.Signature = (string)LibudevLoader.GetSiblingEntry(thisDevicePtr);
-							deviceInfo.HardwareId = (string)LibudevLoader.GetSiblingEntry(thisDevicePtr);
-							deviceInfo.ManufacturerName = (string)LibudevLoader.GetEntryValue(thisDevicePtr);
-							deviceInfo.IsConnected = LibudevLoader.GetEntryFlags(thisDevicePtr) == 1;
+							deviceInfo.DevNode = (string)LibudevLoader.GetSiblingEntry(thisDevicePtr);
+							deviceInfo.DevType = (string)LibudevLoader.GetEntryValue(thisDevicePtr);
+							deviceInfo.IsInitialized = LibudevLoader.GetEntryFlags(thisDevicePtr) == 1;
 							deviceInfo.BuildIdentifiers();
 						}
 					}

@@ -15,7 +15,7 @@ internal partial class JoystickProbe
     {
         get
         {
-            try { return Convert.ToInt32(Info.LayoutName, 16); }
+            try { return Convert.ToInt32(Info.Version, 16); }
             catch { return 0; }
         }
     }

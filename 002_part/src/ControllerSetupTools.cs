@@ -5,7 +5,7 @@ internal class InputDeviceKey
 {
 	public string InputSysPath;
 	public readonly InputDeviceKey.DeviceInfo Details;
-	public readonly ControllerState Bindings;
+	public readonly ControllerState ForceFeedback;
 	public string SysPath;
 	public string SysName;
 	public string SysNum;
@@ -28,9 +28,9 @@ internal class InputDeviceKey
 
 	public InputDeviceKey()
 	{
-		// Details and Bindings are readonly, so they are created once here and never replaced.
+		// Details and ForceFeedback are readonly, so they are created once here and never replaced.
 		Details = new InputDeviceKey.DeviceInfo();
-		Bindings = new ControllerState();
+		ForceFeedback = new ControllerState();
 	}
 
 	public void BuildIdentifiers()

@@ -9,7 +9,7 @@ internal abstract class DeviceMatcher : IDisposable, InputDevice {
 	private readonly InputDeviceKey deviceInfo;
 
 	private AccessState accessState = AccessState.Released;
-	protected bool isReady;
+	protected bool vibrationPending;
 	private bool disposed;
 
 	public abstract JoystickSourceType Mapping { get; }
@@ -39,18 +39,18 @@ internal abstract class DeviceMatcher : IDisposable, InputDevice {
 
 	public InputDeviceKey Info { get { return deviceInfo; } }
 	public string Name { get { return deviceInfo.ProductName; } }
-	public string VendorName { get { return deviceInfo.UsbProduct; } }
-	public string Path { get { return deviceInfo.Manufacturer; } }
+	public string UsbProduct { get { return deviceInfo.UsbProduct; } }
+	public string Manufacturer { get { return deviceInfo.Manufacturer; } }
 	public int VendorId { get { return deviceInfo.VendorId; } }
 	public int ProductId { get { return deviceInfo.ProductId; } }
 	public Rewired.PidVid Identifier { get { return deviceInfo.DeviceIdentifier; } }
 	public Guid InstanceGuid { get { return deviceInfo.HashGuid; } }
-	public bool IsEnabled { get { return deviceInfo.IsBluetooth; } }
+	public bool IsBluetooth { get { return deviceInfo.IsBluetooth; } }
 	public Rewired.HID.Drivers.HIDDeviceDriver HidDriver { get { return null; } }
 	public Rewired.Controller.Extension ExtensionInfo { get { return null; } }
-	public bool SupportsVibration { get { return deviceInfo.Bindings.Flag15; } }
+	public bool SupportsVibration { get { return deviceInfo.ForceFeedback.FfRumble; } }
 	/// <summary>
-	/// Follows Flag15 from the capability read: 2 motors when it is set, otherwise 0.
+	/// Follows FfRumble from the capability read: 2 motors when it is set, otherwise 0.
 	/// </summary>
 	public int MotorCount { get { return SupportsVibration ? 2 : 0; } }
 
@@ -111,7 +111,7 @@ internal abstract class DeviceMatcher : IDisposable, InputDevice {
 		if (!TryAcquire(AccessState.Released)) {
 			return;
 		}
-		if (ReadCapabilities(deviceInfo.Bindings)) {
+		if (ReadCapabilities(deviceInfo.ForceFeedback)) {
 			// Switching to Exclusive closes the Released handle before reopening, so a failed
 			// exclusive open leaves no handle and the device is reopened in Released.
 			if (!TryAcquire(AccessState.Exclusive)) {
@@ -137,25 +137,25 @@ internal abstract class DeviceMatcher : IDisposable, InputDevice {
 		}
 		// The flags are only written after the bit query succeeds; on failure the bindings keep
 		// their earlier values.
-		controllerState.Flag1 = HidNativeMath.TestBit(90, nativeBuffer);
-		controllerState.Flag2 = HidNativeMath.TestBit(82, nativeBuffer);
-		controllerState.Flag3 = HidNativeMath.TestBit(88, nativeBuffer);
-		controllerState.Flag4 = HidNativeMath.TestBit(89, nativeBuffer);
-		controllerState.Flag5 = HidNativeMath.TestBit(91, nativeBuffer);
-		controllerState.Flag6 = HidNativeMath.TestBit(92, nativeBuffer);
-		controllerState.Flag7 = HidNativeMath.TestBit(87, nativeBuffer);
-		controllerState.Flag8 = HidNativeMath.TestBit(83, nativeBuffer);
-		controllerState.Flag9 = HidNativeMath.TestBit(84, nativeBuffer);
-		controllerState.Flag10 = HidNativeMath.TestBit(85, nativeBuffer);
-		controllerState.Flag11 = HidNativeMath.TestBit(86, nativeBuffer);
-		controllerState.Flag12 = HidNativeMath.TestBit(93, nativeBuffer);
-		controllerState.Flag13 = HidNativeMath.TestBit(96, nativeBuffer);
+		controllerState.FfSine = HidNativeMath.TestBit(90, nativeBuffer);
+		controllerState.FfConstant = HidNativeMath.TestBit(82, nativeBuffer);
+		controllerState.FfSquare = HidNativeMath.TestBit(88, nativeBuffer);
+		controllerState.FfTriangle = HidNativeMath.TestBit(89, nativeBuffer);
+		controllerState.FfSawUp = HidNativeMath.TestBit(91, nativeBuffer);
+		controllerState.FfSawDown = HidNativeMath.TestBit(92, nativeBuffer);
+		controllerState.FfRamp = HidNativeMath.TestBit(87, nativeBuffer);
+		controllerState.FfSpring = HidNativeMath.TestBit(83, nativeBuffer);
+		controllerState.FfFriction = HidNativeMath.TestBit(84, nativeBuffer);
+		controllerState.FfDamper = HidNativeMath.TestBit(85, nativeBuffer);
+		controllerState.FfInertia = HidNativeMath.TestBit(86, nativeBuffer);
+		controllerState.FfCustom = HidNativeMath.TestBit(93, nativeBuffer);
+		controllerState.FfGain = HidNativeMath.TestBit(96, nativeBuffer);
 
-		controllerState.Flag14 = HidNativeMath.TestBit(97, nativeBuffer);
-		controllerState.Flag15 = HidNativeMath.TestBit(80, nativeBuffer);
+		controllerState.FfAutocenter = HidNativeMath.TestBit(97, nativeBuffer);
+		controllerState.FfRumble = HidNativeMath.TestBit(80, nativeBuffer);
 		long num4;
 		HidNativeApi.Ioctl(Handle, (ulong)NativeInputDefs.EvIocGEffects(), out num4);
-		controllerState.DeviceIndex = (int)num4;
+		controllerState.MaxEffects = (int)num4;
 
 		return true;
 	}

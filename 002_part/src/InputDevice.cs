@@ -9,7 +9,7 @@ internal interface InputDevice : IDisposable {
 	string DisplayName { get; }
 	Rewired.PidVid Identifier { get; }
 	int ProductId { get; }
-	bool IsEnabled { get; }
+	bool IsBluetooth { get; }
 	bool SupportsVibration { get; }
 	int MotorCount { get; }
 	JoystickSourceType Mapping { get; }

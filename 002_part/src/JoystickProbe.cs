@@ -125,10 +125,10 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         ProcessInputEvents();
         // Vibration is sent at most once per Update, after input events. The flag is cleared even
         // when ApplyVibration returns early for an inactive device, so that request is dropped.
-        if (isReady)
+        if (vibrationPending)
         {
             ApplyVibration();
-            isReady = false;
+            vibrationPending = false;
         }
     }
 
@@ -166,7 +166,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
                 vibrationEvent.Word9 = level;
                 break;
         }
-        isReady = true;
+        vibrationPending = true;
     }
 
     /// <summary>
@@ -177,7 +177,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         if (!SupportsVibration) return;
         vibrationEvent.Word8 = (ushort)(Rewired.Utils.MathTools.Clamp01(motor0Level) * 65535f);
         vibrationEvent.Word9 = (ushort)(Rewired.Utils.MathTools.Clamp01(motor1Level) * 65535f);
-        isReady = true;
+        vibrationPending = true;
     }
 
     public override void StopVibration()

@@ -163,7 +163,7 @@ internal class LinuxJoystickInputManager : PlatformInputManager {
 			joystick.PidVid = ((InputDevice)hardware).Identifier;
 			joystick.ProductId = ((InputDevice)hardware).ProductId;
 			joystick.ProductVersion = hardware.ProductVersion;
-			joystick.IsBluetoothDevice = ((InputDevice)hardware).IsEnabled;
+			joystick.IsBluetoothDevice = ((InputDevice)hardware).IsBluetooth;
 			joystick.SupportsVibration = ((InputDevice)hardware).SupportsVibration;
 			joystick.LocalVibrationMotorCount = ((InputDevice)hardware).MotorCount;
 			joystick.SourceType = ((InputDevice)hardware).Mapping;

@@ -269,22 +269,22 @@ internal class InputEventExtendedBuffer : InputEventBuffer {
 }
 
 internal class ControllerState {
-    public int DeviceIndex;
-    public bool Flag1;
-    public bool Flag2;
-    public bool Flag3;
-    public bool Flag4;
-    public bool Flag5;
-    public bool Flag6;
-    public bool Flag7;
-    public bool Flag8;
-    public bool Flag9;
-    public bool Flag10;
-    public bool Flag11;
-    public bool Flag12;
-    public bool Flag13;
-    public bool Flag14;
-    public bool Flag15;
+    public int MaxEffects;
+    public bool FfSine;
+    public bool FfConstant;
+    public bool FfSquare;
+    public bool FfTriangle;
+    public bool FfSawUp;
+    public bool FfSawDown;
+    public bool FfRamp;
+    public bool FfSpring;
+    public bool FfFriction;
+    public bool FfDamper;
+    public bool FfInertia;
+    public bool FfCustom;
+    public bool FfGain;
+    public bool FfAutocenter;
+    public bool FfRumble;
 }
 
 // Reads a null-terminated UTF-8 string from native memory on demand.

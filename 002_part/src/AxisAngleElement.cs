@@ -13,7 +13,7 @@ internal class AxisAngleElement : KeyBindingBase
     {
         get
         {
-            return ModifierState;
+            return rawValue;
         }
     }
     public int YValue
@@ -25,7 +25,7 @@ internal class AxisAngleElement : KeyBindingBase
     }
     public void GetValueStrings(out string c, out string d)
     {
-        c = " Value: " + ModifierState + " " + calibrationX;
+        c = " Value: " + rawValue + " " + calibrationX;
         d = " Value: " + yValue + " " + calibrationY;
     }
     /// <summary>
@@ -37,13 +37,13 @@ internal class AxisAngleElement : KeyBindingBase
         get
         {
             int num;
-            if (ModifierState == 0 && yValue == 0)
+            if (rawValue == 0 && yValue == 0)
             {
                 return -1;
             }
             // Truncates to whole degrees before scaling. For example, x=1 and y=0 gives 90, which
             // becomes 9000.
-            num = (int)(System.Math.Atan2((double)ModifierState, (double)(yValue * -1f)) * 180.0 / 3.1415926535897931);
+            num = (int)(System.Math.Atan2((double)rawValue, (double)(yValue * -1f)) * 180.0 / 3.1415926535897931);
             if (num < 0)
             {
                 num += 360;
@@ -77,14 +77,14 @@ internal class AxisAngleElement : KeyBindingBase
                 return;
             }
         }
-        if (!HeldState && c != 0)
+        if (!wasActive && c != 0)
         {
-            HeldState = true;
+            wasActive = true;
         }
         // d selects the axis: 0 is X, and any other value is Y.
         if (d == 0)
         {
-            ModifierState = c;
+            rawValue = c;
             return;
         }
         yValue = c;

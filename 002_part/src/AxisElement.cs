@@ -31,12 +31,12 @@ internal class AxisElement : KeyBindingBase
             {
                 // A value exactly at Zero returns a true 0 rather than the small remainder the
                 // range mapping can leave.
-                if (ModifierState == Calibration.Zero)
+                if (rawValue == Calibration.Zero)
                 {
                     return 0f;
                 }
                 // For example, Min 0, Max 255 and value 255 gives 1.
-                return Rewired.Utils.MathTools.ValueInNewRange((float)ModifierState, (float)Calibration.Min, (float)Calibration.Max, -1f, 1f);
+                return Rewired.Utils.MathTools.ValueInNewRange((float)rawValue, (float)Calibration.Min, (float)Calibration.Max, -1f, 1f);
             }
             if (isRelative)
             {
@@ -44,17 +44,17 @@ internal class AxisElement : KeyBindingBase
                 // to its rest value.
                 if (relativeCalibration != null && relativeCalibration.Timeout > 0f && Rewired.ReInput.realTime > lastValueTime + (double)relativeCalibration.Timeout)
                 {
-                    ModifierState = (relativeCalibration == null) ? 0 : relativeCalibration.Zero;
+                    rawValue = (relativeCalibration == null) ? 0 : relativeCalibration.Zero;
                 }
                 if (relativeCalibration != null)
                 {
-                    return Rewired.Utils.MathTools.ValueInNewRange((float)ModifierState, (float)relativeCalibration.Minimum, (float)relativeCalibration.Maximum, -1f, 1f);
+                    return Rewired.Utils.MathTools.ValueInNewRange((float)rawValue, (float)relativeCalibration.Minimum, (float)relativeCalibration.Maximum, -1f, 1f);
                 }
-                return ModifierState;
+                return rawValue;
             }
             else
             {
-                return ModifierState;
+                return rawValue;
             }
         }
     }
@@ -76,18 +76,18 @@ internal class AxisElement : KeyBindingBase
     }
     public void SetRawValue(int c, double d)
     {
-        ModifierState = c;
+        rawValue = c;
         lastValueTime = d;
-        // HeldState latches once any non-zero value arrives and is never cleared here.
-        if (!HeldState && c != 0)
+        // wasActive latches once any non-zero value arrives and is never cleared here.
+        if (!wasActive && c != 0)
         {
-            HeldState = true;
+            wasActive = true;
         }
     }
     public void AddValue(int c, double d)
     {
         // Relative deltas add up until the timeout in NormalizedValue resets them.
-        SetRawValue(ModifierState + c, d);
+        SetRawValue(rawValue + c, d);
     }
     public static AxisElement CreateUncalibrated(int c)
     {

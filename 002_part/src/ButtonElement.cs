@@ -25,11 +25,11 @@ internal class ButtonElement : KeyBindingBase
     public void SetButtonValue(int c, double d)
     {
         // Any positive value counts as pressed. Zero and negative values count as released.
-        ModifierState = c;
-        // Like the axes, HeldState stays true after the first press.
-        if (!HeldState && c > 0)
+        rawValue = c;
+        // Like the axes, wasActive stays true after the first press.
+        if (!wasActive && c > 0)
         {
-            HeldState = true;
+            wasActive = true;
         }
         buttonLoopSet.SetValue(0, c > 0, d);
     }

@@ -80,11 +80,11 @@ internal class InputDeviceKey
 internal abstract class KeyBindingBase
 {
 	public readonly int KeyCode;
-	protected int ModifierState;
-	protected bool HeldState;
+	protected int rawValue;
+	protected bool wasActive;
 
-	public int ModifierKeys { get { return ModifierState; } }
-	public bool IsHeld { get { return HeldState; } }
+	public int RawValue { get { return rawValue; } }
+	public bool WasActive { get { return wasActive; } }
 
 	public KeyBindingBase(int keyCode)
 	{

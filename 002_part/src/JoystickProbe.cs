@@ -240,7 +240,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
             if (anyActiveLatched) return true;
             for (int i = 0; i < joystickNativeAxisCount; i++)
             {
-                if (joystickAxes[i].IsHeld)
+                if (joystickAxes[i].WasActive)
                 {
                     anyActiveLatched = true;
                     return true;
@@ -248,7 +248,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
             }
             for (int i = 0; i < joystickButtonCount; i++)
             {
-                if (joysticButtons[i].IsHeld)
+                if (joysticButtons[i].WasActive)
                 {
                     anyActiveLatched = true;
                     return true;
@@ -256,7 +256,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
             }
             for (int i = 0; i < joystickHatCount; i++)
             {
-                if (joystickHats[i].IsHeld)
+                if (joystickHats[i].WasActive)
                 {
                     anyActiveLatched = true;
                     return true;
@@ -281,7 +281,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
     public int GetAxisRawValue(int index)
     {
         if (index < 0 || index >= joystickNativeAxisCount) return 0;
-        return joystickAxes[index].ModifierKeys;
+        return joystickAxes[index].RawValue;
     }
 
     public bool GetButtonValue(int index)

@@ -27,23 +27,23 @@ internal partial class JoystickProbe
     /// </summary>
     private unsafe void ProcessInputEvents()
     {
-        if (!HasHandle || elementInfos == null) return;
+        if (!HasHandle || events == null) return;
         double time = Rewired.ReInput.realTime;
         while (true)
         {
             int bytesRead;
-            fixed (NativeInputDefs.HidElementInfo* buffer = elementInfos)
+            fixed (NativeInputDefs.HidElementInfo* buffer = events)
             {
-                bytesRead = NativeFileApi.Read(Handle, (IntPtr)buffer, elementInfosSize);
+                bytesRead = NativeFileApi.Read(Handle, (IntPtr)buffer, eventsSize);
             }
             // -1 with EAGAIN: nothing more to read.
-            if (bytesRead < elementInfoSize) return;
-            int count = bytesRead / elementInfoSize;
+            if (bytesRead < eventSize) return;
+            int count = bytesRead / eventSize;
             for (int i = 0; i < count; i++)
             {
-                HandleInputEvent(ref elementInfos[i], time);
+                HandleInputEvent(ref events[i], time);
             }
-            if (bytesRead < elementInfosSize) return;
+            if (bytesRead < eventsSize) return;
         }
     }
 

@@ -5,7 +5,7 @@ using Rewired.Utils.Classes.Data;
 
 internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, HardwareJoystick
 {
-    private const int maxFFEffects = 32;
+    private const int eventBatchSize = 32;
     private const int maxAbsoluteAxisCode = 46;
     private int joystickId;
     private bool elementsInitialized;
@@ -14,7 +14,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
     private int joystickHatCount;
     private int specialDataState;
     private AxisElement[] joystickAxes;
-    private ButtonElement[] joysticButtons;
+    private ButtonElement[] joystickButtons;
     private AxisAngleElement[] joystickHats;
     private NullInputElement deviceDetails;
     private Dictionary<int, AxisElement> joystickAxisLookup;
@@ -23,9 +23,9 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
     private bool anyActiveLatched;
     private AbsInfoBuffer absInfo;
     private NativeBuffer keyStateBuffer;
-    private NativeInputDefs.HidElementInfo[] elementInfos;
-    private int elementInfosSize;
-    private int elementInfoSize;
+    private NativeInputDefs.HidElementInfo[] events;
+    private int eventsSize;
+    private int eventSize;
     private NativeBuffer eventWriteBuffer;
     private InputEventExtendedBuffer vibrationEvent;
     private static int joystickIdCounter;
@@ -51,7 +51,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
 
     public AxisElement[] Axes { get { return joystickAxes; } }
 
-    public ButtonElement[] Buttons { get { return joysticButtons; } }
+    public ButtonElement[] Buttons { get { return joystickButtons; } }
 
     public AxisAngleElement[] Hats { get { return joystickHats; } }
 
@@ -73,10 +73,10 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
     {
         absInfo = new AbsInfoBuffer();
         keyStateBuffer = new NativeBuffer(768);
-        // One slot per possible force-feedback effect, 32 in all.
-        elementInfos = new NativeInputDefs.HidElementInfo[maxFFEffects];
-        elementInfosSize = elementInfos.Length * Marshal.SizeOf(typeof(NativeInputDefs.HidElementInfo));
-        elementInfoSize = Marshal.SizeOf(typeof(NativeInputDefs.HidElementInfo));
+        // One slot per event read at a time, 32 in all.
+        events = new NativeInputDefs.HidElementInfo[eventBatchSize];
+        eventsSize = events.Length * Marshal.SizeOf(typeof(NativeInputDefs.HidElementInfo));
+        eventSize = Marshal.SizeOf(typeof(NativeInputDefs.HidElementInfo));
         BuildElements();
         // When nothing usable was found, the lookups and vibration buffers stay null and every
         // count is zero.
@@ -89,7 +89,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
             {
                 // Dictionary.Add throws on a duplicate key. Each button code is visited once, so
                 // button codes are unique.
-                joystickButtonLookup.Add(joysticButtons[i].KeyCode, joysticButtons[i]);
+                joystickButtonLookup.Add(joystickButtons[i].KeyCode, joystickButtons[i]);
             }
         }
         if (joystickNativeAxisCount > 0)
@@ -120,7 +120,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         // The loop is set on every button before ProcessInputEvents runs.
         for (int i = 0; i < joystickButtonCount; i++)
         {
-            joysticButtons[i].SetUpdateLoop(updateLoop);
+            joystickButtons[i].SetUpdateLoop(updateLoop);
         }
         ProcessInputEvents();
         // Vibration is sent at most once per Update, after input events. The flag is cleared even
@@ -140,7 +140,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
     {
         for (int i = 0; i < joystickButtonCount; i++)
         {
-            joysticButtons[i].ClearPressedThisFrame();
+            joystickButtons[i].ClearPressedThisFrame();
         }
     }
 
@@ -248,7 +248,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
             }
             for (int i = 0; i < joystickButtonCount; i++)
             {
-                if (joysticButtons[i].WasActive)
+                if (joystickButtons[i].WasActive)
                 {
                     anyActiveLatched = true;
                     return true;
@@ -287,7 +287,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
     public bool GetButtonValue(int index)
     {
         if (index < 0 || index >= joystickButtonCount) return false;
-        return joysticButtons[index].IsPressed;
+        return joystickButtons[index].IsPressed;
     }
 
     public int GetHatValue(int index)
@@ -311,7 +311,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         IntPtr absBits = Marshal.AllocHGlobal(absBitsSize);
         IntPtr relBits = Marshal.AllocHGlobal(relBitsSize);
         List<AxisElement> joystickAxesList = new List<AxisElement>();
-        List<ButtonElement> joysticButtonsList = new List<ButtonElement>();
+        List<ButtonElement> joystickButtonsList = new List<ButtonElement>();
         List<AxisAngleElement> joystickHatsList = new List<AxisAngleElement>();
         ReadKeyState(keyStateBuffer);
         try
@@ -327,7 +327,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
                 {
                     if (HidNativeMath.IsBitSet(code, keyBits))
                     {
-                        joysticButtonsList.Add(new ButtonElement(code, GetKeyBit(code, keyStateBuffer)));
+                        joystickButtonsList.Add(new ButtonElement(code, GetKeyBit(code, keyStateBuffer)));
                     }
                 }
                 // Miscellaneous buttons
@@ -335,7 +335,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
                 {
                     if (HidNativeMath.IsBitSet(code, keyBits))
                     {
-                        joysticButtonsList.Add(new ButtonElement(code, GetKeyBit(code, keyStateBuffer)));
+                        joystickButtonsList.Add(new ButtonElement(code, GetKeyBit(code, keyStateBuffer)));
                     }
                 }
                 // Keys
@@ -343,7 +343,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
                 {
                     if (HidNativeMath.IsBitSet(code, keyBits))
                     {
-                        joysticButtonsList.Add(new ButtonElement(code, GetKeyBit(code, keyStateBuffer)));
+                        joystickButtonsList.Add(new ButtonElement(code, GetKeyBit(code, keyStateBuffer)));
                     }
                 }
                 // Absolute axes, skipping the hat axes
@@ -396,10 +396,10 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
             if (absBits != IntPtr.Zero) { Marshal.FreeHGlobal(absBits); }
             if (relBits != IntPtr.Zero) { Marshal.FreeHGlobal(relBits); }
         }
-        joysticButtons = joysticButtonsList.ToArray();
+        joystickButtons = joystickButtonsList.ToArray();
         joystickAxes = joystickAxesList.ToArray();
         joystickHats = joystickHatsList.ToArray();
-        joystickButtonCount = joysticButtons.Length;
+        joystickButtonCount = joystickButtons.Length;
         joystickNativeAxisCount = joystickAxes.Length;
         joystickHatCount = joystickHats.Length;
         specialDataState = deviceDetails == null ? 0 : 1;
@@ -431,7 +431,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         ReadKeyState(keyStateBuffer);
         for (int i = 0; i < joystickButtonCount; i++)
         {
-            joysticButtons[i].SetButtonValue(GetKeyBit(joysticButtons[i].KeyCode, keyStateBuffer), time);
+            joystickButtons[i].SetButtonValue(GetKeyBit(joystickButtons[i].KeyCode, keyStateBuffer), time);
         }
     }
 
@@ -489,12 +489,12 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         disposed = true;
     }
 
-    public void GetHatDebugData(int index, out string valueText, out string rawText)
+    public void GetHatDebugData(int index, out string xText, out string yText)
     {
-        valueText = null;
-        rawText = null;
+        xText = null;
+        yText = null;
         if (index < 0 || index >= joystickHatCount) return;
-        joystickHats[index].GetValueStrings(out valueText, out rawText);
+        joystickHats[index].GetValueStrings(out xText, out yText);
     }
 
     public static bool IsSupportedDevice(ushort vendorId, ushort productId)

@@ -23,10 +23,10 @@ internal class AxisAngleElement : KeyBindingBase
             return yValue;
         }
     }
-    public void GetValueStrings(out string c, out string d)
+    public void GetValueStrings(out string xText, out string yText)
     {
-        c = " Value: " + rawValue + " " + calibrationX;
-        d = " Value: " + yValue + " " + calibrationY;
+        xText = " Value: " + rawValue + " " + calibrationX;
+        yText = " Value: " + yValue + " " + calibrationY;
     }
     /// <summary>
     /// Returns -1 when both axes are centred. Otherwise 0 means up (negative Y), and the angle
@@ -36,19 +36,19 @@ internal class AxisAngleElement : KeyBindingBase
     {
         get
         {
-            int num;
+            int degrees;
             if (rawValue == 0 && yValue == 0)
             {
                 return -1;
             }
             // Truncates to whole degrees before scaling. For example, x=1 and y=0 gives 90, which
             // becomes 9000.
-            num = (int)(System.Math.Atan2((double)rawValue, (double)(yValue * -1f)) * 180.0 / 3.1415926535897931);
-            if (num < 0)
+            degrees = (int)(System.Math.Atan2((double)rawValue, (double)(yValue * -1f)) * 180.0 / 3.1415926535897931);
+            if (degrees < 0)
             {
-                num += 360;
+                degrees += 360;
             }
-            return num * 100;
+            return degrees * 100;
         }
     }
     public AxisAngleElement(int keyCodeX, int keyCodeY, AbsoluteAxisInfo absInfoX, AbsoluteAxisInfo absInfoY) : base(keyCodeX)
@@ -64,7 +64,7 @@ internal class AxisAngleElement : KeyBindingBase
         ignoreUntilTime = Rewired.ReInput.time.unscaledTime + 1.0;
         isIgnoringInitialValues = true;
     }
-    public void SetAxisValue(int c, int d, double e)
+    public void SetAxisValue(int value, int axis, double time)
     {
         if (isIgnoringInitialValues)
         {
@@ -77,16 +77,16 @@ internal class AxisAngleElement : KeyBindingBase
                 return;
             }
         }
-        if (!wasActive && c != 0)
+        if (!wasActive && value != 0)
         {
             wasActive = true;
         }
-        // d selects the axis: 0 is X, and any other value is Y.
-        if (d == 0)
+        // An axis of 0 is X, and any other value is Y.
+        if (axis == 0)
         {
-            rawValue = c;
+            rawValue = value;
             return;
         }
-        yValue = c;
+        yValue = value;
     }
 }

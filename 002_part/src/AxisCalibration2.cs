@@ -10,9 +10,9 @@ internal class AbsoluteAxisCalibration
     public int Flat;
     public readonly int Resolution;
     public readonly int Zero;
-    public static AbsoluteAxisCalibration Create(int c, int d, int e, int f, int g)
+    public static AbsoluteAxisCalibration Create(int min, int max, int fuzz, int flat, int resolution)
     {
-        return new AbsoluteAxisCalibration(c, d, e, f, g);
+        return new AbsoluteAxisCalibration(min, max, fuzz, flat, resolution);
     }
     public static AbsoluteAxisCalibration CreateEmpty()
     {

@@ -74,33 +74,33 @@ internal class AxisElement : KeyBindingBase
         Calibration = (AbsoluteAxisCalibration)absInfo;
         SetRawValue(absInfo.Value, Rewired.ReInput.realTime);
     }
-    public void SetRawValue(int c, double d)
+    public void SetRawValue(int value, double time)
     {
-        rawValue = c;
-        lastValueTime = d;
+        rawValue = value;
+        lastValueTime = time;
         // wasActive latches once any non-zero value arrives and is never cleared here.
-        if (!wasActive && c != 0)
+        if (!wasActive && value != 0)
         {
             wasActive = true;
         }
     }
-    public void AddValue(int c, double d)
+    public void AddValue(int delta, double time)
     {
         // Relative deltas add up until the timeout in NormalizedValue resets them.
-        SetRawValue(rawValue + c, d);
+        SetRawValue(rawValue + delta, time);
     }
-    public static AxisElement CreateUncalibrated(int c)
+    public static AxisElement CreateUncalibrated(int keyCode)
     {
-        return new AxisElement(c, (AxisCalibration)null);
+        return new AxisElement(keyCode, (AxisCalibration)null);
     }
-    public static AxisElement CreateRelative(int c, AxisCalibration d)
+    public static AxisElement CreateRelative(int keyCode, AxisCalibration calibration)
     {
-        AxisElement element = new AxisElement(c, d);
+        AxisElement element = new AxisElement(keyCode, calibration);
         element.isRelative = true;
         return element;
     }
-    public static AxisElement CreateAbsolute(int c, AbsoluteAxisInfo d)
+    public static AxisElement CreateAbsolute(int keyCode, AbsoluteAxisInfo absInfo)
     {
-        return new AxisElement(c, d);
+        return new AxisElement(keyCode, absInfo);
     }
 }

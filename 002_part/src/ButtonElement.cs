@@ -14,23 +14,23 @@ internal class ButtonElement : KeyBindingBase
         buttonLoopSet = new Rewired.ButtonLoopSet(Rewired.ReInput.configVars.updateLoop, 1);
         SetButtonValue(initialValue, Rewired.ReInput.realTime);
     }
-    public void SetUpdateLoop(Rewired.UpdateLoopType c)
+    public void SetUpdateLoop(Rewired.UpdateLoopType updateLoop)
     {
-        buttonLoopSet.SetUpdateLoop(c);
+        buttonLoopSet.SetUpdateLoop(updateLoop);
     }
     public void ClearPressedThisFrame()
     {
         buttonLoopSet.Current.ClearWasTrueThisFrame();
     }
-    public void SetButtonValue(int c, double d)
+    public void SetButtonValue(int value, double time)
     {
         // Any positive value counts as pressed. Zero and negative values count as released.
-        rawValue = c;
+        rawValue = value;
         // Like the axes, wasActive stays true after the first press.
-        if (!wasActive && c > 0)
+        if (!wasActive && value > 0)
         {
             wasActive = true;
         }
-        buttonLoopSet.SetValue(0, c > 0, d);
+        buttonLoopSet.SetValue(0, value > 0, time);
     }
 }

@@ -45,19 +45,19 @@ internal class InputDeviceKey
 	}
 
 	// Compares whether or not two devices match
-	public bool IsSameAs(InputDeviceKey c)
+	public bool IsSameAs(InputDeviceKey other)
 	{
-		if (c == null)
+		if (other == null)
 			return false;
-		if (this.VendorId != c.VendorId)
+		if (this.VendorId != other.VendorId)
 			return false;
-		if (this.ProductId != c.ProductId)
+		if (this.ProductId != other.ProductId)
 			return false;
-		if (this.UsbProduct != c.UsbProduct)
+		if (this.UsbProduct != other.UsbProduct)
 			return false;
-		if (this.IsBluetooth != c.IsBluetooth)
+		if (this.IsBluetooth != other.IsBluetooth)
 			return false;
-		if (this.DevNode != c.DevNode)
+		if (this.DevNode != other.DevNode)
 			return false;
 
 		return true;

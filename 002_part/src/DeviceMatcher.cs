@@ -127,12 +127,12 @@ internal abstract class DeviceMatcher : IDisposable, InputDevice {
 		if (!HasHandle) {
 			return false;
 		}
-		int num = 1 + CapabilityBitCount / HidNativeMath.BitsPerLong;
-		int num2 = num * HidNativeMath.BitsPerLong;
-		// Holds num native longs: 8 bytes each on 64-bit, 4 otherwise.
-		NativeBuffer nativeBuffer = new NativeBuffer(num * (SystemInfo.is64Bit ? 8 : 4));
+		int longCount = 1 + CapabilityBitCount / HidNativeMath.BitsPerLong;
+		int bitCount = longCount * HidNativeMath.BitsPerLong;
+		// Holds longCount native longs: 8 bytes each on 64-bit, 4 otherwise.
+		NativeBuffer nativeBuffer = new NativeBuffer(longCount * (SystemInfo.is64Bit ? 8 : 4));
 
-		if (HidNativeApi.Ioctl(Handle, (ulong)NativeInputDefs.EvIocGBit(21, num2), nativeBuffer) < 0) {
+		if (HidNativeApi.Ioctl(Handle, (ulong)NativeInputDefs.EvIocGBit(21, bitCount), nativeBuffer) < 0) {
 			return false;
 		}
 		// The flags are only written after the bit query succeeds; on failure the bindings keep
@@ -153,9 +153,9 @@ internal abstract class DeviceMatcher : IDisposable, InputDevice {
 
 		controllerState.FfAutocenter = HidNativeMath.TestBit(97, nativeBuffer);
 		controllerState.FfRumble = HidNativeMath.TestBit(80, nativeBuffer);
-		long num4;
-		HidNativeApi.Ioctl(Handle, (ulong)NativeInputDefs.EvIocGEffects(), out num4);
-		controllerState.MaxEffects = (int)num4;
+		long effectCount;
+		HidNativeApi.Ioctl(Handle, (ulong)NativeInputDefs.EvIocGEffects(), out effectCount);
+		controllerState.MaxEffects = (int)effectCount;
 
 		return true;
 	}

@@ -396,51 +396,51 @@ internal class InputManager_Linux : IDisposable {
 	/// <summary>
 	/// Prints out all properties of a udev device
 	/// </summary>
-	private static void LogDeviceProperties(IntPtr deviceListEntry) {
-		IntPtr c = LibudevLoader.GetFirstEntry(deviceListEntry); // udev_device_get_properties_list_entry
+	private static void LogDeviceProperties(IntPtr device) {
+		IntPtr entry = LibudevLoader.GetFirstEntry(device); // udev_device_get_properties_list_entry
 		while(true) {
-			if(c == IntPtr.Zero) break;
-			string n = (string)LibudevLoader.GetEntryAttribute(c);
-			string v = (string)LibudevLoader.GetEntryProperty(c);
-			Rewired.Logger.Log("Property Name = " + n + " Value = " + v);
-			c = LibudevLoader.GetEntryOwner(c);
+			if(entry == IntPtr.Zero) break;
+			string name = (string)LibudevLoader.GetEntryAttribute(entry);
+			string value = (string)LibudevLoader.GetEntryProperty(entry);
+			Rewired.Logger.Log("Property Name = " + name + " Value = " + value);
+			entry = LibudevLoader.GetEntryOwner(entry);
 		}
 	}
 
 	/// <summary>
 	/// Prints out all tags from udev_device_get_tags_list_entry
 	/// </summary>
-	private static void LogTags(IntPtr d1) {
-		IntPtr c = LibudevLoader.GetLastEntry(d1); // udev_device_get_tags_list_entry
+	private static void LogTags(IntPtr device) {
+		IntPtr entry = LibudevLoader.GetLastEntry(device); // udev_device_get_tags_list_entry
 		while(true) {
-			if(c == IntPtr.Zero) break;
-			string n = (string)LibudevLoader.GetEntryAttribute(c);
-			Rewired.Logger.Log("Tag Name = " + n);
-			c = LibudevLoader.GetEntryOwner(c);
+			if(entry == IntPtr.Zero) break;
+			string name = (string)LibudevLoader.GetEntryAttribute(entry);
+			Rewired.Logger.Log("Tag Name = " + name);
+			entry = LibudevLoader.GetEntryOwner(entry);
 		}
 	}
 
 	/// <summary>
 	/// Prints out all sysattrs from udev_device_get_sysattr_list_entry
 	/// </summary>
-	private static void LogSysattrs(IntPtr entryPtrs) {
-		IntPtr c = LibudevLoader.GetEntryNext(entryPtrs); // udev_device_get_sysattr_list_entry
+	private static void LogSysattrs(IntPtr device) {
+		IntPtr entry = LibudevLoader.GetEntryNext(device); // udev_device_get_sysattr_list_entry
 		while(true) {
-			if(c == IntPtr.Zero) break;
-			string q = (string)LibudevLoader.GetEntryAttribute(c);
-			Rewired.Logger.Log("Sysattr = " + q);
-			c = LibudevLoader.GetEntryOwner(c);
+			if(entry == IntPtr.Zero) break;
+			string name = (string)LibudevLoader.GetEntryAttribute(entry);
+			Rewired.Logger.Log("Sysattr = " + name);
+			entry = LibudevLoader.GetEntryOwner(entry);
 		}
 	}
 
-	private static void LogDevlinks(IntPtr deviceListEntry2) {
+	private static void LogDevlinks(IntPtr device) {
 
-		IntPtr c = LibudevLoader.GetEntryHandle(deviceListEntry2); // udev_device_get_devlinks_list_entry
+		IntPtr entry = LibudevLoader.GetEntryHandle(device); // udev_device_get_devlinks_list_entry
 		while(true) {
-			if(c == IntPtr.Zero) break;
-			string n = (string)LibudevLoader.GetEntryAttribute(c);
-			Rewired.Logger.Log("Devlink = " + n);
-			c = LibudevLoader.GetEntryOwner(c);
+			if(entry == IntPtr.Zero) break;
+			string name = (string)LibudevLoader.GetEntryAttribute(entry);
+			Rewired.Logger.Log("Devlink = " + name);
+			entry = LibudevLoader.GetEntryOwner(entry);
 		}
 	}
 

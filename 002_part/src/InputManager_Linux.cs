@@ -163,7 +163,7 @@ internal class InputManager_Linux : IDisposable {
 						// Device is valid, so package it up
 						InputDeviceKey deviceInfo = new InputDeviceKey();
 
-						IntPtr busDevice = LibudevLoader.FindListEntry(thisDevicePtr, "bluetooth", "link");
+						IntPtr busDevice = LibudevLoader.FindParentWithSubsystemDevtype(thisDevicePtr, "bluetooth", "link");
 						// A bluetooth parent node marks the device as bluetooth, and that node is
 						// reused below for the address.
 						deviceInfo.IsBluetooth = busDevice != IntPtr.Zero;
@@ -202,7 +202,7 @@ internal class InputManager_Linux : IDisposable {
 								deviceInfo.UsbProduct = deviceInfo.ProductName;
 							// USB devices have those attributes in the "usb" type node
 							} else {
-								IntPtr deviceUSB = LibudevLoader.FindListEntry(thisDevicePtr, "usb", "usb_device");
+								IntPtr deviceUSB = LibudevLoader.FindParentWithSubsystemDevtype(thisDevicePtr, "usb", "usb_device");
 								if(deviceUSB != IntPtr.Zero) {
 									deviceInfo.Manufacturer = StringTools.SanitizeDeviceString((string)LibudevLoader.FindEntryData(deviceUSB, "manufacturer"));
 									deviceInfo.UsbProduct = StringTools.SanitizeDeviceString((string)LibudevLoader.FindEntryData(deviceUSB, "product"));

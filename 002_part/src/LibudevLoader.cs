@@ -151,8 +151,8 @@ internal static class LibudevLoader {
     }
 
     /// <summary>
-    /// default(NativeUtf8String) is the neutral string result. FindListEntryInternal casts such
-    /// values to string and treats a null or empty result as "skip this entry".
+    /// default(NativeUtf8String) is the neutral string result. FindParentWithSubsystemDevtypeInternal
+    /// casts such values to string and treats a null or empty result as "skip this entry".
     /// </summary>
     public static NativeUtf8String GetListEntry(IntPtr handle) {
         switch (_libraryToUse) {
@@ -576,60 +576,60 @@ internal static class LibudevLoader {
     /// Public entry point. It forwards straight to the internal search and adds no checks of its
     /// own.
     /// </summary>
-    public static IntPtr FindListEntry(IntPtr handle, string name, string value) {
-        return FindListEntryInternal(handle, name, value);
+    public static IntPtr FindParentWithSubsystemDevtype(IntPtr device, string subsystem, string devtype) {
+        return FindParentWithSubsystemDevtypeInternal(device, subsystem, devtype);
     }
 
     /// <summary>
-    /// Walks forward from handle and returns the first entry whose name equals name, ignoring case.
-    /// If value is non-empty, the entry's value must also equal it, ignoring case. Returns
-    /// IntPtr.Zero if nothing matches, if handle is zero, or if the walk fails.
+    /// Walks up from device and returns the first parent whose subsystem equals subsystem, ignoring
+    /// case. If devtype is non-empty, the parent's devtype must also equal it, ignoring case. Returns
+    /// IntPtr.Zero if nothing matches, if device is zero, or if the walk fails.
     /// </summary>
-    private static IntPtr FindListEntryInternal(IntPtr handle, string name, string value) {
-        // A zero start handle returns zero without calling the backend. Because of this, the
+    private static IntPtr FindParentWithSubsystemDevtypeInternal(IntPtr device, string subsystem, string devtype) {
+        // A zero start device returns zero without calling the backend. Because of this, the
         // Unresolved case never reaches the walk through this path.
-        if (handle == IntPtr.Zero) {
+        if (device == IntPtr.Zero) {
             return IntPtr.Zero;
         }
-        // A null or empty name throws instead of matching everything. The exception's text goes in
-        // as the parameter name, because this single-string constructor treats its argument that
+        // A null or empty subsystem throws instead of matching everything. The exception's text goes
+        // in as the parameter name, because this single-string constructor treats its argument that
         // way.
-        if (string.IsNullOrEmpty(name)) {
+        if (string.IsNullOrEmpty(subsystem)) {
             throw new ArgumentNullException("subsystem cannot be blank.");
         }
         try {
-            // The search starts at handle but never tests handle itself. The first entry examined
-            // is the one after it.
-            IntPtr entry = handle;
+            // The search starts at device but never tests device itself. The first device examined
+            // is its parent.
+            IntPtr parent = device;
             // The loop ends when the backend returns zero. With no backend loaded,
             // GetNextListEntry always returns zero, so the loop body never runs.
-            while ((entry = GetNextListEntry(entry)) != IntPtr.Zero) {
-                // Any failure while reading one entry is swallowed, and the walk moves on to the
-                // next entry. One unreadable entry therefore does not abort the search.
+            while ((parent = GetNextListEntry(parent)) != IntPtr.Zero) {
+                // Any failure while reading one parent is swallowed, and the walk moves on to the
+                // next parent. One unreadable parent therefore does not abort the search.
                 try {
                     // The cast relies on NativeUtf8String converting to string. Null or empty
-                    // names are skipped rather than compared.
-                    string entryName = (string)GetEntryName(entry);
-                    if (string.IsNullOrEmpty(entryName)) {
+                    // subsystems are skipped rather than compared.
+                    string parentSubsystem = (string)GetEntryName(parent);
+                    if (string.IsNullOrEmpty(parentSubsystem)) {
                         continue;
                     }
-                    // The comparison is ordinal and ignores case. For example, a name of "INPUT"
-                    // matches an entry named "input".
-                    if (!name.Equals(entryName, StringComparison.OrdinalIgnoreCase)) {
+                    // The comparison is ordinal and ignores case. For example, a subsystem of "INPUT"
+                    // matches a parent whose subsystem is "input".
+                    if (!subsystem.Equals(parentSubsystem, StringComparison.OrdinalIgnoreCase)) {
                         continue;
                     }
-                    // With no value given, the first entry whose name matches is returned,
-                    // whatever its value.
-                    if (string.IsNullOrEmpty(value)) {
-                        return entry;
+                    // With no devtype given, the first parent whose subsystem matches is returned,
+                    // whatever its devtype.
+                    if (string.IsNullOrEmpty(devtype)) {
+                        return parent;
                     }
-                    // The entry's value is read only after the name has matched, so a non-matching
-                    // entry costs one native read, not two.
-                    string entryValue = (string)GetEntryValue(entry);
-                    // A null entryValue simply fails the Equals test. The walk then goes on to the
-                    // next entry.
-                    if (value.Equals(entryValue, StringComparison.OrdinalIgnoreCase)) {
-                        return entry;
+                    // The parent's devtype is read only after the subsystem has matched, so a
+                    // non-matching parent costs one native read, not two.
+                    string parentDevtype = (string)GetEntryValue(parent);
+                    // A null parentDevtype simply fails the Equals test. The walk then goes on to the
+                    // next parent.
+                    if (devtype.Equals(parentDevtype, StringComparison.OrdinalIgnoreCase)) {
+                        return parent;
                     }
                 } catch {
                 }
@@ -761,8 +761,8 @@ internal static class LibudevLoader {
     }
 
     /// <summary>
-    /// The walk in FindListEntryInternal skips the handle it starts from, so a search meant to
-    /// include the first entry must start from an element before it.
+    /// The walk in FindParentWithSubsystemDevtypeInternal skips the device it starts from, so a search
+    /// meant to include that device must start from a child of it.
     /// </summary>
     public static IntPtr GetFirstEntry(IntPtr handle) {
         switch (_libraryToUse) {

@@ -47,7 +47,7 @@ internal class InputManager_Linux : IDisposable {
 
 		// Initialize udev
 		try {
-			this.udev = LibudevLoader.OpenLibrary(); // udev_new
+			this.udev = LibudevLoader.udev_new();
 			// If udev cannot be opened, the constructor returns with no monitor thread and an
 			// empty device list. StopThread tolerates the null thread.
 			if(this.udev == IntPtr.Zero) return;
@@ -120,11 +120,11 @@ internal class InputManager_Linux : IDisposable {
 
 		this.selectTimeout = new NativeBuffer(TimeValue.Layout.Size);
 
-		this.deviceMonitor = LibudevLoader.OpenEntryByName(udev, "udev");
-		LibudevLoader.MatchEntry(this.deviceMonitor, "input", null);
-		LibudevLoader.GetEntryState(this.deviceMonitor);
+		this.deviceMonitor = LibudevLoader.udev_monitor_new_from_netlink(udev, "udev");
+		LibudevLoader.udev_monitor_filter_add_match_subsystem_devtype(this.deviceMonitor, "input", null);
+		LibudevLoader.udev_monitor_enable_receiving(this.deviceMonitor);
 		// This value is used as the monitor's file descriptor for select.
-		this.deviceMonitor_fd = LibudevLoader.GetEntryCount(this.deviceMonitor);
+		this.deviceMonitor_fd = LibudevLoader.udev_monitor_get_fd(this.deviceMonitor);
 	}
 
 	/// <summary>
@@ -142,23 +142,23 @@ internal class InputManager_Linux : IDisposable {
 		try {
 
 			// Enumerate all of the devices in /sys/class/input
-			devicesPtr = LibudevLoader.GetDeviceNode(udev); // udev_enumerate_new
-			LibudevLoader.ApplyDeviceProperty(devicesPtr, "input");
-			LibudevLoader.EnableDeviceFilter(devicesPtr, "event*"); // Controller devices are denoted as event* vs. mouse or mice
-			LibudevLoader.GetDeviceNumber(devicesPtr);
+			devicesPtr = LibudevLoader.udev_enumerate_new(udev);
+			LibudevLoader.udev_enumerate_add_match_subsystem(devicesPtr, "input");
+			LibudevLoader.udev_enumerate_add_match_sysname(devicesPtr, "event*"); // Controller devices are denoted as event* vs. mouse or mice
+			LibudevLoader.udev_enumerate_scan_devices(devicesPtr);
 
-			IntPtr thisPtr = LibudevLoader.GetDeviceDriver(devicesPtr);
+			IntPtr thisPtr = LibudevLoader.udev_enumerate_get_list_entry(devicesPtr);
 			while(true) {
 				if(thisPtr == IntPtr.Zero) break;
 
-				string thisPath = (string)LibudevLoader.GetEntryAttribute(thisPtr);
-				IntPtr thisDevicePtr = LibudevLoader.OpenDeviceByName(udev, thisPath);
+				string thisPath = (string)LibudevLoader.udev_list_entry_get_name(thisPtr);
+				IntPtr thisDevicePtr = LibudevLoader.udev_device_new_from_syspath(udev, thisPath);
 				if(thisDevicePtr != IntPtr.Zero) {
-					IntPtr inputPtr = LibudevLoader.GetNextListEntry(thisDevicePtr);
+					IntPtr inputPtr = LibudevLoader.udev_device_get_parent(thisDevicePtr);
 
 					// Controllers are "joystick" devices accessed via /dev/input/jsX. Therefore, the device node should be
 					// included in our device's sysfs tree.
-					if(inputPtr != IntPtr.Zero && LibudevLoader.GetParentEntry(inputPtr).ToString().StartsWith("input") && DeviceHasJSNode(inputPtr)) {
+					if(inputPtr != IntPtr.Zero && LibudevLoader.udev_device_get_sysname(inputPtr).ToString().StartsWith("input") && DeviceHasJSNode(inputPtr)) {
 
 						// Device is valid, so package it up
 						InputDeviceKey deviceInfo = new InputDeviceKey();
@@ -167,7 +167,7 @@ internal class InputManager_Linux : IDisposable {
 						// A bluetooth parent node marks the device as bluetooth, and that node is
 						// reused below for the address.
 						deviceInfo.IsBluetooth = busDevice != IntPtr.Zero;
-						deviceInfo.InputSysPath = (string)LibudevLoader.GetEntryLink(inputPtr);
+						deviceInfo.InputSysPath = (string)LibudevLoader.udev_device_get_syspath(inputPtr);
 
 
 						// Things get a little complicated here.
@@ -176,11 +176,11 @@ internal class InputManager_Linux : IDisposable {
 						// tree from USB or serial or whatever else, so we need to make sure we look at everything.
 
 						// Device name is in the "input" type node
-						deviceInfo.ProductName = StringTools.SanitizeDeviceString((string)LibudevLoader.FindEntryData(inputPtr, "name"));
+						deviceInfo.ProductName = StringTools.SanitizeDeviceString((string)LibudevLoader.udev_device_get_sysattr_value(inputPtr, "name"));
 
 						// VendorID and ProductID are in hex form.
-						try { deviceInfo.VendorId = Convert.ToInt32((string)LibudevLoader.FindEntryData(inputPtr, "id/vendor"), 16); } catch { }
-						try { deviceInfo.ProductId = Convert.ToInt32((string)LibudevLoader.FindEntryData(inputPtr, "id/product"), 16); } catch { }
+						try { deviceInfo.VendorId = Convert.ToInt32((string)LibudevLoader.udev_device_get_sysattr_value(inputPtr, "id/vendor"), 16); } catch { }
+						try { deviceInfo.ProductId = Convert.ToInt32((string)LibudevLoader.udev_device_get_sysattr_value(inputPtr, "id/product"), 16); } catch { }
 
 						// Some controllers must be filtered out by vid/pid
 						if(!DeviceExclusions.IsExcluded((ushort)deviceInfo.VendorId, (ushort)deviceInfo.ProductId)) {
@@ -190,13 +190,13 @@ internal class InputManager_Linux : IDisposable {
 
 							// These will only be in the input node. If we need more specific IDs we will need to check
 							// other nodes for them.
-							deviceInfo.BusType = (string)LibudevLoader.FindEntryData(inputPtr, "id/bustype");
-							deviceInfo.Version = (string)LibudevLoader.FindEntryData(inputPtr, "id/version");
+							deviceInfo.BusType = (string)LibudevLoader.udev_device_get_sysattr_value(inputPtr, "id/bustype");
+							deviceInfo.Version = (string)LibudevLoader.udev_device_get_sysattr_value(inputPtr, "id/version");
 
 							// Attributes for making device IDs...
 							// Bluetooth devices have their links/address attributes in the "bluetooth" type node
 							if(deviceInfo.IsBluetooth) {
-								deviceInfo.BluetoothAddress = (string)LibudevLoader.FindEntryData(busDevice, "address");
+								deviceInfo.BluetoothAddress = (string)LibudevLoader.udev_device_get_sysattr_value(busDevice, "address");
 								// Bluetooth has no USB node to read a product from, so the product
 								// name stands in for it.
 								deviceInfo.UsbProduct = deviceInfo.ProductName;
@@ -204,9 +204,9 @@ internal class InputManager_Linux : IDisposable {
 							} else {
 								IntPtr deviceUSB = LibudevLoader.FindParentWithSubsystemDevtype(thisDevicePtr, "usb", "usb_device");
 								if(deviceUSB != IntPtr.Zero) {
-									deviceInfo.Manufacturer = StringTools.SanitizeDeviceString((string)LibudevLoader.FindEntryData(deviceUSB, "manufacturer"));
-									deviceInfo.UsbProduct = StringTools.SanitizeDeviceString((string)LibudevLoader.FindEntryData(deviceUSB, "product"));
-									deviceInfo.SerialNumber = StringTools.SanitizeDeviceString((string)LibudevLoader.FindEntryData(deviceUSB, "serial"));
+									deviceInfo.Manufacturer = StringTools.SanitizeDeviceString((string)LibudevLoader.udev_device_get_sysattr_value(deviceUSB, "manufacturer"));
+									deviceInfo.UsbProduct = StringTools.SanitizeDeviceString((string)LibudevLoader.udev_device_get_sysattr_value(deviceUSB, "product"));
+									deviceInfo.SerialNumber = StringTools.SanitizeDeviceString((string)LibudevLoader.udev_device_get_sysattr_value(deviceUSB, "serial"));
 								} else {
 									// Neither a bluetooth nor a USB parent was found, so the same
 									// product-name fallback is used.
@@ -215,41 +215,41 @@ internal class InputManager_Linux : IDisposable {
 							}
 
 							// Attributes for tracking capabilities
-							deviceInfo.Details.CapsAbs = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/abs");
-							deviceInfo.Details.CapsEv = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/ev");
-							deviceInfo.Details.CapsFf = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/ff");
-							deviceInfo.Details.CapsKey = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/key");
-							deviceInfo.Details.CapsLed = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/led");
-							deviceInfo.Details.CapsMsc = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/msc");
-							deviceInfo.Details.CapsRel = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/rel");
-							deviceInfo.Details.CapsSnd = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/snd");
-							deviceInfo.Details.CapsSw = (string)LibudevLoader.FindEntryData(inputPtr, "capabilities/sw");
+							deviceInfo.Details.CapsAbs = (string)LibudevLoader.udev_device_get_sysattr_value(inputPtr, "capabilities/abs");
+							deviceInfo.Details.CapsEv = (string)LibudevLoader.udev_device_get_sysattr_value(inputPtr, "capabilities/ev");
+							deviceInfo.Details.CapsFf = (string)LibudevLoader.udev_device_get_sysattr_value(inputPtr, "capabilities/ff");
+							deviceInfo.Details.CapsKey = (string)LibudevLoader.udev_device_get_sysattr_value(inputPtr, "capabilities/key");
+							deviceInfo.Details.CapsLed = (string)LibudevLoader.udev_device_get_sysattr_value(inputPtr, "capabilities/led");
+							deviceInfo.Details.CapsMsc = (string)LibudevLoader.udev_device_get_sysattr_value(inputPtr, "capabilities/msc");
+							deviceInfo.Details.CapsRel = (string)LibudevLoader.udev_device_get_sysattr_value(inputPtr, "capabilities/rel");
+							deviceInfo.Details.CapsSnd = (string)LibudevLoader.udev_device_get_sysattr_value(inputPtr, "capabilities/snd");
+							deviceInfo.Details.CapsSw = (string)LibudevLoader.udev_device_get_sysattr_value(inputPtr, "capabilities/sw");
 
 							// Extra info
-							deviceInfo.SysPath = (string)LibudevLoader.GetEntryLink(thisDevicePtr);
-							deviceInfo.SysName = (string)LibudevLoader.GetParentEntry(thisDevicePtr);
-							deviceInfo.SysNum = (string)LibudevLoader.GetChildEntry(thisDevicePtr);
-							deviceInfo.Signature = (string)LibudevLoader.GetSiblingEntry(thisDevicePtr);
-							deviceInfo.DevNode = (string)LibudevLoader.GetSiblingEntry(thisDevicePtr);
-							deviceInfo.DevType = (string)LibudevLoader.GetEntryValue(thisDevicePtr);
-							deviceInfo.IsInitialized = LibudevLoader.GetEntryFlags(thisDevicePtr) == 1;
+							deviceInfo.SysPath = (string)LibudevLoader.udev_device_get_syspath(thisDevicePtr);
+							deviceInfo.SysName = (string)LibudevLoader.udev_device_get_sysname(thisDevicePtr);
+							deviceInfo.SysNum = (string)LibudevLoader.udev_device_get_sysnum(thisDevicePtr);
+							deviceInfo.Signature = (string)LibudevLoader.udev_device_get_devnode(thisDevicePtr);
+							deviceInfo.DevNode = (string)LibudevLoader.udev_device_get_devnode(thisDevicePtr);
+							deviceInfo.DevType = (string)LibudevLoader.udev_device_get_devtype(thisDevicePtr);
+							deviceInfo.IsInitialized = LibudevLoader.udev_device_get_is_initialized(thisDevicePtr) == 1;
 							deviceInfo.BuildIdentifiers();
 						}
 					}
 					// Freed on every iteration, whether or not the device was accepted, so no
 					// handle outlives the loop body.
-					LibudevLoader.FreeDeviceHandle(thisDevicePtr);
+					LibudevLoader.udev_device_unref(thisDevicePtr);
 				}
 
 				// Advances to the next list entry. Zero ends the loop.
-				thisPtr = LibudevLoader.GetEntryOwner(thisPtr);
+				thisPtr = LibudevLoader.udev_list_entry_get_next(thisPtr);
 			}
 		} catch { }
 		finally {
 			// Runs even when an exception inside the loop was swallowed, so the enumerator is
 			// always released. The devices found up to that point are still applied.
 			if(devicesPtr != IntPtr.Zero) {
-				LibudevLoader.ReleaseDevice(devicesPtr); // udev_enumerate_unref
+				LibudevLoader.udev_enumerate_unref(devicesPtr);
 			}
 		}
 		AppendAndPruneDevices(deviceInfoList);
@@ -308,17 +308,17 @@ internal class InputManager_Linux : IDisposable {
 				// is waiting, so stop reading.
 				if(!LinuxEventReader.IsInFdSet(dev_node_fd, this.readFdSet)) break;
 
-				device = LibudevLoader.GetEntryBuffer(monitor); // udev_monitor_receive_device
+				device = LibudevLoader.udev_monitor_receive_device(monitor);
 				if(device == IntPtr.Zero) break;
 
 				eventInfo = new DeviceMatchRule(
-					(string)LibudevLoader.GetSiblingEntry(device),
-					(string)LibudevLoader.GetEntryName(device),
-					(string)LibudevLoader.GetEntryValue(device),
-					(string)LibudevLoader.GetEntryData(device)
+					(string)LibudevLoader.udev_device_get_devnode(device),
+					(string)LibudevLoader.udev_device_get_subsystem(device),
+					(string)LibudevLoader.udev_device_get_devtype(device),
+					(string)LibudevLoader.udev_device_get_action(device)
 				);
 				this.eventQueue.Enqueue(eventInfo);
-				LibudevLoader.FreeDeviceHandle(device);
+				LibudevLoader.udev_device_unref(device);
 			}
 		}
 	}
@@ -367,7 +367,7 @@ internal class InputManager_Linux : IDisposable {
 			// check.
 			if(p > 31) break;
 			// js0-js31 can denote a joystick index
-			jsStr = (string)LibudevLoader.FindEntryData(devicePtr, "js" + p + "/dev");
+			jsStr = (string)LibudevLoader.udev_device_get_sysattr_value(devicePtr, "js" + p + "/dev");
 			if(!string.IsNullOrEmpty(jsStr)) return true;
 			p++;
 		}
@@ -375,8 +375,8 @@ internal class InputManager_Linux : IDisposable {
 		ushort vid, pid;
 		// Missing or non-hex IDs throw here, and that case is treated as "not a joystick".
 		try {
-			vid = (ushort)Convert.ToInt32((string)LibudevLoader.FindEntryData(devicePtr, "id/vendor"), 16);
-			pid = (ushort)Convert.ToInt32((string)LibudevLoader.FindEntryData(devicePtr, "id/product"), 16);
+			vid = (ushort)Convert.ToInt32((string)LibudevLoader.udev_device_get_sysattr_value(devicePtr, "id/vendor"), 16);
+			pid = (ushort)Convert.ToInt32((string)LibudevLoader.udev_device_get_sysattr_value(devicePtr, "id/product"), 16);
 			return JoystickProbe.IsSupportedDevice(vid, pid);
 		} catch {
 			return false;
@@ -384,7 +384,7 @@ internal class InputManager_Linux : IDisposable {
 	}
 
 	private static bool IsScanJoystickNode(IntPtr devicePtr) {
-		string value = (string)LibudevLoader.FindEntryByKey(devicePtr, UDEV_FILTERING_KEY);
+		string value = (string)LibudevLoader.udev_device_get_property_value(devicePtr, UDEV_FILTERING_KEY);
 		if(string.IsNullOrEmpty(value)) return false;
 		int i;
 		// A property value such as "1" counts as a joystick. Empty, non-numeric or zero values do
@@ -397,13 +397,13 @@ internal class InputManager_Linux : IDisposable {
 	/// Prints out all properties of a udev device
 	/// </summary>
 	private static void LogDeviceProperties(IntPtr device) {
-		IntPtr entry = LibudevLoader.GetFirstEntry(device); // udev_device_get_properties_list_entry
+		IntPtr entry = LibudevLoader.udev_device_get_properties_list_entry(device);
 		while(true) {
 			if(entry == IntPtr.Zero) break;
-			string name = (string)LibudevLoader.GetEntryAttribute(entry);
-			string value = (string)LibudevLoader.GetEntryProperty(entry);
+			string name = (string)LibudevLoader.udev_list_entry_get_name(entry);
+			string value = (string)LibudevLoader.udev_list_entry_get_value(entry);
 			Rewired.Logger.Log("Property Name = " + name + " Value = " + value);
-			entry = LibudevLoader.GetEntryOwner(entry);
+			entry = LibudevLoader.udev_list_entry_get_next(entry);
 		}
 	}
 
@@ -411,12 +411,12 @@ internal class InputManager_Linux : IDisposable {
 	/// Prints out all tags from udev_device_get_tags_list_entry
 	/// </summary>
 	private static void LogTags(IntPtr device) {
-		IntPtr entry = LibudevLoader.GetLastEntry(device); // udev_device_get_tags_list_entry
+		IntPtr entry = LibudevLoader.udev_device_get_tags_list_entry(device);
 		while(true) {
 			if(entry == IntPtr.Zero) break;
-			string name = (string)LibudevLoader.GetEntryAttribute(entry);
+			string name = (string)LibudevLoader.udev_list_entry_get_name(entry);
 			Rewired.Logger.Log("Tag Name = " + name);
-			entry = LibudevLoader.GetEntryOwner(entry);
+			entry = LibudevLoader.udev_list_entry_get_next(entry);
 		}
 	}
 
@@ -424,23 +424,23 @@ internal class InputManager_Linux : IDisposable {
 	/// Prints out all sysattrs from udev_device_get_sysattr_list_entry
 	/// </summary>
 	private static void LogSysattrs(IntPtr device) {
-		IntPtr entry = LibudevLoader.GetEntryNext(device); // udev_device_get_sysattr_list_entry
+		IntPtr entry = LibudevLoader.udev_device_get_sysattr_list_entry(device);
 		while(true) {
 			if(entry == IntPtr.Zero) break;
-			string name = (string)LibudevLoader.GetEntryAttribute(entry);
+			string name = (string)LibudevLoader.udev_list_entry_get_name(entry);
 			Rewired.Logger.Log("Sysattr = " + name);
-			entry = LibudevLoader.GetEntryOwner(entry);
+			entry = LibudevLoader.udev_list_entry_get_next(entry);
 		}
 	}
 
 	private static void LogDevlinks(IntPtr device) {
 
-		IntPtr entry = LibudevLoader.GetEntryHandle(device); // udev_device_get_devlinks_list_entry
+		IntPtr entry = LibudevLoader.udev_device_get_devlinks_list_entry(device);
 		while(true) {
 			if(entry == IntPtr.Zero) break;
-			string name = (string)LibudevLoader.GetEntryAttribute(entry);
+			string name = (string)LibudevLoader.udev_list_entry_get_name(entry);
 			Rewired.Logger.Log("Devlink = " + name);
-			entry = LibudevLoader.GetEntryOwner(entry);
+			entry = LibudevLoader.udev_list_entry_get_next(entry);
 		}
 	}
 
@@ -506,7 +506,7 @@ internal class InputManager_Linux : IDisposable {
 		StopThread(true);
 
 		if(this.udev != IntPtr.Zero) {
-			LibudevLoader.CloseLibrary(this.udev);
+			LibudevLoader.udev_unref(this.udev);
 		}
 		this.disposed = true;
 	}

@@ -28,13 +28,13 @@ internal static class LibudevLoader {
             // The probe only has to get through the native call without throwing. A missing native
             // library surfaces here as an exception from the binding, and that exception moves the
             // probe on to the next variant.
-            var tempContext = PrimaryBinding.OpenLibrary();
+            var tempContext = PrimaryBinding.udev_new();
             // A zero context means the call ran but created nothing. There is nothing to close,
             // and closing a zero handle is avoided.
             if (tempContext != IntPtr.Zero) {
                 // The probe context is released right away. It exists only to prove the library
-                // loads, and callers open their own context through OpenLibrary.
-                PrimaryBinding.CloseLibrary(tempContext);
+                // loads, and callers open their own context through udev_new.
+                PrimaryBinding.udev_unref(tempContext);
             }
             // This is reached even when the open call returned zero. A binding that loads but
             // yields no context is still selected, and later calls then get whatever that binding
@@ -44,18 +44,18 @@ internal static class LibudevLoader {
             // Reached only when the Primary probe threw. A zero return from Primary does not lead
             // here.
             try {
-                var tempContext = TertiaryBinding.OpenLibrary();
+                var tempContext = TertiaryBinding.udev_new();
                 if (tempContext != IntPtr.Zero) {
-                    TertiaryBinding.CloseLibrary(tempContext);
+                    TertiaryBinding.udev_unref(tempContext);
                 }
                 _libraryToUse = Backend.Tertiary;
             } catch {
                 // Secondary is the last variant tried, so it is used only when both Primary and
                 // Tertiary throw.
                 try {
-                    var tempContext = SecondaryBinding.OpenLibrary();
+                    var tempContext = SecondaryBinding.udev_new();
                     if (tempContext != IntPtr.Zero) {
-                        SecondaryBinding.CloseLibrary(tempContext);
+                        SecondaryBinding.udev_unref(tempContext);
                     }
                     _libraryToUse = Backend.Secondary;
                 } catch {
@@ -88,16 +88,16 @@ internal static class LibudevLoader {
     /// <summary>
     /// With no backend loaded, this does nothing, so the handle passed in is simply dropped.
     /// </summary>
-    public static void CloseLibrary(IntPtr handle) {
+    public static void udev_unref(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                PrimaryBinding.CloseLibrary(handle);
+                PrimaryBinding.udev_unref(handle);
                 break;
             case Backend.Secondary:
-                SecondaryBinding.CloseLibrary(handle);
+                SecondaryBinding.udev_unref(handle);
                 break;
             case Backend.Tertiary:
-                TertiaryBinding.CloseLibrary(handle);
+                TertiaryBinding.udev_unref(handle);
                 break;
         }
     }
@@ -106,14 +106,14 @@ internal static class LibudevLoader {
     /// Returns a fresh context from the chosen binding, or IntPtr.Zero when none loaded. Callers
     /// should check for zero before passing the result on.
     /// </summary>
-    public static IntPtr OpenLibrary() {
+    public static IntPtr udev_new() {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.OpenLibrary();
+                return PrimaryBinding.udev_new();
             case Backend.Secondary:
-                return SecondaryBinding.OpenLibrary();
+                return SecondaryBinding.udev_new();
             case Backend.Tertiary:
-                return TertiaryBinding.OpenLibrary();
+                return TertiaryBinding.udev_new();
             default:
                 return IntPtr.Zero;
         }
@@ -239,16 +239,16 @@ internal static class LibudevLoader {
     /// <summary>
     /// With no backend loaded, nothing is released.
     /// </summary>
-    public static void ReleaseDevice(IntPtr handle) {
+    public static void udev_enumerate_unref(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                PrimaryBinding.ReleaseDevice(handle);
+                PrimaryBinding.udev_enumerate_unref(handle);
                 break;
             case Backend.Secondary:
-                SecondaryBinding.ReleaseDevice(handle);
+                SecondaryBinding.udev_enumerate_unref(handle);
                 break;
             case Backend.Tertiary:
-                TertiaryBinding.ReleaseDevice(handle);
+                TertiaryBinding.udev_enumerate_unref(handle);
                 break;
         }
     }
@@ -266,14 +266,14 @@ internal static class LibudevLoader {
         }
     }
 
-    public static IntPtr GetDeviceNode(IntPtr handle) {
+    public static IntPtr udev_enumerate_new(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetDeviceNode(handle);
+                return PrimaryBinding.udev_enumerate_new(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetDeviceNode(handle);
+                return SecondaryBinding.udev_enumerate_new(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetDeviceNode(handle);
+                return TertiaryBinding.udev_enumerate_new(handle);
             default:
                 return IntPtr.Zero;
         }
@@ -283,14 +283,14 @@ internal static class LibudevLoader {
     /// Like the other int-returning forwarders, this returns -1 when no backend loaded, the same as
     /// a failed native call would.
     /// </summary>
-    public static int ApplyDeviceProperty(IntPtr handle, string name) {
+    public static int udev_enumerate_add_match_subsystem(IntPtr handle, string name) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.ApplyDeviceProperty(handle, name);
+                return PrimaryBinding.udev_enumerate_add_match_subsystem(handle, name);
             case Backend.Secondary:
-                return SecondaryBinding.ApplyDeviceProperty(handle, name);
+                return SecondaryBinding.udev_enumerate_add_match_subsystem(handle, name);
             case Backend.Tertiary:
-                return TertiaryBinding.ApplyDeviceProperty(handle, name);
+                return TertiaryBinding.udev_enumerate_add_match_subsystem(handle, name);
             default:
                 return -1;
         }
@@ -391,14 +391,14 @@ internal static class LibudevLoader {
         }
     }
 
-    public static int EnableDeviceFilter(IntPtr handle, string name) {
+    public static int udev_enumerate_add_match_sysname(IntPtr handle, string name) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.EnableDeviceFilter(handle, name);
+                return PrimaryBinding.udev_enumerate_add_match_sysname(handle, name);
             case Backend.Secondary:
-                return SecondaryBinding.EnableDeviceFilter(handle, name);
+                return SecondaryBinding.udev_enumerate_add_match_sysname(handle, name);
             case Backend.Tertiary:
-                return TertiaryBinding.EnableDeviceFilter(handle, name);
+                return TertiaryBinding.udev_enumerate_add_match_sysname(handle, name);
             default:
                 return -1;
         }
@@ -417,14 +417,14 @@ internal static class LibudevLoader {
         }
     }
 
-    public static int GetDeviceNumber(IntPtr handle) {
+    public static int udev_enumerate_scan_devices(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetDeviceNumber(handle);
+                return PrimaryBinding.udev_enumerate_scan_devices(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetDeviceNumber(handle);
+                return SecondaryBinding.udev_enumerate_scan_devices(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetDeviceNumber(handle);
+                return TertiaryBinding.udev_enumerate_scan_devices(handle);
             default:
                 return -1;
         }
@@ -443,14 +443,14 @@ internal static class LibudevLoader {
         }
     }
 
-    public static IntPtr GetDeviceDriver(IntPtr handle) {
+    public static IntPtr udev_enumerate_get_list_entry(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetDeviceDriver(handle);
+                return PrimaryBinding.udev_enumerate_get_list_entry(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetDeviceDriver(handle);
+                return SecondaryBinding.udev_enumerate_get_list_entry(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetDeviceDriver(handle);
+                return TertiaryBinding.udev_enumerate_get_list_entry(handle);
             default:
                 return IntPtr.Zero;
         }
@@ -472,16 +472,16 @@ internal static class LibudevLoader {
     /// <summary>
     /// With no backend loaded, the handle is not freed.
     /// </summary>
-    public static void FreeDeviceHandle(IntPtr handle) {
+    public static void udev_device_unref(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                PrimaryBinding.FreeDeviceHandle(handle);
+                PrimaryBinding.udev_device_unref(handle);
                 break;
             case Backend.Secondary:
-                SecondaryBinding.FreeDeviceHandle(handle);
+                SecondaryBinding.udev_device_unref(handle);
                 break;
             case Backend.Tertiary:
-                TertiaryBinding.FreeDeviceHandle(handle);
+                TertiaryBinding.udev_device_unref(handle);
                 break;
         }
     }
@@ -499,14 +499,14 @@ internal static class LibudevLoader {
         }
     }
 
-    public static IntPtr OpenDeviceByName(IntPtr handle, string name) {
+    public static IntPtr udev_device_new_from_syspath(IntPtr handle, string name) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.OpenDeviceByName(handle, name);
+                return PrimaryBinding.udev_device_new_from_syspath(handle, name);
             case Backend.Secondary:
-                return SecondaryBinding.OpenDeviceByName(handle, name);
+                return SecondaryBinding.udev_device_new_from_syspath(handle, name);
             case Backend.Tertiary:
-                return TertiaryBinding.OpenDeviceByName(handle, name);
+                return TertiaryBinding.udev_device_new_from_syspath(handle, name);
             default:
                 return IntPtr.Zero;
         }
@@ -559,14 +559,14 @@ internal static class LibudevLoader {
         }
     }
 
-    public static IntPtr GetNextListEntry(IntPtr handle) {
+    public static IntPtr udev_device_get_parent(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetNextListEntry(handle);
+                return PrimaryBinding.udev_device_get_parent(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetNextListEntry(handle);
+                return SecondaryBinding.udev_device_get_parent(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetNextListEntry(handle);
+                return TertiaryBinding.udev_device_get_parent(handle);
             default:
                 return IntPtr.Zero;
         }
@@ -602,14 +602,14 @@ internal static class LibudevLoader {
             // is its parent.
             IntPtr parent = device;
             // The loop ends when the backend returns zero. With no backend loaded,
-            // GetNextListEntry always returns zero, so the loop body never runs.
-            while ((parent = GetNextListEntry(parent)) != IntPtr.Zero) {
+            // udev_device_get_parent always returns zero, so the loop body never runs.
+            while ((parent = udev_device_get_parent(parent)) != IntPtr.Zero) {
                 // Any failure while reading one parent is swallowed, and the walk moves on to the
                 // next parent. One unreadable parent therefore does not abort the search.
                 try {
                     // The cast relies on NativeUtf8String converting to string. Null or empty
                     // subsystems are skipped rather than compared.
-                    string parentSubsystem = (string)GetEntryName(parent);
+                    string parentSubsystem = (string)udev_device_get_subsystem(parent);
                     if (string.IsNullOrEmpty(parentSubsystem)) {
                         continue;
                     }
@@ -625,7 +625,7 @@ internal static class LibudevLoader {
                     }
                     // The parent's devtype is read only after the subsystem has matched, so a
                     // non-matching parent costs one native read, not two.
-                    string parentDevtype = (string)GetEntryValue(parent);
+                    string parentDevtype = (string)udev_device_get_devtype(parent);
                     // A null parentDevtype simply fails the Equals test. The walk then goes on to the
                     // next parent.
                     if (devtype.Equals(parentDevtype, StringComparison.OrdinalIgnoreCase)) {
@@ -656,105 +656,105 @@ internal static class LibudevLoader {
         }
     }
 
-    public static NativeUtf8String GetEntryName(IntPtr handle) {
+    public static NativeUtf8String udev_device_get_subsystem(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetEntryName(handle);
+                return PrimaryBinding.udev_device_get_subsystem(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetEntryName(handle);
+                return SecondaryBinding.udev_device_get_subsystem(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetEntryName(handle);
+                return TertiaryBinding.udev_device_get_subsystem(handle);
             default:
                 return default(NativeUtf8String);
         }
     }
 
-    public static NativeUtf8String GetEntryValue(IntPtr handle) {
+    public static NativeUtf8String udev_device_get_devtype(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetEntryValue(handle);
+                return PrimaryBinding.udev_device_get_devtype(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetEntryValue(handle);
+                return SecondaryBinding.udev_device_get_devtype(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetEntryValue(handle);
+                return TertiaryBinding.udev_device_get_devtype(handle);
             default:
                 return default(NativeUtf8String);
         }
     }
 
-    public static NativeUtf8String GetEntryLink(IntPtr handle) {
+    public static NativeUtf8String udev_device_get_syspath(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetEntryLink(handle);
+                return PrimaryBinding.udev_device_get_syspath(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetEntryLink(handle);
+                return SecondaryBinding.udev_device_get_syspath(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetEntryLink(handle);
+                return TertiaryBinding.udev_device_get_syspath(handle);
             default:
                 return default(NativeUtf8String);
         }
     }
 
-    public static NativeUtf8String GetParentEntry(IntPtr handle) {
+    public static NativeUtf8String udev_device_get_sysname(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetParentEntry(handle);
+                return PrimaryBinding.udev_device_get_sysname(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetParentEntry(handle);
+                return SecondaryBinding.udev_device_get_sysname(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetParentEntry(handle);
+                return TertiaryBinding.udev_device_get_sysname(handle);
             default:
                 return default(NativeUtf8String);
         }
     }
 
-    public static NativeUtf8String GetChildEntry(IntPtr handle) {
+    public static NativeUtf8String udev_device_get_sysnum(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetChildEntry(handle);
+                return PrimaryBinding.udev_device_get_sysnum(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetChildEntry(handle);
+                return SecondaryBinding.udev_device_get_sysnum(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetChildEntry(handle);
+                return TertiaryBinding.udev_device_get_sysnum(handle);
             default:
                 return default(NativeUtf8String);
         }
     }
 
-    public static NativeUtf8String GetSiblingEntry(IntPtr handle) {
+    public static NativeUtf8String udev_device_get_devnode(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetSiblingEntry(handle);
+                return PrimaryBinding.udev_device_get_devnode(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetSiblingEntry(handle);
+                return SecondaryBinding.udev_device_get_devnode(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetSiblingEntry(handle);
+                return TertiaryBinding.udev_device_get_devnode(handle);
             default:
                 return default(NativeUtf8String);
         }
     }
 
-    public static int GetEntryFlags(IntPtr handle) {
+    public static int udev_device_get_is_initialized(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetEntryFlags(handle);
+                return PrimaryBinding.udev_device_get_is_initialized(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetEntryFlags(handle);
+                return SecondaryBinding.udev_device_get_is_initialized(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetEntryFlags(handle);
+                return TertiaryBinding.udev_device_get_is_initialized(handle);
             default:
                 return -1;
         }
     }
 
-    public static IntPtr GetEntryHandle(IntPtr handle) {
+    public static IntPtr udev_device_get_devlinks_list_entry(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetEntryHandle(handle);
+                return PrimaryBinding.udev_device_get_devlinks_list_entry(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetEntryHandle(handle);
+                return SecondaryBinding.udev_device_get_devlinks_list_entry(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetEntryHandle(handle);
+                return TertiaryBinding.udev_device_get_devlinks_list_entry(handle);
             default:
                 return IntPtr.Zero;
         }
@@ -764,40 +764,40 @@ internal static class LibudevLoader {
     /// The walk in FindParentWithSubsystemDevtypeInternal skips the device it starts from, so a search
     /// meant to include that device must start from a child of it.
     /// </summary>
-    public static IntPtr GetFirstEntry(IntPtr handle) {
+    public static IntPtr udev_device_get_properties_list_entry(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetFirstEntry(handle);
+                return PrimaryBinding.udev_device_get_properties_list_entry(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetFirstEntry(handle);
+                return SecondaryBinding.udev_device_get_properties_list_entry(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetFirstEntry(handle);
+                return TertiaryBinding.udev_device_get_properties_list_entry(handle);
             default:
                 return IntPtr.Zero;
         }
     }
 
-    public static IntPtr GetLastEntry(IntPtr handle) {
+    public static IntPtr udev_device_get_tags_list_entry(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetLastEntry(handle);
+                return PrimaryBinding.udev_device_get_tags_list_entry(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetLastEntry(handle);
+                return SecondaryBinding.udev_device_get_tags_list_entry(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetLastEntry(handle);
+                return TertiaryBinding.udev_device_get_tags_list_entry(handle);
             default:
                 return IntPtr.Zero;
         }
     }
 
-    public static NativeUtf8String FindEntryByKey(IntPtr handle, string name) {
+    public static NativeUtf8String udev_device_get_property_value(IntPtr handle, string name) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.FindEntryByKey(handle, name);
+                return PrimaryBinding.udev_device_get_property_value(handle, name);
             case Backend.Secondary:
-                return SecondaryBinding.FindEntryByKey(handle, name);
+                return SecondaryBinding.udev_device_get_property_value(handle, name);
             case Backend.Tertiary:
-                return TertiaryBinding.FindEntryByKey(handle, name);
+                return TertiaryBinding.udev_device_get_property_value(handle, name);
             default:
                 return default(NativeUtf8String);
         }
@@ -829,40 +829,40 @@ internal static class LibudevLoader {
         }
     }
 
-    public static NativeUtf8String GetEntryData(IntPtr handle) {
+    public static NativeUtf8String udev_device_get_action(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetEntryData(handle);
+                return PrimaryBinding.udev_device_get_action(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetEntryData(handle);
+                return SecondaryBinding.udev_device_get_action(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetEntryData(handle);
+                return TertiaryBinding.udev_device_get_action(handle);
             default:
                 return default(NativeUtf8String);
         }
     }
 
-    public static NativeUtf8String FindEntryData(IntPtr handle, string name) {
+    public static NativeUtf8String udev_device_get_sysattr_value(IntPtr handle, string name) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.FindEntryData(handle, name);
+                return PrimaryBinding.udev_device_get_sysattr_value(handle, name);
             case Backend.Secondary:
-                return SecondaryBinding.FindEntryData(handle, name);
+                return SecondaryBinding.udev_device_get_sysattr_value(handle, name);
             case Backend.Tertiary:
-                return TertiaryBinding.FindEntryData(handle, name);
+                return TertiaryBinding.udev_device_get_sysattr_value(handle, name);
             default:
                 return default(NativeUtf8String);
         }
     }
 
-    public static IntPtr GetEntryNext(IntPtr handle) {
+    public static IntPtr udev_device_get_sysattr_list_entry(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetEntryNext(handle);
+                return PrimaryBinding.udev_device_get_sysattr_list_entry(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetEntryNext(handle);
+                return SecondaryBinding.udev_device_get_sysattr_list_entry(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetEntryNext(handle);
+                return TertiaryBinding.udev_device_get_sysattr_list_entry(handle);
             default:
                 return IntPtr.Zero;
         }
@@ -907,14 +907,14 @@ internal static class LibudevLoader {
         }
     }
 
-    public static IntPtr GetEntryOwner(IntPtr handle) {
+    public static IntPtr udev_list_entry_get_next(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetEntryOwner(handle);
+                return PrimaryBinding.udev_list_entry_get_next(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetEntryOwner(handle);
+                return SecondaryBinding.udev_list_entry_get_next(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetEntryOwner(handle);
+                return TertiaryBinding.udev_list_entry_get_next(handle);
             default:
                 return IntPtr.Zero;
         }
@@ -933,27 +933,27 @@ internal static class LibudevLoader {
         }
     }
 
-    public static NativeUtf8String GetEntryAttribute(IntPtr handle) {
+    public static NativeUtf8String udev_list_entry_get_name(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetEntryAttribute(handle);
+                return PrimaryBinding.udev_list_entry_get_name(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetEntryAttribute(handle);
+                return SecondaryBinding.udev_list_entry_get_name(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetEntryAttribute(handle);
+                return TertiaryBinding.udev_list_entry_get_name(handle);
             default:
                 return default(NativeUtf8String);
         }
     }
 
-    public static NativeUtf8String GetEntryProperty(IntPtr handle) {
+    public static NativeUtf8String udev_list_entry_get_value(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetEntryProperty(handle);
+                return PrimaryBinding.udev_list_entry_get_value(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetEntryProperty(handle);
+                return SecondaryBinding.udev_list_entry_get_value(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetEntryProperty(handle);
+                return TertiaryBinding.udev_list_entry_get_value(handle);
             default:
                 return default(NativeUtf8String);
         }
@@ -1002,14 +1002,14 @@ internal static class LibudevLoader {
         }
     }
 
-    public static IntPtr OpenEntryByName(IntPtr handle, string name) {
+    public static IntPtr udev_monitor_new_from_netlink(IntPtr handle, string name) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.OpenEntryByName(handle, name);
+                return PrimaryBinding.udev_monitor_new_from_netlink(handle, name);
             case Backend.Secondary:
-                return SecondaryBinding.OpenEntryByName(handle, name);
+                return SecondaryBinding.udev_monitor_new_from_netlink(handle, name);
             case Backend.Tertiary:
-                return TertiaryBinding.OpenEntryByName(handle, name);
+                return TertiaryBinding.udev_monitor_new_from_netlink(handle, name);
             default:
                 return IntPtr.Zero;
         }
@@ -1028,14 +1028,14 @@ internal static class LibudevLoader {
         }
     }
 
-    public static int GetEntryState(IntPtr handle) {
+    public static int udev_monitor_enable_receiving(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetEntryState(handle);
+                return PrimaryBinding.udev_monitor_enable_receiving(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetEntryState(handle);
+                return SecondaryBinding.udev_monitor_enable_receiving(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetEntryState(handle);
+                return TertiaryBinding.udev_monitor_enable_receiving(handle);
             default:
                 return -1;
         }
@@ -1054,40 +1054,40 @@ internal static class LibudevLoader {
         }
     }
 
-    public static int GetEntryCount(IntPtr handle) {
+    public static int udev_monitor_get_fd(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetEntryCount(handle);
+                return PrimaryBinding.udev_monitor_get_fd(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetEntryCount(handle);
+                return SecondaryBinding.udev_monitor_get_fd(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetEntryCount(handle);
+                return TertiaryBinding.udev_monitor_get_fd(handle);
             default:
                 return -1;
         }
     }
 
-    public static IntPtr GetEntryBuffer(IntPtr handle) {
+    public static IntPtr udev_monitor_receive_device(IntPtr handle) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.GetEntryBuffer(handle);
+                return PrimaryBinding.udev_monitor_receive_device(handle);
             case Backend.Secondary:
-                return SecondaryBinding.GetEntryBuffer(handle);
+                return SecondaryBinding.udev_monitor_receive_device(handle);
             case Backend.Tertiary:
-                return TertiaryBinding.GetEntryBuffer(handle);
+                return TertiaryBinding.udev_monitor_receive_device(handle);
             default:
                 return IntPtr.Zero;
         }
     }
 
-    public static int MatchEntry(IntPtr handle, string name, string value) {
+    public static int udev_monitor_filter_add_match_subsystem_devtype(IntPtr handle, string name, string value) {
         switch (_libraryToUse) {
             case Backend.Primary:
-                return PrimaryBinding.MatchEntry(handle, name, value);
+                return PrimaryBinding.udev_monitor_filter_add_match_subsystem_devtype(handle, name, value);
             case Backend.Secondary:
-                return SecondaryBinding.MatchEntry(handle, name, value);
+                return SecondaryBinding.udev_monitor_filter_add_match_subsystem_devtype(handle, name, value);
             case Backend.Tertiary:
-                return TertiaryBinding.MatchEntry(handle, name, value);
+                return TertiaryBinding.udev_monitor_filter_add_match_subsystem_devtype(handle, name, value);
             default:
                 return -1;
         }

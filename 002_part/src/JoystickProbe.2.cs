@@ -32,7 +32,7 @@ internal partial class JoystickProbe
         while (true)
         {
             int bytesRead;
-            fixed (NativeInputDefs.HidElementInfo* buffer = events)
+            fixed (NativeInputDefs.input_event* buffer = events)
             {
                 bytesRead = NativeFileApi.Read(Handle, (IntPtr)buffer, eventsSize);
             }
@@ -47,7 +47,7 @@ internal partial class JoystickProbe
         }
     }
 
-    private void HandleInputEvent(ref NativeInputDefs.HidElementInfo inputEvent, double time)
+    private void HandleInputEvent(ref NativeInputDefs.input_event inputEvent, double time)
     {
         switch (inputEvent.Type)
         {

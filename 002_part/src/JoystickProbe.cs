@@ -23,11 +23,11 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
     private bool anyActiveLatched;
     private AbsInfoBuffer absInfo;
     private NativeBuffer keyStateBuffer;
-    private NativeInputDefs.HidElementInfo[] events;
+    private NativeInputDefs.input_event[] events;
     private int eventsSize;
     private int eventSize;
     private NativeBuffer eventWriteBuffer;
-    private InputEventExtendedBuffer vibrationEvent;
+    private FfRumbleEffect vibrationEvent;
     private static int joystickIdCounter;
     private bool disposed;
 
@@ -74,9 +74,9 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         absInfo = new AbsInfoBuffer();
         keyStateBuffer = new NativeBuffer(768);
         // One slot per event read at a time, 32 in all.
-        events = new NativeInputDefs.HidElementInfo[eventBatchSize];
-        eventsSize = events.Length * Marshal.SizeOf(typeof(NativeInputDefs.HidElementInfo));
-        eventSize = Marshal.SizeOf(typeof(NativeInputDefs.HidElementInfo));
+        events = new NativeInputDefs.input_event[eventBatchSize];
+        eventsSize = events.Length * Marshal.SizeOf(typeof(NativeInputDefs.input_event));
+        eventSize = Marshal.SizeOf(typeof(NativeInputDefs.input_event));
         BuildElements();
         // When nothing usable was found, the lookups and vibration buffers stay null and every
         // count is zero.
@@ -110,8 +110,8 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         }
         if (SupportsVibration)
         {
-            vibrationEvent = new InputEventExtendedBuffer();
-            eventWriteBuffer = new NativeBuffer(Marshal.SizeOf(typeof(NativeInputDefs.HidElementInfo)));
+            vibrationEvent = new FfRumbleEffect();
+            eventWriteBuffer = new NativeBuffer(Marshal.SizeOf(typeof(NativeInputDefs.input_event)));
         }
     }
 
@@ -152,31 +152,32 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         // Both motors are cleared first, so only the motor set below keeps a level.
         if (stopOtherMotors)
         {
-            vibrationEvent.Word9 = 0;
-            vibrationEvent.Word8 = 0;
+            vibrationEvent.WeakMagnitude = 0;
+            vibrationEvent.StrongMagnitude = 0;
         }
         // Clamped to 0 to 1, then scaled and truncated. For example, 0.5 gives 32767.
         ushort level = (ushort)(Rewired.Utils.MathTools.Clamp01(motorLevel) * 65535f);
         switch (motorIndex)
         {
             case 0:
-                vibrationEvent.Word8 = level;
+                vibrationEvent.StrongMagnitude = level;
                 break;
             case 1:
-                vibrationEvent.Word9 = level;
+                vibrationEvent.WeakMagnitude = level;
                 break;
         }
         vibrationPending = true;
     }
 
     /// <summary>
-    /// The first argument drives Word9 (motor 1) and the second drives Word8 (motor 0).
+    /// The first argument drives WeakMagnitude (motor 1) and the second drives StrongMagnitude
+    /// (motor 0).
     /// </summary>
     public void SetRumble(float motor1Level, float motor0Level)
     {
         if (!SupportsVibration) return;
-        vibrationEvent.Word8 = (ushort)(Rewired.Utils.MathTools.Clamp01(motor0Level) * 65535f);
-        vibrationEvent.Word9 = (ushort)(Rewired.Utils.MathTools.Clamp01(motor1Level) * 65535f);
+        vibrationEvent.StrongMagnitude = (ushort)(Rewired.Utils.MathTools.Clamp01(motor0Level) * 65535f);
+        vibrationEvent.WeakMagnitude = (ushort)(Rewired.Utils.MathTools.Clamp01(motor1Level) * 65535f);
         vibrationPending = true;
     }
 
@@ -193,22 +194,22 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         PlayEffect(vibrationEvent);
     }
 
-    private void UploadEffect(InputEventBuffer effect)
+    private void UploadEffect(ff_effect effect)
     {
         if (effect == null) return;
-        // Upload runs before PlayEffect, so the effect id PlayEffect reads from Word1 is whatever
+        // Upload runs before PlayEffect, so the effect id PlayEffect reads from Id is whatever
         // the upload left there.
         HidNativeApi.IoControl(Handle, (ulong)NativeInputDefs.GetUploadEffectRequest(), (IntPtr)(NativeBuffer)effect);
     }
 
-    private void PlayEffect(InputEventBuffer effect)
+    private void PlayEffect(ff_effect effect)
     {
         // Type, code and value are written back to back from the Type offset: two bytes, two
         // bytes, then the value.
         int offset = InputEventLayout.Offsets.Type;
         eventWriteBuffer.Write((ushort)21, offset); // force feedback event type
         offset += 2;
-        eventWriteBuffer.Write((ushort)effect.Word1, offset); // effect id
+        eventWriteBuffer.Write((ushort)effect.Id, offset); // effect id
         offset += 2;
         eventWriteBuffer.Write(1, offset); // play once
         NativeFileApi.Write(Handle, (IntPtr)eventWriteBuffer, eventWriteBuffer.Length);

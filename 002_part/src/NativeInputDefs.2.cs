@@ -60,7 +60,7 @@ internal static class NativeInputDefs {
     /// struct input_event: a timeval, then type, code and value.
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
-    public struct HidElementInfo {
+    public struct input_event {
         public IntPtr Seconds;
         public IntPtr Microseconds;
         public ushort Type;
@@ -72,7 +72,7 @@ internal static class NativeInputDefs {
     /// struct input_absinfo.
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
-    public struct AbsInfoData {
+    public struct input_absinfo {
         public int Value;
         public int Minimum;
         public int Maximum;
@@ -96,7 +96,7 @@ internal static class NativeInputDefs {
 internal static class InputEventLayout {
 
     public static class Offsets {
-        public static readonly int Type = (int)Marshal.OffsetOf(typeof(NativeInputDefs.HidElementInfo), "Type");
+        public static readonly int Type = (int)Marshal.OffsetOf(typeof(NativeInputDefs.input_event), "Type");
     }
 }
 

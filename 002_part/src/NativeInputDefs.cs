@@ -73,7 +73,7 @@ internal class AbsoluteAxisInfo {
     /// <summary>
     /// Copies the six fields into a new managed object, so it keeps no link to the source struct.
     /// </summary>
-    public static implicit operator AbsoluteAxisInfo(NativeInputDefs.AbsInfoData absInfo) {
+    public static implicit operator AbsoluteAxisInfo(NativeInputDefs.input_absinfo absInfo) {
         return new AbsoluteAxisInfo(
             absInfo.Value,
             absInfo.Minimum,
@@ -178,93 +178,93 @@ internal struct DeviceMatchRule {
     }
 }
 
-internal class InputEventBuffer : NativeBuffer {
+internal class ff_effect : NativeBuffer {
 
     /// <summary>
-    /// Each field is 2 bytes wide, so the offsets run 0, 2, 4 and so on up to 14; Word7Offset has
-    /// no property here and serves as the base for the extended fields.
+    /// Each field is 2 bytes wide, so the offsets run 0, 2, 4 and so on up to 14; PaddingOffset has
+    /// no property here and serves as the base for the rumble fields.
     /// </summary>
-    public const int Word0Offset = 0; // ushort
-    public const int Word1Offset = Word0Offset + 2; // short
-    public const int Word2Offset = Word1Offset + 2; // ushort
-    public const int Word3Offset = Word2Offset + 2; // ushort
-    public const int Word4Offset = Word3Offset + 2; // ushort
-    public const int Word5Offset = Word4Offset + 2; // ushort
-    public const int Word6Offset = Word5Offset + 2; // ushort
-    public const int Word7Offset = Word6Offset + 2;
+    public const int TypeOffset = 0; // ushort
+    public const int IdOffset = TypeOffset + 2; // short
+    public const int DirectionOffset = IdOffset + 2; // ushort
+    public const int TriggerButtonOffset = DirectionOffset + 2; // ushort
+    public const int TriggerIntervalOffset = TriggerButtonOffset + 2; // ushort
+    public const int ReplayLengthOffset = TriggerIntervalOffset + 2; // ushort
+    public const int ReplayDelayOffset = ReplayLengthOffset + 2; // ushort
+    public const int PaddingOffset = ReplayDelayOffset + 2;
 
-    public ushort Word0 {
-        get { return ReadUShort(Word0Offset); }
-        set { this.Write(value, Word0Offset); }
+    public ushort Type {
+        get { return ReadUShort(TypeOffset); }
+        set { this.Write(value, TypeOffset); }
     }
 
-    public short Word1 {
-        get { return ReadShort(Word1Offset); }
-        set { this.Write(value, Word1Offset); }
+    public short Id {
+        get { return ReadShort(IdOffset); }
+        set { this.Write(value, IdOffset); }
     }
 
-    public ushort Word2 {
-        get { return ReadUShort(Word2Offset); }
-        set { this.Write(value, Word2Offset); }
+    public ushort Direction {
+        get { return ReadUShort(DirectionOffset); }
+        set { this.Write(value, DirectionOffset); }
     }
 
-    public ushort Word3 {
-        get { return ReadUShort(Word3Offset); }
-        set { this.Write(value, Word3Offset); }
+    public ushort TriggerButton {
+        get { return ReadUShort(TriggerButtonOffset); }
+        set { this.Write(value, TriggerButtonOffset); }
     }
 
-    public ushort Word4 {
-        get { return ReadUShort(Word4Offset); }
-        set { this.Write(value, Word4Offset); }
+    public ushort TriggerInterval {
+        get { return ReadUShort(TriggerIntervalOffset); }
+        set { this.Write(value, TriggerIntervalOffset); }
     }
 
-    public ushort Word5 {
-        get { return ReadUShort(Word5Offset); }
-        set { this.Write(value, Word5Offset); }
+    public ushort ReplayLength {
+        get { return ReadUShort(ReplayLengthOffset); }
+        set { this.Write(value, ReplayLengthOffset); }
     }
 
-    public ushort Word6 {
-        get { return ReadUShort(Word6Offset); }
-        set { this.Write(value, Word6Offset); }
+    public ushort ReplayDelay {
+        get { return ReadUShort(ReplayDelayOffset); }
+        set { this.Write(value, ReplayDelayOffset); }
     }
 
-    public InputEventBuffer() : base(NativeInputDefs.StructSizes.Size) {
+    public ff_effect() : base(NativeInputDefs.StructSizes.Size) {
 
     }
 }
 
-internal class InputEventExtendedBuffer : InputEventBuffer {
+internal class FfRumbleEffect : ff_effect {
     /// <summary>
     /// These continue the layout at 16 and 18, so the buffer size passed to the base must be large
     /// enough to hold them.
     /// </summary>
-    public const int Word8Offset = Word7Offset + 2; // ushort
-    public const int Word9Offset = Word8Offset + 2; // ushort
+    public const int StrongMagnitudeOffset = PaddingOffset + 2; // ushort
+    public const int WeakMagnitudeOffset = StrongMagnitudeOffset + 2; // ushort
 
-    public ushort Word9 {
-        get { return ReadUShort(Word9Offset); }
-        set { this.Write(value, Word9Offset); }
+    public ushort WeakMagnitude {
+        get { return ReadUShort(WeakMagnitudeOffset); }
+        set { this.Write(value, WeakMagnitudeOffset); }
     }
 
-    public ushort Word8 {
-        get { return ReadUShort(Word8Offset); }
-        set { this.Write(value, Word8Offset); }
+    public ushort StrongMagnitude {
+        get { return ReadUShort(StrongMagnitudeOffset); }
+        set { this.Write(value, StrongMagnitudeOffset); }
     }
 
-    public InputEventExtendedBuffer() : base() {
-        // The header words are set on construction, so every extended buffer starts with these
-        // values before SetWords runs.
-        Word0 = 80;
-        Word1 = -1;
+    public FfRumbleEffect() : base() {
+        // The header words are set on construction, so every rumble effect starts with these
+        // values before SetMagnitudes runs.
+        Type = 80;
+        Id = -1;
     }
 
     /// <summary>
-    /// Word9 is written before Word8; the two arguments are also taken in that order, not in offset
-    /// order.
+    /// WeakMagnitude is written before StrongMagnitude; the two arguments are also taken in that
+    /// order, not in offset order.
     /// </summary>
-    public void SetWords(ushort word9, ushort word8) {
-        this.Word9 = word9;
-        this.Word8 = word8;
+    public void SetMagnitudes(ushort weakMagnitude, ushort strongMagnitude) {
+        this.WeakMagnitude = weakMagnitude;
+        this.StrongMagnitude = strongMagnitude;
     }
 }
 

@@ -43,7 +43,7 @@ internal class AxisAngleElement : KeyBindingBase
             }
             // Truncates to whole degrees before scaling. For example, x=1 and y=0 gives 90, which
             // becomes 9000.
-            degrees = (int)(System.Math.Atan2((double)rawValue, (double)(yValue * -1f)) * 180.0 / 3.1415926535897931);
+            degrees = (int)(System.Math.Atan2((double)rawValue, (double)(yValue * -1f)) * 180.0 / System.Math.PI);
             if (degrees < 0)
             {
                 degrees += 360;

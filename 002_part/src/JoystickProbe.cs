@@ -228,7 +228,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         }
     }
 
-    public Rewired.InputSource SourceKind { get { return (Rewired.InputSource)7; } }
+    public Rewired.InputSource SourceKind { get { return Rewired.InputSource.Linux; } }
 
     /// <summary>
     /// Has any element been active? Once true, stays true.
@@ -319,9 +319,9 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         {
             // All three bit queries must succeed. Otherwise elementsInitialized stays false, the
             // arrays below end up empty and IsReady is false.
-            if (HidNativeApi.IoControl(Handle, (ulong)NativeInputDefs.GetBitsRequest(1, keyBitsSize), keyBits) >= 0
-                && HidNativeApi.IoControl(Handle, (ulong)NativeInputDefs.GetBitsRequest(3, absBitsSize), absBits) >= 0
-                && HidNativeApi.IoControl(Handle, (ulong)NativeInputDefs.GetBitsRequest(2, relBitsSize), relBits) >= 0)
+            if (HidNativeApi.IoControl(Handle, (ulong)NativeInputDefs.GetBitsRequest(EV_KEY, keyBitsSize), keyBits) >= 0
+                && HidNativeApi.IoControl(Handle, (ulong)NativeInputDefs.GetBitsRequest(EV_ABS, absBitsSize), absBits) >= 0
+                && HidNativeApi.IoControl(Handle, (ulong)NativeInputDefs.GetBitsRequest(EV_REL, relBitsSize), relBits) >= 0)
             {
                 // Joystick and gamepad buttons
                 for (int code = 288; code <= 767; code++)

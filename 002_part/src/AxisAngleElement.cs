@@ -43,7 +43,7 @@ internal class AxisAngleElement : KeyBindingBase
             }
             // Truncates to whole degrees before scaling. For example, x=1 and y=0 gives 90, which
             // becomes 9000.
-            degrees = (int)(System.Math.Atan2((double)rawValue, (double)(yValue * -1f)) * 180.0 / System.Math.PI);
+            degrees = (int)(System.Math.Atan2(rawValue, yValue * -1f) * 180.0 / System.Math.PI);
             if (degrees < 0)
             {
                 degrees += 360;
@@ -54,8 +54,8 @@ internal class AxisAngleElement : KeyBindingBase
     public AxisAngleElement(int keyCodeX, int keyCodeY, AbsoluteAxisInfo absInfoX, AbsoluteAxisInfo absInfoY) : base(keyCodeX)
     {
         SecondaryKeyCode = keyCodeY;
-        calibrationX = (AbsoluteAxisCalibration)absInfoX;
-        calibrationY = (AbsoluteAxisCalibration)absInfoY;
+        calibrationX = absInfoX;
+        calibrationY = absInfoY;
         double time = Rewired.ReInput.realTime;
         // These run before the ignore flag is set, so both axes start at 0.
         SetAxisValue(0, 0, time);

@@ -36,19 +36,19 @@ internal class AxisElement : KeyBindingBase
                     return 0f;
                 }
                 // For example, Min 0, Max 255 and value 255 gives 1.
-                return Rewired.Utils.MathTools.ValueInNewRange((float)rawValue, (float)Calibration.Min, (float)Calibration.Max, -1f, 1f);
+                return Rewired.Utils.MathTools.ValueInNewRange(rawValue, Calibration.Min, Calibration.Max, -1f, 1f);
             }
             if (isRelative)
             {
                 // A relative axis with no new value within Timeout seconds of real time falls back
                 // to its rest value.
-                if (relativeCalibration != null && relativeCalibration.Timeout > 0f && Rewired.ReInput.realTime > lastValueTime + (double)relativeCalibration.Timeout)
+                if (relativeCalibration != null && relativeCalibration.Timeout > 0f && Rewired.ReInput.realTime > lastValueTime + relativeCalibration.Timeout)
                 {
                     rawValue = (relativeCalibration == null) ? 0 : relativeCalibration.Zero;
                 }
                 if (relativeCalibration != null)
                 {
-                    return Rewired.Utils.MathTools.ValueInNewRange((float)rawValue, (float)relativeCalibration.Minimum, (float)relativeCalibration.Maximum, -1f, 1f);
+                    return Rewired.Utils.MathTools.ValueInNewRange(rawValue, relativeCalibration.Minimum, relativeCalibration.Maximum, -1f, 1f);
                 }
                 return rawValue;
             }
@@ -71,7 +71,7 @@ internal class AxisElement : KeyBindingBase
     private AxisElement(int keyCode, AbsoluteAxisInfo absInfo) : base(keyCode)
     {
         // Uses the implicit conversion, which copies min, max, fuzz, flat and resolution.
-        Calibration = (AbsoluteAxisCalibration)absInfo;
+        Calibration = absInfo;
         SetRawValue(absInfo.Value, Rewired.ReInput.realTime);
     }
     public void SetRawValue(int value, double time)

@@ -132,7 +132,7 @@ internal abstract class DeviceMatcher : IDisposable, InputDevice {
 		// Holds longCount native longs: 8 bytes each on 64-bit, 4 otherwise.
 		NativeBuffer nativeBuffer = new NativeBuffer(longCount * (SystemInfo.is64Bit ? 8 : 4));
 
-		if (HidNativeApi.Ioctl(Handle, (ulong)NativeInputDefs.EvIocGBit(21, bitCount), nativeBuffer) < 0) {
+		if (HidNativeApi.Ioctl(Handle, NativeInputDefs.EvIocGBit(21, bitCount), nativeBuffer) < 0) {
 			return false;
 		}
 		// The flags are only written after the bit query succeeds; on failure the bindings keep
@@ -154,7 +154,7 @@ internal abstract class DeviceMatcher : IDisposable, InputDevice {
 		controllerState.FfAutocenter = HidNativeMath.TestBit(97, nativeBuffer);
 		controllerState.FfRumble = HidNativeMath.TestBit(80, nativeBuffer);
 		long effectCount;
-		HidNativeApi.Ioctl(Handle, (ulong)NativeInputDefs.EvIocGEffects(), out effectCount);
+		HidNativeApi.Ioctl(Handle, NativeInputDefs.EvIocGEffects(), out effectCount);
 		controllerState.MaxEffects = (int)effectCount;
 
 		return true;

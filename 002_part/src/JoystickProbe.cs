@@ -199,7 +199,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         if (effect == null) return;
         // Upload runs before PlayEffect, so the effect id PlayEffect reads from Id is whatever
         // the upload left there.
-        HidNativeApi.IoControl(Handle, (ulong)NativeInputDefs.GetUploadEffectRequest(), (IntPtr)(NativeBuffer)effect);
+        HidNativeApi.IoControl(Handle, NativeInputDefs.GetUploadEffectRequest(), (IntPtr)effect);
     }
 
     private void PlayEffect(ff_effect effect)
@@ -319,9 +319,9 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         {
             // All three bit queries must succeed. Otherwise elementsInitialized stays false, the
             // arrays below end up empty and IsReady is false.
-            if (HidNativeApi.IoControl(Handle, (ulong)NativeInputDefs.GetBitsRequest(EV_KEY, keyBitsSize), keyBits) >= 0
-                && HidNativeApi.IoControl(Handle, (ulong)NativeInputDefs.GetBitsRequest(EV_ABS, absBitsSize), absBits) >= 0
-                && HidNativeApi.IoControl(Handle, (ulong)NativeInputDefs.GetBitsRequest(EV_REL, relBitsSize), relBits) >= 0)
+            if (HidNativeApi.IoControl(Handle, NativeInputDefs.GetBitsRequest(EV_KEY, keyBitsSize), keyBits) >= 0
+                && HidNativeApi.IoControl(Handle, NativeInputDefs.GetBitsRequest(EV_ABS, absBitsSize), absBits) >= 0
+                && HidNativeApi.IoControl(Handle, NativeInputDefs.GetBitsRequest(EV_REL, relBitsSize), relBits) >= 0)
             {
                 // Joystick and gamepad buttons
                 for (int code = 288; code <= 767; code++)
@@ -359,7 +359,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
                     }
                     if (!HidNativeMath.IsBitSet(code, absBits)) continue;
                     if (!ReadAbsInfo(code, absInfo)) continue;
-                    joystickAxesList.Add(AxisElement.CreateAbsolute(code, (AbsoluteAxisInfo)absInfo));
+                    joystickAxesList.Add(AxisElement.CreateAbsolute(code, absInfo));
                 }
                 // Relative axes
                 for (int code = 0; code <= 15; code++)
@@ -380,7 +380,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
                     // call fills it with the y axis.
                     AbsoluteAxisInfo xAxisInfo = new AbsoluteAxisInfo((IntPtr)absInfo);
                     if (!ReadAbsInfo(code + 1, absInfo)) continue;
-                    joystickHatsList.Add(new AxisAngleElement(code, code + 1, xAxisInfo, (AbsoluteAxisInfo)absInfo));
+                    joystickHatsList.Add(new AxisAngleElement(code, code + 1, xAxisInfo, absInfo));
                 }
                 // Device details exist only when relative code 0 or 1 is present. specialDataState
                 // is set from this below.
@@ -438,7 +438,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
 
     private bool ReadAbsInfo(int axisCode, AbsInfoBuffer buffer)
     {
-        int result = HidNativeApi.IoControl(Handle, (ulong)NativeInputDefs.GetAbsInfoRequest(axisCode), (IntPtr)buffer);
+        int result = HidNativeApi.IoControl(Handle, NativeInputDefs.GetAbsInfoRequest(axisCode), (IntPtr)buffer);
         // The buffer is refreshed even when the ioctl failed, so callers must check the return
         // value before using it.
         buffer.Refresh();
@@ -447,7 +447,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
 
     private bool ReadKeyState(NativeBuffer buffer)
     {
-        int result = HidNativeApi.IoControl(Handle, (ulong)NativeInputDefs.GetKeyStateRequest(buffer.Length), (IntPtr)buffer);
+        int result = HidNativeApi.IoControl(Handle, NativeInputDefs.GetKeyStateRequest(buffer.Length), (IntPtr)buffer);
         if (result < 0) return false;
         return true;
     }

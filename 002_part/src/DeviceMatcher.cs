@@ -161,8 +161,7 @@ internal abstract class DeviceMatcher : IDisposable, InputDevice {
 	}
 
 	private int ToOpenFlags(AccessState state) {
-		AccessState accessState = state;
-		switch (accessState) {
+		switch (state) {
 		case AccessState.Released:
 			return 0;
 		case AccessState.Shared:

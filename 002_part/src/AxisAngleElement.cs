@@ -5,15 +5,15 @@ internal class AxisAngleElement : KeyBindingBase
     /// </summary>
     public readonly int SecondaryKeyCode;
     private int yValue;
-    private AxisCalibration2 calibrationX;
-    private AxisCalibration2 calibrationY;
+    private AbsoluteAxisCalibration calibrationX;
+    private AbsoluteAxisCalibration calibrationY;
     private double ignoreUntilTime;
     private bool isIgnoringInitialValues;
     public int XValue
     {
         get
         {
-            return ModifierState;
+            return rawValue;
         }
     }
     public int YValue
@@ -23,10 +23,10 @@ internal class AxisAngleElement : KeyBindingBase
             return yValue;
         }
     }
-    public void GetValueStrings(out string c, out string d)
+    public void GetValueStrings(out string xText, out string yText)
     {
-        c = " Value: " + ModifierState + " " + calibrationX;
-        d = " Value: " + yValue + " " + calibrationY;
+        xText = " Value: " + rawValue + " " + calibrationX;
+        yText = " Value: " + yValue + " " + calibrationY;
     }
     /// <summary>
     /// Returns -1 when both axes are centred. Otherwise 0 means up (negative Y), and the angle
@@ -36,26 +36,26 @@ internal class AxisAngleElement : KeyBindingBase
     {
         get
         {
-            int num;
-            if (ModifierState == 0 && yValue == 0)
+            int degrees;
+            if (rawValue == 0 && yValue == 0)
             {
                 return -1;
             }
             // Truncates to whole degrees before scaling. For example, x=1 and y=0 gives 90, which
             // becomes 9000.
-            num = (int)(System.Math.Atan2((double)ModifierState, (double)(yValue * -1f)) * 180.0 / 3.1415926535897931);
-            if (num < 0)
+            degrees = (int)(System.Math.Atan2(rawValue, yValue * -1f) * 180.0 / System.Math.PI);
+            if (degrees < 0)
             {
-                num += 360;
+                degrees += 360;
             }
-            return num * 100;
+            return degrees * 100;
         }
     }
     public AxisAngleElement(int keyCodeX, int keyCodeY, AbsoluteAxisInfo absInfoX, AbsoluteAxisInfo absInfoY) : base(keyCodeX)
     {
         SecondaryKeyCode = keyCodeY;
-        calibrationX = (AxisCalibration2)absInfoX;
-        calibrationY = (AxisCalibration2)absInfoY;
+        calibrationX = absInfoX;
+        calibrationY = absInfoY;
         double time = Rewired.ReInput.realTime;
         // These run before the ignore flag is set, so both axes start at 0.
         SetAxisValue(0, 0, time);
@@ -64,7 +64,7 @@ internal class AxisAngleElement : KeyBindingBase
         ignoreUntilTime = Rewired.ReInput.time.unscaledTime + 1.0;
         isIgnoringInitialValues = true;
     }
-    public void SetAxisValue(int c, int d, double e)
+    public void SetAxisValue(int value, int axis, double time)
     {
         if (isIgnoringInitialValues)
         {
@@ -77,16 +77,16 @@ internal class AxisAngleElement : KeyBindingBase
                 return;
             }
         }
-        if (!HeldState && c != 0)
+        if (!wasActive && value != 0)
         {
-            HeldState = true;
+            wasActive = true;
         }
-        // d selects the axis: 0 is X, and any other value is Y.
-        if (d == 0)
+        // An axis of 0 is X, and any other value is Y.
+        if (axis == 0)
         {
-            ModifierState = c;
+            rawValue = value;
             return;
         }
-        yValue = c;
+        yValue = value;
     }
 }

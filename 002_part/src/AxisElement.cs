@@ -4,7 +4,7 @@ internal class AxisElement : KeyBindingBase
     /// Holds the original Min and Max even when the constructor fell back to a default range for
     /// Zero.
     /// </summary>
-    public readonly AxisCalibration2 Calibration;
+    public readonly AbsoluteAxisCalibration Calibration;
     private readonly AxisCalibration relativeCalibration;
     private bool isRelative;
     private double lastValueTime;
@@ -31,30 +31,30 @@ internal class AxisElement : KeyBindingBase
             {
                 // A value exactly at Zero returns a true 0 rather than the small remainder the
                 // range mapping can leave.
-                if (ModifierState == Calibration.Zero)
+                if (rawValue == Calibration.Zero)
                 {
                     return 0f;
                 }
                 // For example, Min 0, Max 255 and value 255 gives 1.
-                return Rewired.Utils.MathTools.ValueInNewRange((float)ModifierState, (float)Calibration.Min, (float)Calibration.Max, -1f, 1f);
+                return Rewired.Utils.MathTools.ValueInNewRange(rawValue, Calibration.Min, Calibration.Max, -1f, 1f);
             }
             if (isRelative)
             {
                 // A relative axis with no new value within Timeout seconds of real time falls back
                 // to its rest value.
-                if (relativeCalibration != null && relativeCalibration.Timeout > 0f && Rewired.ReInput.realTime > lastValueTime + (double)relativeCalibration.Timeout)
+                if (relativeCalibration != null && relativeCalibration.Timeout > 0f && Rewired.ReInput.realTime > lastValueTime + relativeCalibration.Timeout)
                 {
-                    ModifierState = (relativeCalibration == null) ? 0 : relativeCalibration.Zero;
+                    rawValue = (relativeCalibration == null) ? 0 : relativeCalibration.Zero;
                 }
                 if (relativeCalibration != null)
                 {
-                    return Rewired.Utils.MathTools.ValueInNewRange((float)ModifierState, (float)relativeCalibration.Minimum, (float)relativeCalibration.Maximum, -1f, 1f);
+                    return Rewired.Utils.MathTools.ValueInNewRange(rawValue, relativeCalibration.Minimum, relativeCalibration.Maximum, -1f, 1f);
                 }
-                return ModifierState;
+                return rawValue;
             }
             else
             {
-                return ModifierState;
+                return rawValue;
             }
         }
     }
@@ -64,43 +64,43 @@ internal class AxisElement : KeyBindingBase
     /// </summary>
     private AxisElement(int keyCode, AxisCalibration relInfo = null) : base(keyCode)
     {
-        Calibration = AxisCalibration2.CreateEmpty();
+        Calibration = AbsoluteAxisCalibration.CreateEmpty();
         relativeCalibration = relInfo;
         SetRawValue(0, Rewired.ReInput.realTime);
     }
     private AxisElement(int keyCode, AbsoluteAxisInfo absInfo) : base(keyCode)
     {
         // Uses the implicit conversion, which copies min, max, fuzz, flat and resolution.
-        Calibration = (AxisCalibration2)absInfo;
+        Calibration = absInfo;
         SetRawValue(absInfo.Value, Rewired.ReInput.realTime);
     }
-    public void SetRawValue(int c, double d)
+    public void SetRawValue(int value, double time)
     {
-        ModifierState = c;
-        lastValueTime = d;
-        // HeldState latches once any non-zero value arrives and is never cleared here.
-        if (!HeldState && c != 0)
+        rawValue = value;
+        lastValueTime = time;
+        // wasActive latches once any non-zero value arrives and is never cleared here.
+        if (!wasActive && value != 0)
         {
-            HeldState = true;
+            wasActive = true;
         }
     }
-    public void AddValue(int c, double d)
+    public void AddValue(int delta, double time)
     {
         // Relative deltas add up until the timeout in NormalizedValue resets them.
-        SetRawValue(ModifierState + c, d);
+        SetRawValue(rawValue + delta, time);
     }
-    public static AxisElement CreateUncalibrated(int c)
+    public static AxisElement CreateUncalibrated(int keyCode)
     {
-        return new AxisElement(c, (AxisCalibration)null);
+        return new AxisElement(keyCode, (AxisCalibration)null);
     }
-    public static AxisElement CreateRelative(int c, AxisCalibration d)
+    public static AxisElement CreateRelative(int keyCode, AxisCalibration calibration)
     {
-        AxisElement element = new AxisElement(c, d);
+        AxisElement element = new AxisElement(keyCode, calibration);
         element.isRelative = true;
         return element;
     }
-    public static AxisElement CreateAbsolute(int c, AbsoluteAxisInfo d)
+    public static AxisElement CreateAbsolute(int keyCode, AbsoluteAxisInfo absInfo)
     {
-        return new AxisElement(c, d);
+        return new AxisElement(keyCode, absInfo);
     }
 }

@@ -3,61 +3,61 @@ using Rewired;
 
 internal class InputDeviceKey
 {
-	public string Label;
+	public string InputSysPath;
 	public readonly InputDeviceKey.DeviceInfo Details;
-	public readonly ControllerState Bindings;
-	public string DeviceName;
-	public string InstanceId;
-	public string ProductTag;
+	public readonly ControllerState ForceFeedback;
+	public string SysPath;
+	public string SysName;
+	public string SysNum;
 	public string Signature;
-	public string HardwareId;
-	public string ManufacturerName;
+	public string DevNode;
+	public string DevType;
 	public string ProductName;
-	public bool IsConnected;
-	public bool IsCustom;
-	public string Description;
-	public string KeyLayout;
-	public string LayoutName;
+	public bool IsInitialized;
+	public bool IsBluetooth;
+	public string BusType;
+	public string BluetoothAddress;
+	public string Version;
 	public int VendorId;
 	public int ProductId;
 	public string Manufacturer;
+	public string UsbProduct;
 	public string SerialNumber;
-	public string FriendlyName;
 	public PidVid DeviceIdentifier;
 	public Guid HashGuid;
 
 	public InputDeviceKey()
 	{
-		// Details and Bindings are readonly, so they are created once here and never replaced.
+		// Details and ForceFeedback are readonly, so they are created once here and never replaced.
 		Details = new InputDeviceKey.DeviceInfo();
-		Bindings = new ControllerState();
+		ForceFeedback = new ControllerState();
 	}
 
 	public void BuildIdentifiers()
 	{
 		// Casting to ushort keeps only the low 16 bits, so an id above 65535 or a negative id
-		// wraps instead of failing. Call this after the ids and HardwareId are set, since it only
+		// wraps instead of failing. Call this after the ids and DevNode are set, since it only
 		// snapshots the current values.
 		DeviceIdentifier = new PidVid((ushort)ProductId, (ushort)VendorId);
-		// The key is hashed from HardwareId alone, so two devices sharing a hardware id get the
+		// The key is hashed from DevNode alone, so two devices sharing a device node get the
 		// same HashGuid.
-		HashGuid = Rewired.Utils.MiscTools.CreateGuidHashSHA1(HardwareId);
+		HashGuid = Rewired.Utils.MiscTools.CreateGuidHashSHA1(DevNode);
 	}
 
 	// Compares whether or not two devices match
-	public bool IsSameAs(InputDeviceKey c)
+	public bool IsSameAs(InputDeviceKey other)
 	{
-		if (c == null)
+		if (other == null)
 			return false;
-		if (this.VendorId != c.VendorId)
+		if (this.VendorId != other.VendorId)
 			return false;
-		if (this.ProductId != c.ProductId)
+		if (this.ProductId != other.ProductId)
 			return false;
-		if (this.SerialNumber != c.SerialNumber)
+		if (this.UsbProduct != other.UsbProduct)
 			return false;
-		if (this.IsCustom != c.IsCustom)
+		if (this.IsBluetooth != other.IsBluetooth)
 			return false;
-		if (this.HardwareId != c.HardwareId)
+		if (this.DevNode != other.DevNode)
 			return false;
 
 		return true;
@@ -65,26 +65,26 @@ internal class InputDeviceKey
 
 	public class DeviceInfo
 	{
-		public string Vendor;
-		public string Model;
-		public string Revision;
-		public string Serial;
-		public string Firmware;
-		public string Platform;
-		public string Locale;
-		public string Region;
-		public string Edition;
+		public string CapsAbs;
+		public string CapsEv;
+		public string CapsFf;
+		public string CapsKey;
+		public string CapsLed;
+		public string CapsMsc;
+		public string CapsRel;
+		public string CapsSnd;
+		public string CapsSw;
 	}
 }
 
 internal abstract class KeyBindingBase
 {
 	public readonly int KeyCode;
-	protected int ModifierState;
-	protected bool HeldState;
+	protected int rawValue;
+	protected bool wasActive;
 
-	public int ModifierKeys { get { return ModifierState; } }
-	public bool IsHeld { get { return HeldState; } }
+	public int RawValue { get { return rawValue; } }
+	public bool WasActive { get { return wasActive; } }
 
 	public KeyBindingBase(int keyCode)
 	{

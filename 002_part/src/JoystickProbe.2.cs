@@ -15,7 +15,7 @@ internal partial class JoystickProbe
     {
         get
         {
-            try { return Convert.ToInt32(Info.LayoutName, 16); }
+            try { return Convert.ToInt32(Info.Version, 16); }
             catch { return 0; }
         }
     }
@@ -27,27 +27,27 @@ internal partial class JoystickProbe
     /// </summary>
     private unsafe void ProcessInputEvents()
     {
-        if (!HasHandle || elementInfos == null) return;
+        if (!HasHandle || events == null) return;
         double time = Rewired.ReInput.realTime;
         while (true)
         {
             int bytesRead;
-            fixed (NativeInputDefs.HidElementInfo* buffer = elementInfos)
+            fixed (NativeInputDefs.input_event* buffer = events)
             {
-                bytesRead = NativeFileApi.Read(Handle, (IntPtr)buffer, elementInfosSize);
+                bytesRead = NativeFileApi.Read(Handle, (IntPtr)buffer, eventsSize);
             }
             // -1 with EAGAIN: nothing more to read.
-            if (bytesRead < elementInfoSize) return;
-            int count = bytesRead / elementInfoSize;
+            if (bytesRead < eventSize) return;
+            int count = bytesRead / eventSize;
             for (int i = 0; i < count; i++)
             {
-                HandleInputEvent(ref elementInfos[i], time);
+                HandleInputEvent(ref events[i], time);
             }
-            if (bytesRead < elementInfosSize) return;
+            if (bytesRead < eventsSize) return;
         }
     }
 
-    private void HandleInputEvent(ref NativeInputDefs.HidElementInfo inputEvent, double time)
+    private void HandleInputEvent(ref NativeInputDefs.input_event inputEvent, double time)
     {
         switch (inputEvent.Type)
         {

@@ -5,7 +5,7 @@ using Rewired.Utils.Classes.Data;
 
 internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, HardwareJoystick
 {
-    private const int maxFFEffects = 32;
+    private const int eventBatchSize = 32;
     private const int maxAbsoluteAxisCode = 46;
     private int joystickId;
     private bool elementsInitialized;
@@ -14,7 +14,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
     private int joystickHatCount;
     private int specialDataState;
     private AxisElement[] joystickAxes;
-    private ButtonElement[] joysticButtons;
+    private ButtonElement[] joystickButtons;
     private AxisAngleElement[] joystickHats;
     private NullInputElement deviceDetails;
     private Dictionary<int, AxisElement> joystickAxisLookup;
@@ -23,11 +23,11 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
     private bool anyActiveLatched;
     private AbsInfoBuffer absInfo;
     private NativeBuffer keyStateBuffer;
-    private NativeInputDefs.HidElementInfo[] elementInfos;
-    private int elementInfosSize;
-    private int elementInfoSize;
+    private NativeInputDefs.input_event[] events;
+    private int eventsSize;
+    private int eventSize;
     private NativeBuffer eventWriteBuffer;
-    private InputEventExtendedBuffer vibrationEvent;
+    private FfRumbleEffect vibrationEvent;
     private static int joystickIdCounter;
     private bool disposed;
 
@@ -51,7 +51,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
 
     public AxisElement[] Axes { get { return joystickAxes; } }
 
-    public ButtonElement[] Buttons { get { return joysticButtons; } }
+    public ButtonElement[] Buttons { get { return joystickButtons; } }
 
     public AxisAngleElement[] Hats { get { return joystickHats; } }
 
@@ -73,10 +73,10 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
     {
         absInfo = new AbsInfoBuffer();
         keyStateBuffer = new NativeBuffer(768);
-        // One slot per possible force-feedback effect, 32 in all.
-        elementInfos = new NativeInputDefs.HidElementInfo[maxFFEffects];
-        elementInfosSize = elementInfos.Length * Marshal.SizeOf(typeof(NativeInputDefs.HidElementInfo));
-        elementInfoSize = Marshal.SizeOf(typeof(NativeInputDefs.HidElementInfo));
+        // One slot per event read at a time, 32 in all.
+        events = new NativeInputDefs.input_event[eventBatchSize];
+        eventsSize = events.Length * Marshal.SizeOf(typeof(NativeInputDefs.input_event));
+        eventSize = Marshal.SizeOf(typeof(NativeInputDefs.input_event));
         BuildElements();
         // When nothing usable was found, the lookups and vibration buffers stay null and every
         // count is zero.
@@ -89,7 +89,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
             {
                 // Dictionary.Add throws on a duplicate key. Each button code is visited once, so
                 // button codes are unique.
-                joystickButtonLookup.Add(joysticButtons[i].KeyCode, joysticButtons[i]);
+                joystickButtonLookup.Add(joystickButtons[i].KeyCode, joystickButtons[i]);
             }
         }
         if (joystickNativeAxisCount > 0)
@@ -110,8 +110,8 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         }
         if (SupportsVibration)
         {
-            vibrationEvent = new InputEventExtendedBuffer();
-            eventWriteBuffer = new NativeBuffer(Marshal.SizeOf(typeof(NativeInputDefs.HidElementInfo)));
+            vibrationEvent = new FfRumbleEffect();
+            eventWriteBuffer = new NativeBuffer(Marshal.SizeOf(typeof(NativeInputDefs.input_event)));
         }
     }
 
@@ -120,15 +120,15 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         // The loop is set on every button before ProcessInputEvents runs.
         for (int i = 0; i < joystickButtonCount; i++)
         {
-            joysticButtons[i].SetUpdateLoop2(updateLoop);
+            joystickButtons[i].SetUpdateLoop(updateLoop);
         }
         ProcessInputEvents();
         // Vibration is sent at most once per Update, after input events. The flag is cleared even
         // when ApplyVibration returns early for an inactive device, so that request is dropped.
-        if (isReady)
+        if (vibrationPending)
         {
             ApplyVibration();
-            isReady = false;
+            vibrationPending = false;
         }
     }
 
@@ -140,7 +140,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
     {
         for (int i = 0; i < joystickButtonCount; i++)
         {
-            joysticButtons[i].ClearPressedThisFrame();
+            joystickButtons[i].ClearPressedThisFrame();
         }
     }
 
@@ -152,32 +152,33 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         // Both motors are cleared first, so only the motor set below keeps a level.
         if (stopOtherMotors)
         {
-            vibrationEvent.Word9 = 0;
-            vibrationEvent.Word8 = 0;
+            vibrationEvent.WeakMagnitude = 0;
+            vibrationEvent.StrongMagnitude = 0;
         }
         // Clamped to 0 to 1, then scaled and truncated. For example, 0.5 gives 32767.
         ushort level = (ushort)(Rewired.Utils.MathTools.Clamp01(motorLevel) * 65535f);
         switch (motorIndex)
         {
             case 0:
-                vibrationEvent.Word8 = level;
+                vibrationEvent.StrongMagnitude = level;
                 break;
             case 1:
-                vibrationEvent.Word9 = level;
+                vibrationEvent.WeakMagnitude = level;
                 break;
         }
-        isReady = true;
+        vibrationPending = true;
     }
 
     /// <summary>
-    /// The first argument drives Word9 (motor 1) and the second drives Word8 (motor 0).
+    /// The first argument drives WeakMagnitude (motor 1) and the second drives StrongMagnitude
+    /// (motor 0).
     /// </summary>
     public void SetRumble(float motor1Level, float motor0Level)
     {
         if (!SupportsVibration) return;
-        vibrationEvent.Word8 = (ushort)(Rewired.Utils.MathTools.Clamp01(motor0Level) * 65535f);
-        vibrationEvent.Word9 = (ushort)(Rewired.Utils.MathTools.Clamp01(motor1Level) * 65535f);
-        isReady = true;
+        vibrationEvent.StrongMagnitude = (ushort)(Rewired.Utils.MathTools.Clamp01(motor0Level) * 65535f);
+        vibrationEvent.WeakMagnitude = (ushort)(Rewired.Utils.MathTools.Clamp01(motor1Level) * 65535f);
+        vibrationPending = true;
     }
 
     public override void StopVibration()
@@ -193,22 +194,22 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         PlayEffect(vibrationEvent);
     }
 
-    private void UploadEffect(InputEventBuffer effect)
+    private void UploadEffect(ff_effect effect)
     {
         if (effect == null) return;
-        // Upload runs before PlayEffect, so the effect id PlayEffect reads from Word1 is whatever
+        // Upload runs before PlayEffect, so the effect id PlayEffect reads from Id is whatever
         // the upload left there.
-        HidNativeApi.IoControl(Handle, (ulong)NativeInputDefs.GetUploadEffectRequest(), (IntPtr)(NativeBuffer)effect);
+        HidNativeApi.IoControl(Handle, NativeInputDefs.GetUploadEffectRequest(), (IntPtr)effect);
     }
 
-    private void PlayEffect(InputEventBuffer effect)
+    private void PlayEffect(ff_effect effect)
     {
         // Type, code and value are written back to back from the Type offset: two bytes, two
         // bytes, then the value.
         int offset = InputEventLayout.Offsets.Type;
         eventWriteBuffer.Write((ushort)21, offset); // force feedback event type
         offset += 2;
-        eventWriteBuffer.Write((ushort)effect.Word1, offset); // effect id
+        eventWriteBuffer.Write((ushort)effect.Id, offset); // effect id
         offset += 2;
         eventWriteBuffer.Write(1, offset); // play once
         NativeFileApi.Write(Handle, (IntPtr)eventWriteBuffer, eventWriteBuffer.Length);
@@ -227,7 +228,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         }
     }
 
-    public Rewired.InputSource SourceKind { get { return (Rewired.InputSource)7; } }
+    public Rewired.InputSource SourceKind { get { return Rewired.InputSource.Linux; } }
 
     /// <summary>
     /// Has any element been active? Once true, stays true.
@@ -240,7 +241,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
             if (anyActiveLatched) return true;
             for (int i = 0; i < joystickNativeAxisCount; i++)
             {
-                if (joystickAxes[i].IsHeld)
+                if (joystickAxes[i].WasActive)
                 {
                     anyActiveLatched = true;
                     return true;
@@ -248,7 +249,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
             }
             for (int i = 0; i < joystickButtonCount; i++)
             {
-                if (joysticButtons[i].IsHeld)
+                if (joystickButtons[i].WasActive)
                 {
                     anyActiveLatched = true;
                     return true;
@@ -256,7 +257,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
             }
             for (int i = 0; i < joystickHatCount; i++)
             {
-                if (joystickHats[i].IsHeld)
+                if (joystickHats[i].WasActive)
                 {
                     anyActiveLatched = true;
                     return true;
@@ -281,13 +282,13 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
     public int GetAxisRawValue(int index)
     {
         if (index < 0 || index >= joystickNativeAxisCount) return 0;
-        return joystickAxes[index].ModifierKeys;
+        return joystickAxes[index].RawValue;
     }
 
     public bool GetButtonValue(int index)
     {
         if (index < 0 || index >= joystickButtonCount) return false;
-        return joysticButtons[index].IsPressed;
+        return joystickButtons[index].IsPressed;
     }
 
     public int GetHatValue(int index)
@@ -311,23 +312,23 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         IntPtr absBits = Marshal.AllocHGlobal(absBitsSize);
         IntPtr relBits = Marshal.AllocHGlobal(relBitsSize);
         List<AxisElement> joystickAxesList = new List<AxisElement>();
-        List<ButtonElement> joysticButtonsList = new List<ButtonElement>();
+        List<ButtonElement> joystickButtonsList = new List<ButtonElement>();
         List<AxisAngleElement> joystickHatsList = new List<AxisAngleElement>();
         ReadKeyState(keyStateBuffer);
         try
         {
             // All three bit queries must succeed. Otherwise elementsInitialized stays false, the
             // arrays below end up empty and IsReady is false.
-            if (HidNativeApi.IoControl(Handle, (ulong)NativeInputDefs.GetBitsRequest(1, keyBitsSize), keyBits) >= 0
-                && HidNativeApi.IoControl(Handle, (ulong)NativeInputDefs.GetBitsRequest(3, absBitsSize), absBits) >= 0
-                && HidNativeApi.IoControl(Handle, (ulong)NativeInputDefs.GetBitsRequest(2, relBitsSize), relBits) >= 0)
+            if (HidNativeApi.IoControl(Handle, NativeInputDefs.GetBitsRequest(EV_KEY, keyBitsSize), keyBits) >= 0
+                && HidNativeApi.IoControl(Handle, NativeInputDefs.GetBitsRequest(EV_ABS, absBitsSize), absBits) >= 0
+                && HidNativeApi.IoControl(Handle, NativeInputDefs.GetBitsRequest(EV_REL, relBitsSize), relBits) >= 0)
             {
                 // Joystick and gamepad buttons
                 for (int code = 288; code <= 767; code++)
                 {
                     if (HidNativeMath.IsBitSet(code, keyBits))
                     {
-                        joysticButtonsList.Add(new ButtonElement(code, GetKeyBit(code, keyStateBuffer)));
+                        joystickButtonsList.Add(new ButtonElement(code, GetKeyBit(code, keyStateBuffer)));
                     }
                 }
                 // Miscellaneous buttons
@@ -335,7 +336,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
                 {
                     if (HidNativeMath.IsBitSet(code, keyBits))
                     {
-                        joysticButtonsList.Add(new ButtonElement(code, GetKeyBit(code, keyStateBuffer)));
+                        joystickButtonsList.Add(new ButtonElement(code, GetKeyBit(code, keyStateBuffer)));
                     }
                 }
                 // Keys
@@ -343,7 +344,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
                 {
                     if (HidNativeMath.IsBitSet(code, keyBits))
                     {
-                        joysticButtonsList.Add(new ButtonElement(code, GetKeyBit(code, keyStateBuffer)));
+                        joystickButtonsList.Add(new ButtonElement(code, GetKeyBit(code, keyStateBuffer)));
                     }
                 }
                 // Absolute axes, skipping the hat axes
@@ -358,7 +359,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
                     }
                     if (!HidNativeMath.IsBitSet(code, absBits)) continue;
                     if (!ReadAbsInfo(code, absInfo)) continue;
-                    joystickAxesList.Add(AxisElement.CreateAbsolute(code, (AbsoluteAxisInfo)absInfo));
+                    joystickAxesList.Add(AxisElement.CreateAbsolute(code, absInfo));
                 }
                 // Relative axes
                 for (int code = 0; code <= 15; code++)
@@ -379,7 +380,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
                     // call fills it with the y axis.
                     AbsoluteAxisInfo xAxisInfo = new AbsoluteAxisInfo((IntPtr)absInfo);
                     if (!ReadAbsInfo(code + 1, absInfo)) continue;
-                    joystickHatsList.Add(new AxisAngleElement(code, code + 1, xAxisInfo, (AbsoluteAxisInfo)absInfo));
+                    joystickHatsList.Add(new AxisAngleElement(code, code + 1, xAxisInfo, absInfo));
                 }
                 // Device details exist only when relative code 0 or 1 is present. specialDataState
                 // is set from this below.
@@ -396,10 +397,10 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
             if (absBits != IntPtr.Zero) { Marshal.FreeHGlobal(absBits); }
             if (relBits != IntPtr.Zero) { Marshal.FreeHGlobal(relBits); }
         }
-        joysticButtons = joysticButtonsList.ToArray();
+        joystickButtons = joystickButtonsList.ToArray();
         joystickAxes = joystickAxesList.ToArray();
         joystickHats = joystickHatsList.ToArray();
-        joystickButtonCount = joysticButtons.Length;
+        joystickButtonCount = joystickButtons.Length;
         joystickNativeAxisCount = joystickAxes.Length;
         joystickHatCount = joystickHats.Length;
         specialDataState = deviceDetails == null ? 0 : 1;
@@ -431,13 +432,13 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         ReadKeyState(keyStateBuffer);
         for (int i = 0; i < joystickButtonCount; i++)
         {
-            joysticButtons[i].SetButtonValue(GetKeyBit(joysticButtons[i].KeyCode, keyStateBuffer), time);
+            joystickButtons[i].SetButtonValue(GetKeyBit(joystickButtons[i].KeyCode, keyStateBuffer), time);
         }
     }
 
     private bool ReadAbsInfo(int axisCode, AbsInfoBuffer buffer)
     {
-        int result = HidNativeApi.IoControl(Handle, (ulong)NativeInputDefs.GetAbsInfoRequest(axisCode), (IntPtr)buffer);
+        int result = HidNativeApi.IoControl(Handle, NativeInputDefs.GetAbsInfoRequest(axisCode), (IntPtr)buffer);
         // The buffer is refreshed even when the ioctl failed, so callers must check the return
         // value before using it.
         buffer.Refresh();
@@ -446,7 +447,7 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
 
     private bool ReadKeyState(NativeBuffer buffer)
     {
-        int result = HidNativeApi.IoControl(Handle, (ulong)NativeInputDefs.GetKeyStateRequest(buffer.Length), (IntPtr)buffer);
+        int result = HidNativeApi.IoControl(Handle, NativeInputDefs.GetKeyStateRequest(buffer.Length), (IntPtr)buffer);
         if (result < 0) return false;
         return true;
     }
@@ -489,12 +490,12 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
         disposed = true;
     }
 
-    public void GetHatDebugData(int index, out string valueText, out string rawText)
+    public void GetHatDebugData(int index, out string xText, out string yText)
     {
-        valueText = null;
-        rawText = null;
+        xText = null;
+        yText = null;
         if (index < 0 || index >= joystickHatCount) return;
-        joystickHats[index].GetValueStrings(out valueText, out rawText);
+        joystickHats[index].GetValueStrings(out xText, out yText);
     }
 
     public static bool IsSupportedDevice(ushort vendorId, ushort productId)

@@ -835,7 +835,7 @@ public class BorgLogic:MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInterface
     //get distance, get arc trajectory, get spin and collider size, done!
     float dist = Vector2.Distance(projectile_pos, PT2.gale_script.GetTransform().position);
     // Roughly half the distance times pi. It is passed divided by 1.5 to the arc solver below.
-    float arc_height = dist / 2.0f * 3.1415927f; //don't ask. approximately though.
+    float arc_height = dist / 2.0f * Mathf.PI; //don't ask. approximately though.
 
     Vector2 velocity;
     // If the Borg is facing away from the player, the grenade is lobbed at a fixed 7,5 in the

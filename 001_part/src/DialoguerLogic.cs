@@ -1137,7 +1137,7 @@ public class DialoguerLogic : MonoBehaviour
 
         // sin(_wait_time * π) repeats every 2 seconds of _wait_time, swinging the bubble between
         // -0.5 and 0.5 degrees.
-        float angle = 0.5f * Mathf.Sin(_wait_time * 3.1415927f);
+        float angle = 0.5f * Mathf.Sin(_wait_time * Mathf.PI);
         // This adds to the position every call. SetAppearance puts it back to zero.
         text_transform.localPosition += new Vector3(0, 0.15f * angle, 0);
         text_bubble.eulerAngles = new Vector3(0, 0, angle);

@@ -903,7 +903,7 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
             _crossbolt_angle = PT2.director.control.mouse_angle;
 
             // 0.017453292 converts degrees to radians.
-            float lol = _crossbolt_angle * 0.017453292f; 
+            float lol = _crossbolt_angle * Mathf.Deg2Rad; 
             _true_reticule_pos = new Vector3(_reticule_distance * Mathf.Cos(lol), _reticule_distance * Mathf.Sin(lol), 0f);
         }
         else 
@@ -991,7 +991,7 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
                         _crossbolt_angle -= 360f;
                     }
 
-                    float lol = _crossbolt_angle * 0.017453292f; 
+                    float lol = _crossbolt_angle * Mathf.Deg2Rad; 
                     _true_reticule_pos = new Vector3(_reticule_distance * Mathf.Cos(lol), _reticule_distance * Mathf.Sin(lol), 0f);
                 }
                 else 

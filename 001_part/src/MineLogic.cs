@@ -407,7 +407,7 @@ public class MineLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInterfa
         // The degrees of roll come from the distance moved, for a ball whose circumference is pi
         // (diameter 1): 360 * dx / pi. A step of 0.1 units turns it about 11.5 degrees.
         // Subtracting makes rightward motion spin clockwise.
-        float d_rotation = (360.0f * _effective_dx / (3.1415927f));
+        float d_rotation = (360.0f * _effective_dx / Mathf.PI);
         _sprite.transform.localEulerAngles = new Vector3(0.0f, 0.0f, _sprite.transform.localEulerAngles.z - d_rotation);
 
         _misc_counter++;
@@ -484,7 +484,7 @@ public class MineLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInterfa
 
     private void _STATE_RolloArmed()
     {
-        float d_rotation = (360.0f * _effective_dx / (3.1415927f));
+        float d_rotation = (360.0f * _effective_dx / Mathf.PI);
         _sprite.transform.localEulerAngles = new Vector3(0.0f, 0.0f, _sprite.transform.localEulerAngles.z - d_rotation);
         if (_wait_time < 0.25f) { return; }
         // The looping audio is released only once and then cleared.

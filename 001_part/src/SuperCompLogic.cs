@@ -1403,8 +1403,8 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 
 			// Circular motion runs the timer backwards at 3/s over a span of 2, which makes one
 			// loop of radius 0.25 every 2/3s.
-			float num = 0.25f * Mathf.Cos(this._minor_head_anim_timer * 3.1415927f);
-			d = 0.25f * Mathf.Sin(this._minor_head_anim_timer * 3.1415927f);
+			float num = 0.25f * Mathf.Cos(this._minor_head_anim_timer * Mathf.PI);
+			d = 0.25f * Mathf.Sin(this._minor_head_anim_timer * Mathf.PI);
 			this.skull_graphic.transform.localPosition = new Vector3(num * this._minor_multiplier, d * this._minor_multiplier, 0f);
 		}
 		else
@@ -1415,7 +1415,7 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 				this._minor_head_anim_timer -= 2f;
 			}
 
-			d = 0.1f * Mathf.Sin(this._minor_head_anim_timer * 3.1415927f);
+			d = 0.1f * Mathf.Sin(this._minor_head_anim_timer * Mathf.PI);
 			this.skull_graphic.transform.localPosition = new Vector3(0f, this._minor_multiplier * d, 0f);
 			this._minor_head_rotate_timer += 0.5f * Time.deltaTime;
 			if (this._minor_head_rotate_timer > 2f)
@@ -1425,7 +1425,7 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 
 			// The tilt moves between -8.875 and -7.125 degrees, scaled by the multiplier, over a
 			// 4s period.
-			d = 0.125f * Mathf.Sin(this._minor_head_rotate_timer * 3.1415927f);
+			d = 0.125f * Mathf.Sin(this._minor_head_rotate_timer * Mathf.PI);
 			this.skull_graphic.transform.localEulerAngles = new Vector3(0f, 0f, this._minor_multiplier * (-8f + 7f * d));
 		}
 

@@ -367,14 +367,14 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
 					this._GroundImpactDust();
 					// Intensity runs from 0 to 1 over fall times of 0.55 to 1.0 s. For example,
 					// 0.775 s gives 0.5, which means pitch 0.85, volume 0.725 and shake 0.25.
-					float num = (this._fall_time - 0.55f) / 0.45f;
-					num = ((num <= 1f) ? num : 1f);
-					float num2 = 1.1f - 0.5f * num;
-					float num3 = 0.45f + 0.55f * num;
-					PT2.sound_g.PlayGlobalCommonSfx(108, num3, num2, 1);
-					GL.E_PlayFootstepSfx(GL.M_FootstepFinder(this._platbox.bounds, 3, 2f, 0.015f), num3, num2, 0f, true, 1, true, 2f);
-					PT2.camera_control.ActionShake(0.125f + 0.25f * num, 0.015625f + 0.046875f * num, 2, 0, true);
-					PT2.juicer.J_ScaleSineWobble(this._sprite_transform, 0.4f, 0.15f * num, 2, LeanTweenType.linear, null, 0f);
+					float intensity = (this._fall_time - 0.55f) / 0.45f;
+					intensity = ((intensity <= 1f) ? intensity : 1f);
+					float pitch = 1.1f - 0.5f * intensity;
+					float volume = 0.45f + 0.55f * intensity;
+					PT2.sound_g.PlayGlobalCommonSfx(108, volume, pitch, 1);
+					GL.E_PlayFootstepSfx(GL.M_FootstepFinder(this._platbox.bounds, 3, 2f, 0.015f), volume, pitch, 0f, true, 1, true, 2f);
+					PT2.camera_control.ActionShake(0.125f + 0.25f * intensity, 0.015625f + 0.046875f * intensity, 2, 0, true);
+					PT2.juicer.J_ScaleSineWobble(this._sprite_transform, 0.4f, 0.15f * intensity, 2, LeanTweenType.linear, null, 0f);
 				}
 				else if (this._fall_time > 0.1f)
 				{
@@ -412,18 +412,18 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
 		{
 			return;
 		}
-		RaycastHit2D raycastHit2D = Physics2D.Raycast(new Vector2(this._transform.position.x + water_offset_x, this._transform.position.y + 2f), -Vector2.up, 4f, GL.mask_WATER);
-		if (!raycastHit2D)
+		RaycastHit2D water_hit = Physics2D.Raycast(new Vector2(this._transform.position.x + water_offset_x, this._transform.position.y + 2f), -Vector2.up, 4f, GL.mask_WATER);
+		if (!water_hit)
 		{
 			return;
 		}
 		// Assumes every collider on the water mask has a WaterLogic component.
-		string game_purple = raycastHit2D.collider.gameObject.GetComponent<WaterLogic>()._water_splash_color_string;
-		Vector3 vector = new Vector3(this._transform.position.x + water_offset_x, this._transform.position.y + 2f - raycastHit2D.distance, 0f);
-		PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.ANIM_WATER_SPLASH, vector, water_splash_intensity, Vector2.zero, dir, game_purple, false);
+		string game_purple = water_hit.collider.gameObject.GetComponent<WaterLogic>()._water_splash_color_string;
+		Vector3 splash_pos = new Vector3(this._transform.position.x + water_offset_x, this._transform.position.y + 2f - water_hit.distance, 0f);
+		PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.ANIM_WATER_SPLASH, splash_pos, water_splash_intensity, Vector2.zero, dir, game_purple, false);
 		if (water_splash_intensity > 2)
 		{
-			PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.COLOR_BITS_XSMALL, vector, num_h20_parts_4_dash, Vector2.zero, DIRECTION.UP, game_purple, false);
+			PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.COLOR_BITS_XSMALL, splash_pos, num_h20_parts_4_dash, Vector2.zero, DIRECTION.UP, game_purple, false);
 		}
 	}
 	/// <summary>
@@ -440,23 +440,23 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
 			this._EmitDustOrWaterParticle(0f, -0.75f, (this._transform.localScale.x > 0f) ? DIRECTION.LEFT : DIRECTION.RIGHT, 3, 0f, 1);
 		}
 		this._fall_time = 0f;
-		Vector2 vector = this._mover2.GaleScanSlopeAngles();
-		bool flag = vector.x > 50f || vector.y > 50f;
-		if (flag)
+		Vector2 slope_angles = this._mover2.GaleScanSlopeAngles();
+		bool is_steep = slope_angles.x > 50f || slope_angles.y > 50f;
+		if (is_steep)
 		{
 			this._wait_time = 0f;
-			float num;
-			if (vector.x > vector.y)
+			float slide_angle;
+			if (slope_angles.x > slope_angles.y)
 			{
 				// Turn the steeper side's slope angle into a downhill direction: 360 - x slides
 				// down and to the right, 180 + y slides down and to the left.
-				num = 360f - vector.x;
+				slide_angle = 360f - slope_angles.x;
 			}
 			else
 			{
-				num = 180f + vector.y;
+				slide_angle = 180f + slope_angles.y;
 			}
-			this.velocity = 10f * GL.M_AngleToVector2(num, 1f);
+			this.velocity = 10f * GL.M_AngleToVector2(slide_angle, 1f);
 			if (this._wait_time_alt > 2f)
 			{
 				this._GoToState(GaleLogicOne.GALE_STATE.DEFAULT, 0f);
@@ -471,15 +471,15 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
 	}
 	private bool _CheckForSlippage()
 	{
-		Vector2 vector = this._mover2.GaleScanSlopeAngles();
-		bool flag = vector.x > 50f || vector.y > 50f;
+		Vector2 slope_angles = this._mover2.GaleScanSlopeAngles();
+		bool is_steep = slope_angles.x > 50f || slope_angles.y > 50f;
 		// A zero on either side means no ground was read there, so this does not count as a slope.
 		// A steep reading must last more than 0.1 s to start a slip.
-		if (vector.x == 0f || vector.y == 0f)
+		if (slope_angles.x == 0f || slope_angles.y == 0f)
 		{
-			flag = false;
+			is_steep = false;
 		}
-		if (flag)
+		if (is_steep)
 		{
 			this._wait_time_alt += Time.deltaTime;
 			if (this._wait_time_alt > 0.1f)
@@ -500,9 +500,9 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
 			this._GoToState(GaleLogicOne.GALE_STATE.SLIP_ON_SLOPE, 0f);
 			return;
 		}
-		bool flag = this._WallInGalesWay(this._transform.localScale.x > 0f);
-		float num = Mathf.Abs(this._control.LEFT_RIGHT_AXIS);
-		if (flag)
+		bool wall_ahead = this._WallInGalesWay(this._transform.localScale.x > 0f);
+		float stick_tilt = Mathf.Abs(this._control.LEFT_RIGHT_AXIS);
+		if (wall_ahead)
 		{
 			this.velocity.x = this.velocity.x*0.5f;
 		}
@@ -513,39 +513,39 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
 		if (!this._control.IsControlStickDeadZoneAxis(0.05f, true, true))
 		{
 			this._anim.speed = 1f;
-			if (flag)
+			if (wall_ahead)
 			{
 				this._anim.SetInteger(this.anim_state, 0);
 			}
-			else if (num > 0.85f)
+			else if (stick_tilt > 0.85f)
 			{
 				this._anim.SetInteger(this.anim_state, 1);
 			}
 			else
 			{
 				this._anim.SetInteger(this.anim_state, 59);
-				this._anim.speed = num + 0.1f;
+				this._anim.speed = stick_tilt + 0.1f;
 			}
 			// The facing only flips after two opposite-direction inputs, so a single jitter past
 			// the dead zone does not turn the sprite. Neutral input lets the count decay.
-			Vector3 vector = new Vector3((this._control.LEFT_RIGHT_AXIS > 0f) ? 1 : (-1), 1f, 1f);
+			Vector3 facing_scale = new Vector3((this._control.LEFT_RIGHT_AXIS > 0f) ? 1 : (-1), 1f, 1f);
 			if (this._transform.localScale.x < 0f)
 			{
-				if (vector.x > 0f)
+				if (facing_scale.x > 0f)
 				{
 					this.stick_ping_pong_counter += 1;
 				}
 			}
 			else
 			{
-				if (vector.x < 0f)
+				if (facing_scale.x < 0f)
 				{
 					this.stick_ping_pong_counter += 1;
 				}
 			}
 			if (this.stick_ping_pong_counter > 1)
 			{
-				this._transform.localScale = vector;
+				this._transform.localScale = facing_scale;
 				this.stick_ping_pong_counter = 0;
 			}
 		}
@@ -575,8 +575,8 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
 	}
 	private bool _WallInGalesWay(bool scan_right)
 	{
-		RaycastHit2D raycastHit2D = this._WallInGalesWay_Helper(scan_right);
-		if (raycastHit2D)
+		RaycastHit2D wall_hit = this._WallInGalesWay_Helper(scan_right);
+		if (wall_hit)
 		{
 			return true;
 		}
@@ -599,18 +599,18 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
 			start = this._mover2.raycast_origins.top_left;
 			finish = new Vector2(this._mover2.raycast_origins.bottom_left.x, this._mover2.raycast_origins.bottom_left.y + 0.2f);
 		}
-		HashSet<RaycastHit2D> hashSet = GL.C_CastMultiRaysAll_RaycastHit2D(start, finish, direction, GL.mask_GROUND_LIFTABLE, 4, GL.white_color, false);
-		if (hashSet.Count == 0)
+		HashSet<RaycastHit2D> hits = GL.C_CastMultiRaysAll_RaycastHit2D(start, finish, direction, GL.mask_GROUND_LIFTABLE, 4, GL.white_color, false);
+		if (hits.Count == 0)
 		{
 			return default(RaycastHit2D);
 		}
-		foreach (RaycastHit2D current in hashSet)
+		foreach (RaycastHit2D hit in hits)
 		{
 			// Only surfaces steeper than 46° count as walls; gentler slopes can be walked up.
-			float num = Vector2.Angle(current.normal, Vector2.up);
-			if (num > 46f)
+			float surface_angle = Vector2.Angle(hit.normal, Vector2.up);
+			if (surface_angle > 46f)
 			{
-				return current;
+				return hit;
 			}
 		}
 		return default(RaycastHit2D);
@@ -618,7 +618,7 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
 	private void _HorizontalMovementInWater()
 	{
 		bool special_flag = false;
-		float num = Mathf.Abs(this._control.LEFT_RIGHT_AXIS);
+		float stick_tilt = Mathf.Abs(this._control.LEFT_RIGHT_AXIS);
 		if (special_flag)
 		{
 			this.velocity.x = this.velocity.x*0.5f;
@@ -635,14 +635,14 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
 			{
 				this._anim.SetInteger(this.anim_state, 36);
 			}
-			else if (num > 0.85f)
+			else if (stick_tilt > 0.85f)
 			{
 				this._anim.SetInteger(this.anim_state, 36);
 			}
 			else
 			{
 				this._anim.SetInteger(this.anim_state, 36);
-				this._anim.speed = num + 0.1f;
+				this._anim.speed = stick_tilt + 0.1f;
 			}
 			this._transform.localScale = new Vector3((this._control.LEFT_RIGHT_AXIS > 0f) ? 1 : (-1), 1f, 1f);
 		} else {
@@ -728,8 +728,8 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
 		this.velocity.y = this.velocity.y*0.9f;
 		// A spring toward the ideal submersion level with 10% damping each step keeps the body
 		// bobbing at the surface.
-		float num = this._percent_submersed_in_water - this._ideal_submersion_lvl;
-		this.velocity.y += num * 10f * Time.deltaTime;
+		float submersion_offset = this._percent_submersed_in_water - this._ideal_submersion_lvl;
+		this.velocity.y += submersion_offset * 10f * Time.deltaTime;
 		// _misc_count selects the phase of the dash: 0 and 2 slow down, 1 is the fast middle part
 		// with spray and scared fish.
 		if (this._misc_count == 0)
@@ -759,8 +759,8 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
 	{
 		this._HorizontalMovementInWater();
 		this.velocity.y = this.velocity.y*0.9f;
-		float num = this._percent_submersed_in_water - this._ideal_submersion_lvl;
-		this.velocity.y += num * 10f * Time.deltaTime;
+		float submersion_offset = this._percent_submersed_in_water - this._ideal_submersion_lvl;
+		this.velocity.y += submersion_offset * 10f * Time.deltaTime;
 		// Scares nearby fish about every 26 steps while floating.
 		this._misc_count += 1;
 		if (this._misc_count > 25)
@@ -839,10 +839,10 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
 			// Holding sprint adds 2% speed per step, then it is rescaled so |vx| never exceeds
 			// max_vx_sprint.
 			this.velocity.x = this.velocity.x*1.02f;
-			float num = Mathf.Abs(this.velocity.x);
-			if (num > this.max_vx_sprint)
+			float speed_x = Mathf.Abs(this.velocity.x);
+			if (speed_x > this.max_vx_sprint)
 			{
-				this.velocity.x = this.velocity.x * (this.max_vx_sprint / num);
+				this.velocity.x = this.velocity.x * (this.max_vx_sprint / speed_x);
 			}
 		}
 		if (!this._mover2.collision_info.below && this._mover2.DistanceToGround(2f) > 0.5f)

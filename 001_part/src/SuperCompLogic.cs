@@ -179,7 +179,7 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 					this.shock_panels[i].CreateShockFx(false);
 				}
 
-				int num = this._OWP_pattern.Split(new char[]
+				int group_count = this._OWP_pattern.Split(new char[]
 				{
 					','
 				}).Length;
@@ -187,7 +187,7 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 				// 1s, so 2.25s per group plus 3s of margin. For example, the 8-group pattern
 				// "57,6,7,6,5,2,6,78" gives 2.25*8+3 = 21s, and the panels deny the floor for
 				// 18.75s.
-				this._state_DURATION = 2.25f * (float)num + 3f;
+				this._state_DURATION = 2.25f * (float)group_count + 3f;
 				this._InstructPanelsFloorDeny(this._state_DURATION - 2.25f);
 				this._AnimateMajorSkull(SuperCompLogic.HEAD_ANIM.FLOOR_DENIAL);
 				this.StateFn = new Action(this._STATE_FloorDenial);
@@ -310,14 +310,14 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 
 	private void _STATE_BombStorm()
 	{
-		float num = 1f;
-		// During the first second, num ramps the push from 0 up to the full -5 units/s. For
+		float push_scale = 1f;
+		// During the first second, push_scale ramps the push from 0 up to the full -5 units/s. For
 		// example, at _wait_time 0.5 the push is half speed.
 		if (this._state_phase == 0 && this._wait_time > 0f)
 		{
 			if (this._wait_time < 1f)
 			{
-				num = this._wait_time;
+				push_scale = this._wait_time;
 			}
 			else
 			{
@@ -326,22 +326,22 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 			}
 		}
 
-		Vector2 vector = new Vector2(base.transform.position.x - 37f, base.transform.position.y + 5f);
+		Vector2 cent_point_A = new Vector2(base.transform.position.x - 37f, base.transform.position.y + 5f);
 		Vector2 cent_point_B = new Vector2(base.transform.position.x - 3f, base.transform.position.y - 5f);
-		GL.E_MassMoveObjects(vector, cent_point_B, GL.mask_PLAYER_LIFTABLE, new Vector2(-5f * num * Time.deltaTime, 0f));
-		float num2 = 16f;
+		GL.E_MassMoveObjects(cent_point_A, cent_point_B, GL.mask_PLAYER_LIFTABLE, new Vector2(-5f * push_scale * Time.deltaTime, 0f));
+		float storm_duration = 16f;
 		this._misc_counter++;
 		// While the storm ramps up, a particle appears only on every third step. After that, one
 		// appears every step.
-		bool flag = this._state_phase != 0 || this._misc_counter % 3 == 0;
-		if (this._wait_time > num2 - 1f)
+		bool emit_particle = this._state_phase != 0 || this._misc_counter % 3 == 0;
+		if (this._wait_time > storm_duration - 1f)
 		{
 			// In the last second, the chance of a particle falls linearly from 1 toward 0 as the
 			// timer nears 16s.
-			flag = (UnityEngine.Random.value < num2 - this._wait_time);
+			emit_particle = (UnityEngine.Random.value < storm_duration - this._wait_time);
 		}
 
-		if (flag)
+		if (emit_particle)
 		{
 			PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.LINGERING_PARTICLE, new Vector3(base.transform.position.x - 18f, base.transform.position.y, 0f), 1, new Vector2(17f, 5f), DIRECTION.LEFT, GL.white_color, false);
 		}
@@ -368,20 +368,20 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 
 		// The fan sound fades out at 14s and the fans close at 15s, ahead of the 16s switch to the
 		// next attack.
-		if (this._state_phase == 4 && this._wait_time > num2 - 2f)
+		if (this._state_phase == 4 && this._wait_time > storm_duration - 2f)
 		{
 			this._fan_looping_audio.AdjustVolumeGradually(0f, 0.01f);
 			this._state_phase = 5;
 		}
 
-		if (this._state_phase == 5 && this._wait_time > num2 - 1f)
+		if (this._state_phase == 5 && this._wait_time > storm_duration - 1f)
 		{
 			this._AnimateMajorSkull(SuperCompLogic.HEAD_ANIM.CANCEL_MINOR_MOVEMENTS);
 			this._AnimateFans(false);
 			this._state_phase = 6;
 		}
 
-		if (this._wait_time >= num2)
+		if (this._wait_time >= storm_duration)
 		{
 			this._ChooseNextAttack();
 		}
@@ -392,8 +392,8 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 	{
 		for (int i = 0; i < 4; i++)
 		{
-			Animator component = PT2.director.name_transform_map["fan" + i].GetComponent<Animator>();
-			component.SetInteger(GL.anim, (!open_vents) ? 62 : 63);
+			Animator fan_animator = PT2.director.name_transform_map["fan" + i].GetComponent<Animator>();
+			fan_animator.SetInteger(GL.anim, (!open_vents) ? 62 : 63);
 		}
 	}
 
@@ -406,19 +406,19 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 
 	private int _CountBots()
 	{
-		int num = 0;
-		int num2 = 0;
+		int flyer_count = 0;
+		int turret_count = 0;
 		if (LevelBuildLogic.prefabs_in_memory.ContainsKey("EnemyRobotFlyer"))
 		{
-			num = LevelBuildLogic.prefabs_in_memory["EnemyRobotFlyer"].CountSpawned();
+			flyer_count = LevelBuildLogic.prefabs_in_memory["EnemyRobotFlyer"].CountSpawned();
 		}
 
 		if (LevelBuildLogic.prefabs_in_memory.ContainsKey("EnemyTurret"))
 		{
-			num2 = LevelBuildLogic.prefabs_in_memory["EnemyTurret"].CountSpawned();
+			turret_count = LevelBuildLogic.prefabs_in_memory["EnemyTurret"].CountSpawned();
 		}
 
-		return num + num2;
+		return flyer_count + turret_count;
 	}
 
 
@@ -543,60 +543,60 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 
 	private void _SpawnOneTank()
 	{
-		Vector3 vector = PT2.GIS_ParseVec("tmx(46/22)");
+		Vector3 spawn_point = PT2.GIS_ParseVec("tmx(46/22)");
 		string waypoints = "tmx(46/29.5)!tmx(74/29.5)!tmx(74/32.5)!tmx(46/32.5)!tmx(46/35.5)!tmx(74/35.5)!tmx(74/32.5)!tmx(46/32.5)";
-		GameObject gameObject = PT2.level_builder.CreateObjectAtRuntime(LevelBuildLogic.RUNTIME_OBJ.P1_BIT_BOT, vector, DIRECTION.NONE);
-		gameObject.GetComponent<RobotFlyerLogic>().Initialize_BitBot(waypoints, 0f, null, null, false, false, null, true, false);
+		GameObject tank = PT2.level_builder.CreateObjectAtRuntime(LevelBuildLogic.RUNTIME_OBJ.P1_BIT_BOT, spawn_point, DIRECTION.NONE);
+		tank.GetComponent<RobotFlyerLogic>().Initialize_BitBot(waypoints, 0f, null, null, false, false, null, true, false);
 	}
 
 
 	private void _SpawnOneTurret(bool up_top)
 	{
-		int num;
+		int spawn_spot;
 		if (up_top)
 		{
 			// Random.Range with int arguments excludes the upper bound, so the top spawns are 0-3
 			// facing up and the bottom spawns are 4-7 facing down.
-			num = UnityEngine.Random.Range(0, 4);
+			spawn_spot = UnityEngine.Random.Range(0, 4);
 		}
 		else
 		{
-			num = UnityEngine.Random.Range(4, 8);
+			spawn_spot = UnityEngine.Random.Range(4, 8);
 		}
 
 		Vector3 spawn_point;
 		DIRECTION direction;
-		if (num == 0)
+		if (spawn_spot == 0)
 		{
 			spawn_point = PT2.GIS_ParseVec("tmx(51/26.5)");
 			direction = DIRECTION.UP;
 		}
-		else if (num == 1)
+		else if (spawn_spot == 1)
 		{
 			spawn_point = PT2.GIS_ParseVec("tmx(57/26.5)");
 			direction = DIRECTION.UP;
 		}
-		else if (num == 2)
+		else if (spawn_spot == 2)
 		{
 			spawn_point = PT2.GIS_ParseVec("tmx(63/26.5)");
 			direction = DIRECTION.UP;
 		}
-		else if (num == 3)
+		else if (spawn_spot == 3)
 		{
 			spawn_point = PT2.GIS_ParseVec("tmx(69/26.5)");
 			direction = DIRECTION.UP;
 		}
-		else if (num == 4)
+		else if (spawn_spot == 4)
 		{
 			spawn_point = PT2.GIS_ParseVec("tmx(54/36.5)");
 			direction = DIRECTION.DOWN;
 		}
-		else if (num == 5)
+		else if (spawn_spot == 5)
 		{
 			spawn_point = PT2.GIS_ParseVec("tmx(60/36.5)");
 			direction = DIRECTION.DOWN;
 		}
-		else if (num == 6)
+		else if (spawn_spot == 6)
 		{
 			spawn_point = PT2.GIS_ParseVec("tmx(66/36.5)");
 			direction = DIRECTION.DOWN;
@@ -607,8 +607,8 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 			direction = DIRECTION.DOWN;
 		}
 
-		GameObject gameObject = PT2.level_builder.CreateObjectAtRuntime(LevelBuildLogic.RUNTIME_OBJ.P1_EASY_TURRET, spawn_point, DIRECTION.NONE);
-		gameObject.GetComponent<TurretGunLogic>().Initialize_EasyTurret(direction, null, "NOTHING", "start_armed", true);
+		GameObject turret = PT2.level_builder.CreateObjectAtRuntime(LevelBuildLogic.RUNTIME_OBJ.P1_EASY_TURRET, spawn_point, DIRECTION.NONE);
+		turret.GetComponent<TurretGunLogic>().Initialize_EasyTurret(direction, null, "NOTHING", "start_armed", true);
 	}
 
 
@@ -630,10 +630,10 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 
 			// Two of the three lanes get a saw, and the random lane is left open as a gap the
 			// player can use.
-			int num = UnityEngine.Random.Range(0, 3);
+			int gap_lane = UnityEngine.Random.Range(0, 3);
 			for (int i = 0; i < 3; i++)
 			{
-				if (i != num)
+				if (i != gap_lane)
 				{
 					this._LaunchSaw(i);
 				}
@@ -707,8 +707,8 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 			waypoints = "tmx(75.5/35.5)!tmx(46/35.5)!tmx(46/20)!gone";
 		}
 
-		GameObject gameObject = PT2.level_builder.CreateObjectAtRuntime(LevelBuildLogic.RUNTIME_OBJ.P1_SAW_BOT, spawn_point, DIRECTION.NONE);
-		gameObject.GetComponent<RobotFlyerLogic>().Initialize_BitBot(waypoints, pathfind_speed, null, null, true, true, null, true, false);
+		GameObject saw = PT2.level_builder.CreateObjectAtRuntime(LevelBuildLogic.RUNTIME_OBJ.P1_SAW_BOT, spawn_point, DIRECTION.NONE);
+		saw.GetComponent<RobotFlyerLogic>().Initialize_BitBot(waypoints, pathfind_speed, null, null, true, true, null, true, false);
 	}
 
 
@@ -739,24 +739,24 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 		if (this._OWP_advance_index)
 		{
 			this._OWP_index++;
-			string[] array = this._OWP_pattern.Split(new char[]
+			string[] groups = this._OWP_pattern.Split(new char[]
 			{
 				','
 			});
 			// Once the pattern is used up, no platforms are flipped. The advance flag still
 			// toggles below, so the calls keep alternating harmlessly until the state ends.
-			if (this._OWP_index >= array.Length)
+			if (this._OWP_index >= groups.Length)
 			{
 				return;
 			}
 
-			string text = array[this._OWP_index];
-			for (int i = 0; i < text.Length; i++)
+			string group = groups[this._OWP_index];
+			for (int i = 0; i < group.Length; i++)
 			{
 				// Each character is a separate puzzle id, so ids can only be the single digits
 				// 0-9. A non-digit character makes int.Parse throw.
-				int num = int.Parse(text[i].ToString());
-				LevelBuildLogic.BroadcastPuzzleMsg(num, PUZZLE_MSG.FLIP_ON);
+				int puzzle_id = int.Parse(group[i].ToString());
+				LevelBuildLogic.BroadcastPuzzleMsg(puzzle_id, PUZZLE_MSG.FLIP_ON);
 			}
 
 			PT2.sound_g.PlayCommonSfx(5, base.transform.position, 1f, 0f, 1.2f, 0f);
@@ -765,17 +765,17 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 		{
 			// The off step flips back the group that the last on step raised. _OWP_index still
 			// points at that group, so the index is read minus one here.
-			int num2 = this._OWP_index - 1;
-			if (num2 > -1)
+			int prev_index = this._OWP_index - 1;
+			if (prev_index > -1)
 			{
-				string text2 = this._OWP_pattern.Split(new char[]
+				string prev_group = this._OWP_pattern.Split(new char[]
 				{
 					','
-				})[num2];
-				for (int j = 0; j < text2.Length; j++)
+				})[prev_index];
+				for (int j = 0; j < prev_group.Length; j++)
 				{
-					int num3 = int.Parse(text2[j].ToString());
-					LevelBuildLogic.BroadcastPuzzleMsg(num3, PUZZLE_MSG.FLIP_OFF);
+					int puzzle_id = int.Parse(prev_group[j].ToString());
+					LevelBuildLogic.BroadcastPuzzleMsg(puzzle_id, PUZZLE_MSG.FLIP_OFF);
 				}
 
 				PT2.sound_g.PlayCommonSfx(5, base.transform.position, 1f, 0f, 0.95f, 0f);
@@ -965,14 +965,14 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 			this._wait_time = -3f;
 			// The gaps come one from each group of panels 0-2, 3-5 and 6-8, so this branch needs
 			// at least 9 panels. Only the panels next to the outer gaps push the player back.
-			int num = UnityEngine.Random.Range(0, 3);
-			int num2 = UnityEngine.Random.Range(3, 6);
-			int num3 = UnityEngine.Random.Range(6, 9);
+			int first_gap = UnityEngine.Random.Range(0, 3);
+			int middle_gap = UnityEngine.Random.Range(3, 6);
+			int last_gap = UnityEngine.Random.Range(6, 9);
 			for (int l = 0; l < this.shock_panels.Length; l++)
 			{
-				if (l != num && l != num2 && l != num3)
+				if (l != first_gap && l != middle_gap && l != last_gap)
 				{
-					bool push_back2 = l == num + 1 || l == num3 - 1;
+					bool push_back2 = l == first_gap + 1 || l == last_gap - 1;
 					this.shock_panels[l].Shock(2f, push_back2);
 				}
 			}
@@ -997,8 +997,8 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 			PT2.sound_g.PlayUncommonSfx("shock_panel_charge", base.transform.position, 1f, 0f, 1.3f, 0f);
 			for (int i = 0; i < 8; i++)
 			{
-				Vector3 vector = base.transform.position + GL.M_GetRandomVec3(3.5f, false);
-				PT2.p_g.NEWTYPE_GraphicBurst(true, 15, GL.M_GetLocationWithDevi(vector, 0.5f * Vector2.one), Color.white, 1f, UnityEngine.Random.value * 360f, 0.2f, 0.1f);
+				Vector3 burst_pos = base.transform.position + GL.M_GetRandomVec3(3.5f, false);
+				PT2.p_g.NEWTYPE_GraphicBurst(true, 15, GL.M_GetLocationWithDevi(burst_pos, 0.5f * Vector2.one), Color.white, 1f, UnityEngine.Random.value * 360f, 0.2f, 0.1f);
 			}
 		}
 
@@ -1008,8 +1008,8 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 			PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.POW_BURST, base.transform.position, 2, Vector2.zero, DIRECTION.RIGHT, null, false);
 			for (int j = 0; j < 8; j++)
 			{
-				Vector3 vector2 = base.transform.position + GL.M_GetRandomVec3(3.5f, false);
-				PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.LINGERING_PARTICLE, vector2, 2, GL.M_GetRandomVec2(1f, false), DIRECTION.NONE, GL.red_color, false);
+				Vector3 particle_pos = base.transform.position + GL.M_GetRandomVec3(3.5f, false);
+				PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.LINGERING_PARTICLE, particle_pos, 2, GL.M_GetRandomVec2(1f, false), DIRECTION.NONE, GL.red_color, false);
 			}
 		}
 
@@ -1025,15 +1025,15 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 		this._misc_counter++;
 		if (this._misc_counter % 5 == 0)
 		{
-			Vector3 vector = base.transform.position + GL.M_GetRandomVec3(3.5f, false);
-			PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.LINGERING_PARTICLE, vector, 2, GL.M_GetRandomVec2(1f, false), DIRECTION.NONE, GL.red_color, false);
+			Vector3 particle_pos = base.transform.position + GL.M_GetRandomVec3(3.5f, false);
+			PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.LINGERING_PARTICLE, particle_pos, 2, GL.M_GetRandomVec2(1f, false), DIRECTION.NONE, GL.red_color, false);
 		}
 
 		if (this._misc_counter > 15)
 		{
 			this._misc_counter = 0;
-			Vector3 vector2 = base.transform.position + GL.M_GetRandomVec3(3.5f, false);
-			PT2.p_g.NEWTYPE_GraphicBurst(true, 15, GL.M_GetLocationWithDevi(vector2, 0.5f * Vector2.one), Color.white, 1f, UnityEngine.Random.value * 360f, 0.2f, 0.1f);
+			Vector3 burst_pos = base.transform.position + GL.M_GetRandomVec3(3.5f, false);
+			PT2.p_g.NEWTYPE_GraphicBurst(true, 15, GL.M_GetLocationWithDevi(burst_pos, 0.5f * Vector2.one), Color.white, 1f, UnityEngine.Random.value * 360f, 0.2f, 0.1f);
 		}
 
 		if (this._state_phase == 0 && this._wait_time > 1.25f)
@@ -1054,8 +1054,8 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 		// while it is active.
 		if (this._wait_time > 1.25f)
 		{
-			float num = Mathf.Sin(this._wait_time * 8f);
-			this.eye_graphic.transform.localEulerAngles = new Vector3(0f, 0f, 18f * num);
+			float sway = Mathf.Sin(this._wait_time * 8f);
+			this.eye_graphic.transform.localEulerAngles = new Vector3(0f, 0f, 18f * sway);
 		}
 
 		if (this._wait_time > 4f)
@@ -1096,8 +1096,8 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 				this.skull_hurtbox.Activate(false, 0f, 0f);
 				for (int i = 0; i < 8; i++)
 				{
-					Vector3 vector = base.transform.position + GL.M_GetRandomVec3(3.5f, false);
-					PT2.p_g.NEWTYPE_GraphicBurst(true, 15, GL.M_GetLocationWithDevi(vector, 0.5f * Vector2.one), Color.white, 1f, UnityEngine.Random.value * 360f, 0.2f, 0.1f);
+					Vector3 burst_pos = base.transform.position + GL.M_GetRandomVec3(3.5f, false);
+					PT2.p_g.NEWTYPE_GraphicBurst(true, 15, GL.M_GetLocationWithDevi(burst_pos, 0.5f * Vector2.one), Color.white, 1f, UnityEngine.Random.value * 360f, 0.2f, 0.1f);
 				}
 			}
 		}
@@ -1142,14 +1142,14 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 			this._state_phase = 0;
 			for (int i = 0; i < 8; i++)
 			{
-				Vector3 vector = base.transform.position + GL.M_GetRandomVec3(3.5f, false);
-				PT2.p_g.NEWTYPE_GraphicBurst(true, 15, GL.M_GetLocationWithDevi(vector, 0.5f * Vector2.one), Color.white, 1f, UnityEngine.Random.value * 360f, 0.2f, 0.1f);
+				Vector3 burst_pos = base.transform.position + GL.M_GetRandomVec3(3.5f, false);
+				PT2.p_g.NEWTYPE_GraphicBurst(true, 15, GL.M_GetLocationWithDevi(burst_pos, 0.5f * Vector2.one), Color.white, 1f, UnityEngine.Random.value * 360f, 0.2f, 0.1f);
 			}
 
 			for (int j = 0; j < 8; j++)
 			{
-				Vector3 vector2 = base.transform.position + GL.M_GetRandomVec3(3.5f, false);
-				PT2.p_g.NEWTYPE_GraphicBurst(true, 15, GL.M_GetLocationWithDevi(vector2, 0.5f * Vector2.one), Color.white, 1f, UnityEngine.Random.value * 360f, 0.2f, 0.1f);
+				Vector3 burst_pos = base.transform.position + GL.M_GetRandomVec3(3.5f, false);
+				PT2.p_g.NEWTYPE_GraphicBurst(true, 15, GL.M_GetLocationWithDevi(burst_pos, 0.5f * Vector2.one), Color.white, 1f, UnityEngine.Random.value * 360f, 0.2f, 0.1f);
 			}
 		}
 
@@ -1403,9 +1403,9 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 
 			// Circular motion runs the timer backwards at 3/s over a span of 2, which makes one
 			// loop of radius 0.25 every 2/3s.
-			float num = 0.25f * Mathf.Cos(this._minor_head_anim_timer * Mathf.PI);
+			float circle_x = 0.25f * Mathf.Cos(this._minor_head_anim_timer * Mathf.PI);
 			d = 0.25f * Mathf.Sin(this._minor_head_anim_timer * Mathf.PI);
-			this.skull_graphic.transform.localPosition = new Vector3(num * this._minor_multiplier, d * this._minor_multiplier, 0f);
+			this.skull_graphic.transform.localPosition = new Vector3(circle_x * this._minor_multiplier, d * this._minor_multiplier, 0f);
 		}
 		else
 		{
@@ -1499,10 +1499,10 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 		this._started_fight = true;
 		if (PT2.director.name_transform_map.ContainsKey("super_comp_scene_trigger"))
 		{
-			Transform transform = PT2.director.name_transform_map["super_comp_scene_trigger"];
-			if (transform != null)
+			Transform scene_trigger = PT2.director.name_transform_map["super_comp_scene_trigger"];
+			if (scene_trigger != null)
 			{
-				transform.transform.position = Vector3.zero;
+				scene_trigger.transform.position = Vector3.zero;
 			}
 		}
 	}

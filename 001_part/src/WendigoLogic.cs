@@ -444,12 +444,12 @@ public class WendigoLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInte
 		// The list is split again every frame. Each entry must be a vector string that
 		// PT2.GIS_ParseVec accepts. _state_count wraps back to 0 past the end, so the spots are
 		// visited round-robin.
-		string[] array = this._tmx_locations.Split(new char[]
+		string[] camp_spots = this._tmx_locations.Split(new char[]
 		{
 			','
 		});
 		this._state_count++;
-		if (this._state_count >= array.Length)
+		if (this._state_count >= camp_spots.Length)
 		{
 			this._state_count = 0;
 		}
@@ -460,7 +460,7 @@ public class WendigoLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInte
 		{
 			return;
 		}
-		this._transform.position = PT2.GIS_ParseVec(array[this._state_count]);
+		this._transform.position = PT2.GIS_ParseVec(camp_spots[this._state_count]);
 		Vector2 point = new Vector2(this._transform.position.x - 2.5f, this._transform.position.y + 1.5f);
 		Vector2 point2 = new Vector2(this._transform.position.x + 2.5f, this._transform.position.y - 1.5f);
 		// The outer 5x3 box asks whether the player is close enough to ambush. If not, the monster
@@ -559,20 +559,20 @@ public class WendigoLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInte
 		}
 		else if (this._state_count == 3)
 		{
-			Vector2 vector;
-			Vector2 vector2;
+			Vector2 near_top;
+			Vector2 far_bottom;
 			if (this._transform.localScale.x > 0f)
 			{
-				vector = new Vector2(this._transform.position.x + 0.25f, this._transform.position.y + 1.5f);
-				vector2 = new Vector2(this._transform.position.x + 2f, this._transform.position.y - 1.5f);
+				near_top = new Vector2(this._transform.position.x + 0.25f, this._transform.position.y + 1.5f);
+				far_bottom = new Vector2(this._transform.position.x + 2f, this._transform.position.y - 1.5f);
 			}
 			else
 			{
-				vector = new Vector2(this._transform.position.x - 0.25f, this._transform.position.y + 1.5f);
-				vector2 = new Vector2(this._transform.position.x - 2f, this._transform.position.y - 1.5f);
+				near_top = new Vector2(this._transform.position.x - 0.25f, this._transform.position.y + 1.5f);
+				far_bottom = new Vector2(this._transform.position.x - 2f, this._transform.position.y - 1.5f);
 			}
-			GL.D_DrawRect(vector, vector2, null, 0.1f);
-			if (Physics2D.OverlapArea(vector, vector2, GL.mask_PLAYER_LIFTABLE))
+			GL.D_DrawRect(near_top, far_bottom, null, 0.1f);
+			if (Physics2D.OverlapArea(near_top, far_bottom, GL.mask_PLAYER_LIFTABLE))
 			{
 				this._GoToState(WendigoLogic.WENDIGO_STATE.ATK_RUN_N_SLASH_2, 0f);
 			}
@@ -657,18 +657,18 @@ public class WendigoLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInte
 		}
 		// If both sides are free it picks one at random; otherwise it picks the one free side.
 		// true means the right side of the player.
-		bool flag = (this._left_side_free && this._right_side_free) ? (UnityEngine.Random.value < 0.5f) : this._right_side_free;
+		bool warp_right = (this._left_side_free && this._right_side_free) ? (UnityEngine.Random.value < 0.5f) : this._right_side_free;
 		this._velocity = Vector3.zero;
 		Vector3 position = PT2.gale_script.GetTransform().position;
 		if (this._seeking_near)
 		{
 			// The 1.415 and 8 offsets and the +0.8 height must match the boxes tested in
 			// _ScanAttackDirections. Otherwise the monster could land inside ground.
-			this._transform.position = new Vector3(position.x + (flag ? 1.415f : -1.415f), position.y + 0.8f, 0f);
+			this._transform.position = new Vector3(position.x + (warp_right ? 1.415f : -1.415f), position.y + 0.8f, 0f);
 		}
 		else
 		{
-			this._transform.position = new Vector3(position.x + (flag ? 8f : -8f), position.y + 0.8f, 0f);
+			this._transform.position = new Vector3(position.x + (warp_right ? 8f : -8f), position.y + 0.8f, 0f);
 		}
 		this._GoToState(this._seeking_near ? WendigoLogic.WENDIGO_STATE.ATK_NEAR_WARP_SLASH : WendigoLogic.WENDIGO_STATE.ATK_FAR_WARP_SLASH, 0f);
 	}
@@ -741,47 +741,47 @@ public class WendigoLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInte
 
 	private WendigoLogic.RECOMMENDED_COA _ScanEnvironment(bool look_right, float look_ahead_x = 1f)
 	{
-		Vector2 vector2;
-		Vector2 vector;
-		Vector2 vector3;
-		Vector2 point;
+		Vector2 head_probe;
+		Vector2 knee_probe;
+		Vector2 floor_probe;
+		Vector2 deep_probe;
 		if (look_right)
 		{
-			vector2 = new Vector2(this._transform.position.x + look_ahead_x, this._transform.position.y + 0.5f);
-			vector = new Vector2(this._transform.position.x + look_ahead_x, this._transform.position.y - 1.375f);
-			vector3 = new Vector2(this._transform.position.x + look_ahead_x, this._transform.position.y - 1.75f);
-			point = new Vector2(this._transform.position.x + look_ahead_x, this._transform.position.y - 3f);
+			head_probe = new Vector2(this._transform.position.x + look_ahead_x, this._transform.position.y + 0.5f);
+			knee_probe = new Vector2(this._transform.position.x + look_ahead_x, this._transform.position.y - 1.375f);
+			floor_probe = new Vector2(this._transform.position.x + look_ahead_x, this._transform.position.y - 1.75f);
+			deep_probe = new Vector2(this._transform.position.x + look_ahead_x, this._transform.position.y - 3f);
 		}
 		else
 		{
-			vector2 = new Vector2(this._transform.position.x - look_ahead_x, this._transform.position.y + 0.5f);
-			vector = new Vector2(this._transform.position.x - look_ahead_x, this._transform.position.y - 1.375f);
-			vector3 = new Vector2(this._transform.position.x - look_ahead_x, this._transform.position.y - 1.75f);
-			point = new Vector2(this._transform.position.x - look_ahead_x, this._transform.position.y - 3f);
+			head_probe = new Vector2(this._transform.position.x - look_ahead_x, this._transform.position.y + 0.5f);
+			knee_probe = new Vector2(this._transform.position.x - look_ahead_x, this._transform.position.y - 1.375f);
+			floor_probe = new Vector2(this._transform.position.x - look_ahead_x, this._transform.position.y - 1.75f);
+			deep_probe = new Vector2(this._transform.position.x - look_ahead_x, this._transform.position.y - 3f);
 		}
-		bool flag = Physics2D.OverlapPoint(vector2, GL.mask_GROUND_LIFTABLE);
-		bool flag2 = Physics2D.OverlapPoint(vector, GL.mask_GROUND_LIFTABLE);
-		bool flag3 = Physics2D.OverlapPoint(vector3, GL.mask_GROUND);
-		bool flag4 = Physics2D.OverlapPoint(point, GL.mask_GROUND);
+		bool head_blocked = Physics2D.OverlapPoint(head_probe, GL.mask_GROUND_LIFTABLE);
+		bool knee_blocked = Physics2D.OverlapPoint(knee_probe, GL.mask_GROUND_LIFTABLE);
+		bool has_floor = Physics2D.OverlapPoint(floor_probe, GL.mask_GROUND);
+		bool has_deep_floor = Physics2D.OverlapPoint(deep_probe, GL.mask_GROUND);
 		// The probes sit at look_ahead_x: head (+0.5), knee (-1.375), floor (-1.75) and deep (-3).
 		// Head and knee blocked means a wall. Only the knee blocked means a step to jump.
-		if (!flag && !flag2 && flag3)
+		if (!head_blocked && !knee_blocked && has_floor)
 		{
 			return WendigoLogic.RECOMMENDED_COA.MOVE_FORWARD;
 		}
-		if (flag && flag2)
+		if (head_blocked && knee_blocked)
 		{
 			return WendigoLogic.RECOMMENDED_COA.TURN_BACK_WALL;
 		}
-		if (!flag && flag2)
+		if (!head_blocked && knee_blocked)
 		{
 			return WendigoLogic.RECOMMENDED_COA.JUMP;
 		}
 		// No floor even 3 units down is treated as a chasm, unless a one-way platform lies between
 		// knee and floor height.
-		if (!flag4 && !flag3)
+		if (!has_deep_floor && !has_floor)
 		{
-			if (Physics2D.Linecast(vector, vector3, GL.mask_OWP))
+			if (Physics2D.Linecast(knee_probe, floor_probe, GL.mask_OWP))
 			{
 				return WendigoLogic.RECOMMENDED_COA.MOVE_FORWARD;
 			}
@@ -802,13 +802,13 @@ public class WendigoLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInte
 
 	private bool _SpotPlayer(float view_distance = 12f, bool reverse_direction = false, bool require_line_of_sight = true)
 	{
-		bool flag = this._transform.localScale.x > 0f;
+		bool look_right = this._transform.localScale.x > 0f;
 		if (reverse_direction)
 		{
-			flag = !flag;
+			look_right = !look_right;
 		}
-		Collider2D collider2D = GL.E_SightBox(this._transform.position, new Vector2(view_distance, 2f), flag ? DIRECTION.RIGHT : DIRECTION.LEFT, GL.mask_PLAYER);
-		if (collider2D != null)
+		Collider2D player_collider = GL.E_SightBox(this._transform.position, new Vector2(view_distance, 2f), look_right ? DIRECTION.RIGHT : DIRECTION.LEFT, GL.mask_PLAYER);
+		if (player_collider != null)
 		{
 			if (!require_line_of_sight)
 			{
@@ -816,7 +816,7 @@ public class WendigoLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInte
 			}
 			// Ground or liftables between the eye point (one unit above) and the player block
 			// sight.
-			if (Physics2D.Linecast(this._transform.position + Vector3.up, collider2D.transform.position, GL.mask_GROUND_LIFTABLE))
+			if (Physics2D.Linecast(this._transform.position + Vector3.up, player_collider.transform.position, GL.mask_GROUND_LIFTABLE))
 			{
 				return false;
 			}
@@ -827,47 +827,48 @@ public class WendigoLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInte
 
 	private void _ChooseNextAttack()
 	{
-		float num = 10f;
-		float num2 = 10f;
-		float num3 = 10f;
-		float num4 = 20f;
+		float run_weight = 10f;
+		float close_weight = 10f;
+		float vanish_weight = 10f;
+		float wait_weight = 20f;
 		Vector2 point = new Vector2(this._transform.position.x - 2.5f, this._transform.position.y + 1.5f);
 		Vector2 point2 = new Vector2(this._transform.position.x + 2.5f, this._transform.position.y - 1.5f);
 		if (Physics2D.OverlapArea(point, point2, GL.mask_PLAYER))
 		{
-			num2 += 40f;
+			close_weight += 40f;
 		}
 		point = new Vector2(this._transform.position.x - 12f, this._transform.position.y + 1.5f);
 		point2 = new Vector2(this._transform.position.x + 12f, this._transform.position.y - 1.5f);
 		if (Physics2D.OverlapArea(point, point2, GL.mask_PLAYER))
 		{
-			num += 40f;
+			run_weight += 40f;
 		}
 		// This is true only when both boxes missed, so 10+10 is below 21. With the player out of
 		// reach, vanishing gets an extra 10.
-		if (num2 + num < 21f)
+		if (close_weight + run_weight < 21f)
 		{
-			num3 += 10f;
+			vanish_weight += 10f;
 		}
 		this._num_consec_atks++;
 		// Each attack made in a row adds 5 to the weight for going invisible. _num_consec_atks is
 		// reset on vanishing and when a slash lands on the player.
-		num3 += (float)this._num_consec_atks * 5f;
-		// The weighted roll uses run-slash (num), close slash (num2), wait (num4 = 20) and vanish
-		// (num3). Example: with the player within 2.5 units, num=50 and num2=50. On the first
-		// attack num3 = 10+5 = 15, so the total is 135 and vanishing has a chance of about 11%.
-		float num5 = UnityEngine.Random.value * (num + num2 + num4 + num3);
-		if (num5 <= num)
+		vanish_weight += (float)this._num_consec_atks * 5f;
+		// The weighted roll uses run-slash (run_weight), close slash (close_weight), wait
+		// (wait_weight = 20) and vanish (vanish_weight). Example: with the player within 2.5 units,
+		// run_weight=50 and close_weight=50. On the first attack vanish_weight = 10+5 = 15, so the
+		// total is 135 and vanishing has a chance of about 11%.
+		float roll = UnityEngine.Random.value * (run_weight + close_weight + wait_weight + vanish_weight);
+		if (roll <= run_weight)
 		{
 			this._GoToState(WendigoLogic.WENDIGO_STATE.ATK_RUN_N_SLASH_1, 0f);
 			return;
 		}
-		if (num5 <= num + num2)
+		if (roll <= run_weight + close_weight)
 		{
 			this._GoToState(WendigoLogic.WENDIGO_STATE.ATK_RUN_N_SLASH_2, 0f);
 			return;
 		}
-		if (num5 <= num + num2 + num4)
+		if (roll <= run_weight + close_weight + wait_weight)
 		{
 			this._GoToState(WendigoLogic.WENDIGO_STATE.AGGRO_IDLE, 0f);
 			return;
@@ -877,48 +878,48 @@ public class WendigoLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInte
 
 	private void _ChooseInvisibleAttack()
 	{
-		float num = 0f;
-		float num2 = 0f;
-		float num3 = 10f;
+		float near_weight = 0f;
+		float far_weight = 0f;
+		float camp_weight = 10f;
 		this._ScanAttackDirections(true);
 		if (this._left_side_free || this._right_side_free)
 		{
-			num += 10f;
+			near_weight += 10f;
 		}
 		this._ScanAttackDirections(false);
 		if (this._left_side_free || this._right_side_free)
 		{
-			num2 += 10f;
+			far_weight += 10f;
 		}
 		// The invisible attack used last time has its weight halved to discourage repeats. Since
 		// _prev_invis_atk starts at IDLE, which is neither warp, camp is the one halved at first.
 		if (this._prev_invis_atk == WendigoLogic.WENDIGO_STATE.ATK_NEAR_WARP_IN)
 		{
-			num *= 0.5f;
+			near_weight *= 0.5f;
 		}
 		else if (this._prev_invis_atk == WendigoLogic.WENDIGO_STATE.ATK_FAR_WARP_IN)
 		{
-			num2 *= 0.5f;
+			far_weight *= 0.5f;
 		}
 		else
 		{
-			num3 *= 0.5f;
+			camp_weight *= 0.5f;
 		}
 		if (this._tmx_locations == null)
 		{
-			num3 = 0f;
+			camp_weight = 0f;
 		}
 		// If no side is free and there are no camp locations, every weight is 0 and the roll is 0.
 		// Then 0 < 0 fails and the code falls through to ATK_CAMP_1, which redirects back to
 		// AGGRO_IDLE_INVISIBLE.
-		float num4 = UnityEngine.Random.value * (num + num2 + num3);
-		if (num4 < num)
+		float roll = UnityEngine.Random.value * (near_weight + far_weight + camp_weight);
+		if (roll < near_weight)
 		{
 			this._prev_invis_atk = WendigoLogic.WENDIGO_STATE.ATK_NEAR_WARP_IN;
 			this._GoToState(WendigoLogic.WENDIGO_STATE.ATK_NEAR_WARP_IN, 0f);
 			return;
 		}
-		if (num4 < num + num2)
+		if (roll < near_weight + far_weight)
 		{
 			this._prev_invis_atk = WendigoLogic.WENDIGO_STATE.ATK_FAR_WARP_IN;
 			this._GoToState(WendigoLogic.WENDIGO_STATE.ATK_FAR_WARP_IN, 0f);

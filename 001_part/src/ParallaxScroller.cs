@@ -165,105 +165,105 @@ public class ParallaxScroller : MonoBehaviour
 	{
 		// Arguments from index 3 on are key$value pairs, and an unknown key throws. Pan limits are
 		// start_add and end_add along one axis only.
-		string text = command_args[2];
-		int num = 0;
+		string graphic_name = command_args[2];
+		int sort_number = 0;
 		float new_zoom = 1.91f;
-		float num2 = 10f;
+		float scroll_time = 10f;
 		this._cutscene_start_add_x = 0f;
 		this._cutscene_start_add_y = 0f;
 		this._cutscene_end_add_x = 0f;
 		this._cutscene_end_add_y = 0f;
-		float num3 = 0f;
-		float num4 = 0f;
-		float num5 = 0f;
-		float num6 = 0f;
-		float num7 = 1f;
+		float scroll_x = 0f;
+		float scroll_y = 0f;
+		float auto_scroll_x = 0f;
+		float auto_scroll_y = 0f;
+		float num_frames = 1f;
 		float art_speed = 0.1f;
 		for (int i = 3; i < command_args.Length; i++)
 		{
-			string[] array = command_args[i].Split(new char[]
+			string[] pair = command_args[i].Split(new char[]
 			{
 				'$'
 			});
-			string text2 = array[0];
-			switch (text2)
+			string key = pair[0];
+			switch (key)
 			{
 			case "sort_num":
-				num = int.Parse(array[1]);
+				sort_number = int.Parse(pair[1]);
 				break;
 			case "scroll_time":
-				num2 = float.Parse(array[1]);
+				scroll_time = float.Parse(pair[1]);
 				break;
 			case "start_add_x":
-				this._cutscene_start_add_x = float.Parse(array[1]);
+				this._cutscene_start_add_x = float.Parse(pair[1]);
 				break;
 			case "start_add_y":
-				this._cutscene_start_add_y = float.Parse(array[1]);
+				this._cutscene_start_add_y = float.Parse(pair[1]);
 				break;
 			case "end_add_x":
-				this._cutscene_end_add_x = float.Parse(array[1]);
+				this._cutscene_end_add_x = float.Parse(pair[1]);
 				break;
 			case "end_add_y":
-				this._cutscene_end_add_y = float.Parse(array[1]);
+				this._cutscene_end_add_y = float.Parse(pair[1]);
 				break;
 			case "auto_scroll_x":
-				num5 = float.Parse(array[1]);
+				auto_scroll_x = float.Parse(pair[1]);
 				break;
 			case "auto_scroll_y":
-				num6 = float.Parse(array[1]);
+				auto_scroll_y = float.Parse(pair[1]);
 				break;
 			case "zoom":
-				new_zoom = float.Parse(array[1]);
+				new_zoom = float.Parse(pair[1]);
 				break;
 			case "anim_frames":
-				num7 = float.Parse(array[1]);
+				num_frames = float.Parse(pair[1]);
 				break;
 			case "anim_speed":
-				art_speed = float.Parse(array[1]);
+				art_speed = float.Parse(pair[1]);
 				break;
 			default:
-				throw new Exception("Script Action 'CUTSCENE_START' received an unrecognized parameter! Culprit: " + array[0]);
+				throw new Exception("Script Action 'CUTSCENE_START' received an unrecognized parameter! Culprit: " + pair[0]);
 			}
 		}
-		if (text != this._mesh_render.sharedMaterial.mainTexture.name)
+		if (graphic_name != this._mesh_render.sharedMaterial.mainTexture.name)
 		{
-			Texture texture = Resources.Load<Texture>("LevelArt/" + text);
+			Texture texture = Resources.Load<Texture>("LevelArt/" + graphic_name);
 			this._mesh_render.sharedMaterial.SetTexture("_MainTex", texture);
 		}
-		float num8 = (float)this._mesh_render.sharedMaterial.mainTexture.width;
-		float num9 = (float)this._mesh_render.sharedMaterial.mainTexture.height;
-		bool flag = this._cutscene_start_add_x != this._cutscene_end_add_x;
-		bool flag2 = this._cutscene_start_add_y != this._cutscene_end_add_y;
-		float num10 = 1f;
-		float num11 = 1f;
-		if (flag && flag2)
+		float tex_width = (float)this._mesh_render.sharedMaterial.mainTexture.width;
+		float tex_height = (float)this._mesh_render.sharedMaterial.mainTexture.height;
+		bool pans_x = this._cutscene_start_add_x != this._cutscene_end_add_x;
+		bool pans_y = this._cutscene_start_add_y != this._cutscene_end_add_y;
+		float tile_x = 1f;
+		float tile_y = 1f;
+		if (pans_x && pans_y)
 		{
 			throw new Exception("Cutscene art does not support diagonal scrolling! Only movement in either the X or Y axis exclusively is allowed!");
 		}
-		if (flag)
+		if (pans_x)
 		{
 			// For a horizontal pan, the x tiling keeps the 16:9 view at full height. For example,
 			// a 3000 by 1080 image gives 1080 / 1687.5 = 0.64.
-			num10 = num9 / (num8 * 0.5625f);
+			tile_x = tex_height / (tex_width * 0.5625f);
 		}
-		else if (flag2)
+		else if (pans_y)
 		{
-			num11 = num8 / (num9 * 1.7778f);
+			tile_y = tex_width / (tex_height * 1.7778f);
 		}
-		if (num7 != 1f)
+		if (num_frames != 1f)
 		{
 			// Each frame takes 1/num_frames of the texture height, so the tiling is scaled down to
 			// match.
-			num10 /= num7;
-			num11 /= num7;
+			tile_x /= num_frames;
+			tile_y /= num_frames;
 		}
 		PT2.camera_control.ForceZoom(0, 0f, new_zoom);
-		this.SetSortLayerAndOrder(GL.sort_layer_front_parallax, num);
-		this.LoadNewArt(text, false, num10, num11, this._cutscene_start_add_x, this._cutscene_start_add_y, num3, num4, num5, num6, num7, art_speed, 0);
+		this.SetSortLayerAndOrder(GL.sort_layer_front_parallax, sort_number);
+		this.LoadNewArt(graphic_name, false, tile_x, tile_y, this._cutscene_start_add_x, this._cutscene_start_add_y, scroll_x, scroll_y, auto_scroll_x, auto_scroll_y, num_frames, art_speed, 0);
 		LeanTween.cancel(base.gameObject);
 		// Any earlier cutscene tween on this object is cancelled first, so only one pan is driving
 		// add_x and add_y.
-		LeanTween.value(base.gameObject, new Action<float>(this._TweenMoveCutscene), 0f, 1f, num2);
+		LeanTween.value(base.gameObject, new Action<float>(this._TweenMoveCutscene), 0f, 1f, scroll_time);
 	}
 
 	private void _TweenMoveCutscene(float time_in_tween)

@@ -237,8 +237,8 @@ public class JointCritterLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface
         // While kinematic, the spider is moved directly at 12 units/s. The joint is disabled, so
         // this distance check is what stops the fall at _chain_length.
         _transform.position += new Vector3(0f, -12f * Time.deltaTime, 0f);
-        float num = Vector2.Distance(_transform.position, _joint.connectedAnchor);
-        if (num >= _chain_length)
+        float anchor_dist = Vector2.Distance(_transform.position, _joint.connectedAnchor);
+        if (anchor_dist >= _chain_length)
         {
             // Starting at 2 with a threshold of 4 gives about 2 s at the bottom before the climb
             // back can begin.
@@ -253,10 +253,10 @@ public class JointCritterLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface
         _sprite.transform.localEulerAngles = new Vector3(0f, 0f, f + 90f);
         if (_wait_time > 4f)
         {
-            float num = Mathf.Abs(_joint.connectedAnchor.x - _transform.position.x);
+            float anchor_dx = Mathf.Abs(_joint.connectedAnchor.x - _transform.position.x);
             // The rewind waits until the swing passes within 0.1 of the anchor's x. The spider is
             // then snapped under the anchor and climbs straight up.
-            if (num < 0.1f)
+            if (anchor_dx < 0.1f)
             {
                 _wait_time = 0f;
                 _rb.velocity = Vector2.zero;
@@ -292,12 +292,12 @@ public class JointCritterLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface
             // Rope length is the current distance but never less than 3, so a spider knocked loose
             // near its anchor still hangs visibly. Both bag types then override it with fixed
             // lengths.
-            float num = Vector2.Distance(_joint.connectedAnchor, _transform.position);
-            if (num < 3f)
+            float rope_length = Vector2.Distance(_joint.connectedAnchor, _transform.position);
+            if (rope_length < 3f)
             {
-                num = 3f;
+                rope_length = 3f;
             }
-            _joint.distance = num;
+            _joint.distance = rope_length;
             if (_type == JointCritterLogic.CRITTER_TYPE.PUNCHING_BAG)
             {
                 _joint.distance = 2f;
@@ -324,8 +324,8 @@ public class JointCritterLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface
             return;
         }
         float f_angle = GL.M_Vector2ToAngle(new Vector2(_joint.connectedAnchor.x - _transform.position.x, _joint.connectedAnchor.y - _transform.position.y));
-        float num = Vector2.Distance(_transform.position, _joint.connectedAnchor);
-        _string_transform.localScale = new Vector3(1f, num, 1f);
+        float anchor_dist = Vector2.Distance(_transform.position, _joint.connectedAnchor);
+        _string_transform.localScale = new Vector3(1f, anchor_dist, 1f);
         _string_transform.localEulerAngles = new Vector3(0f, 0f, f_angle - 90f);
     }
 

@@ -158,8 +158,8 @@ public class LightUnitLogic : MonoBehaviour
 		}
 		// The phase maps to one full sine cycle per period. With a 4 s period, at 1 s t = 1 and
 		// the range equals float_2.
-		float num = 2f * this._float_3 / this._float_4 * Mathf.PI;
-		float t = 0.5f + 0.5f * Mathf.Sin(num);
+		float angle = 2f * this._float_3 / this._float_4 * Mathf.PI;
+		float t = 0.5f + 0.5f * Mathf.Sin(angle);
 		this._light.range = Mathf.Lerp(this._float_1, this._float_2, t);
 	}
 
@@ -170,10 +170,10 @@ public class LightUnitLogic : MonoBehaviour
 		{
 			this._float_3 -= this._float_4;
 		}
-		float num = 2f * this._float_3 / this._float_4 * Mathf.PI;
-		float t = 0.5f + 0.5f * Mathf.Sin(num);
-		float num2 = Mathf.Lerp(this._float_1, this._float_2, t);
-		this._transform.eulerAngles = new Vector3(num2 - 180f, 270f, 0f);
+		float angle = 2f * this._float_3 / this._float_4 * Mathf.PI;
+		float t = 0.5f + 0.5f * Mathf.Sin(angle);
+		float rotation_x = Mathf.Lerp(this._float_1, this._float_2, t);
+		this._transform.eulerAngles = new Vector3(rotation_x - 180f, 270f, 0f);
 	}
 
 	private void _Behavior_Rotate()
@@ -323,8 +323,8 @@ public class LightUnitLogic : MonoBehaviour
 		{
 			this._color_time1 -= this._color_time2;
 		}
-		float num = 2f * this._color_time1 / this._color_time2 * Mathf.PI;
-		float t = 0.5f + 0.5f * Mathf.Sin(num);
+		float angle = 2f * this._color_time1 / this._color_time2 * Mathf.PI;
+		float t = 0.5f + 0.5f * Mathf.Sin(angle);
 		this._light.color = Color.Lerp(this._from_color, this._to_color, t);
 	}
 

@@ -64,30 +64,30 @@ public class MakeShiftOWPLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface
 		_sprite.transform.eulerAngles = Vector3.zero;
 		_sprite.color = Color.white;
 		_hurtbox.Activate(allow_hurting: false);
-		float num = 0f;
-		float num2 = 0f;
+		float offset_x = 0f;
+		float offset_y = 0f;
 		switch (profile)
 		{
 		case 0:
 			_platform_type = PLATFORM_TYPE.P1_FALLING_BRANCH;
 			_sprite.sprite = PT2.sprite_lib.puzzle_sprites[8];
 			_SetOwpSize(2.5f, new Vector2(1.25f, 0f));
-			num = -1.25f;
-			num2 = 0.5f;
+			offset_x = -1.25f;
+			offset_y = 0.5f;
 			break;
 		case 1:
 			_platform_type = PLATFORM_TYPE.P1_FALLING_BRANCH;
 			_sprite.sprite = PT2.sprite_lib.puzzle_sprites[9];
 			_SetOwpSize(2f, new Vector2(1f, 0f));
-			num = -1f;
-			num2 = 0.5f;
+			offset_x = -1f;
+			offset_y = 0.5f;
 			break;
 		case 2:
 			_platform_type = PLATFORM_TYPE.P1_CRUMBLING_BRIDGE;
 			_sprite.sprite = PT2.sprite_lib.puzzle_sprites[35];
 			_SetOwpSize(3.125f, Vector2.zero);
-			num = 0f;
-			num2 = 0.5f;
+			offset_x = 0f;
+			offset_y = 0.5f;
 			break;
 		}
 		// A random start of 0..9 spreads the first scan over up to ten ticks, so platforms placed
@@ -98,18 +98,18 @@ public class MakeShiftOWPLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface
 		{
 		case DIRECTION.RIGHT:
 			_transform.localScale = GL.flipped_x;
-			num = 0f - num;
+			offset_x = 0f - offset_x;
 			break;
 		default:
 			_transform.localScale = Vector3.one;
 			break;
 		}
-		_transform.position += new Vector3(num, num2);
-		// Stored before the offset is undone: subtracting num and adding num2 leaves the ray span
-		// over the edge collider's points (e.g. profile 0 facing left: width 2.5 gives points at
-		// -1.25 and 1.25 plus offset 1.25). These endpoints drive the player scan.
-		_vectorA = new Vector3(_transform.position.x + _edge_collider.points[0].x - num, _transform.position.y + _edge_collider.points[0].y + num2);
-		_vectorB = new Vector3(_transform.position.x + _edge_collider.points[1].x - num, _transform.position.y + _edge_collider.points[1].y + num2);
+		_transform.position += new Vector3(offset_x, offset_y);
+		// Stored before the offset is undone: subtracting offset_x and adding offset_y leaves the
+		// ray span over the edge collider's points (e.g. profile 0 facing left: width 2.5 gives
+		// points at -1.25 and 1.25 plus offset 1.25). These endpoints drive the player scan.
+		_vectorA = new Vector3(_transform.position.x + _edge_collider.points[0].x - offset_x, _transform.position.y + _edge_collider.points[0].y + offset_y);
+		_vectorB = new Vector3(_transform.position.x + _edge_collider.points[1].x - offset_x, _transform.position.y + _edge_collider.points[1].y + offset_y);
 		StateFn = _STATE_FallingPlatformScanning;
 	}
 
@@ -122,11 +122,11 @@ public class MakeShiftOWPLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface
 			return;
 		}
 		_misc_count = 0;
-		RaycastHit2D raycastHit2D = GL.C_CastMultiRays(_vectorA, _vectorB, new Vector2(0f, 0.2f), GL.mask_PLAYER);
+		RaycastHit2D player_hit = GL.C_CastMultiRays(_vectorA, _vectorB, new Vector2(0f, 0.2f), GL.mask_PLAYER);
 		// Breaking needs all three: a ray hit, the player above the platform's pivot, and the
 		// player standing on a one-way platform, so touching the side or jumping through from
 		// below does nothing.
-		if ((bool)raycastHit2D && PT2.gale_script.GetTransform().position.y > _transform.position.y && PT2.gale_script.QueryStatus(GALE_QUERY_STATUS.STANDING_ON_OWP))
+		if ((bool)player_hit && PT2.gale_script.GetTransform().position.y > _transform.position.y && PT2.gale_script.QueryStatus(GALE_QUERY_STATUS.STANDING_ON_OWP))
 		{
 			_StartTheBreaking();
 		}
@@ -192,9 +192,9 @@ public class MakeShiftOWPLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface
 			_sprite.color = Color.clear;
 			for (int i = 0; i < 5; i++)
 			{
-				Vector3 vector = Vector3.Lerp(_vectorA, _vectorB, (float)i / 4f);
-				PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, vector, -2, Vector2.one, DIRECTION.NONE);
-				PT2.p_g.NEWTYPE_BitsConicalBlast(0, 45f + 90f * Random.value, 0f, 1, vector, GL.white_color, 12f + 2f * Random.value, 0f, false);
+				Vector3 puff_pos = Vector3.Lerp(_vectorA, _vectorB, (float)i / 4f);
+				PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, puff_pos, -2, Vector2.one, DIRECTION.NONE);
+				PT2.p_g.NEWTYPE_BitsConicalBlast(0, 45f + 90f * Random.value, 0f, 1, puff_pos, GL.white_color, 12f + 2f * Random.value, 0f, false);
 				StateFn = null;
 			}
 		}
@@ -214,13 +214,13 @@ public class MakeShiftOWPLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface
 
 	public void SetDugRock(float rotate_value)
 	{
-		RaycastHit2D raycastHit2D = Physics2D.Raycast(_transform.position, -Vector2.up, 2f, GL.mask_GROUND);
-		if ((bool)raycastHit2D)
+		RaycastHit2D ground_hit = Physics2D.Raycast(_transform.position, -Vector2.up, 2f, GL.mask_GROUND);
+		if ((bool)ground_hit)
 		{
 			// Lifts or lowers the rock so the ground sits 0.4 below its pivot, which matches the
 			// edge collider's 0.4 offset.
-			float num = 0.4f - raycastHit2D.distance;
-			_transform.position = new Vector3(_transform.position.x, _transform.position.y + num);
+			float lift = 0.4f - ground_hit.distance;
+			_transform.position = new Vector3(_transform.position.x, _transform.position.y + lift);
 			_misc_count = 0;
 		}
 		else
@@ -284,8 +284,8 @@ public class MakeShiftOWPLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface
 		{
 			// ray_hit.distance is moved toward the wall in the direction of travel, so the spear
 			// ends at the hit point.
-			float num = 0f - ray_hit.distance;
-			_transform.position = new Vector3(_transform.position.x + ((velocity.x > 0f) ? (0f - num) : num), _transform.position.y);
+			float neg_distance = 0f - ray_hit.distance;
+			_transform.position = new Vector3(_transform.position.x + ((velocity.x > 0f) ? (0f - neg_distance) : neg_distance), _transform.position.y);
 			_attached_obj_transform = ray_hit.transform;
 			// The wall's position is kept so the spear can check whether that wall has moved.
 			_vectorA = _attached_obj_transform.position;

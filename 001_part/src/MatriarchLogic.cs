@@ -152,12 +152,12 @@ public class MatriarchLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageIn
 			_velocity.x = 0f;
 			_anim.SetInteger(GL.anim, 4);
 			PT2.sound_g.PlayUncommonSfx("matri_pogo", _transform.position);
-			Vector3 vector = new Vector3(_transform.position.x, _transform.position.y - 1.3125f, 0f);
-			PT2.p_g.NEWTYPE_GraphicBurst(true, 16, vector, Color.white, 1f, 0f, 0.5f);
-			PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.SPARK_RAYS, vector, 1, Vector2.zero, DIRECTION.NONE, "00ffff");
+			Vector3 feet_pos = new Vector3(_transform.position.x, _transform.position.y - 1.3125f, 0f);
+			PT2.p_g.NEWTYPE_GraphicBurst(true, 16, feet_pos, Color.white, 1f, 0f, 0.5f);
+			PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.SPARK_RAYS, feet_pos, 1, Vector2.zero, DIRECTION.NONE, "00ffff");
 			// Borrows a short-lived hitbox at the feet for 0.1 seconds, so landing damages
 			// whatever is under the boss.
-			PT2.item_gen.BorrowHitbox(0.1f, false, vector, Vector2.one, DB.AT_map["p1_matri_pogo"], _transform, Hitbox.TEAM_ORIENTATION.ENEMY);
+			PT2.item_gen.BorrowHitbox(0.1f, false, feet_pos, Vector2.one, DB.AT_map["p1_matri_pogo"], _transform, Hitbox.TEAM_ORIENTATION.ENEMY);
 			_SetCollisions(COLLISION_TYPE.POGO_FORM);
 			StateFn = _STATE_PogoJumpBounce;
 			break;
@@ -348,8 +348,8 @@ public class MatriarchLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageIn
 				{
 					// The boss clings only when it is within 7 units of the wall it faces;
 					// otherwise it keeps jumping even after the attack count is reached.
-					float num = Mathf.Abs(_transform.position.x - _RIGHT_CLING_POS.x);
-					if (num < 7f)
+					float wall_dist = Mathf.Abs(_transform.position.x - _RIGHT_CLING_POS.x);
+					if (wall_dist < 7f)
 					{
 						_GoToState(MATRIARCH_STATE.TRANSITION_TO_WALL_CLING);
 						return;
@@ -357,8 +357,8 @@ public class MatriarchLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageIn
 				}
 				else
 				{
-					float num2 = Mathf.Abs(_transform.position.x - _LEFT_CLING_POS.x);
-					if (num2 < 7f)
+					float wall_dist = Mathf.Abs(_transform.position.x - _LEFT_CLING_POS.x);
+					if (wall_dist < 7f)
 					{
 						_GoToState(MATRIARCH_STATE.TRANSITION_TO_WALL_CLING);
 						return;
@@ -429,18 +429,18 @@ public class MatriarchLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageIn
 			PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, position, -1, Vector2.one, DIRECTION.UP, GL.white_color);
 			PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.SPARK_RAYS, position, 0, Vector2.zero, DIRECTION.UP, GL.cyan_color);
 		}
-		float num;
+		float wall_dist;
 		if (_velocity.x > 0f)
 		{
-			num = Mathf.Abs(_transform.position.x - _RIGHT_CLING_POS.x);
+			wall_dist = Mathf.Abs(_transform.position.x - _RIGHT_CLING_POS.x);
 		}
 		else
 		{
-			num = Mathf.Abs(_transform.position.x - _LEFT_CLING_POS.x);
+			wall_dist = Mathf.Abs(_transform.position.x - _LEFT_CLING_POS.x);
 		}
 		// Stops about 2.66 units short of the far cling x, then kicks off and slides back through
 		// TRANSITION_TO_SLIDE_2.
-		if (num <= 2.657f)
+		if (wall_dist <= 2.657f)
 		{
 			_GoToState(MATRIARCH_STATE.REVERSE_OFF_WALL);
 		}
@@ -591,32 +591,32 @@ public class MatriarchLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageIn
 		PT2.sound_g.PlayUncommonSfx("matri_throw", _transform.position, 1f, 0.4f);
 		// The spawn point is offset 0.5 away from the facing direction, toward the wall side, at
 		// hand height.
-		Vector3 vector = new Vector3(_transform.position.x + ((!(_transform.localScale.x > 0f)) ? 0.5f : (-0.5f)), _transform.position.y + 1.7f, 0f);
-		PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, vector, 1, Vector2.one, DIRECTION.UP, GL.white_color);
-		float num = GL.M_Vector2ToAngle(PT2.gale_script.GetTransform().position - vector);
+		Vector3 hand_pos = new Vector3(_transform.position.x + ((!(_transform.localScale.x > 0f)) ? 0.5f : (-0.5f)), _transform.position.y + 1.7f, 0f);
+		PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, hand_pos, 1, Vector2.one, DIRECTION.UP, GL.white_color);
+		float angle = GL.M_Vector2ToAngle(PT2.gale_script.GetTransform().position - hand_pos);
 		// Fans five stars across 40 degrees centred on the player, at -20, -10, 0, +10 and +20,
 		// each with a speed from 15 to 25.
-		num -= 20f;
+		angle -= 20f;
 		for (int i = 0; i < 5; i++)
 		{
-			ProjectileLogic projectileLogic = PT2.item_gen.SummonProjectile(vector);
-			projectileLogic.SetProjectileType(ProjectileLogic.PROJECTILE_TYPE.P1_NINJA_STAR);
-			Vector2 vector2 = GL.M_AngleToVector2(num, UnityEngine.Random.value * 10f + 15f);
-			projectileLogic.SetMovement(ProjectileLogic.PROJECTILE_MOVE.STRAIGHT, vector2, (!(vector2.x > 0f)) ? 110 : 70, 0f, 0f, vector2.x > 0f, -15f);
-			num += 10f;
+			ProjectileLogic star = PT2.item_gen.SummonProjectile(hand_pos);
+			star.SetProjectileType(ProjectileLogic.PROJECTILE_TYPE.P1_NINJA_STAR);
+			Vector2 star_velocity = GL.M_AngleToVector2(angle, UnityEngine.Random.value * 10f + 15f);
+			star.SetMovement(ProjectileLogic.PROJECTILE_MOVE.STRAIGHT, star_velocity, (!(star_velocity.x > 0f)) ? 110 : 70, 0f, 0f, star_velocity.x > 0f, -15f);
+			angle += 10f;
 		}
 	}
 
 	private void _ThrowNinjaStarUp()
 	{
-		Vector3 vector = new Vector3(_transform.position.x + ((!(_transform.localScale.x > 0f)) ? (-0.5f) : 0.5f), _transform.position.y + 1.7f, 0f);
-		PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, vector, 1, Vector2.one, DIRECTION.UP, GL.white_color);
-		ProjectileLogic projectileLogic = PT2.item_gen.SummonProjectile(vector);
-		projectileLogic.SetProjectileType(ProjectileLogic.PROJECTILE_TYPE.P1_NINJA_STAR);
-		float num = GL.M_Vector2ToAngle(PT2.gale_script.GetTransform().position - vector);
-		Vector2 vector2 = GL.M_AngleToVector2(num, 15f);
+		Vector3 hand_pos = new Vector3(_transform.position.x + ((!(_transform.localScale.x > 0f)) ? (-0.5f) : 0.5f), _transform.position.y + 1.7f, 0f);
+		PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.P1_CLOUD, hand_pos, 1, Vector2.one, DIRECTION.UP, GL.white_color);
+		ProjectileLogic star = PT2.item_gen.SummonProjectile(hand_pos);
+		star.SetProjectileType(ProjectileLogic.PROJECTILE_TYPE.P1_NINJA_STAR);
+		float angle = GL.M_Vector2ToAngle(PT2.gale_script.GetTransform().position - hand_pos);
+		Vector2 star_velocity = GL.M_AngleToVector2(angle, 15f);
 		PT2.sound_g.PlayUncommonSfx("ninja_throw", _transform.position, 1f, 0.4f);
-		projectileLogic.SetMovement(ProjectileLogic.PROJECTILE_MOVE.STRAIGHT, vector2, 270f, 0f, -15f, true, -15f);
+		star.SetMovement(ProjectileLogic.PROJECTILE_MOVE.STRAIGHT, star_velocity, 270f, 0f, -15f, true, -15f);
 	}
 
 	private void FixedUpdate()

@@ -288,16 +288,16 @@ public class P1BossKoboldLogic : MonoBehaviour,IOwnHurtbox, IOwnHitbox,IMessageI
 				dist_to_wall = -10;
 				// Casts toward the facing wall up to 10 units and stops 1 unit short of a hit, so
 				// the warp slash never ends inside ground.
-				RaycastHit2D h1 = Physics2D.Raycast(_transform.position,-Vector2.right,Mathf.Abs(dist_to_wall),GL.mask_GROUND);
-				if (h1) {
-					dist_to_wall = -1f * (h1.distance - 1);
+				RaycastHit2D wall_hit = Physics2D.Raycast(_transform.position,-Vector2.right,Mathf.Abs(dist_to_wall),GL.mask_GROUND);
+				if (wall_hit) {
+					dist_to_wall = -1f * (wall_hit.distance - 1);
 				}
 			} else {
 				_velocity.x = 8f;
 				dist_to_wall = 10;
-				RaycastHit2D h1 = Physics2D.Raycast(_transform.position,Vector2.right,dist_to_wall,GL.mask_GROUND);
-				if (h1) {
-					dist_to_wall = h1.distance - 1;
+				RaycastHit2D wall_hit = Physics2D.Raycast(_transform.position,Vector2.right,dist_to_wall,GL.mask_GROUND);
+				if (wall_hit) {
+					dist_to_wall = wall_hit.distance - 1;
 				}
 			}
 			_transform.position = new Vector3(_transform.position.x + dist_to_wall,_transform.position.y,0);
@@ -718,12 +718,12 @@ public class P1BossKoboldLogic : MonoBehaviour,IOwnHurtbox, IOwnHitbox,IMessageI
 			// warp happens and the caller skips to the next move.
 			bool right_spot_open = true;
 			bool left_spot_open = true;
-			RaycastHit2D h2 = Physics2D.Raycast(player_pos,Vector2.right,5,GL.mask_GROUND);
-			if (h2) {
+			RaycastHit2D ground_hit = Physics2D.Raycast(player_pos,Vector2.right,5,GL.mask_GROUND);
+			if (ground_hit) {
 				right_spot_open = false;
 			}
-			h2 = Physics2D.Raycast(PT2.gale_script.GetTransform().position,-Vector2.right,5,GL.mask_GROUND);
-			if (h2) {
+			ground_hit = Physics2D.Raycast(PT2.gale_script.GetTransform().position,-Vector2.right,5,GL.mask_GROUND);
+			if (ground_hit) {
 				left_spot_open = false;
 			}
 
@@ -772,15 +772,15 @@ public class P1BossKoboldLogic : MonoBehaviour,IOwnHurtbox, IOwnHitbox,IMessageI
 		if (using_warp_slash) {
 			PT2.p_g.GenerateClineParticles(ParticleGenerator.CLINE_PART.P1_WARP_EFFECT,old_position,_transform.position);
 			for (int i = 0; i < 8; i++) {
-				Vector3 c4 = Vector3.Lerp(old_position,_transform.position,i / 8f);
+				Vector3 trail_pos = Vector3.Lerp(old_position,_transform.position,i / 8f);
 				PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.LINGERING_PARTICLE,
-					c4,0,Vector2.one,DIRECTION.UP,"a863db");
+					trail_pos,0,Vector2.one,DIRECTION.UP,"a863db");
 			}
 			DIRECTION effect_dir = _transform.localScale.x > 0 ? DIRECTION.RIGHT : DIRECTION.LEFT;
 			for (int i = 0; i < 3; i++) {
-				Vector3 c4 = Vector3.Lerp(old_position,_transform.position,i / 3f);
+				Vector3 trail_pos = Vector3.Lerp(old_position,_transform.position,i / 3f);
 				PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.AFTER_IMAGE,
-					c4,0,Vector2.zero,effect_dir,"f21cff");
+					trail_pos,0,Vector2.zero,effect_dir,"f21cff");
 			}
 		}else if (Vector2.Distance(old_position,_transform.position) >= 0.25f) {
 			DIRECTION effect_dir = _transform.localScale.x > 0 ? DIRECTION.RIGHT : DIRECTION.LEFT;
@@ -793,9 +793,9 @@ public class P1BossKoboldLogic : MonoBehaviour,IOwnHurtbox, IOwnHitbox,IMessageI
 			PT2.p_g.GenerateClineParticles(ParticleGenerator.CLINE_PART.P1_WARP_EFFECT,old_position,_transform.position);
 			PT2.p_g.GenerateClineParticles(ParticleGenerator.CLINE_PART.P1_WARP_EFFECT,old_position,_transform.position);
 			for (int i = 0; i < 8; i++) {
-				Vector3 c4 = Vector3.Lerp(old_position,_transform.position,i / 8f);
+				Vector3 trail_pos = Vector3.Lerp(old_position,_transform.position,i / 8f);
 				PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.LINGERING_PARTICLE,
-					c4,0,Vector2.one,DIRECTION.UP,"a863db");
+					trail_pos,0,Vector2.one,DIRECTION.UP,"a863db");
 			}
 		}
 	}
@@ -826,10 +826,10 @@ public class P1BossKoboldLogic : MonoBehaviour,IOwnHurtbox, IOwnHitbox,IMessageI
 
 	void _WallCheckAndReverse() {
 		bool moving_right = _velocity.x > 0;
-		Vector2 c2 = GL.C_GetBoxCorner(_platbox,moving_right,true);
-		Vector2 c3 = GL.C_GetBoxCorner(_platbox,moving_right,false,0f,0.25f);
-		RaycastHit2D h3 = GL.C_CastMultiRays(c2,c3,new Vector2(moving_right ? 0.2f : -0.2f,0),GL.mask_GROUND,4);
-		if (h3) {
+		Vector2 front_top = GL.C_GetBoxCorner(_platbox,moving_right,true);
+		Vector2 front_bottom = GL.C_GetBoxCorner(_platbox,moving_right,false,0f,0.25f);
+		RaycastHit2D wall_hit = GL.C_CastMultiRays(front_top,front_bottom,new Vector2(moving_right ? 0.2f : -0.2f,0),GL.mask_GROUND,4);
+		if (wall_hit) {
 			_velocity.x *= -1;
 			_transform.localScale = (_transform.localScale.x > 0 ? _SCALAR * GL.flipped_x : _SCALAR * Vector3.one);
 		}

@@ -1599,18 +1599,18 @@ public class P1BossToadLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IG
             multi = 1;
         }
         
-        Vector2 c1, c2;
+        Vector2 top_left, bottom_right;
         if (_transform.localScale.x > 0) 
         {
-            c1 = new Vector2(_transform.position.x - 2*_scalar - width, _transform.position.y + _scalar);
-            c2 = new Vector2(_transform.position.x - 1*_scalar, _transform.position.y - 1.2f*_scalar);
-            GL.E_MassMoveObjects(c1, c2, GL.mask_PLAYER_ENEMY_LIFTABLE, new Vector2(multi * 10 * Time.deltaTime,0));
+            top_left = new Vector2(_transform.position.x - 2*_scalar - width, _transform.position.y + _scalar);
+            bottom_right = new Vector2(_transform.position.x - 1*_scalar, _transform.position.y - 1.2f*_scalar);
+            GL.E_MassMoveObjects(top_left, bottom_right, GL.mask_PLAYER_ENEMY_LIFTABLE, new Vector2(multi * 10 * Time.deltaTime,0));
         }
         else 
         {
-            c1 = new Vector2(_transform.position.x + 2*_scalar, _transform.position.y + _scalar);
-            c2 = new Vector2(_transform.position.x + 2*_scalar + width, _transform.position.y - 1.2f*_scalar);
-            GL.E_MassMoveObjects(c1, c2, GL.mask_PLAYER_ENEMY_LIFTABLE, new Vector2(multi * -10 * Time.deltaTime,0));
+            top_left = new Vector2(_transform.position.x + 2*_scalar, _transform.position.y + _scalar);
+            bottom_right = new Vector2(_transform.position.x + 2*_scalar + width, _transform.position.y - 1.2f*_scalar);
+            GL.E_MassMoveObjects(top_left, bottom_right, GL.mask_PLAYER_ENEMY_LIFTABLE, new Vector2(multi * -10 * Time.deltaTime,0));
         }
 
         Collider2D[] col_array;

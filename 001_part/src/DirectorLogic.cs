@@ -2755,38 +2755,38 @@ public class DirectorLogic : MonoBehaviour
 
     string button11 = control.ReadKeyBindingByType(ControllerType.Joystick, "DpadLeft", false);
     string button12 = control.ReadKeyBindingByType(ControllerType.Keyboard, "DpadLeft", false);
-    string l1 = left_pass ? DB.TRANSLATE_map["__OPT_rebind_msg8"] : DB.TRANSLATE_map["__OPT_rebind_msg7"];
+    string left_status = left_pass ? DB.TRANSLATE_map["__OPT_rebind_msg8"] : DB.TRANSLATE_map["__OPT_rebind_msg7"];
 
     string button21 = control.ReadKeyBindingByType(ControllerType.Joystick, "DpadRight", false);
     string button22 = control.ReadKeyBindingByType(ControllerType.Keyboard, "DpadRight", false);
-    string r1 = right_pass ? DB.TRANSLATE_map["__OPT_rebind_msg8"] : DB.TRANSLATE_map["__OPT_rebind_msg7"];
+    string right_status = right_pass ? DB.TRANSLATE_map["__OPT_rebind_msg8"] : DB.TRANSLATE_map["__OPT_rebind_msg7"];
 
     string button31 = control.ReadKeyBindingByType(ControllerType.Joystick, "DpadUp", false);
     string button32 = control.ReadKeyBindingByType(ControllerType.Keyboard, "DpadUp", false);
-    string u1 = up_pass ? DB.TRANSLATE_map["__OPT_rebind_msg8"] : DB.TRANSLATE_map["__OPT_rebind_msg7"];
+    string up_status = up_pass ? DB.TRANSLATE_map["__OPT_rebind_msg8"] : DB.TRANSLATE_map["__OPT_rebind_msg7"];
 
     string button41 = control.ReadKeyBindingByType(ControllerType.Joystick, "DpadDown", false);
     string button42 = control.ReadKeyBindingByType(ControllerType.Keyboard, "DpadDown", false);
-    string d1 = down_pass ? DB.TRANSLATE_map["__OPT_rebind_msg8"] : DB.TRANSLATE_map["__OPT_rebind_msg7"];
+    string down_status = down_pass ? DB.TRANSLATE_map["__OPT_rebind_msg8"] : DB.TRANSLATE_map["__OPT_rebind_msg7"];
 
     string button51 = control.ReadKeyBindingByType(ControllerType.Joystick, "ConfirmTalk", false);
     string button52 = control.ReadKeyBindingByType(ControllerType.Keyboard, "ConfirmTalk", false);
-    string c1 = confirm_pass ? DB.TRANSLATE_map["__OPT_rebind_msg8"] : DB.TRANSLATE_map["__OPT_rebind_msg7"];
+    string confirm_status = confirm_pass ? DB.TRANSLATE_map["__OPT_rebind_msg8"] : DB.TRANSLATE_map["__OPT_rebind_msg7"];
 
     string no = DB.TRANSLATE_map["__OPT_rebind_msg7"];
 
     sb.Append(string.Format(DB.TRANSLATE_map["__OPT_rebind_msg4"],
       Environment.NewLine, // 0
       button12, button11, //1-3. web A: _DATA_BINDING_Dpad_horizontal_Left
-      l1, //4, C# Enumeration for progress of tracking if Left Connected or no
+      left_status, //4, C# Enumeration for progress of tracking if Left Connected or no
       button22, button21, //5-7. NEXT-Right: _DATA_BINDING_Dpad_horizontal_Right
-      r1, //8, c# enum for prog right
+      right_status, //8, c# enum for prog right
       button32, button31, //9-11. Up: _DATA_BINDING_Dpad_Verticle_Up
-      u1, //12
+      up_status, //12
       button42, button41, //13-15
-      d1, //16,
+      down_status, //16,
       button52, button51, // 17-19
-      c1, //20
+      confirm_status, //20
       time_left
     ));// 21, "Expires in Seconds."
     options_text.text = sb.ToString();

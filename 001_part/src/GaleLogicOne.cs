@@ -254,14 +254,14 @@ public partial class GaleLogicOne: MonoBehaviour, IGaleScript, IOwnHurtbox, IOwn
         // The inventory is emptied first, so "items" replaces the current inventory rather than
         // adding to it.
         PT2.save_file.Debug_EmptyInventory();
-        var array = instructions.Split(',');
-        for (int i = 1; i < array.Length; i++)
+        var tokens = instructions.Split(',');
+        for (int i = 1; i < tokens.Length; i++)
         {
-            switch (array[i])
+            switch (tokens[i])
             {
                 case "hp":
                     i++;
-                    int hp = int.Parse(array[i]);
+                    int hp = int.Parse(tokens[i]);
                     // calc ruby increment
                     int ruby_inc = (hp - 30) / 4;
                     // increment hearts by rubies
@@ -274,7 +274,7 @@ public partial class GaleLogicOne: MonoBehaviour, IGaleScript, IOwnHurtbox, IOwn
                     break;
                 case "stamina":
                     i++;
-                    PT2.gale_interacter.stats.max_stamina = float.Parse(array[i]);
+                    PT2.gale_interacter.stats.max_stamina = float.Parse(tokens[i]);
                     PT2.gale_interacter.stats.stamina = PT2.gale_interacter.stats.max_stamina;
                     PT2.hud_stamina.J_InitializeStaminaHud(PT2.gale_interacter.stats.max_stamina);
                     break;
@@ -282,21 +282,21 @@ public partial class GaleLogicOne: MonoBehaviour, IGaleScript, IOwnHurtbox, IOwn
                     i++;
                     int outp;
                     // Reads consecutive integer tokens as item ids and stops at the first
-                    // non-integer token or at the end of the array.
-                    while (int.TryParse(array[i], out outp))
+                    // non-integer token or at the end of the tokens.
+                    while (int.TryParse(tokens[i], out outp))
                     {
                         PT2.save_file.AddItemToolOrStatusIdToInventory(outp, 1, true);
                         i++;
-                        if (i >= array.Length) break;
+                        if (i >= tokens.Length) break;
                     }
                     // Steps back one token so that the for loop's i++ lands on the keyword that
-                    // ended the list. When the list ran to the end of the array, there is nothing
+                    // ended the list. When the list ran to the end of the tokens, there is nothing
                     // to step back to.
-                    if (i + 1 < array.Length) i--;
+                    if (i + 1 < tokens.Length) i--;
                     break;
                 case "equip":
                     i++;
-                    int equip_val = int.Parse(array[i]);
+                    int equip_val = int.Parse(tokens[i]);
                     PT2.save_file.GIS_Equip(equip_val);
                     break;
                 case "wheel":
@@ -305,25 +305,25 @@ public partial class GaleLogicOne: MonoBehaviour, IGaleScript, IOwnHurtbox, IOwn
                     int inp;
                     // Same scanning as "items", except each id is placed in the next wheel slot,
                     // counting up from 0.
-                    while (int.TryParse(array[i], out inp))
+                    while (int.TryParse(tokens[i], out inp))
                     {
                         PT2.save_file.GIS_WheelEquip(inp, ctr);
                         ctr++;
                         i++;
-                        if (i >= array.Length) break;
+                        if (i >= tokens.Length) break;
                     }
                     // Steps back so the following keyword is not skipped, as in the "items" case.
-                    if (i + 1 < array.Length) i--;
+                    if (i + 1 < tokens.Length) i--;
                     break;
                 case "coins":
                     i++;
                     // The value is forwarded as a "demo_money_set" instruction. It is not parsed
                     // here.
-                    PT2.GIS_ProcessInstructions("demo_money_set," + array[i], Vector3.zero);
+                    PT2.GIS_ProcessInstructions("demo_money_set," + tokens[i], Vector3.zero);
                     break;
                 case "slots":
                     i++;
-                    PT2.save_file.SLOTS_MAX = int.Parse(array[i]);
+                    PT2.save_file.SLOTS_MAX = int.Parse(tokens[i]);
                     break;
             }
         }

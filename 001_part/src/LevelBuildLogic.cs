@@ -2111,13 +2111,13 @@ public class LevelBuildLogic : MonoBehaviour
             return;
         }
 
-        var obj = liftable_prefab.Spawn<BoxLogic>(pos);
-        obj._transform.eulerAngles = new Vector3(0, 0, angle);
-        obj.MasterSetWhat(whats, object_code, GIS_destroyed, use_all_bright, use_all_bright_default, HP);
+        var liftable = liftable_prefab.Spawn<BoxLogic>(pos);
+        liftable._transform.eulerAngles = new Vector3(0, 0, angle);
+        liftable.MasterSetWhat(whats, object_code, GIS_destroyed, use_all_bright, use_all_bright_default, HP);
 
         if (name_string != null)
         {
-            PT2.director.name_transform_map[name_string] = obj._transform;
+            PT2.director.name_transform_map[name_string] = liftable._transform;
         }
     }
     private void _CreateLightObject(XmlReader reader, bool is_bulb, bool is_bulb2)

@@ -10,14 +10,14 @@ public class SaveDataHandler : UnityEngine.MonoBehaviour {
     /// file_0 to file_3.
     /// </summary>
     public void save(string dataToSave, string filename) {
-        string text = UnityEngine.Application.persistentDataPath + "/" + filename + "_save.dat";
+        string path = UnityEngine.Application.persistentDataPath + "/" + filename + "_save.dat";
         System.IO.FileStream fileStream;
-        if (System.IO.File.Exists(text)) {
+        if (System.IO.File.Exists(path)) {
             // OpenWrite does not shorten an existing file, so a shorter save can leave old bytes
             // after the new data.
-            fileStream = System.IO.File.OpenWrite(text);
+            fileStream = System.IO.File.OpenWrite(path);
         } else {
-            fileStream = System.IO.File.Create(text);
+            fileStream = System.IO.File.Create(path);
         }
         if (filename == "file_0") {
             SaveFile.file_0_string_data = dataToSave;
@@ -38,10 +38,10 @@ public class SaveDataHandler : UnityEngine.MonoBehaviour {
     /// Returns false without changing outputData when the file does not exist.
     /// </summary>
     public bool load(ref string outputData, string filename) {
-        string text = UnityEngine.Application.persistentDataPath + "/" + filename + "_save.dat";
+        string path = UnityEngine.Application.persistentDataPath + "/" + filename + "_save.dat";
         System.IO.FileStream fileStream;
-        if (System.IO.File.Exists(text)) {
-            fileStream = System.IO.File.OpenRead(text);
+        if (System.IO.File.Exists(path)) {
+            fileStream = System.IO.File.OpenRead(path);
         } else {
             return false;
         }

@@ -1089,8 +1089,8 @@ public class CrawlerLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface
         PT2.sound_g.PlayUncommonSfx("scrapper_shot", _transform.position, 1f, 0.4f,
             GL.M_RandomPitch(1f, 0.1f));
 
-        Vector2 vector = GL.M_AngleToVector2(angle, 1f);
-        PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.SPARK_RAYS, mandible_scan_pt.position, 0, vector, DIRECTION.UP, "f7941d");
+        Vector2 shot_dir = GL.M_AngleToVector2(angle, 1f);
+        PT2.p_g.GenerateCustomParticles(ParticleGenerator.C_PART.SPARK_RAYS, mandible_scan_pt.position, 0, shot_dir, DIRECTION.UP, "f7941d");
         ProjectileLogic zap = PT2.item_gen.SummonProjectile(mandible_scan_pt.position);
         if (_hp > 1000)
         {
@@ -1101,7 +1101,7 @@ public class CrawlerLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface
             zap.SetProjectileType(ProjectileLogic.PROJECTILE_TYPE.P1_SCRAPPER_BULLET);
         }
 
-        zap.SetMovement(ProjectileLogic.PROJECTILE_MOVE.STRAIGHT, 10f * vector, angle, angle, 0f, true, 0f, 0f);
+        zap.SetMovement(ProjectileLogic.PROJECTILE_MOVE.STRAIGHT, 10f * shot_dir, angle, angle, 0f, true, 0f, 0f);
     }
 
     public void Desummon()

@@ -551,15 +551,15 @@ public class FishLogic : MonoBehaviour {
         }
     }
     void _UpdateGalesRodPoint() {
-        Transform transform = PT2.gale_script.GetTransform();
+        Transform gale_transform = PT2.gale_script.GetTransform();
 
         // The rod tip is taken as 1.625 ahead of and 0.625 above the player, ahead meaning the
         // side they face.
-        if(transform.localScale.x > 0f) {
-            _gales_rod_point = new Vector3(transform.position.x + 1.625f, transform.position.y + 0.625f, 0);
+        if(gale_transform.localScale.x > 0f) {
+            _gales_rod_point = new Vector3(gale_transform.position.x + 1.625f, gale_transform.position.y + 0.625f, 0);
         }
         else {
-            _gales_rod_point = new Vector3(transform.position.x - 1.625f, transform.position.y + 0.625f, 0);
+            _gales_rod_point = new Vector3(gale_transform.position.x - 1.625f, gale_transform.position.y + 0.625f, 0);
         }
     }
 
@@ -837,9 +837,9 @@ public class FishLogic : MonoBehaviour {
                 gameObject.layer = GL.num_layer_IGNORE; //detach from water (water skips this guy)
                 _PlayAnim(FISH_ANIM.IDLE);
 
-                Transform transform = PT2.gale_script.GetTransform();
+                Transform gale_transform = PT2.gale_script.GetTransform();
                 _fish_lure_transform.GetComponent<FishLureLogic>().GoToState(FishLureLogic.LURE_STATE.FADE_TO_INACTIVE);
-                Vector3 vec = new Vector3(transform.position.x + (transform.localScale.x > 0f ? 1.625f : -1.625f), transform.position.y, 0f);
+                Vector3 vec = new Vector3(gale_transform.position.x + (gale_transform.localScale.x > 0f ? 1.625f : -1.625f), gale_transform.position.y, 0f);
                 float dist = Vector2.Distance(_transform.position, vec);
 
 

@@ -2425,15 +2425,15 @@ public class GreatMotherLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, I
             {
                 // This walks the panels from last to first. Panel 0 is held to 6.75 s so it fires
                 // after all the others.
-                int num = shock_panels.Length - i - 1;
+                int panel_index = shock_panels.Length - i - 1;
 
-                if (num == 0)
+                if (panel_index == 0)
                 {
-                    shock_panels[num].Shock(6.75f, true);
+                    shock_panels[panel_index].Shock(6.75f, true);
                 }
                 else
                 {
-                    shock_panels[num].Shock(2f + (0.35f * i), true);
+                    shock_panels[panel_index].Shock(2f + (0.35f * i), true);
                 }
             }
         }

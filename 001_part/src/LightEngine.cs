@@ -103,29 +103,29 @@ public class LightEngine : MonoBehaviour
 	{
 		// Pooled instances keep the state of their last use, so follow targets are cleared before
 		// the light is handed out.
-		LightUnitLogic lightUnitLogic = this.light_prefab.Spawn<LightUnitLogic>();
-		lightUnitLogic._follow_target = null;
-		lightUnitLogic._follow_target_name = null;
-		Light component = lightUnitLogic.GetComponent<Light>();
-		component.type = LightType.Point;
-		component.range = range;
-		component.intensity = intensity;
-		component.color = light_color;
-		return component;
+		LightUnitLogic light_unit = this.light_prefab.Spawn<LightUnitLogic>();
+		light_unit._follow_target = null;
+		light_unit._follow_target_name = null;
+		Light light = light_unit.GetComponent<Light>();
+		light.type = LightType.Point;
+		light.range = range;
+		light.intensity = intensity;
+		light.color = light_color;
+		return light;
 	}
 
 	public Light RequestSpotLight(Color32 light_color, float range = 20f, float spot_angle = 40f, float intensity = 2f)
 	{
-		LightUnitLogic lightUnitLogic = this.light_prefab.Spawn<LightUnitLogic>();
-		lightUnitLogic._follow_target = null;
-		lightUnitLogic._follow_target_name = null;
-		Light component = lightUnitLogic.GetComponent<Light>();
-		component.type = LightType.Spot;
-		component.color = light_color;
-		component.range = range;
-		component.spotAngle = spot_angle;
-		component.intensity = intensity;
-		return component;
+		LightUnitLogic light_unit = this.light_prefab.Spawn<LightUnitLogic>();
+		light_unit._follow_target = null;
+		light_unit._follow_target_name = null;
+		Light light = light_unit.GetComponent<Light>();
+		light.type = LightType.Spot;
+		light.color = light_color;
+		light.range = range;
+		light.spotAngle = spot_angle;
+		light.intensity = intensity;
+		return light;
 	}
 
 	public void RecycleAllLights()

@@ -387,12 +387,12 @@ public class LightUnitLogic : MonoBehaviour
 			else
 			{
 				this._follow_target = PT2.director.name_transform_map[this._follow_target_name];
-				BoxLogic component = this._follow_target.GetComponent<BoxLogic>();
+				BoxLogic box = this._follow_target.GetComponent<BoxLogic>();
 				// For boxes, the light follows the sprite child, so it tracks the visual motion
 				// instead of the logical position.
-				if (component != null)
+				if (box != null)
 				{
-					this._follow_target = component._sprite.transform;
+					this._follow_target = box._sprite.transform;
 				}
 			}
 		}

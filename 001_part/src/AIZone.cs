@@ -45,32 +45,32 @@ public class AIZone : MonoBehaviour
         string name = null;
 
         // Semicolon delimited.
-        string[] array = attributes_to_parse.Split(';');
+        string[] attributes = attributes_to_parse.Split(';');
 
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < attributes.Length; i++)
         {
             // Equals delimited.
-            string[] array2 = array[i].Split('=');
-            switch (array2[0])
+            string[] pair = attributes[i].Split('=');
+            switch (pair[0])
             {
                 case "desired_song":
-                    this._desired_song = int.Parse(array2[1]);
+                    this._desired_song = int.Parse(pair[1]);
                     break;
 
                 case "free_form":
-                    this.free_form_song = array2[1];
+                    this.free_form_song = pair[1];
                     break;
 
                 case "GIS":
-                    this._GIS_cmd = array2[1];
+                    this._GIS_cmd = pair[1];
                     break;
 
                 case "name":
-                    name = array2[1];
+                    name = pair[1];
                     break;
 
                 case "can_learn":
-                    this.learnable_song = int.Parse(array2[1]);
+                    this.learnable_song = int.Parse(pair[1]);
                     break;
 
                 case "remove":
@@ -80,7 +80,7 @@ public class AIZone : MonoBehaviour
                 case "ql":
                     // A false "ql" expression recycles the zone and returns at once, so the keys
                     // after it are never read and a "name" entry is never mapped.
-                    if (!PT2.save_file.QL_EvaluateExpression(array2[1]))
+                    if (!PT2.save_file.QL_EvaluateExpression(pair[1]))
                     {
                         this.gameObject.Recycle();
                         return;
@@ -94,7 +94,7 @@ public class AIZone : MonoBehaviour
                 default:
                     // Any key not handled above aborts the parse, so a typo in the zone attributes
                     // fails loudly here instead of being ignored.
-                    throw new System.Exception("Camera 'config' object encountered an unrecognized property: " + array2[0]);
+                    throw new System.Exception("Camera 'config' object encountered an unrecognized property: " + pair[0]);
             }
         }
 
@@ -165,17 +165,17 @@ public class AIZone : MonoBehaviour
         {
             return;
         }
-        SpriteRenderer spriteRenderer = PT2.director.name_transform_map["song_statue"].GetComponent<SpriteRenderer>();
+        SpriteRenderer statue_sprite = PT2.director.name_transform_map["song_statue"].GetComponent<SpriteRenderer>();
         // The second lerp starts after a delay of one second, so the statue tints cyan for one
         // second and then fades back to white over the next.
-        PT2.juicer.J_ColorLerp(spriteRenderer, false, spriteRenderer.color, GL.C_HexToColor("00FBFF", 191), 1f, 0f, LeanTweenType.linear, null, false, 1f);
-        PT2.juicer.J_ColorLerp(spriteRenderer, false, GL.C_HexToColor("00FBFF", 191), Color.white, 1f, 1f, LeanTweenType.linear, null, false, 1f);
-        PT2.juicer.J_ShakeAdvanced(spriteRenderer.transform, spriteRenderer.transform.position, 1f, 0.03125f, 0, true, LeanTweenType.linear, null, 0f, true);
+        PT2.juicer.J_ColorLerp(statue_sprite, false, statue_sprite.color, GL.C_HexToColor("00FBFF", 191), 1f, 0f, LeanTweenType.linear, null, false, 1f);
+        PT2.juicer.J_ColorLerp(statue_sprite, false, GL.C_HexToColor("00FBFF", 191), Color.white, 1f, 1f, LeanTweenType.linear, null, false, 1f);
+        PT2.juicer.J_ShakeAdvanced(statue_sprite.transform, statue_sprite.transform.position, 1f, 0.03125f, 0, true, LeanTweenType.linear, null, 0f, true);
         if (PT2.director.name_transform_map.ContainsKey("statue_white"))
         {
-            PT2.juicer.J_ShakeAdvanced(PT2.director.name_transform_map["statue_white"], spriteRenderer.transform.position, 1f, 0.03125f, 0, true, LeanTweenType.linear, null, 0f, true);
+            PT2.juicer.J_ShakeAdvanced(PT2.director.name_transform_map["statue_white"], statue_sprite.transform.position, 1f, 0.03125f, 0, true, LeanTweenType.linear, null, 0f, true);
         }
-        this._song_statue_position = spriteRenderer.transform.position;
+        this._song_statue_position = statue_sprite.transform.position;
         this._song_statue_particles = 0;
         // Tweens 0 to 30 over 2 seconds; each callback spawns at most one particle, so the count
         // only trails the tween value.

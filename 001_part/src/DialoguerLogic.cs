@@ -1061,11 +1061,11 @@ public class DialoguerLogic : MonoBehaviour
                     float wob_scale = 0.1f;
                     if (flow_pair.Length > 2)
                     {
-                        string[] array = flow_pair[2].Split(',');
-                        wob_time = float.Parse(array[0]);
+                        string[] wob_args = flow_pair[2].Split(',');
+                        wob_time = float.Parse(wob_args[0]);
 
                         // The second value is the wobble scale; without it 0.1 stays.
-                        if (array.Length > 1) { wob_scale = (array.Length > 1) ? float.Parse(array[1]) : 0.1f; }
+                        if (wob_args.Length > 1) { wob_scale = (wob_args.Length > 1) ? float.Parse(wob_args[1]) : 0.1f; }
                     }
                     PT2.juicer.J_ScaleSineWobble(this.text_bubble.transform, wob_time, wob_scale, 2, LeanTweenType.linear, null);
                 }

@@ -461,19 +461,19 @@ public class WendigoLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInte
 			return;
 		}
 		this._transform.position = PT2.GIS_ParseVec(camp_spots[this._state_count]);
-		Vector2 point = new Vector2(this._transform.position.x - 2.5f, this._transform.position.y + 1.5f);
-		Vector2 point2 = new Vector2(this._transform.position.x + 2.5f, this._transform.position.y - 1.5f);
+		Vector2 top_left = new Vector2(this._transform.position.x - 2.5f, this._transform.position.y + 1.5f);
+		Vector2 bottom_right = new Vector2(this._transform.position.x + 2.5f, this._transform.position.y - 1.5f);
 		// The outer 5x3 box asks whether the player is close enough to ambush. If not, the monster
 		// stays parked at this spot's position until the next frame moves it on to the next index.
-		if (!Physics2D.OverlapArea(point, point2, GL.mask_PLAYER))
+		if (!Physics2D.OverlapArea(top_left, bottom_right, GL.mask_PLAYER))
 		{
 			return;
 		}
-		point = new Vector2(this._transform.position.x - 0.790625f, this._transform.position.y + 1.51f);
-		point2 = new Vector2(this._transform.position.x + 0.790625f, this._transform.position.y - 1.51f);
+		top_left = new Vector2(this._transform.position.x - 0.790625f, this._transform.position.y + 1.51f);
+		bottom_right = new Vector2(this._transform.position.x + 0.790625f, this._transform.position.y - 1.51f);
 		// The inner box is about the size of the hurtbox. If the player overlaps it, the spot is
 		// vacated to the origin and marked so it is skipped next time.
-		if (Physics2D.OverlapArea(point, point2, GL.mask_PLAYER))
+		if (Physics2D.OverlapArea(top_left, bottom_right, GL.mask_PLAYER))
 		{
 			this._transform.position = Vector3.zero;
 			this._misc_count = this._state_count;
@@ -544,15 +544,15 @@ public class WendigoLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInte
 		{
 			// If the player is behind the monster, the run's timer is pushed forward by 0.2s each
 			// cycle. This brings the 2s timeout sooner.
-			float x2 = PT2.gale_script.GetTransform().position.x;
+			float player_x = PT2.gale_script.GetTransform().position.x;
 			if (this._transform.localScale.x > 0f)
 			{
-				if (x2 < this._transform.position.x)
+				if (player_x < this._transform.position.x)
 				{
 					this._wait_time += 0.2f;
 				}
 			}
-			else if (x2 > this._transform.position.x)
+			else if (player_x > this._transform.position.x)
 			{
 				this._wait_time += 0.2f;
 			}
@@ -831,15 +831,15 @@ public class WendigoLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageInte
 		float close_weight = 10f;
 		float vanish_weight = 10f;
 		float wait_weight = 20f;
-		Vector2 point = new Vector2(this._transform.position.x - 2.5f, this._transform.position.y + 1.5f);
-		Vector2 point2 = new Vector2(this._transform.position.x + 2.5f, this._transform.position.y - 1.5f);
-		if (Physics2D.OverlapArea(point, point2, GL.mask_PLAYER))
+		Vector2 top_left = new Vector2(this._transform.position.x - 2.5f, this._transform.position.y + 1.5f);
+		Vector2 bottom_right = new Vector2(this._transform.position.x + 2.5f, this._transform.position.y - 1.5f);
+		if (Physics2D.OverlapArea(top_left, bottom_right, GL.mask_PLAYER))
 		{
 			close_weight += 40f;
 		}
-		point = new Vector2(this._transform.position.x - 12f, this._transform.position.y + 1.5f);
-		point2 = new Vector2(this._transform.position.x + 12f, this._transform.position.y - 1.5f);
-		if (Physics2D.OverlapArea(point, point2, GL.mask_PLAYER))
+		top_left = new Vector2(this._transform.position.x - 12f, this._transform.position.y + 1.5f);
+		bottom_right = new Vector2(this._transform.position.x + 12f, this._transform.position.y - 1.5f);
+		if (Physics2D.OverlapArea(top_left, bottom_right, GL.mask_PLAYER))
 		{
 			run_weight += 40f;
 		}

@@ -441,8 +441,7 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
 		}
 		this._fall_time = 0f;
 		Vector2 slope_angles = this._mover2.GaleScanSlopeAngles();
-		bool is_steep = slope_angles.x > 50f || slope_angles.y > 50f;
-		if (is_steep)
+		if (slope_angles.x > 50f || slope_angles.y > 50f)
 		{
 			this._wait_time = 0f;
 			float slide_angle;

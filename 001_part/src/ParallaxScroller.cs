@@ -185,8 +185,7 @@ public class ParallaxScroller : MonoBehaviour
 			{
 				'$'
 			});
-			string key = pair[0];
-			switch (key)
+			switch (pair[0])
 			{
 			case "sort_num":
 				sort_number = int.Parse(pair[1]);

@@ -516,13 +516,7 @@ public class SuperCompLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface, IGa
 			}
 
 			this._misc_counter = 0;
-			bool flag = false;
 			if (this._wait_time > 25f)
-			{
-				flag = true;
-			}
-
-			if (flag)
 			{
 				this._ChooseNextAttack();
 			}

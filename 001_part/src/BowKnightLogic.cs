@@ -165,7 +165,7 @@ public class BowKnightLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageIn
                 if (_turn_around) { _transform.localScale = _transform.localScale.x > 0f ? GL.flipped_x : Vector3.one; }
                 _turn_around = false;
                 _velocity.x = _transform.localScale.x > 0f ? 3f : -3f;
-                _anim.SetInteger (GL.anim, (int)(int)KANIM.RUN);
+                _anim.SetInteger (GL.anim, (int)KANIM.RUN);
                 // A random phase from 0 to 6 spreads environment scans (every 6 ticks) so knights
                 // don't all raycast on the same frame.
                 _misc_counter = Random.Range (0, 7);

@@ -358,8 +358,8 @@ public class JointCritterLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface
 
     private bool _P1_PunchingBagAttackResult(Hurtbox.AttackResult attack_result)
     {
-        PT2.item_gen.DisplayNumber(_transform.position, (int)attack_result.final_damage_transferred, DamageNumberLogic.DISPLAY_STYLE.NUM_POPUP_N_FALL, null);
-        hp -= (int)attack_result.final_damage_transferred;
+        PT2.item_gen.DisplayNumber(_transform.position, attack_result.final_damage_transferred, DamageNumberLogic.DISPLAY_STYLE.NUM_POPUP_N_FALL, null);
+        hp -= attack_result.final_damage_transferred;
         if (hp <= 0)
         {
             // If the object was already recycled by an earlier lethal hit, this return keeps the
@@ -425,8 +425,8 @@ public class JointCritterLogic : MonoBehaviour, IOwnHurtbox, IMessageInterface
 
     private bool _P1_SpiderAttackResult(Hurtbox.AttackResult attack_result)
     {
-        PT2.item_gen.DisplayNumber(_transform.position, (int)attack_result.final_damage_transferred, DamageNumberLogic.DISPLAY_STYLE.NUM_POPUP_N_FALL, null);
-        hp -= (int)attack_result.final_damage_transferred;
+        PT2.item_gen.DisplayNumber(_transform.position, attack_result.final_damage_transferred, DamageNumberLogic.DISPLAY_STYLE.NUM_POPUP_N_FALL, null);
+        hp -= attack_result.final_damage_transferred;
         if (hp <= 0)
         {
             if (ObjectPool.IsARecycled(base.gameObject))

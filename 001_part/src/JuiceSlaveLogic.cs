@@ -1032,12 +1032,12 @@ public class JuiceSlaveLogic : MonoBehaviour {
                 parsed_list = PT2.GIS_ParseIntList(_anim_instruction);
             }
             if (_tween_kind == TWEEN_KIND.AT_play_in_order) {
-				PT2.level_builder.GetControlledAnimTile (parsed_list [(int)_wait_frames]).enabled = true;
-				PT2.level_builder.GetControlledAnimTile (parsed_list [(int)_wait_frames]).SetInteger (GL.anim, _dir);
+				PT2.level_builder.GetControlledAnimTile (parsed_list [_wait_frames]).enabled = true;
+				PT2.level_builder.GetControlledAnimTile (parsed_list [_wait_frames]).SetInteger (GL.anim, _dir);
 			} else if (_tween_kind == TWEEN_KIND.AT_resume) {
-				PT2.level_builder.GetControlledAnimTile (parsed_list [(int)_wait_frames]).enabled = true;
+				PT2.level_builder.GetControlledAnimTile (parsed_list [_wait_frames]).enabled = true;
 			} else {
-				PT2.level_builder.GetControlledAnimTile (parsed_list [(int)_wait_frames]).enabled = false;
+				PT2.level_builder.GetControlledAnimTile (parsed_list [_wait_frames]).enabled = false;
 			}
 		}
 	}

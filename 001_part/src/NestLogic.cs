@@ -166,7 +166,7 @@ public class NestLogic : MonoBehaviour, IMessageInterface, IOwnHurtbox
             else
                 bug_type = "SPIKE";
 
-            Vector3 surface_pos = (Vector3)GL.M_GetPointOnCircle(transform.position, 1.5f, transform.localEulerAngles.z);
+            Vector3 surface_pos = GL.M_GetPointOnCircle(transform.position, 1.5f, transform.localEulerAngles.z);
             surface_pos = GL.M_GetLocationWithDevi(surface_pos, Vector2.one);
             GameObject bug = PT2.level_builder.CreateObjectAtRuntime(LevelBuildLogic.RUNTIME_OBJ.P1_CRAWLER_BUG, surface_pos, DIRECTION.NONE);
 
@@ -328,7 +328,7 @@ public class NestLogic : MonoBehaviour, IMessageInterface, IOwnHurtbox
             PT2.sound_g.PlayUncommonSfx("bug_death", position, 1, 0.15f, GL.M_RandomPitch(1), 0);
             for (int i = 1 + UnityEngine.Random.Range(0, 3); i > 0; i--)
             {
-                Vector3 surface_pos = (Vector3)GL.M_GetPointOnCircle(position, 1.5f, nests_rotation);
+                Vector3 surface_pos = GL.M_GetPointOnCircle(position, 1.5f, nests_rotation);
                 surface_pos = GL.M_GetLocationWithDevi(surface_pos, Vector2.one);
                 PT2.item_gen.CreateCarcass(-59 - UnityEngine.Random.Range(0, 3), surface_pos, new Vector2(-15.0f + (30.0f * UnityEngine.Random.value), 10.0f + (10 * UnityEngine.Random.value)), false);
             }

@@ -1069,7 +1069,7 @@ public class RobotFlyerLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IMessageI
     } else if (_type == ENEMY_TYPE.P1_SAW_BOT && event_id == 3) {
       _StopSawBot();
     } else if (_type == ENEMY_TYPE.P1_BEAM_DRONE && event_id == 66 && _special_behavior == 0) {
-      var dir = _destination - (Vector3)_transform.position;
+      var dir = _destination - _transform.position;
       PT2.item_gen.CreateCarcass(-85, _transform.position, dir, true, true, null, _propeller_sprite.transform.localEulerAngles.z + "");
       if (_my_looping_audio != null) {
         _my_looping_audio.Release();

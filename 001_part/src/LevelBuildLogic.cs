@@ -93,7 +93,7 @@ public class LevelBuildLogic : MonoBehaviour
 
     /// <summary>
     /// Pixels per tile in the TMX files. Every position and size read from a map is divided by this
-    /// value; several places use the literal 16f instead.
+    /// value.
     /// </summary>
     public const int _TILE_LENGTH = 16;
     /// <summary>
@@ -1855,8 +1855,8 @@ public class LevelBuildLogic : MonoBehaviour
     {
         float x = float.Parse(reader.GetAttribute("x"));
         float y = float.Parse(reader.GetAttribute("y"));
-        float w = float.Parse(reader.GetAttribute("width")) / 16f;
-        float h = float.Parse(reader.GetAttribute("height")) / 16f;
+        float w = float.Parse(reader.GetAttribute("width")) / _TILE_LENGTH;
+        float h = float.Parse(reader.GetAttribute("height")) / _TILE_LENGTH;
 
         string name_str = null, msg_to_disp = null, q_l = null, exit_q_l = null;
         Vector3 tip_location = Vector3.zero;
@@ -1907,7 +1907,7 @@ public class LevelBuildLogic : MonoBehaviour
 
         // Tutorial triggers always take a rectangle; the width and height are divided by 16 into
         // tiles before the centre is worked out.
-        Vector3 screen_transform_pos = new Vector3(MAP_ORIGIN_X + (w / 2f) + (x / _TILE_LENGTH), MAP_ORIGIN_Y - (h / 2) - (y / 16f), 0);
+        Vector3 screen_transform_pos = new Vector3(MAP_ORIGIN_X + (w / 2f) + (x / _TILE_LENGTH), MAP_ORIGIN_Y - (h / 2) - (y / _TILE_LENGTH), 0);
         var the_trigger = trigger_prefab.Spawn<TriggerLogic>(screen_transform_pos);
         the_trigger.SetTriggerColliderRectangle(w, h);
         the_trigger.SetTrigger(null, false, 0.1f, "TUTORIAL");
@@ -1928,8 +1928,8 @@ public class LevelBuildLogic : MonoBehaviour
 
         float X = float.Parse(reader.GetAttribute("x"));
         float Y = float.Parse(reader.GetAttribute("y"));
-        float W = float.Parse(reader.GetAttribute("width")) / 16f;
-        float H = float.Parse(reader.GetAttribute("height")) / 16f;
+        float W = float.Parse(reader.GetAttribute("width")) / _TILE_LENGTH;
+        float H = float.Parse(reader.GetAttribute("height")) / _TILE_LENGTH;
 
         string att = null, angle_string = null, name_string = null;
         Hurtbox.HURTBOX_MATERIAL material = Hurtbox.HURTBOX_MATERIAL.ROCK;
@@ -1973,7 +1973,7 @@ public class LevelBuildLogic : MonoBehaviour
         // angle. For example, attack=3 and kb_angle=90 give "HIT,name(gale),3,kb_angle$90".
         string collision_message = String.Format("HIT,name(gale),{0},kb_angle${1}", att, angle_string);
 
-        Vector3 screen_transform_pos = new Vector3(MAP_ORIGIN_X + (W / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (H / 2) - (Y / 16f), 0);
+        Vector3 screen_transform_pos = new Vector3(MAP_ORIGIN_X + (W / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (H / 2) - (Y / _TILE_LENGTH), 0);
         var the_trigger = trigger_prefab.Spawn<TriggerLogic>(screen_transform_pos);
         the_trigger.SetTriggerColliderRectangle(W, H);
         the_trigger.SetTrigger(collision_message, false, 0.6f, "SPIKE");
@@ -2041,7 +2041,7 @@ public class LevelBuildLogic : MonoBehaviour
         float X = Single.Parse(reader.GetAttribute("x")), Y = Single.Parse(reader.GetAttribute("y"));
         float W = Single.Parse(reader.GetAttribute("width")) / _TILE_LENGTH, H = Single.Parse(reader.GetAttribute("height")) / _TILE_LENGTH;
 
-        Vector3 screen_transform_pos = new Vector3(MAP_ORIGIN_X + (W / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (H / 2) - (Y / 16f), 0);
+        Vector3 screen_transform_pos = new Vector3(MAP_ORIGIN_X + (W / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (H / 2) - (Y / _TILE_LENGTH), 0);
         var block_field = AONC_prefab.Spawn<AONCLogic>(screen_transform_pos);
         block_field.SetBlockField(W, H);
     }
@@ -2775,15 +2775,15 @@ public class LevelBuildLogic : MonoBehaviour
         {// it's poly if no width
             // A polygon object's position is its first corner, not its centre. The points
             // attribute is kept as text and handed to the puzzle piece to parse.
-            pos = new Vector3(MAP_ORIGIN_X + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (Y / 16f), 0f);
+            pos = new Vector3(MAP_ORIGIN_X + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (Y / _TILE_LENGTH), 0f);
             reader.Read(); reader.Read(); //polygon >> 
             points_polygon = reader.GetAttribute("points");
         }
         else
         {
-            map_width_tile_size = Single.Parse(reader.GetAttribute("width")) / 16f;
-            map_height_tile_size = Single.Parse(reader.GetAttribute("height")) / 16f;
-            pos = new Vector3(MAP_ORIGIN_X + (map_width_tile_size / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (map_height_tile_size / 2) - (Y / 16f), 0f);
+            map_width_tile_size = Single.Parse(reader.GetAttribute("width")) / _TILE_LENGTH;
+            map_height_tile_size = Single.Parse(reader.GetAttribute("height")) / _TILE_LENGTH;
+            pos = new Vector3(MAP_ORIGIN_X + (map_width_tile_size / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (map_height_tile_size / 2) - (Y / _TILE_LENGTH), 0f);
         }
 
         string true_name = null, gale_interactable_string = null, object_code = _CreateGenericObjectCode("puzzle", pos), puzzel_name = null, instruction = null, q_l = null;
@@ -3185,11 +3185,11 @@ public class LevelBuildLogic : MonoBehaviour
     private Vector3 _GetTransformPosition(XmlReader reader, float z_val = 0f)
     {
         float X = float.Parse(reader.GetAttribute("x")), Y = float.Parse(reader.GetAttribute("y"));
-        float W = float.Parse(reader.GetAttribute("width")) / 16f, H = float.Parse(reader.GetAttribute("height")) / 16f;
+        float W = float.Parse(reader.GetAttribute("width")) / _TILE_LENGTH, H = float.Parse(reader.GetAttribute("height")) / _TILE_LENGTH;
         // Converts a TMX rectangle (top-left corner, in pixels) to the world position of its
         // centre. For example, x=32, y=16, width=32, height=16 gives (-0.5 + 1 + 2, 127.5 - 0.5 -
         // 1) = (2.5, 126). Every caller needs width and height, so point objects fail here.
-        return new Vector3(MAP_ORIGIN_X + (W / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (H / 2) - (Y / 16f), z_val);
+        return new Vector3(MAP_ORIGIN_X + (W / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (H / 2) - (Y / _TILE_LENGTH), z_val);
     }
     private GameObject _SpawnGameObject (GameObject object_prefab, XmlReader reader) {
         float X = float.Parse(reader.GetAttribute("x"));
@@ -3199,7 +3199,7 @@ public class LevelBuildLogic : MonoBehaviour
 
         W /= _TILE_LENGTH;
         H /= _TILE_LENGTH;
-        GameObject obj = object_prefab.Spawn(new Vector3(MAP_ORIGIN_X + (W / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (H / 2) - (Y / 16f), 0), Quaternion.identity);
+        GameObject obj = object_prefab.Spawn(new Vector3(MAP_ORIGIN_X + (W / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (H / 2) - (Y / _TILE_LENGTH), 0), Quaternion.identity);
 
         return obj;
     }
@@ -3347,8 +3347,8 @@ public class LevelBuildLogic : MonoBehaviour
     private void _HandleWater(XmlReader reader) 
     {
         Vector3 position = _GetTransformPosition(reader);
-        float width = Single.Parse(reader.GetAttribute("width")) / 16f;
-        float height = Single.Parse(reader.GetAttribute("height")) / 16f;
+        float width = Single.Parse(reader.GetAttribute("width")) / _TILE_LENGTH;
+        float height = Single.Parse(reader.GetAttribute("height")) / _TILE_LENGTH;
 
         string true_water_name = "P1_CLEAR_WATER";
         string sort_layer_fg = null, sort_layer_bg = null, surf_color = WaterLogic.default_water_surface_color, spl_color = WaterLogic.default_water_splash_color, 
@@ -3876,7 +3876,7 @@ public class LevelBuildLogic : MonoBehaviour
                 }
             }
         }
-        Vector3 pos = new Vector3(MAP_ORIGIN_X + (W / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (H / 2) - (Y / 16f), 0);
+        Vector3 pos = new Vector3(MAP_ORIGIN_X + (W / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (H / 2) - (Y / _TILE_LENGTH), 0);
         var door = door_prefab.Spawn<FunnelStart>(pos, Quaternion.identity);
         door.InitializeFunnelStart(type, W, H, ql, door_id, opened_ql, q_l, unlocked_GIS, move_speed, pan, half_pan, GIS_pan_off_y, sort_layer, color, summon_text, center_point_container_override, always_starts_closed, skirt_owp);
 
@@ -4079,7 +4079,7 @@ public class LevelBuildLogic : MonoBehaviour
         H /= _TILE_LENGTH;
         // NPCs are placed at the centre of their TMX rectangle, and that rectangle's size in tiles
         // is also passed on to the NPC.
-        Vector3 pos = new Vector3(MAP_ORIGIN_X + (W / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (H / 2) - (Y / 16f), 0f);
+        Vector3 pos = new Vector3(MAP_ORIGIN_X + (W / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (H / 2) - (Y / _TILE_LENGTH), 0f);
         string _name_string = null;
         string type_string = reader.GetAttribute("type");
         string gamestate_string = null, speech = "panselo_woman", behavior_string = null, voice = null,
@@ -4434,7 +4434,7 @@ public class LevelBuildLogic : MonoBehaviour
         // = 125. The cast to int truncates toward zero.
         float map_space_y = MAP_ORIGIN_Y - (Y / _TILE_LENGTH) - H + 0.5f;
 
-        var thing = terrain_prefab.Spawn<TerrainLogic>(new Vector3(MAP_ORIGIN_X + (W / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (H / 2) - (Y / 16f), 0));
+        var thing = terrain_prefab.Spawn<TerrainLogic>(new Vector3(MAP_ORIGIN_X + (W / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (H / 2) - (Y / _TILE_LENGTH), 0));
         thing._transform.parent = _colliders;
         thing.SetRectangularCollider(W, H, (int)map_space_x, (int)map_space_y);
 
@@ -4459,9 +4459,9 @@ public class LevelBuildLogic : MonoBehaviour
 
         float X = Single.Parse(reader.GetAttribute("x")), Y = Single.Parse(reader.GetAttribute("y"));
         float W = Single.Parse(reader.GetAttribute("width")), H = Single.Parse(reader.GetAttribute("height"));
-        W /= 16f;
-        H /= 16f;
-        Vector3 pos = new Vector3(MAP_ORIGIN_X + (W / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (H / 2) - (Y / 16f), 0);
+        W /= _TILE_LENGTH;
+        H /= _TILE_LENGTH;
+        Vector3 pos = new Vector3(MAP_ORIGIN_X + (W / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (H / 2) - (Y / _TILE_LENGTH), 0);
         var aizone = ai_zone_prefab.Spawn<AIZone>(pos);
 
         string type_str = reader.GetAttribute("type");
@@ -4473,9 +4473,9 @@ public class LevelBuildLogic : MonoBehaviour
     {
         float X = Single.Parse(reader.GetAttribute("x")), Y = Single.Parse(reader.GetAttribute("y"));
         float W = Single.Parse(reader.GetAttribute("width")), H = Single.Parse(reader.GetAttribute("height"));
-        W /= 16f;
-        H /= 16f;
-        Vector3 pos = new Vector3(MAP_ORIGIN_X + (W / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (H / 2) - (Y / 16f), 0);
+        W /= _TILE_LENGTH;
+        H /= _TILE_LENGTH;
+        Vector3 pos = new Vector3(MAP_ORIGIN_X + (W / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (H / 2) - (Y / _TILE_LENGTH), 0);
         // Song fields reuse the AI zone pool and differ only in the setup call.
         var aizone = ai_zone_prefab.Spawn<AIZone>(pos);
 
@@ -4570,7 +4570,7 @@ public class LevelBuildLogic : MonoBehaviour
 
             w = Single.Parse(reader.GetAttribute("width")) / _TILE_LENGTH;
             h = Single.Parse(reader.GetAttribute("height")) / _TILE_LENGTH;
-            pos = new Vector3(MAP_ORIGIN_X + (w / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (h / 2) - (Y / 16f), 0);
+            pos = new Vector3(MAP_ORIGIN_X + (w / 2f) + (X / _TILE_LENGTH), MAP_ORIGIN_Y - (h / 2) - (Y / _TILE_LENGTH), 0);
         }
 
         string GIS = null, Q_L = null, name_str = null, behavior = null;

@@ -797,7 +797,7 @@ public partial class GaleLogicOne : MonoBehaviour, IGaleScript, IOwnHurtbox, IOw
 		}
 		// Sprinting drains 0.5 stamina per step. At 5 or below it releases sprint, so the player
 		// slows down naturally.
-		this._UseUpStamina(0.5f, false);
+		this._UseUpStamina(STAMINA_SPRINT_COST, false);
 		if (PT2.gale_interacter.stats.stamina <= 5f)
 		{
 			this._control.SPRINT_HELD = false;

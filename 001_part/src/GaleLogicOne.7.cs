@@ -372,7 +372,7 @@ IGaleScript, IOwnHurtbox, IOwnHitbox, IScriptActionMoveable, IMessageInterface
     bool too_tired = false;
     if (_misc_count <= 100) 
     {
-      _UseUpStamina(0.5f, false); 
+      _UseUpStamina(FISHING_STAMINA_COST, false); 
       // Running out of stamina forces the cast, just as releasing the button does.
       if (PT2.gale_interacter.stats.stamina <= 1f) {too_tired = true;}
     }

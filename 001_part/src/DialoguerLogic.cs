@@ -1061,11 +1061,11 @@ public class DialoguerLogic : MonoBehaviour
                     float wob_scale = 0.1f;
                     if (flow_pair.Length > 2)
                     {
-                        string[] array = flow_pair[2].Split(',');
-                        wob_time = float.Parse(array[0]);
+                        string[] wob_args = flow_pair[2].Split(',');
+                        wob_time = float.Parse(wob_args[0]);
 
                         // The second value is the wobble scale; without it 0.1 stays.
-                        if (array.Length > 1) { wob_scale = (array.Length > 1) ? float.Parse(array[1]) : 0.1f; }
+                        if (wob_args.Length > 1) { wob_scale = (wob_args.Length > 1) ? float.Parse(wob_args[1]) : 0.1f; }
                     }
                     PT2.juicer.J_ScaleSineWobble(this.text_bubble.transform, wob_time, wob_scale, 2, LeanTweenType.linear, null);
                 }
@@ -1137,7 +1137,7 @@ public class DialoguerLogic : MonoBehaviour
 
         // sin(_wait_time * π) repeats every 2 seconds of _wait_time, swinging the bubble between
         // -0.5 and 0.5 degrees.
-        float angle = 0.5f * Mathf.Sin(_wait_time * 3.1415927f);
+        float angle = 0.5f * Mathf.Sin(_wait_time * Mathf.PI);
         // This adds to the position every call. SetAppearance puts it back to zero.
         text_transform.localPosition += new Vector3(0, 0.15f * angle, 0);
         text_bubble.eulerAngles = new Vector3(0, 0, angle);

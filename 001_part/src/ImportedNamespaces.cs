@@ -1,4 +1,4 @@
-// Namespaces and alias targets that some files import (GaleLogicOne.3.cs, GaleLogicOne.5.cs,
+// Namespaces and alias targets that some files import (GaleLogicOne.Input.cs, GaleLogicOne.AttackAndAir.cs,
 // P1BossKoboldLogic.cs, SlimeLogic.cs) but take nothing from.
 
 namespace PT_META_2 { }

@@ -1,6 +1,6 @@
 /// <summary>
 /// Item ids of the tool variants that recolour the player's gear, compared with SaveFile.tool_hud_ID.
-/// SF is the sling item 28 that GaleLogicOne.2.cs also tests by number (faster reticule).
+/// SF is the sling item 28 that GaleLogicOne.StateChange.cs also tests by number (faster reticule).
 /// </summary>
 public enum LOOT_TYPE
 {

@@ -158,13 +158,13 @@ public static class Program
 
 	static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 
-	// <repo>/001_part/Assets, from the executable's folder or the working folder upward.
+	// <repo>/Assets, from the executable's folder or the working folder upward.
 	static string DataPath()
 	{
 		foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
 			for (string dir = start; dir != null; dir = Path.GetDirectoryName(dir))
-				if (Directory.Exists(Path.Combine(dir, "001_part", "Assets")))
-					return Path.Combine(dir, "001_part", "Assets");
+				if (Directory.Exists(Path.Combine(dir, "Assets")))
+					return Path.Combine(dir, "Assets");
 		return Path.Combine(Directory.GetCurrentDirectory(), "Assets");
 	}
 }

@@ -1,5 +1,5 @@
 // ControlAdapter reading the game's actions through the Rewired stand-in, with the input map that
-// ships with the game (001_part/Assets/Rewired/input_map.csv) and scripted keys.
+// ships with the game (Assets/Rewired/input_map.csv) and scripted keys.
 using System;
 using System.IO;
 using UnityEngine;
@@ -11,7 +11,7 @@ public class ControlAdapterTests : IDisposable {
 
 	public ControlAdapterTests() {
 		Environment.SetEnvironmentVariable("REWIRED_PLATFORM", "none");
-		Application.dataPath = Path.Combine(RepoRoot(), "001_part", "Assets");
+		Application.dataPath = Path.Combine(RepoRoot(), "Assets");
 		_persistentPath = Path.Combine(Path.GetTempPath(), "controladapter-" + Guid.NewGuid().ToString("N"));
 		Application.persistentDataPath = _persistentPath;
 		Engine.Reset();

@@ -36,7 +36,7 @@ public class ItemJobsTests : StartRun {
 	static int BoolIndex(string name) {
 		string data = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
 		for (string dir = AppContext.BaseDirectory; data == null && dir != null; dir = Path.GetDirectoryName(dir))
-			if (Directory.Exists(Path.Combine(dir, "001_part", "Assets"))) data = Path.Combine(dir, "001_part", "Assets");
+			if (Directory.Exists(Path.Combine(dir, "Assets"))) data = Path.Combine(dir, "Assets");
 		return Array.IndexOf(File.ReadAllLines(Path.Combine(data, "Resources", "Data", "Phoenotopia 2 - Spread Sheets - p1_bools.csv")), name) + 1;
 	}
 

@@ -11,7 +11,7 @@ using Rewired;
 using UnityEngine;
 using Xunit;
 
-// The Linux joystick back-end (002) as the Rewired stand-in starts it, against a fake evdev gamepad
+// The Linux joystick back-end (Rewired/Linux) as the Rewired stand-in starts it, against a fake evdev gamepad
 // that umockdev puts in /sys and /dev (test data in LinuxJoystick/). The test process must run under
 // umockdev's preload with DOTNET_EnableDiagnostics=0, e.g.
 //   DOTNET_EnableDiagnostics=0 umockdev-wrapper dotnet test --no-build tests/Game.Tests
@@ -37,7 +37,7 @@ public class LinuxJoystickTests : IDisposable {
 		Assert.NotNull(typeof(ControlAdapter).Assembly);
 		Engine.Reset();
 		// The game's input map, with no saved one.
-		Application.dataPath = Path.Combine(DataDir(), "..", "..", "..", "001_part", "Assets");
+		Application.dataPath = Path.Combine(DataDir(), "..", "..", "..", "Assets");
 		_persistentPath = Path.Combine(Path.GetTempPath(), "linuxjoystick-" + Guid.NewGuid().ToString("N"));
 		Application.persistentDataPath = _persistentPath;
 		_testbed = Umockdev.umockdev_testbed_new();

@@ -1,4 +1,4 @@
-// The macOS HID joystick back-end (003) run as the Rewired stand-in drives it (REWIRED_PLATFORM=osx),
+// The macOS HID joystick back-end (Rewired/OSX) run as the Rewired stand-in drives it (REWIRED_PLATFORM=osx),
 // on the IOKit/CoreFoundation/ForceFeedback stand-in libfakemac.so (stubs/native/fakemac), whose
 // control API plays the OS: it plugs fake devices in and out and moves their elements. The host
 // turns the run loop each frame.
@@ -35,8 +35,8 @@ public class MacHidTests : IDisposable {
 	}
 
 	public MacHidTests() {
-		// The input map that ships with the game (001_part/Assets/Rewired/input_map.csv).
-		Application.dataPath = Path.Combine(RepoRoot(), "001_part", "Assets");
+		// The input map that ships with the game (Assets/Rewired/input_map.csv).
+		Application.dataPath = Path.Combine(RepoRoot(), "Assets");
 		_persistentPath = Path.Combine(Path.GetTempPath(), "machid-" + Guid.NewGuid().ToString("N"));
 		Application.persistentDataPath = _persistentPath;
 		Environment.SetEnvironmentVariable("REWIRED_PLATFORM", "osx");

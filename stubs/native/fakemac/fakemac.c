@@ -1,6 +1,6 @@
 /*
  * Stands in for macOS's CoreFoundation, IOKit (registry + HID manager/device/queue) and
- * ForceFeedback frameworks, for running the macOS HID joystick back-end (003) on other systems.
+ * ForceFeedback frameworks, for running the macOS HID joystick back-end (Rewired/OSX) on other systems.
  * Holds only the functions and data symbols that back-end calls, plus a control API (fakemac_*)
  * for tests: create/attach/detach fake HID devices, set element values, read captured FF escapes
  * and output reports. The registered callbacks fire only in CFRunLoopRunInMode, on the calling

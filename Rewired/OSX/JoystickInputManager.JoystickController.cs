@@ -285,10 +285,6 @@ partial class JoystickInputManager {
 					stick.SetHatValue(elementIndex, value, timestamp);
 					return;
 
-				case StickComponent.Button:
-					SetButtonValue(elementIndex, value, timestamp);
-					return;
-
 				default:
 					throw new ArgumentOutOfRangeException("component");
 			}

@@ -429,12 +429,6 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool
                 return;
             }
 
-            if (elementType == ElementKind.Button)
-            {
-                SetButtonValue(index, value);
-                return;
-            }
-
             // An element type code outside the ElementKind range is rejected rather than ignored.
             throw new System.ArgumentOutOfRangeException("elementType");
         }

@@ -1054,12 +1054,10 @@ public class FruitLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IGaleJumpable
         if (_wait_time > 0.6f)
         {
             PT2.sound_g.PlayUncommonSfx("wrecker_emp_burst", _transform.position, 1f, 0.3f, 1f);
-            // _multi_var1 is set to -1 so the first pre-increment in the tween makes it 0. Values
-            // 0 to 3 give the bolt bursts and values 4 to 7 the afterglow, so there are 8 calls
+            // Steps 0 to 3 give the bolt bursts and steps 4 to 7 the afterglow, so there are 8 calls
             // 0.07 s apart, about 0.56 s in total. The chain runs after Recycle, using the
-            // position and step captured when the burst starts.
-            _multi_var1 = -1;
-            _Tween_ElectricBurstOverTime();
+            // position captured when the burst starts and the step each call passes on.
+            _ElectricBurstStep(_transform.position, 0);
             PT2.item_gen.BorrowHitbox(0.5f, false, _transform.position, new Vector2(3.7f, 3.7f), DB.AT_map["p1_wrecker_emp"], _transform, Hitbox.TEAM_ORIENTATION.NEUTRAL);
 
             gameObject.Recycle();
@@ -1074,12 +1072,6 @@ public class FruitLogic : MonoBehaviour, IOwnHurtbox, IOwnHitbox, IGaleJumpable
         PT2.sound_g.PlayUncommonSfx("wrecker_grenade_off", _transform.position, 1f, 0.25f, GL.M_RandomPitch(1f, 0.1f));
 
         gameObject.Recycle();
-    }
-
-    void _Tween_ElectricBurstOverTime()
-    {
-        _multi_var1++;
-        _ElectricBurstStep(_transform.position, _multi_var1);
     }
 
     private void _ElectricBurstStep(Vector3 pos, int step)

@@ -192,9 +192,6 @@ public class ConveyerLogic : MonoBehaviour, IPuzzleElement
         }
         else if (new_message == PUZZLE_MSG.FLIP_OFF)
         {
-            // This assignment happens before the behaviour checks, so the ALL_STATES branch below
-            // always starts from LEFT.
-            _curr_flow_direction = DIRECTION.LEFT;
             if (_conveyor_behavior == CONVEYOR_BEHAVIOR.ALL_STATES)
             {
                 if (_curr_flow_direction == DIRECTION.NONE)

@@ -96,6 +96,25 @@ public class PuzzleJobsTests : StartRun
 	}
 
 	[Fact]
+	public void AWeightSwitchCyclesAnUnrestrictedConveyor()
+	{
+		// test_h1_conveyor: a stopped belt (x 16 to 21) under a box, on the weight switch's puzzle 1. Pressing the switch
+		// (FLIP_ON) starts it right, letting go (FLIP_OFF) turns it left.
+		StartIn("test_h1_conveyor");
+		Transform box = PT2.director.name_transform_map["box"];
+		float x = box.position.x;
+		WalkTo(8f);
+		Program.Run(20);
+		Assert.True(box.position.x > x + 0.3f, "carried right: " + box.position.x);
+		WalkTo(5f);
+		Program.Run(5);
+		x = box.position.x;
+		Program.Run(20);
+		Assert.True(box.position.x < x - 0.3f, "carried left: " + box.position.x);
+		Assert.Equal(0, Engine.ExceptionCount);
+	}
+
+	[Fact]
 	public void AWeightSwitchMakesAShockPanelHurtThePlayer()
 	{
 		// test_shock: stepping on the weight switch (puzzle 3, FLIP_ON) runs the level's reroute rule, which sends the

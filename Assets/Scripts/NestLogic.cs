@@ -354,12 +354,11 @@ public class NestLogic : MonoBehaviour, IMessageInterface, IOwnHurtbox
         PT2.juicer.J_SparkLight(Color.white, transform.position, 0.6f, 4, 8, 3, -2);
         PT2.sound_g.PlayUncommonSfx("p1_gut_explosion", transform.position, 1, 0.15f, GL.M_RandomPitch(1), 0);
         PT2.sound_g.PlayUncommonSfx("p1_duri_smash", transform.position, 1, 0.15f, GL.M_RandomPitch(1), 0);
-        // Moved before the GIS command runs, so that command is given the origin as its position
-        // rather than the nest's last location.
-        transform.position = Vector3.zero;
 
         // Manually scope any GIS instructions for this nest
         PT2.save_file.OC_WriteAndDoGisCmd(_object_code, _defeated_GIS, transform.position);
+        // Moved to the origin only after the GIS command has been given the nest's last location.
+        transform.position = Vector3.zero;
 
         // Destroy self. Coroutines that are playing explosion sounds and dust will keep going
         gameObject.Recycle();

@@ -462,13 +462,13 @@ public class CookingInterfaceLogic : MonoBehaviour
         char button_arrow = _button_sequence[_sequence_index];
 
         if (button_arrow == 'U')
-            _button_sprite.sprite = PT2.sprite_lib.puzzle_sprites[SPR.TRINKET.DPAD_D_F];
-        else if (button_arrow == 'D')
             _button_sprite.sprite = PT2.sprite_lib.puzzle_sprites[SPR.TRINKET.DPAD_U_A];
+        else if (button_arrow == 'D')
+            _button_sprite.sprite = PT2.sprite_lib.puzzle_sprites[SPR.TRINKET.DPAD_D_F];
         else if (button_arrow == 'L')
-            _button_sprite.sprite = PT2.sprite_lib.puzzle_sprites[SPR.TRINKET.DPAD_R_F];
-        else // 'R'
             _button_sprite.sprite = PT2.sprite_lib.puzzle_sprites[SPR.TRINKET.DPAD_L_F];
+        else // 'R'
+            _button_sprite.sprite = PT2.sprite_lib.puzzle_sprites[SPR.TRINKET.DPAD_R_F];
 
         // Shows how many presses remain, e.g. a 4-long sequence at index 1 selects COOK5 + 3.
         _remaining_indicator_sprite.sprite = PT2.sprite_lib.hud_sprites[SPR.HUD_SPR.COOK5 + _button_sequence.Length - _sequence_index];

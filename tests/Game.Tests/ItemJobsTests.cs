@@ -129,9 +129,9 @@ public class ItemJobsTests : StartRun {
 	}
 
 	// Cooking. Talking to the fire with an apple in hand (the fire's GIS: CONTINUE_IF,CAN_COOK_EQUIPPED_ITEM, then
-	// PERFORM_COOKING sent to the player) starts the minigame; the apple's COOK command shows U,L,D,R. Each direction
-	// entered as the marker crosses the middle cooks it into a baked apple (TIMES_COOKED 1); a wrong direction and the
-	// clock running out burns the second apple.
+	// PERFORM_COOKING sent to the player) starts the minigame; the apple's COOK command shows U,L,D,R, each step's arrow
+	// on the marker. Each direction entered as the marker crosses the middle cooks it into a baked apple (TIMES_COOKED 1);
+	// a wrong direction and the clock running out burns the second apple.
 	[Fact]
 	public void CookingAtAFire() {
 		StartIn(Slot("test_cooking", 0, new[] { 100, 100 }, new[] { 1, 1 }, wheel_ids: new[] { 0, 0, 100, 100 }, wheel_dis: new[] { -1, -1, 0, 1 }));
@@ -144,7 +144,9 @@ public class ItemJobsTests : StartRun {
 		Press(KeyCode.Alpha1, 30);
 		Press(KeyCode.Z, 10);
 		Assert.True(PT2.gale_script.QueryStatus(GALE_QUERY_STATUS.IS_COOKING));
-		foreach (KeyCode key in new[] { KeyCode.UpArrow, KeyCode.LeftArrow, KeyCode.DownArrow, KeyCode.RightArrow }) {
+		foreach ((KeyCode key, int arrow) in new[] { (KeyCode.UpArrow, SPR.TRINKET.DPAD_U_A), (KeyCode.LeftArrow, SPR.TRINKET.DPAD_L_F),
+													 (KeyCode.DownArrow, SPR.TRINKET.DPAD_D_F), (KeyCode.RightArrow, SPR.TRINKET.DPAD_R_F) }) {
+			Assert.Same(PT2.sprite_lib.puzzle_sprites[arrow], marker.GetComponent<SpriteRenderer>().sprite);
 			for (int i = 0; i < 120 && Mathf.Abs(marker.localPosition.x) > 0.4f; i++) Program.Run(1);
 			Press(key, 10);
 		}

@@ -563,10 +563,10 @@ public partial class GaleLogicOne: MonoBehaviour, IGaleScript, IOwnHurtbox, IOwn
                 // Each health upgrade adds 4 to the maximum and refills current health to that
                 // maximum. The maximum is capped at 250.
                 PT2.gale_interacter.stats.max_hp += 4;
-                PT2.gale_interacter.stats.hp = PT2.gale_interacter.stats.max_hp;
                 if (PT2.gale_interacter.stats.max_hp >= 250) {
                     PT2.gale_interacter.stats.max_hp = 250;
                 }
+                PT2.gale_interacter.stats.hp = PT2.gale_interacter.stats.max_hp;
                 // The HUD is refreshed after the cap is applied, so it shows the capped maximum.
                 PT2.hud_heart.J_UpdateHealth(PT2.gale_interacter.stats.hp, PT2.gale_interacter.stats.max_hp);
                 PT2.hud_heart.J_UpgradeFX();

@@ -214,6 +214,18 @@ public class HudJobsTests : StartRun {
 		Assert.Contains("audio 18 ", Dump());
 	}
 
+	// A health upgrade (GIS apply_upgrade,HEALTH_UPGRADE, from a trigger in test_h2_upgrade) with the maximum already at
+	// its cap of 250 (55 heart rubies) keeps the maximum at 250 and fills health, 200 before, up to it.
+	[Fact]
+	public void AHealthUpgradeAtTheCapFillsHealthToTheCap() {
+		StartIn("test_h2_upgrade", (1 + (int)SaveFile.SAVE_ENUMS.HP, "200"), (1 + (int)SaveFile.SAVE_ENUMS.HEART_RUBIES_COLLECTED, "55"));
+		WalkTo(8.5f);
+		Program.Run(30);
+		Assert.Equal((250, 250), (PT2.gale_interacter.stats.hp, PT2.gale_interacter.stats.max_hp));
+		Assert.Contains("HeartHud/HPDisplay (-20.0, 10.9): 250", Dump());
+		Assert.Equal(0, Engine.ExceptionCount);
+	}
+
 	static void WalkTo(float x) {
 		Input.SetKey(KeyCode.RightArrow, true);
 		for (int i = 0; i < 300 && PT2.gale_script.GetTransform().position.x < x; i++) Program.Run(1);

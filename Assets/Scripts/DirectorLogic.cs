@@ -1264,8 +1264,8 @@ public class DirectorLogic : MonoBehaviour
     string npc_name = command_args[1];
     IScriptActionMoveable subject = name_transform_map[npc_name].GetComponent(typeof(IScriptActionMoveable)) as IScriptActionMoveable;
     string flip_instructions;
-    // Instructions of five characters or fewer pass through unchanged.
-    if(command_args[2].Length <= 5)
+    // A lone instruction of five characters or fewer passes through unchanged.
+    if(command_args[2].Length <= 5 && command_args.Length == 3)
     {
       flip_instructions = command_args[2];
     }

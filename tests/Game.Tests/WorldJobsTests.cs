@@ -68,6 +68,24 @@ public class WorldJobsTests : StartRun
 	}
 
 	[Fact]
+	public void FlipNpcWithACountAndATimeAlternatesTheFacing()
+	{
+		// The line's FLIP_NPC,th3npc,left,3,0.2 turns the NPC left, right, then left, 0.2 s apart.
+		OpenSlot(NewGame("test_h3_flip"), 60);
+		Transform npc = PT2.director.name_transform_map["th3npc"];
+		Program.Press(KeyCode.Z, 1);
+		string facings = "";
+		for (int i = 0; i < 60; i++)
+		{
+			Program.Run(1);
+			string f = npc.localScale.x < 0f ? "L" : "R";
+			if (!facings.EndsWith(f)) facings += f;
+		}
+		Assert.Equal("LRL", facings);
+		Assert.Equal(0, Engine.ExceptionCount);
+	}
+
+	[Fact]
 	public void LevelTriggerRunsAGisScriptAndQlShowsLayersAndObjects()
 	{
 		// The player appears inside a trigger whose GIS sets variables, save flags, items, money, sound, music, camera

@@ -101,11 +101,11 @@ public class LightEngine : MonoBehaviour
 
 	public Light RequestBulbLight(Color32 light_color, float range = 5f, float intensity = 1.5f)
 	{
-		// Pooled instances keep the state of their last use, so follow targets are cleared before
-		// the light is handed out.
+		// Pooled instances keep the state of their last use, so behaviours and follow targets are
+		// cleared before the light is handed out.
 		LightUnitLogic light_unit = this.light_prefab.Spawn<LightUnitLogic>();
-		light_unit._follow_target = null;
-		light_unit._follow_target_name = null;
+		light_unit.SetLightBehavior(LightUnitLogic.LIGHT_OBJ_BEHAVIOR.STATIC, 0f, 0f, 0f);
+		light_unit.SetColorBehavior(LightUnitLogic.COLOR_BEHAVIOR.STATIC, Color.white, Color.white, 0f, 0f);
 		Light light = light_unit.GetComponent<Light>();
 		light.type = LightType.Point;
 		light.range = range;
@@ -117,8 +117,8 @@ public class LightEngine : MonoBehaviour
 	public Light RequestSpotLight(Color32 light_color, float range = 20f, float spot_angle = 40f, float intensity = 2f)
 	{
 		LightUnitLogic light_unit = this.light_prefab.Spawn<LightUnitLogic>();
-		light_unit._follow_target = null;
-		light_unit._follow_target_name = null;
+		light_unit.SetLightBehavior(LightUnitLogic.LIGHT_OBJ_BEHAVIOR.STATIC, 0f, 0f, 0f);
+		light_unit.SetColorBehavior(LightUnitLogic.COLOR_BEHAVIOR.STATIC, Color.white, Color.white, 0f, 0f);
 		Light light = light_unit.GetComponent<Light>();
 		light.type = LightType.Spot;
 		light.color = light_color;

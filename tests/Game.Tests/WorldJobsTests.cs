@@ -179,6 +179,22 @@ public class WorldJobsTests : StartRun
 	}
 
 	[Fact]
+	public void ALightFromThePoolDropsTheBehaviourOfItsLastUse()
+	{
+		// The first level's bulb pulses and changes colour; through the door, the jelly gets that light back from the
+		// pool with its own steady intensity and colour.
+		OpenSlot(NewGame("test_h3_lights"), 30);
+		Input.SetKey(KeyCode.RightArrow, true);
+		for (int i = 0; i < 300 && LevelBuildLogic.level_name != "test_h3_lights2"; i++) Program.Run(1);
+		Input.SetKey(KeyCode.RightArrow, false);
+		Program.Run(60);
+		Light light = UnityEngine.Object.FindObjectOfType<VarmintLogic>().GetComponentInChildren<Light>();
+		Assert.Equal(2f, light.intensity);
+		Assert.Equal((Color32)GL.C_HexToColor("67ffff", 255), (Color32)light.color);
+		Assert.Equal(0, Engine.ExceptionCount);
+	}
+
+	[Fact]
 	public void AWeightSwitchFiresATrapThatHitsASwitchWhichOpensADoor()
 	{
 		OpenSlot(NewGame("test_puzzle"));

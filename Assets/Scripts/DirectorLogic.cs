@@ -3035,6 +3035,12 @@ public class DirectorLogic : MonoBehaviour
 
   private void _ControlState_ScreenResLock()
   {
+    // Left unanswered until the countdown runs out, the resolution reverts as "Revert" does.
+    if(_rebind_timer <= 0f)
+    {
+      _OptionsExecuteCmd("__OPT_res_revert");
+      return;
+    }
     _Options_QueryUserInput();
     // Here _rebind_timer counts down, unlike the rebind states where it counts up.
     _rebind_timer -= Time.unscaledDeltaTime;

@@ -156,6 +156,15 @@ public class SaveJobsTests : StartRun
 		Program.Press(KeyCode.Z, 10);
 		Assert.StartsWith("OPTIONS", OptionsText);
 		Assert.Equal(720, Screen.height);
+		// 900 left unanswered: after the ten seconds the kept size comes back and the options list returns.
+		for (int i = 0; i < 3; i++) Program.Press(KeyCode.DownArrow, 5);
+		Program.Press(KeyCode.Z, 10);
+		for (int i = 0; i < 2; i++) Program.Press(KeyCode.DownArrow, 5);
+		Program.Press(KeyCode.Z, 10);
+		Assert.Equal(1600, Screen.width);
+		Program.Run(660);
+		Assert.Equal(1280, Screen.width);
+		Assert.StartsWith("OPTIONS", OptionsText);
 
 		for (int i = 0; i < 3; i++) Program.Press(KeyCode.DownArrow, 5);
 		Program.Press(KeyCode.Z, 10);

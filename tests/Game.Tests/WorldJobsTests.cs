@@ -68,6 +68,24 @@ public class WorldJobsTests : StartRun
 	}
 
 	[Fact]
+	public void FlipNpcWithACountAndATimeAlternatesTheFacing()
+	{
+		// The line's FLIP_NPC,th3npc,left,3,0.2 turns the NPC left, right, then left, 0.2 s apart.
+		OpenSlot(NewGame("test_h3_flip"), 60);
+		Transform npc = PT2.director.name_transform_map["th3npc"];
+		Program.Press(KeyCode.Z, 1);
+		string facings = "";
+		for (int i = 0; i < 60; i++)
+		{
+			Program.Run(1);
+			string f = npc.localScale.x < 0f ? "L" : "R";
+			if (!facings.EndsWith(f)) facings += f;
+		}
+		Assert.Equal("LRL", facings);
+		Assert.Equal(0, Engine.ExceptionCount);
+	}
+
+	[Fact]
 	public void LevelTriggerRunsAGisScriptAndQlShowsLayersAndObjects()
 	{
 		// The player appears inside a trigger whose GIS sets variables, save flags, items, money, sound, music, camera
@@ -158,6 +176,22 @@ public class WorldJobsTests : StartRun
 		Program.Run(60);
 		Assert.Equal("test_nowhere", LevelBuildLogic.level_name);
 		Assert.Equal(1, Engine.ExceptionCount);
+	}
+
+	[Fact]
+	public void ALightFromThePoolDropsTheBehaviourOfItsLastUse()
+	{
+		// The first level's bulb pulses and changes colour; through the door, the jelly gets that light back from the
+		// pool with its own steady intensity and colour.
+		OpenSlot(NewGame("test_h3_lights"), 30);
+		Input.SetKey(KeyCode.RightArrow, true);
+		for (int i = 0; i < 300 && LevelBuildLogic.level_name != "test_h3_lights2"; i++) Program.Run(1);
+		Input.SetKey(KeyCode.RightArrow, false);
+		Program.Run(60);
+		Light light = UnityEngine.Object.FindObjectOfType<VarmintLogic>().GetComponentInChildren<Light>();
+		Assert.Equal(2f, light.intensity);
+		Assert.Equal((Color32)GL.C_HexToColor("67ffff", 255), (Color32)light.color);
+		Assert.Equal(0, Engine.ExceptionCount);
 	}
 
 	[Fact]

@@ -97,7 +97,9 @@ internal partial class JoystickProbe : DeviceMatcher, IDisposable, InputDevice, 
             joystickAxisLookup = new Dictionary<int, AxisElement>();
             for (int i = 0; i < joystickNativeAxisCount; i++)
             {
-                joystickAxisLookup.Add(joystickAxes[i].KeyCode, joystickAxes[i]);
+                // An absolute and a relative axis can share a code (ABS_X and REL_X); the absolute
+                // one, added first, keeps it.
+                if (!joystickAxisLookup.ContainsKey(joystickAxes[i].KeyCode)) joystickAxisLookup.Add(joystickAxes[i].KeyCode, joystickAxes[i]);
             }
         }
         if (joystickHatCount > 0)

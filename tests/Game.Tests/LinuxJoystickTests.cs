@@ -91,6 +91,16 @@ public class LinuxJoystickTests : IDisposable {
 	}
 
 	[Fact]
+	public void ARelativeXAxisBesideTheStickKeepsThePadAndItsStick() {
+		// The pad also reports REL_X, code 0 as the stick's ABS_X: both axes come up, the stick still moves.
+		AddGamepad(7, relX: true);
+		Joystick pad = Assert.Single(ReInput.controllers.Joysticks);
+		Assert.Equal(7, pad.axisCount);
+		Engine.Step();
+		Assert.Equal((24000f + 32768f) / 65535f * 2f - 1f, pad.GetAxis(0), 3);
+	}
+
+	[Fact]
 	public void HotPlugRaisesConnectAndDisconnectAndKeepsTheId() {
 		Assert.Empty(ReInput.controllers.Joysticks);
 		var connected = new List<int>();
@@ -170,13 +180,21 @@ public class LinuxJoystickTests : IDisposable {
 		Assert.Contains("InfoText (-16.7, 16.2): Press <sprite=48><sprite=41><#fffffe>Button 3", output.Result);
 	}
 
-	private void AddGamepad(int number, bool scripted = true) {
+	private void AddGamepad(int number, bool scripted = true, bool relX = false) {
 		string dir = DataDir();
 		string device = File.ReadAllText(Path.Combine(dir, "gamepad.umockdev")).Replace("@N@", number.ToString()).Replace("@MINOR@", (64 + number).ToString());
 		string node = "/dev/input/event" + number;
+		string ioctl = Path.Combine(dir, "gamepad.ioctl");
+		if (relX) {
+			// EV_REL and REL_X set in the sysfs description and in the EVIOCGBIT answers.
+			device = device.Replace("ev=20000b", "ev=20000f").Replace("rel=0", "rel=1");
+			Directory.CreateDirectory(_persistentPath);
+			ioctl = Path.Combine(_persistentPath, "gamepad.ioctl");
+			File.WriteAllText(ioctl, File.ReadAllText(Path.Combine(dir, "gamepad.ioctl")).Replace("EVIOCGBIT(0) 8 0B", "EVIOCGBIT(0) 8 0F").Replace("EVIOCGBIT(2) 8 00", "EVIOCGBIT(2) 8 01"));
+		}
 		Assert.True(Umockdev.umockdev_testbed_add_from_string(_testbed, device, IntPtr.Zero) != 0);
 		if (!scripted) return;
-		Assert.True(Umockdev.umockdev_testbed_load_ioctl(_testbed, node, Path.Combine(dir, "gamepad.ioctl"), IntPtr.Zero) != 0);
+		Assert.True(Umockdev.umockdev_testbed_load_ioctl(_testbed, node, ioctl, IntPtr.Zero) != 0);
 		Assert.True(Umockdev.umockdev_testbed_load_evemu_events(_testbed, node, Path.Combine(dir, "gamepad.events"), IntPtr.Zero) != 0);
 	}
 

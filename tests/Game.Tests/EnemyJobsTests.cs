@@ -123,8 +123,8 @@ public class EnemyJobsTests : StartRun
 	[Fact]
 	public void ANestBlownUpDropsItsDefeatLootWhereItStood()
 	{
-		// test_h1_nest: the trigger at the door tells the nest (at x 20) to explode; its defeated_GIS spawns loot at its place.
-		StartIn("test_h1_nest");
+		// test_nest: the trigger at the door tells the nest (at x 20) to explode; its defeated_GIS spawns loot at its place.
+		StartIn("test_nest");
 		Transform nest = PT2.director.name_transform_map["nest"];
 		float x = nest.position.x;
 		for (int i = 0; i < 300 && nest.gameObject.activeInHierarchy; i++) Program.Run(1);

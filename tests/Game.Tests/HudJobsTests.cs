@@ -214,11 +214,11 @@ public class HudJobsTests : StartRun {
 		Assert.Contains("audio 18 ", Dump());
 	}
 
-	// A health upgrade (GIS apply_upgrade,HEALTH_UPGRADE, from a trigger in test_h2_upgrade) with the maximum already at
+	// A health upgrade (GIS apply_upgrade,HEALTH_UPGRADE, from a trigger in test_upgrade) with the maximum already at
 	// its cap of 250 (55 heart rubies) keeps the maximum at 250 and fills health, 200 before, up to it.
 	[Fact]
 	public void AHealthUpgradeAtTheCapFillsHealthToTheCap() {
-		StartIn("test_h2_upgrade", (1 + (int)SaveFile.SAVE_ENUMS.HP, "200"), (1 + (int)SaveFile.SAVE_ENUMS.HEART_RUBIES_COLLECTED, "55"));
+		StartIn("test_upgrade", (1 + (int)SaveFile.SAVE_ENUMS.HP, "200"), (1 + (int)SaveFile.SAVE_ENUMS.HEART_RUBIES_COLLECTED, "55"));
 		WalkTo(8.5f);
 		Program.Run(30);
 		Assert.Equal((250, 250), (PT2.gale_interacter.stats.hp, PT2.gale_interacter.stats.max_hp));

@@ -98,9 +98,9 @@ public class PuzzleJobsTests : StartRun
 	[Fact]
 	public void AWeightSwitchCyclesAnUnrestrictedConveyor()
 	{
-		// test_h1_conveyor: a stopped belt (x 16 to 21) under a box, on the weight switch's puzzle 1. Pressing the switch
+		// test_conveyor_cycle: a stopped belt (x 16 to 21) under a box, on the weight switch's puzzle 1. Pressing the switch
 		// (FLIP_ON) starts it right, letting go (FLIP_OFF) turns it left.
-		StartIn("test_h1_conveyor");
+		StartIn("test_conveyor_cycle");
 		Transform box = PT2.director.name_transform_map["box"];
 		float x = box.position.x;
 		WalkTo(8f);

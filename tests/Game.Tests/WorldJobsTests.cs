@@ -70,9 +70,9 @@ public class WorldJobsTests : StartRun
 	[Fact]
 	public void FlipNpcWithACountAndATimeAlternatesTheFacing()
 	{
-		// The line's FLIP_NPC,th3npc,left,3,0.2 turns the NPC left, right, then left, 0.2 s apart.
-		OpenSlot(NewGame("test_h3_flip"), 60);
-		Transform npc = PT2.director.name_transform_map["th3npc"];
+		// The line's FLIP_NPC,flipper,left,3,0.2 turns the NPC left, right, then left, 0.2 s apart.
+		OpenSlot(NewGame("test_flip"), 60);
+		Transform npc = PT2.director.name_transform_map["flipper"];
 		Program.Press(KeyCode.Z, 1);
 		string facings = "";
 		for (int i = 0; i < 60; i++)
@@ -183,9 +183,9 @@ public class WorldJobsTests : StartRun
 	{
 		// The first level's bulb pulses and changes colour; through the door, the jelly gets that light back from the
 		// pool with its own steady intensity and colour.
-		OpenSlot(NewGame("test_h3_lights"), 30);
+		OpenSlot(NewGame("test_lights"), 30);
 		Input.SetKey(KeyCode.RightArrow, true);
-		for (int i = 0; i < 300 && LevelBuildLogic.level_name != "test_h3_lights2"; i++) Program.Run(1);
+		for (int i = 0; i < 300 && LevelBuildLogic.level_name != "test_lights2"; i++) Program.Run(1);
 		Input.SetKey(KeyCode.RightArrow, false);
 		Program.Run(60);
 		Light light = UnityEngine.Object.FindObjectOfType<VarmintLogic>().GetComponentInChildren<Light>();
